@@ -1,0 +1,70 @@
+using System.Collections.Generic;
+
+namespace GALBERIX.ISQM.Domain.Read
+{
+    /// <summary>
+    /// Tree from components down to tests, each level a ReadHierarchyBase.
+    /// </summary>
+    public class ReadHierarchy
+    {
+        public IEnumerable<ReadHierarchyComponent> Components { get; set; }
+    }
+
+    /// <summary>
+    /// A component branches four ways: processes, objectives, requirements and findings.
+    /// </summary>
+    public class ReadHierarchyComponent : ReadHierarchyBase
+    {
+        public IEnumerable<ReadHierarchyProcess> Processes { get; set; }
+        public IEnumerable<ReadHierarchyObjective> Objectives { get; set; }
+        public IEnumerable<ReadHierarchyRequirement> Requirements { get; set; }
+        public IEnumerable<ReadHierarchyFinding> Findings { get; set; }
+    }
+
+    /// <summary>
+    /// Processes and objectives both lead to risks, so one risk can appear under each.
+    /// </summary>
+    public class ReadHierarchyProcess : ReadHierarchyBase
+    {
+        public IEnumerable<ReadHierarchyRisk> Risks { get; set; }
+    }
+
+    public class ReadHierarchyObjective : ReadHierarchyBase
+    {
+        public IEnumerable<ReadHierarchyRisk> Risks { get; set; }
+    }
+
+    /// <summary>
+    /// Requirements reach responses directly, not through a risk.
+    /// </summary>
+    public class ReadHierarchyRequirement : ReadHierarchyBase
+    {
+        public IEnumerable<ReadHierarchyResponse> Responses { get; set; }
+    }
+
+    /// <summary>
+    /// Risks lead to responses, and responses to tests, the tree's leaves.
+    /// </summary>
+    public class ReadHierarchyRisk : ReadHierarchyBase
+    {
+        public IEnumerable<ReadHierarchyResponse> Responses { get; set; }
+    }
+
+    public class ReadHierarchyResponse : ReadHierarchyBase
+    {
+        public IEnumerable<ReadHierarchyTest> Tests { get; set; }
+    }
+
+    public class ReadHierarchyTest : ReadHierarchyBase
+    {
+
+    }
+
+    /// <summary>
+    /// Findings hang straight off a component and have no children.
+    /// </summary>
+    public class ReadHierarchyFinding : ReadHierarchyBase
+    {
+
+    }
+}

@@ -1,0 +1,19 @@
+namespace GALBERIX.ISQM.Domain
+{
+    using System;
+
+    /// <summary>
+    /// Minimal item related to some entity (e.g. risk related to an objective)
+    /// </summary>
+    public class RelatedItem
+    {
+        /// <summary>
+        /// The item's ID, name and identifier, enough to show and link it.
+        /// </summary>
+        public Guid ItemID { get; set; }
+
+        public string Name { get; set; }
+
+        public string Identifier { get; set; }
+    }
+}

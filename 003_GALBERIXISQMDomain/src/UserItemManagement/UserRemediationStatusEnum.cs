@@ -1,0 +1,11 @@
+namespace GALBERIX.ISQM.Domain.UserItemManagement
+{
+    /// <summary>
+    /// Open is 0 and Remediation is 1.
+    /// </summary>
+    public enum UserRemediationStatusEnum
+    {
+        Open,
+        Remediation
+    }
+}
