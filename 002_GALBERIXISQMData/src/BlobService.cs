@@ -228,7 +228,7 @@ namespace GALBERIX.ISQM.Data
 
             switch (fileType)
             {
-                case GetFileType.Imports:
+                case GetFileType.Imported:
                     containerName = "uploads";
                     // Uploaded imports are stored under their ID, matching
                     // UploadImportFileToBlobAsync and DeleteImportFileFromBlobAsync.

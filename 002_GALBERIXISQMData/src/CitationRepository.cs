@@ -62,7 +62,7 @@ namespace GALBERIX.ISQM.Data
             Domain.Citation returnObj = _mapper.Map<Domain.Citation>(newDTO);
 
             //Log Change
-            await _auditControlChangeRepository.LogEntityChange(Domain.AuditChangeTypeEnum.Add, returnObj);
+            await _auditControlChangeRepository.LogEntityChange(Domain.AuditChangeTypeEnum.Create, returnObj);
             // The audit entry is written after SaveChangesAsync, so a failure while logging leaves
             // the citation stored with no log entry.
             return returnObj;
@@ -109,7 +109,7 @@ namespace GALBERIX.ISQM.Data
             }
 
             //Log Changes
-            await _auditControlChangeRepository.BatchLogEntityChanges(Domain.AuditChangeTypeEnum.Add, citations);
+            await _auditControlChangeRepository.BatchLogEntityChanges(Domain.AuditChangeTypeEnum.Create, citations);
 
             return citations;
         }
@@ -187,7 +187,7 @@ namespace GALBERIX.ISQM.Data
             await context.SaveChangesAsync();
 
             //Log Change
-            await _auditControlChangeRepository.LogEntityChange(Domain.AuditChangeTypeEnum.Edit, existing, existingUnmodified);
+            await _auditControlChangeRepository.LogEntityChange(Domain.AuditChangeTypeEnum.Update, existing, existingUnmodified);
         }
 
         /// <summary>

@@ -41,7 +41,7 @@ namespace GALBERIX.ISQM.Data
             CommentMentionsFilter mentions = CommentMentionsFilter.None,
             int page = 1,
             int pageSize = 10,
-            CommentSort orderBy = CommentSort.Recent)
+            CommentSort orderBy = CommentSort.PostedOnDescending)
         {
             // The caller's ID is resolved up front because three of the mention filters bind it as
             // @UserId.
@@ -79,17 +79,17 @@ namespace GALBERIX.ISQM.Data
                     filter += ")";
                 }
 
-                // A null state, or any value other than Open or Closed, adds no condition, so both
+                // A null state, or any value other than Unresolved or Resolved, adds no condition, so both
                 // states are returned.
                 switch (state)
                 {
-                    case CommentState.Open:
+                    case CommentState.Unresolved:
                         filter += " AND [State]=@State";
-                        parameters.Add("State", (int)CommentState.Open);
+                        parameters.Add("State", (int)CommentState.Unresolved);
                         break;
-                    case CommentState.Closed:
+                    case CommentState.Resolved:
                         filter += " AND [State]=@State";
-                        parameters.Add("State", (int)CommentState.Closed);
+                        parameters.Add("State", (int)CommentState.Resolved);
                         break;
                 }
 
@@ -99,19 +99,19 @@ namespace GALBERIX.ISQM.Data
                 // condition.
                 switch (mentions)
                 {
-                    case CommentMentionsFilter.User:
+                    case CommentMentionsFilter.Authored:
                         filter += " AND c.UserID=@UserId";
                         parameters.Add("UserId", userId);
                         break;
-                    case CommentMentionsFilter.UserMentions:
+                    case CommentMentionsFilter.AuthoredWithMentions:
                         filter += " AND c.UserID=@UserId AND a.AtMention IS NOT NULL";
                         parameters.Add("UserId", userId);
                         break;
-                    case CommentMentionsFilter.OnlyMentions:
+                    case CommentMentionsFilter.Mentioned:
                         filter += " AND a.AtMention=@UserId";
                         parameters.Add("UserId", userId);
                         break;
-                    case CommentMentionsFilter.NoMentions:
+                    case CommentMentionsFilter.None:
                         filter += " AND a.AtMention IS NULL";
                         break;
                 }
@@ -178,7 +178,7 @@ namespace GALBERIX.ISQM.Data
                     LEFT JOIN ApplicationPermission p ON p.UserId = c.UserID
                     LEFT JOIN AtMention a ON c.ID = a.ParentID
                     WHERE 1=1{filter}
-                    ORDER BY PostedOn {(orderBy == CommentSort.Recent ? "DESC" : "")}
+                    ORDER BY PostedOn {(orderBy == CommentSort.PostedOnDescending ? "DESC" : "")}
             ";
 
                 IEnumerable<ReadDashboardComment> comments = null;

@@ -185,7 +185,7 @@ namespace GALBERIX.ISQM.Data
 
                     // Every owner of the new component is told they were set as owner.
                     var usersToNotify = returnObj.Owners.Select(user => user.UserID).ToList();
-                    await _notificationRepository.CreateUserNotification(usersToNotify, returnObj, NotificationTypeEnum.EntityModified, NotificationTriggerConditionEnum.SetAsOwner, null);
+                    await _notificationRepository.CreateUserNotification(usersToNotify, returnObj, NotificationTypeEnum.Component, NotificationTriggerConditionEnum.Item_Created, null);
 
                     await _auditControlChangeRepository.LogEntityChange(AuditChangeTypeEnum.Create, returnObj);
 
@@ -281,7 +281,7 @@ namespace GALBERIX.ISQM.Data
                                 var usersToNotify = returnObj.Owners.Select(user => user.UserID).ToList();
                                 // Blocks on the notification, so a failure to notify lands in the
                                 // catch block and rolls back the whole batch.
-                                _notificationRepository.CreateUserNotification(usersToNotify, returnObj, NotificationTypeEnum.EntityModified, NotificationTriggerConditionEnum.SetAsOwner, null).Wait();
+                                _notificationRepository.CreateUserNotification(usersToNotify, returnObj, NotificationTypeEnum.Component, NotificationTriggerConditionEnum.Item_Created, null).Wait();
 
                                 components.Add(returnObj);
                             }
@@ -368,9 +368,9 @@ namespace GALBERIX.ISQM.Data
                     await transaction.CommitAsync();
 
                     var usersToNotify = existingOwners.Select(user => user.UserId).ToList();
-                    await _notificationRepository.CreateUserNotification(usersToNotify, existing, NotificationTypeEnum.EntityModified, NotificationTriggerConditionEnum.Delete, null);
+                    await _notificationRepository.CreateUserNotification(usersToNotify, existing, NotificationTypeEnum.Component, NotificationTriggerConditionEnum.Item_Deleted, null);
 
-                    await _auditControlChangeRepository.LogEntityChange(softDelete ? AuditChangeTypeEnum.SoftDelete : AuditChangeTypeEnum.HardDelete, existing, existingUnmodified);
+                    await _auditControlChangeRepository.LogEntityChange(softDelete ? AuditChangeTypeEnum.SoftDelete : AuditChangeTypeEnum.Delete, existing, existingUnmodified);
                 }
             }
         }
@@ -576,14 +576,14 @@ namespace GALBERIX.ISQM.Data
                         // An ownership change notifies both the new and the previous owners once
                         // each, with the old state passed along for comparison.
                         var usersToNotifyModified = usersToNotify.Union(returnold.Owners.Select(owner => owner.UserID).ToList()).Distinct().ToList();
-                        await _notificationRepository.CreateUserNotification(usersToNotifyModified, returnObj, NotificationTypeEnum.EntityModified, NotificationTriggerConditionEnum.OwnershipChanged, returnold);
+                        await _notificationRepository.CreateUserNotification(usersToNotifyModified, returnObj, NotificationTypeEnum.Component, NotificationTriggerConditionEnum.Item_OwnerChange, returnold);
                     }
 
-                    // Current owners are always checked for mentions, whether or not ownership
+                    // Current owners are always told of the update, whether or not ownership
                     // changed.
-                    await _notificationRepository.CreateUserNotification(usersToNotify, returnObj, NotificationTypeEnum.EntityModified, NotificationTriggerConditionEnum.CheckForMention, null);
+                    await _notificationRepository.CreateUserNotification(usersToNotify, returnObj, NotificationTypeEnum.Component, NotificationTriggerConditionEnum.Item_Updated, null);
 
-                    await _auditControlChangeRepository.LogEntityChange(AuditChangeTypeEnum.Modified, existing, existingUnmodified);
+                    await _auditControlChangeRepository.LogEntityChange(AuditChangeTypeEnum.Update, existing, existingUnmodified);
                 }
             }
         }

@@ -132,7 +132,7 @@ namespace GALBERIX.ISQM.Data
                             FromType = ItemTypeEnum.Process
                         });
 
-                        // Every process must have exactly one HasChild link from a copied
+                        // Every process must have exactly one Parent link from a copied
                         // component. First() throws InvalidOperationException when there is none,
                         // for example when the parent component is deleted. The catch then rolls
                         // back the whole rollover.
@@ -142,7 +142,7 @@ namespace GALBERIX.ISQM.Data
                             r => r.Id,
                             l => l.SourceId,
                             (r, l) => new { r, l })
-                        .Where(rl => rl.l.TargetId == item.Id && rl.l.RelationshipType == ItemRelationshipTypeEnum.HasChild.EnumToString())
+                        .Where(rl => rl.l.TargetId == item.Id && rl.l.RelationshipType == ItemRelationshipTypeEnum.Parent.EnumToString())
                         .Select(rl => new RelatedItem
                         {
                             ItemID = rl.r.Id,
@@ -223,7 +223,7 @@ namespace GALBERIX.ISQM.Data
                             r => r.Id,
                             l => l.SourceId,
                             (r, l) => new { r, l })
-                        .Where(rl => rl.l.TargetId == item.Id && rl.l.RelationshipType == ItemRelationshipTypeEnum.HasChild.EnumToString())
+                        .Where(rl => rl.l.TargetId == item.Id && rl.l.RelationshipType == ItemRelationshipTypeEnum.Parent.EnumToString())
                         .Select(rl => new RelatedItem
                         {
                             ItemID = rl.r.Id,
@@ -294,7 +294,7 @@ namespace GALBERIX.ISQM.Data
                             Name = item.Name,
                             FromType = ItemTypeEnum.Objective
                         });
-                        // Objectives also need a HasChild parent among the copied components, or
+                        // Objectives also need a Parent link among the copied components, or
                         // First() throws.
                         var parentComponent = fromComponents
                         .Join(
@@ -302,7 +302,7 @@ namespace GALBERIX.ISQM.Data
                             r => r.Id,
                             l => l.SourceId,
                             (r, l) => new { r, l })
-                        .Where(rl => rl.l.TargetId == item.Id && rl.l.RelationshipType == ItemRelationshipTypeEnum.HasChild.EnumToString())
+                        .Where(rl => rl.l.TargetId == item.Id && rl.l.RelationshipType == ItemRelationshipTypeEnum.Parent.EnumToString())
                         .Select(rl => new RelatedItem
                         {
                             ItemID = rl.r.Id,
@@ -352,14 +352,14 @@ namespace GALBERIX.ISQM.Data
                         });
 
                         // A risk's parent is looked up among the source processes, including ones
-                        // that the process section copied. A risk with no HasChild process throws.
+                        // that the process section copied. A risk with no Parent process throws.
                         var parentProcess = fromProcesses
                         .Join(
                             itemRelationships,
                             r => r.Id,
                             l => l.SourceId,
                             (r, l) => new { r, l })
-                        .Where(rl => rl.l.TargetId == item.Id && rl.l.RelationshipType == ItemRelationshipTypeEnum.HasChild.EnumToString())
+                        .Where(rl => rl.l.TargetId == item.Id && rl.l.RelationshipType == ItemRelationshipTypeEnum.Parent.EnumToString())
                         .Select(rl => new RelatedItem
                         {
                             ItemID = rl.r.Id,
@@ -369,7 +369,7 @@ namespace GALBERIX.ISQM.Data
 
                         toRisk.ProcessID = rolloverItemsXref.First(x => x.Name.Equals(parentProcess.Name) && x.FromType.Equals(ItemTypeEnum.Process)).ToID;
 
-                        // ReliesOn links run from the risk (source) to the objective (target).
+                        // Related links run from the risk (source) to the objective (target).
                         // This is the reverse of the parent joins above, which is why this join
                         // keys on TargetId.
                         var relatedObjectives = fromObjectives
@@ -378,7 +378,7 @@ namespace GALBERIX.ISQM.Data
                             r => r.Id,
                             l => l.TargetId,
                             (r, l) => new { r, l })
-                        .Where(rl => rl.l.SourceId == item.Id && rl.l.RelationshipType == ItemRelationshipTypeEnum.ReliesOn.EnumToString())
+                        .Where(rl => rl.l.SourceId == item.Id && rl.l.RelationshipType == ItemRelationshipTypeEnum.Related.EnumToString())
                         .Select(rl => new RelatedItem
                         {
                             ItemID = rl.r.Id,
@@ -439,7 +439,7 @@ namespace GALBERIX.ISQM.Data
                             FromType = ItemTypeEnum.Response,
                         });
 
-                        // Requirements and risks a response relies on are found through ReliesOn
+                        // Requirements and risks a response relies on are found through Related
                         // links with the response as the source.
                         var relatedRequirements = fromRequirements
                         .Join(
@@ -447,7 +447,7 @@ namespace GALBERIX.ISQM.Data
                             requirement => requirement.Id,
                             itemRelationship => itemRelationship.TargetId,
                             (requirement, itemRelationship) => new { requirement, itemRelationship })
-                        .Where(output => output.itemRelationship.SourceId == response.Id && output.itemRelationship.RelationshipType == ItemRelationshipTypeEnum.ReliesOn.EnumToString())
+                        .Where(output => output.itemRelationship.SourceId == response.Id && output.itemRelationship.RelationshipType == ItemRelationshipTypeEnum.Related.EnumToString())
                         .Select(output => new RelatedItem
                         {
                             ItemID = output.requirement.Id,
@@ -472,7 +472,7 @@ namespace GALBERIX.ISQM.Data
                             risk => risk.Id,
                             itemRelationship => itemRelationship.TargetId,
                             (risk, itemRelationship) => new { risk, itemRelationship })
-                        .Where(output => output.itemRelationship.SourceId == response.Id && output.itemRelationship.RelationshipType == ItemRelationshipTypeEnum.ReliesOn.EnumToString())
+                        .Where(output => output.itemRelationship.SourceId == response.Id && output.itemRelationship.RelationshipType == ItemRelationshipTypeEnum.Related.EnumToString())
                         .Select(output => new RelatedItem
                         {
                             ItemID = output.risk.Id,
@@ -558,14 +558,14 @@ namespace GALBERIX.ISQM.Data
                         });
 
                         // The parent response is optional here. FirstOrDefault returns null for a
-                        // test with no HasChild response, and that test is not copied.
+                        // test with no Parent response, and that test is not copied.
                         var parentResponse = fromResponses
                         .Join(
                             itemRelationships,
                             r => r.Id,
                             l => l.SourceId,
                             (r, l) => new { r, l })
-                        .Where(rl => rl.l.TargetId == item.Id && rl.l.RelationshipType == ItemRelationshipTypeEnum.HasChild.EnumToString())
+                        .Where(rl => rl.l.TargetId == item.Id && rl.l.RelationshipType == ItemRelationshipTypeEnum.Parent.EnumToString())
                         .Select(rl => new RelatedItem
                         {
                             ItemID = rl.r.Id,
@@ -600,12 +600,12 @@ namespace GALBERIX.ISQM.Data
                     #endregion
 
                     #region FINDINGS
-                    // Closed findings are left behind. Every other status among the non-deleted
+                    // Completed findings are left behind. Every other status among the non-deleted
                     // findings in the source period is a candidate.
                     var fromFindings = await context.Findings
                         .Include(finding => finding.FindingOwners)
                         .Where(item => item.IsDeleted == false && item.EvaluationPeriodId == fromId
-                        && item.Status != (int)FindingStatusEnum.Closed)
+                        && item.Status != (int)FindingStatusEnum.Completed)
                         .ToListAsync();
                     List<NewFinding> toFindings = new List<NewFinding>();
                     foreach (var item in fromFindings)
@@ -619,7 +619,7 @@ namespace GALBERIX.ISQM.Data
                             r => r.Id,
                             l => l.TargetId,
                             (r, l) => new { r, l })
-                        .Where(rl => rl.l.SourceId == item.Id && rl.l.RelationshipType == ItemRelationshipTypeEnum.ReliesOn.EnumToString())
+                        .Where(rl => rl.l.SourceId == item.Id && rl.l.RelationshipType == ItemRelationshipTypeEnum.Related.EnumToString())
                         .Select(rl => new RelatedItem
                         {
                             ItemID = rl.r.Id,
@@ -669,7 +669,7 @@ namespace GALBERIX.ISQM.Data
                             r => r.Id,
                             l => l.TargetId,
                             (r, l) => new { r, l })
-                        .Where(rl => rl.l.SourceId == item.Id && rl.l.RelationshipType == ItemRelationshipTypeEnum.ReliesOn.EnumToString())
+                        .Where(rl => rl.l.SourceId == item.Id && rl.l.RelationshipType == ItemRelationshipTypeEnum.Related.EnumToString())
                         .Select(rl => new RelatedItem
                         {
                             ItemID = rl.r.Id,
@@ -690,7 +690,7 @@ namespace GALBERIX.ISQM.Data
                             r => r.Id,
                             l => l.TargetId,
                             (r, l) => new { r, l })
-                        .Where(rl => rl.l.SourceId == item.Id && rl.l.RelationshipType == ItemRelationshipTypeEnum.ReliesOn.EnumToString())
+                        .Where(rl => rl.l.SourceId == item.Id && rl.l.RelationshipType == ItemRelationshipTypeEnum.Related.EnumToString())
                         .Select(rl => new RelatedItem
                         {
                             ItemID = rl.r.Id,
@@ -710,7 +710,7 @@ namespace GALBERIX.ISQM.Data
                             r => r.Id,
                             l => l.TargetId,
                             (r, l) => new { r, l })
-                        .Where(rl => rl.l.SourceId == item.Id && rl.l.RelationshipType == ItemRelationshipTypeEnum.ReliesOn.EnumToString())
+                        .Where(rl => rl.l.SourceId == item.Id && rl.l.RelationshipType == ItemRelationshipTypeEnum.Related.EnumToString())
                         .Select(rl => new RelatedItem
                         {
                             ItemID = rl.r.Id,
@@ -733,7 +733,7 @@ namespace GALBERIX.ISQM.Data
                             r => r.Id,
                             l => l.TargetId,
                             (r, l) => new { r, l })
-                        .Where(rl => rl.l.SourceId == item.Id && rl.l.RelationshipType == ItemRelationshipTypeEnum.ReliesOn.EnumToString())
+                        .Where(rl => rl.l.SourceId == item.Id && rl.l.RelationshipType == ItemRelationshipTypeEnum.Related.EnumToString())
                         .Select(rl => new RelatedItem
                         {
                             ItemID = rl.r.Id,
@@ -782,12 +782,12 @@ namespace GALBERIX.ISQM.Data
                     // data is already committed when they run.
                     await this._notificationRepository.CreateNotification(new NewNotification
                     {
-                        Name = NotificationTriggerConditionEnum.Evaluation_Period_Rollover.EnumToString().Replace('_', ' ').ToSentence(false),
-                        NotificationType = NotificationTypeEnum.AuditControlChange,
-                        NotificationTriggerCondition = NotificationTriggerConditionEnum.Evaluation_Period_Rollover
+                        Name = NotificationTriggerConditionEnum.EvaluationPeriod_RolledForward.EnumToString().Replace('_', ' ').ToSentence(false),
+                        NotificationType = NotificationTypeEnum.EvaluationPeriod,
+                        NotificationTriggerCondition = NotificationTriggerConditionEnum.EvaluationPeriod_RolledForward
                     }, toEvaluationPeriod, null);
 
-                    await this._auditControlChangeRepository.LogEntityChange(AuditChangeTypeEnum.ChangedCondition, fromEvaluationPeriod, toEvaluationPeriod);
+                    await this._auditControlChangeRepository.LogEntityChange(AuditChangeTypeEnum.RollForward, fromEvaluationPeriod, toEvaluationPeriod);
                 }
                 catch (Exception e)
                 {

@@ -359,12 +359,12 @@ namespace GALBERIX.ISQM.Data
                 // tracing.
                 await _notificationRepository.CreateNotification(new NewNotification()
                 {
-                    Name = NotificationTriggerConditionEnum.NEW_EVALUATION_PERIOD_CREATED.EnumToString().Replace('_', ' ').ToSentence(),
-                    NotificationType = NotificationTypeEnum.SYTEM,
-                    NotificationTriggerCondition = NotificationTriggerConditionEnum.NEW_EVALUATION_PERIOD_CREATED
+                    Name = NotificationTriggerConditionEnum.EvaluationPeriod_Created.EnumToString().Replace('_', ' ').ToSentence(),
+                    NotificationType = NotificationTypeEnum.EvaluationPeriod,
+                    NotificationTriggerCondition = NotificationTriggerConditionEnum.EvaluationPeriod_Created
                 },returnObj);
 
-                await _auditControlChangeRepository.LogEntityChange<EvaluationPeriod>(AuditChangeTypeEnum.ADD, returnObj);
+                await _auditControlChangeRepository.LogEntityChange<EvaluationPeriod>(AuditChangeTypeEnum.Create, returnObj);
                 return returnObj;
             }
             catch (Exception exception)
@@ -416,12 +416,12 @@ namespace GALBERIX.ISQM.Data
 
             await _notificationRepository.CreateNotification(new NewNotification()
             {
-                Name = NotificationTriggerConditionEnum.CLOSED_EVALUATION_PERIOD.EnumToString().Replace('_', ' ').ToSentence(),
-                NotificationType = NotificationTypeEnum.SYTEM,
-                NotificationTriggerCondition = NotificationTriggerConditionEnum.CLOSED_EVALUATION_PERIOD
+                Name = NotificationTriggerConditionEnum.EvaluationPeriod_Locked.EnumToString().Replace('_', ' ').ToSentence(),
+                NotificationType = NotificationTypeEnum.EvaluationPeriod,
+                NotificationTriggerCondition = NotificationTriggerConditionEnum.EvaluationPeriod_Locked
             },existing);
 
-            await _auditControlChangeRepository.LogEntityChange<DTOModels.EvaluationPeriod>(AuditChangeTypeEnum.FREEZE, existing, existingUnmodified);
+            await _auditControlChangeRepository.LogEntityChange<DTOModels.EvaluationPeriod>(AuditChangeTypeEnum.Freeze, existing, existingUnmodified);
         }
 
         public async Task UnFreezeEvaluationPeriod(Guid id)
@@ -441,7 +441,7 @@ namespace GALBERIX.ISQM.Data
             context.EvaluationPeriods.Update(existing);
             await context.SaveChangesAsync();
 
-            await _auditControlChangeRepository.LogEntityChange<DTOModels.EvaluationPeriod>(AuditChangeTypeEnum.UNFREEZE, existing, existingUnmodified);
+            await _auditControlChangeRepository.LogEntityChange<DTOModels.EvaluationPeriod>(AuditChangeTypeEnum.UnFreeze, existing, existingUnmodified);
         }
 
         public async Task ValidateIsNotFrozen(Guid id)

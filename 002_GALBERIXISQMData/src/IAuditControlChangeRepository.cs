@@ -35,6 +35,6 @@ namespace GALBERIX.ISQM.Data
         /// <param name="page">The zero index of the page</param>
         /// <param name="pageSize">The size of the page</param>
         /// <param name="searchParameters">the search params - what year, what user?</param>
-        public Task<ReadAllChangeLogs> GetAll(int page = 0, int pageSize = 20, string searchParameters = null, ChangeLogOrderBy orderBy = ChangeLogOrderBy.Date, bool isDescending = true);
+        public Task<ReadAllChangeLogs> GetAll(int page = 0, int pageSize = 20, string searchParameters = null, ChangeLogOrderBy orderBy = ChangeLogOrderBy.LoggedDate, bool isDescending = true);
     }
 }

@@ -28,7 +28,7 @@ namespace GALBERIX.ISQM.Data
             CommentMentionsFilter mentions = CommentMentionsFilter.None,
             int page = 1,
             int pageSize = 10,
-            CommentSort orderBy = CommentSort.Newest);
+            CommentSort orderBy = CommentSort.PostedOnDescending);
 
         /// <summary>
         /// Gets the comment for the passed in id

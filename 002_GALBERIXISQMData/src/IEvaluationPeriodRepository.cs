@@ -22,7 +22,7 @@ namespace GALBERIX.ISQM.Data
         /// <summary>
         /// Paging defaults: page 0, 20 per page, ordered by name, descending.
         /// </summary>
-        Task<ReadAllEvaluationPeriods> GetAllEvaluationPeriods(int page = 0, int pageSize = 20, string searchParameters = null, EvaluationPeriodOrderBy evaluationPeriodOrderBy = EvaluationPeriodOrderBy.EvaluationPeriodName, bool isDescending = true);
+        Task<ReadAllEvaluationPeriods> GetAllEvaluationPeriods(int page = 0, int pageSize = 20, string searchParameters = null, EvaluationPeriodOrderBy evaluationPeriodOrderBy = EvaluationPeriodOrderBy.Description, bool isDescending = true);
         Task<EvaluationPeriod> GetEvaluationPeriod(Guid id);
         Task UpdateEvaluationPeriod(EvaluationPeriod evaluationPeriod);
         Task FreezeEvaluationPeriod(Guid id);

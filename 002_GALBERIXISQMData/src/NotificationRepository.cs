@@ -98,18 +98,18 @@ namespace GALBERIX.ISQM.Data
             var hyperlink = string.Empty;
             switch (notification.NotificationType)
             {
-                case NotificationTypeEnum.EntityManager:
+                case NotificationTypeEnum.System:
                 case NotificationTypeEnum.Admin:
-                case NotificationTypeEnum.EvaluationComponent:
-                case NotificationTypeEnum.ApplicationAdmin:
+                case NotificationTypeEnum.EvaluationPeriod:
+                case NotificationTypeEnum.UserRole:
                     break;
                 case NotificationTypeEnum.Risk:
                 case NotificationTypeEnum.Response:
-                case NotificationTypeEnum.RiskProcedure:
-                case NotificationTypeEnum.AssessRoute:
-                case NotificationTypeEnum.AssertionImplementation:
-                case NotificationTypeEnum.AssertionDetermination:
-                case NotificationTypeEnum.RiskAssessment:
+                case NotificationTypeEnum.Component:
+                case NotificationTypeEnum.Process:
+                case NotificationTypeEnum.Objective:
+                case NotificationTypeEnum.Requirement:
+                case NotificationTypeEnum.Test:
                     var itemIdPascalCase = item.GetPropertyValueByName(PROPERTY_ID);
                     hyperlink = $"{APPLICATION_SETTING_APP_URL}/item/view?itemType={notification.NotificationType.EnumToString()}&itemID={itemIdPascalCase}";
                     break;
@@ -148,28 +148,28 @@ namespace GALBERIX.ISQM.Data
             notification.Hyperlink = SetNotificationHyperlink(notification, item);
             switch (notification.NotificationType)
             {
-                case NotificationTypeEnum.EntityManager:
+                case NotificationTypeEnum.System:
                 case NotificationTypeEnum.Admin:
                     break;
                 case NotificationTypeEnum.Risk:
                 case NotificationTypeEnum.Response:
-                case NotificationTypeEnum.RiskProcedure:
-                case NotificationTypeEnum.AssessRoute:
-                case NotificationTypeEnum.AssertionImplementation:
-                case NotificationTypeEnum.AssertionDetermination:
+                case NotificationTypeEnum.Component:
+                case NotificationTypeEnum.Process:
+                case NotificationTypeEnum.Objective:
+                case NotificationTypeEnum.Requirement:
                     var itemName1 = item.GetPropertyValueByName(PROPERTY_NAME);
                     switch (notification.NotificationTriggerCondition)
                     {
-                        case NotificationTriggerConditionEnum.ItemCreated:
+                        case NotificationTriggerConditionEnum.Item_Created:
                             notification.Content = _localizer[NOTIFICATION_ITEM_CREATED, itemName1];
                             break;
-                        case NotificationTriggerConditionEnum.ItemUpdated:
+                        case NotificationTriggerConditionEnum.Item_Updated:
                             notification.Content = _localizer[NOTIFICATION_ITEM_UPDATED, itemName1];
                             break;
-                        case NotificationTriggerConditionEnum.ItemDeleted:
+                        case NotificationTriggerConditionEnum.Item_Deleted:
                             notification.Content = _localizer[NOTIFICATION_ITEM_DELETED, itemName1];
                             break;
-                        case NotificationTriggerConditionEnum.ItemOwnershipChange:
+                        case NotificationTriggerConditionEnum.Item_OwnerChange:
                             var currentURLOwners = item.GetPropertyValueByName<IEnumerable<Owner>>(PROPERTY_OWNERS).ToList().Select(owner => owner.DisplayName.FormatUserDisplayNameToFirstNameLeads()).ToList();
                             var currentURLOwnersSeparated = currentURLOwners.ToSeparatedValues(", ");
                             var previousURLOwners = itemBeforeModification.GetPropertyValueByName<IEnumerable<Owner>>(PROPERTY_OWNERS).ToList().Select(owner => owner.DisplayName.FormatUserDisplayNameToFirstNameLeads()).ToList();
@@ -178,7 +178,7 @@ namespace GALBERIX.ISQM.Data
                             break;
                     }
                     break;
-                case NotificationTypeEnum.RiskAssessment:
+                case NotificationTypeEnum.Test:
                     var itemNameCamelCase = item.GetPropertyValueByName(PROPERTY_NAME);
                     var itemDueDate = item.GetPropertyValueByName(PROPERTY_DUE_DATE);
                     if (itemDueDate.IsNull() || itemDueDate.Equals(new DateTime().ToString())) itemDueDate = _localizer[NOTIFICATION_TEST_NO_DUE_DATE].ToString().Replace("\\", "").Replace("\"", "").ToSentence(true);
@@ -189,16 +189,16 @@ namespace GALBERIX.ISQM.Data
                     }
                     switch (notification.NotificationTriggerCondition)
                     {
-                        case NotificationTriggerConditionEnum.TestCreated:
+                        case NotificationTriggerConditionEnum.Test_Created:
                             notification.Content = _localizer[NOTIFICATION_TEST_CREATED, itemNameCamelCase, itemDueDate];
                             break;
-                        case NotificationTriggerConditionEnum.TestReviewerTesterAdded:
+                        case NotificationTriggerConditionEnum.Test_ReviewerTesterAdded:
                             notification.Content = _localizer[NOTIFICATION_TEST_REVIEWER_TESTER_ADDED, itemNameCamelCase, itemDueDate];
                             break;
-                        case NotificationTriggerConditionEnum.TestReviewerTesterDueDateApproaching:
+                        case NotificationTriggerConditionEnum.Test_ReviewerTesterDueDateApproaching:
                             notification.Content = _localizer[NOTIFICATION_TEST_REVIEWER_TESTER_DUE_DATE_APPROACHING, itemNameCamelCase, itemDueDate];
                             break;
-                        case NotificationTriggerConditionEnum.TestReviewerTesterOneMonthPastDueDate:
+                        case NotificationTriggerConditionEnum.Test_ReviewerTesterDueDatePastDue:
                             var today30 = DateTime.UtcNow;
                             var dueDate = (int) today30.Subtract(itemDueDate.ToDateTime().ToUniversalTime()).Days;
                             var daysPastDueDate = dueDate > MONTH ? MONTH : dueDate > WEEK && dueDate < MONTH ? WEEK : dueDate > DAY && dueDate < WEEK ? DAY : dueDate;
@@ -210,10 +210,10 @@ namespace GALBERIX.ISQM.Data
                                 _ => notification.Content
                             };
                             break;
-                        case NotificationTriggerConditionEnum.TestReviewerTesterDueDateToday:
+                        case NotificationTriggerConditionEnum.Test_ReviewerTesterDueDateToday:
                             notification.Content = _localizer[NOTIFICATION_TEST_REVIEWER_TESTER_DUE_DATE_TODAY, itemNameCamelCase].ToString();
                             break;
-                        case NotificationTriggerConditionEnum.ItemDeleted:
+                        case NotificationTriggerConditionEnum.Item_Deleted:
                             notification.Content = _localizer[NOTIFICATION_ITEM_DELETED, itemNameCamelCase];
                             break;
                     }
@@ -222,18 +222,18 @@ namespace GALBERIX.ISQM.Data
                     var itemNameFinding = item.GetPropertyValueByName(PROPERTY_NAME);
                     switch (notification.NotificationTriggerCondition)
                     {
-                        case NotificationTriggerConditionEnum.FindingCreated:
-                        case NotificationTriggerConditionEnum.FindingCreatedDeprecated:
+                        case NotificationTriggerConditionEnum.Finding_Created:
+                        case NotificationTriggerConditionEnum.Finding_RelationshipAdded:
                             notification.Content = _localizer[NOTIFICATION_FINDING_CREATED, itemNameFinding];
                             break;
-                        case NotificationTriggerConditionEnum.FindingReviewerAdded:
+                        case NotificationTriggerConditionEnum.Finding_ReviewerAdded:
                             var findingStatus = item.GetPropertyValueByName<FindingStatusEnum>(PROPERTY_STATUS).EnumToString().ToSentence(true);
                             notification.Content = _localizer[NOTIFICATION_FINDING_REVIEWER_ADDED, itemNameFinding, findingStatus];
                             break;
-                        case NotificationTriggerConditionEnum.FindingElevatedToDeficiency:
+                        case NotificationTriggerConditionEnum.Finding_ElevatedToDeficiency:
                             notification.Content = _localizer[NOTIFICATION_FINDING_ELEVATED_TO_DEFICIENCY, itemNameFinding];
                             break;
-                        case NotificationTriggerConditionEnum.ItemDeleted:
+                        case NotificationTriggerConditionEnum.Item_Deleted:
                             notification.Content = _localizer[NOTIFICATION_ITEM_DELETED, itemNameFinding];
                             break;
                     }
@@ -245,64 +245,64 @@ namespace GALBERIX.ISQM.Data
                     asAtDate = asAtDateFormatted.ToShortDateString();
                     switch (notification.NotificationTriggerCondition)
                     {
-                        case NotificationTriggerConditionEnum.EvaluationCreated:
+                        case NotificationTriggerConditionEnum.Evaluation_Created:
                             notification.Content = _localizer[NOTIFICATION_EVALUATION_CREATED, itemNameEvaluation, asAtDate];
                             break;
-                        case NotificationTriggerConditionEnum.EvaluationAllComponentEvaluated:
+                        case NotificationTriggerConditionEnum.Evaluation_AllComponentsEvaluated:
                             notification.Content = _localizer[NOTIFICATION_EVALUATION_ALL_COMPONENT_EVALUATED, itemNameEvaluation, asAtDate];
                             break;
-                        case NotificationTriggerConditionEnum.EvaluationAllOperationalEvaluated:
+                        case NotificationTriggerConditionEnum.Evaluation_AllOperationalEvaluated:
                             notification.Content = _localizer[NOTIFICATION_EVALUATION_ALL_OPERATIONAL_EVALUATED, itemNameEvaluation, asAtDate];
                             break;
-                        case NotificationTriggerConditionEnum.EvaluationDueDateApproaching:
+                        case NotificationTriggerConditionEnum.Evaluation_DueDateApproaching:
                             notification.Content = _localizer[NOTIFICATION_EVALUATION_DUE_DATE_APPROACHING];
                             break;
-                        case NotificationTriggerConditionEnum.EvaluationEvaluationPeriodEnded:
-                        case NotificationTriggerConditionEnum.DailyEvaluationEvaluationPeriodEnded:
+                        case NotificationTriggerConditionEnum.Evaluation_EvaluationPeriodEnded:
+                        case NotificationTriggerConditionEnum.Evaluation_EvaluationPeriodEndedOneMonthAgo:
                             notification.Content = _localizer[NOTIFICATION_EVALUATION_EVALUATION_PERIOD_ENDED];
                             break;
-                        case NotificationTriggerConditionEnum.EvaluationEvaluatorAdded:
+                        case NotificationTriggerConditionEnum.Evaluation_EvaluatorAdded:
                             notification.Content = _localizer[NOTIFICATION_EVALUATION_EVALUATOR_ADDED, itemNameEvaluation, asAtDate];
                             break;
 
-                        case NotificationTriggerConditionEnum.EvaluationInitialEvaluationCompleted:
+                        case NotificationTriggerConditionEnum.Evaluation_InitalEvaluationComplete:
                             var evaluators = item.GetPropertyValueByName<List<UpdateEvaluator>>(PROPERTY_EVALUATORS);
                             var userDisplayName = evaluators.First(evaluator => evaluator.IsPrimary).UserDisplayName.FormatUserDisplayNameToFirstNameLeads();
                             notification.Content = _localizer[NOTIFICATION_EVALUATION_INITIAL_EVALUATION_COMPLETED, userDisplayName];
                             break;
-                        case NotificationTriggerConditionEnum.EvaluationDeleted:
+                        case NotificationTriggerConditionEnum.Evaluation_Deleted:
                             notification.Content = _localizer[NOTIFICATION_ITEM_DELETED, itemNameEvaluation];
                             break;
                     }
                     break;
-                case NotificationTypeEnum.EvaluationComponent:
+                case NotificationTypeEnum.EvaluationPeriod:
                     var itemNameEvalPeriod = item.GetPropertyValueByName(PROPERTY_DESCRIPTION);
                     switch (notification.NotificationTriggerCondition)
                     {
-                        case NotificationTriggerConditionEnum.EvaluationPeriodCreated:
+                        case NotificationTriggerConditionEnum.EvaluationPeriod_Created:
                             notification.Content = _localizer[NOTIFICATION_EVALUATION_PERIOD_CREATED, itemNameEvalPeriod];
                             break;
-                        case NotificationTriggerConditionEnum.EvaluationPeriodDeleted:
+                        case NotificationTriggerConditionEnum.EvaluationPeriod_Deleted:
                             notification.Content = _localizer[NOTIFICATION_EVALUATION_PERIOD_DELETED, itemNameEvalPeriod];
                             break;
-                        case NotificationTriggerConditionEnum.EvaluationPeriodLocked:
+                        case NotificationTriggerConditionEnum.EvaluationPeriod_Locked:
                             notification.Content = _localizer[NOTIFICATION_EVALUATION_PERIOD_LOCKED, itemNameEvalPeriod];
                             break;
-                        case NotificationTriggerConditionEnum.EvaluationPeriodRolledForward:
+                        case NotificationTriggerConditionEnum.EvaluationPeriod_RolledForward:
                             notification.Content = _localizer[NOTIFICATION_EVALUATION_PERIOD_ROLLED_FORWARD, itemNameEvalPeriod];
                             break;
 
                     }
                     break;
-                case NotificationTypeEnum.ApplicationAdmin:
+                case NotificationTypeEnum.UserRole:
                     var newRole = item.GetPropertyValueByName(PROPERTY_ROLE);
                     switch (notification.NotificationTriggerCondition)
                     {
-                        case NotificationTriggerConditionEnum.ApplicationRoleAssigned:
-                        case NotificationTriggerConditionEnum.ApplicationPermissionCreated:
+                        case NotificationTriggerConditionEnum.UserRole_Updated:
+                        case NotificationTriggerConditionEnum.UserRole_Created:
                             notification.Content = _localizer[NOTIFICATION_USER_ROLE_ASSIGNED, newRole.ToSentence(true)];
                             break;
-                        case NotificationTriggerConditionEnum.ApplicationRoleRemoved:
+                        case NotificationTriggerConditionEnum.UserRole_Deleted:
                             notification.Content = _localizer[NOTIFICATION_USER_ROLE_REMOVED];
                             break;
                     }
@@ -407,7 +407,7 @@ namespace GALBERIX.ISQM.Data
                 await transaction.RollbackAsync();
                 throw;
             }
-            await _auditControlChangeRepository.LogEntityChange<Notification>(AuditChangeTypeEnum.Insert, returnObj);
+            await _auditControlChangeRepository.LogEntityChange<Notification>(AuditChangeTypeEnum.Create, returnObj);
             return returnObj;
         }
 
@@ -588,9 +588,9 @@ namespace GALBERIX.ISQM.Data
         public async Task<IEnumerable<Notification>> GetAllNotifications(GetAllNotifications request)
         {
             var filter = string.Empty;
-            if (request.GetBy != NotificationGetBy.None)
+            if (request.GetBy != NotificationGetBy.All)
                 filter = $" WHERE u.IsDismissed={(request.GetBy == NotificationGetBy.Read ? 1 : 0)}";
-            if (request.Type != NotificationTypeEnum.None)
+            if (request.Type != NotificationTypeEnum.All)
                 filter += string.IsNullOrEmpty(filter) ? $" WHERE n.NotificationType={(int) request.Type}" : $" AND n.NotificationType={(int) request.Type}";
 
             try

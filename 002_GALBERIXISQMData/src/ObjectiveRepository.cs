@@ -184,7 +184,7 @@ namespace GALBERIX.ISQM.Data
                 var usersToNotify = returnObj.Owners.Select(user => user.UserID).ToList();
                 // Notification runs inside the transaction, so if it throws, the new objective is
                 // rolled back.
-                await _notificationRepository.CreateUserNotification(usersToNotify, returnObj, NotificationTypeEnum.Objective, NotificationTriggerConditionEnum.Created);
+                await _notificationRepository.CreateUserNotification(usersToNotify, returnObj, NotificationTypeEnum.Objective, NotificationTriggerConditionEnum.Item_Created);
 
                 await transaction.CommitAsync();
             }
@@ -324,7 +324,7 @@ namespace GALBERIX.ISQM.Data
                     // Notifications go out before the commit; if a later item fails and the
                     // transaction rolls back, notifications already created for earlier items may
                     // point at objectives that were never kept.
-                    await _notificationRepository.CreateUserNotification(usersToNotify, returnObj, NotificationTypeEnum.Objective, NotificationTriggerConditionEnum.Created);
+                    await _notificationRepository.CreateUserNotification(usersToNotify, returnObj, NotificationTypeEnum.Objective, NotificationTriggerConditionEnum.Item_Created);
 
                     objectives.Add(returnObj);
                 }
@@ -398,9 +398,9 @@ namespace GALBERIX.ISQM.Data
             // existingOwners was loaded before the delete, so owners are notified even though
             // their rows were removed by a hard delete.
             var usersToNotify = existingOwners.Select(user => user.UserId).ToList();
-            await _notificationRepository.CreateUserNotification(usersToNotify, existing, NotificationTypeEnum.Objective, NotificationTriggerConditionEnum.Deleted);
+            await _notificationRepository.CreateUserNotification(usersToNotify, existing, NotificationTypeEnum.Objective, NotificationTriggerConditionEnum.Item_Deleted);
             
-            await _auditControlChangeRepository.LogEntityChange<DTOModels.Objective>(softDelete ? AuditChangeTypeEnum.SoftDelete : AuditChangeTypeEnum.HardDelete, existing, existingUnmodified);
+            await _auditControlChangeRepository.LogEntityChange<DTOModels.Objective>(softDelete ? AuditChangeTypeEnum.SoftDelete : AuditChangeTypeEnum.Delete, existing, existingUnmodified);
         }
 
         /// <summary>
@@ -667,7 +667,7 @@ namespace GALBERIX.ISQM.Data
                 SetUserBaseMetaData(returnObj, existingAppPermissions);
 
                 var usersToNotify = returnObj.Owners.Select(user => user.UserID).ToList();
-                await _notificationRepository.CreateUserNotification(usersToNotify, returnObj, NotificationTypeEnum.Objective, NotificationTriggerConditionEnum.Updated);
+                await _notificationRepository.CreateUserNotification(usersToNotify, returnObj, NotificationTypeEnum.Objective, NotificationTriggerConditionEnum.Item_Updated);
 
             }
             catch (AuthenticationException)

@@ -82,7 +82,7 @@ namespace GALBERIX.ISQM.Data
 
                 // The audit entry is written after SaveChangesAsync, so only inserts that reached
                 // the database are logged.
-                await this._auditControlChangeRepository.LogEntityChange<ExternalFile>(AuditChangeTypeEnum.Insert, returnObj);
+                await this._auditControlChangeRepository.LogEntityChange<ExternalFile>(AuditChangeTypeEnum.Create, returnObj);
 
                 return returnObj;
             }
@@ -214,7 +214,7 @@ namespace GALBERIX.ISQM.Data
             // Restoring only clears the flag; the row's other fields are left as they were.
             existing.IsDeleted = false;
             context.ProcessFiles.Update(existing);
-            await this._auditControlChangeRepository.LogEntityChange<ProcessFile>(AuditChangeTypeEnum.Restored, existing, existingUnmodified);
+            await this._auditControlChangeRepository.LogEntityChange<ProcessFile>(AuditChangeTypeEnum.Restore, existing, existingUnmodified);
             await context.SaveChangesAsync();
         }
     }

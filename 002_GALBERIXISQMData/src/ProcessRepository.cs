@@ -176,10 +176,10 @@ namespace GALBERIX.ISQM.Data
                     usersToNotify,
                     returnObj,
                     Domain.NotificationTypeEnum.Process,
-                    Domain.NotificationTriggerConditionEnum.Create);
+                    Domain.NotificationTriggerConditionEnum.Item_Created);
 
                 // A null previous state marks this audit entry as a creation.
-                await _auditControlChangeRepository.LogEntityChange<Domain.Process>(Domain.AuditChangeTypeEnum.Created, returnObj, null);
+                await _auditControlChangeRepository.LogEntityChange<Domain.Process>(Domain.AuditChangeTypeEnum.Create, returnObj, null);
 
                 return returnObj;
             }
@@ -301,7 +301,7 @@ namespace GALBERIX.ISQM.Data
                                 usersToNotify,
                                 returnObj,
                                 Domain.NotificationTypeEnum.Process,
-                                Domain.NotificationTriggerConditionEnum.Create).Wait();
+                                Domain.NotificationTriggerConditionEnum.Item_Created).Wait();
 
                             processes.Add(returnObj);
                         }
@@ -317,7 +317,7 @@ namespace GALBERIX.ISQM.Data
                 }
                 // The audit log runs only after a successful commit, and it covers both new and
                 // reused processes.
-                await _auditControlChangeRepository.BatchLogEntityChanges<Domain.Process>(Domain.AuditChangeTypeEnum.Created, processes);
+                await _auditControlChangeRepository.BatchLogEntityChanges<Domain.Process>(Domain.AuditChangeTypeEnum.Create, processes);
                 return processes;
             }
         }
@@ -373,10 +373,10 @@ namespace GALBERIX.ISQM.Data
                     usersToNotify,
                     existing,
                     Domain.NotificationTypeEnum.Process,
-                    Domain.NotificationTriggerConditionEnum.Delete);
+                    Domain.NotificationTriggerConditionEnum.Item_Deleted);
                 // The audit type follows the softDelete flag, and the entity is logged in its DTO
                 // form.
-                await _auditControlChangeRepository.LogEntityChange<GALBERIX.ISQM.Data.DTOModels.Process>(softDelete ? AuditChangeTypeEnum.SoftDeleted : AuditChangeTypeEnum.Deleted, existing, existingUnmodified);
+                await _auditControlChangeRepository.LogEntityChange<GALBERIX.ISQM.Data.DTOModels.Process>(softDelete ? AuditChangeTypeEnum.SoftDelete : AuditChangeTypeEnum.Delete, existing, existingUnmodified);
             }
         }
 
@@ -397,7 +397,7 @@ namespace GALBERIX.ISQM.Data
                 existing.IsDeleted = false;
                 context.Processes.Update(existing);
                 // The audit entry is written before SaveChangesAsync.
-                await _auditControlChangeRepository.LogEntityChange<GALBERIX.ISQM.Data.DTOModels.Process>(AuditChangeTypeEnum.Restored, existing, existingUnmodified);
+                await _auditControlChangeRepository.LogEntityChange<GALBERIX.ISQM.Data.DTOModels.Process>(AuditChangeTypeEnum.Restore, existing, existingUnmodified);
 
                 await context.SaveChangesAsync();
             }
@@ -525,7 +525,7 @@ namespace GALBERIX.ISQM.Data
 
                 // The audit entry compares the saved entity with the copy taken before the changes
                 // were made.
-                await _auditControlChangeRepository.LogEntityChange<GALBERIX.ISQM.Data.DTOModels.Process>(AuditChangeTypeEnum.Updated, existing, existingUnmodified);
+                await _auditControlChangeRepository.LogEntityChange<GALBERIX.ISQM.Data.DTOModels.Process>(AuditChangeTypeEnum.Update, existing, existingUnmodified);
             }
         }
 

@@ -180,7 +180,7 @@ namespace GALBERIX.ISQM.Data
             await transaction.CommitAsync();
             // Audit runs after commit, so a failed audit write leaves the delete in place with no
             // log entry.
-            await _auditControlChangeRepository.LogEntityChange(softDelete ? AuditChangeTypeEnum.Delete : AuditChangeTypeEnum.Remove, existing, existingUnmodified);
+            await _auditControlChangeRepository.LogEntityChange(softDelete ? AuditChangeTypeEnum.SoftDelete : AuditChangeTypeEnum.Delete, existing, existingUnmodified);
         }
 
         public async Task BatchDeleteRemediationFiles(IEnumerable<Guid> ids, bool softDelete)
@@ -202,7 +202,7 @@ namespace GALBERIX.ISQM.Data
 
             await context.SaveChangesAsync();
             await transaction.CommitAsync();
-            await _auditControlChangeRepository.LogEntityChange(softDelete ? AuditChangeTypeEnum.Delete : AuditChangeTypeEnum.Remove, existing, existingUnmodified);
+            await _auditControlChangeRepository.LogEntityChange(softDelete ? AuditChangeTypeEnum.SoftDelete : AuditChangeTypeEnum.Delete, existing, existingUnmodified);
         }
 
         public async Task RestoreRemediationFile(Guid id)

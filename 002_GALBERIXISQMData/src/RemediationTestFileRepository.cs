@@ -160,7 +160,7 @@ namespace GALBERIX.ISQM.Data
 
             await context.SaveChangesAsync();
             await transaction.CommitAsync();
-            await _auditControlChangeRepository.LogEntityChange(softDelete ? AuditChangeTypeEnum.Delete : AuditChangeTypeEnum.Remove, existing, existingUnmodified);
+            await _auditControlChangeRepository.LogEntityChange(softDelete ? AuditChangeTypeEnum.SoftDelete : AuditChangeTypeEnum.Delete, existing, existingUnmodified);
         }
 
         public async Task RestoreRemediationTestFile(Guid id)

@@ -382,7 +382,7 @@ namespace GALBERIX.ISQM.Data
                     {
                         Label = risk.RiskLevel,
                         Value = risk.RiskLevelType.EnumToString(),
-                        ObjectType = BarGraphSegmentObjectTypeEnum.Service
+                        ObjectType = BarGraphSegmentObjectTypeEnum.RiskLevel
                     });
                 });
 

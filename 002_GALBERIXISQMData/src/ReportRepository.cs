@@ -44,11 +44,11 @@ namespace GALBERIX.ISQM.Data
             var barGraphSegmentList = new List<BarGraphSegment>();
             // Counts are turned into strings because the bar segment carries its value as text; an
             // empty list gives "0" for each bar rather than no bars.
-            var preventiveCount = totalResponses.Count(responseData => responseData.PreventionType == PreventionTypeEnum.Preventive).ToString();
+            var preventiveCount = totalResponses.Count(responseData => responseData.PreventionType == PreventionTypeEnum.Preventative).ToString();
             var detectiveCount = totalResponses.Count(responseData => responseData.PreventionType == PreventionTypeEnum.Detective).ToString();
 
-            barGraphSegmentList.Add(new BarGraphSegment { Label = PreventionTypeEnum.Preventive.EnumToString(), Value = preventiveCount, ObjectType = BarGraphSegmentObjectTypeEnum.PreventionType });
-            barGraphSegmentList.Add(new BarGraphSegment { Label = PreventionTypeEnum.Detective.EnumToString(), Value = detectiveCount, ObjectType = BarGraphSegmentObjectTypeEnum.PreventionType });
+            barGraphSegmentList.Add(new BarGraphSegment { Label = PreventionTypeEnum.Preventative.EnumToString(), Value = preventiveCount, ObjectType = BarGraphSegmentObjectTypeEnum.PreventativeVsDetectiveResponseBarGraphData });
+            barGraphSegmentList.Add(new BarGraphSegment { Label = PreventionTypeEnum.Detective.EnumToString(), Value = detectiveCount, ObjectType = BarGraphSegmentObjectTypeEnum.PreventativeVsDetectiveResponseBarGraphData });
 
             return barGraphSegmentList;
         }
@@ -60,13 +60,13 @@ namespace GALBERIX.ISQM.Data
         {
             var barGraphSegmentList = new List<BarGraphSegment>();
 
-            var responseTypeCountBfr = totalResponses.Count(responseData => responseData.ResponseType == ResponseTypeEnum.ResponseNotFullyFunctioningBfr).ToString();
-            var responseTypeCountControlDesign = totalResponses.Count(resp => resp.ResponseType == ResponseTypeEnum.ResponseIneffectiveDesign).ToString();
-            var responseTypeCountControlOperation = totalResponses.Count(resp => resp.ResponseType == ResponseTypeEnum.ResponseNotOperatingAsDesigned).ToString();
+            var responseTypeCountBfr = totalResponses.Count(responseData => responseData.ResponseType == ResponseTypeEnum.Policy).ToString();
+            var responseTypeCountControlDesign = totalResponses.Count(resp => resp.ResponseType == ResponseTypeEnum.Procedure).ToString();
+            var responseTypeCountControlOperation = totalResponses.Count(resp => resp.ResponseType == ResponseTypeEnum.Control).ToString();
 
-            barGraphSegmentList.Add(new BarGraphSegment { Label = ResponseTypeEnum.ResponseNotFullyFunctioningBfr.EnumToString(), Value = responseTypeCountBfr, ObjectType = BarGraphSegmentObjectTypeEnum.ResponseType});
-            barGraphSegmentList.Add(new BarGraphSegment { Label = ResponseTypeEnum.ResponseIneffectiveDesign.EnumToString(), Value = responseTypeCountControlDesign, ObjectType = BarGraphSegmentObjectTypeEnum.ResponseType});
-            barGraphSegmentList.Add(new BarGraphSegment { Label = ResponseTypeEnum.ResponseNotOperatingAsDesigned.EnumToString(), Value = responseTypeCountControlOperation, ObjectType = BarGraphSegmentObjectTypeEnum.ResponseType});
+            barGraphSegmentList.Add(new BarGraphSegment { Label = ResponseTypeEnum.Policy.EnumToString(), Value = responseTypeCountBfr, ObjectType = BarGraphSegmentObjectTypeEnum.CumulativeResponseBarGraphData});
+            barGraphSegmentList.Add(new BarGraphSegment { Label = ResponseTypeEnum.Procedure.EnumToString(), Value = responseTypeCountControlDesign, ObjectType = BarGraphSegmentObjectTypeEnum.CumulativeResponseBarGraphData});
+            barGraphSegmentList.Add(new BarGraphSegment { Label = ResponseTypeEnum.Control.EnumToString(), Value = responseTypeCountControlOperation, ObjectType = BarGraphSegmentObjectTypeEnum.CumulativeResponseBarGraphData});
 
             return barGraphSegmentList;
         }
@@ -81,14 +81,14 @@ namespace GALBERIX.ISQM.Data
 
             var manual = totalResponses.Where(resp => resp.AutomationType == AutomationTypeEnum.Manual).Count().ToString();
             var iTApplicationControl = totalResponses
-               .Where(resp => resp.AutomationType == AutomationTypeEnum.ITApplicationControl)
+               .Where(resp => resp.AutomationType == AutomationTypeEnum.Automated)
                .Count()
                .ToString();
-            var iTDependentManual = totalResponses.Where(resp => resp.AutomationType == AutomationTypeEnum.ITDependentManual).Count().ToString();
+            var iTDependentManual = totalResponses.Where(resp => resp.AutomationType == AutomationTypeEnum.ManualITDependent).Count().ToString();
             
-            barGraphSegmentList.Add(new BarGraphSegment { Label = AutomationTypeEnum.Manual.EnumToString(), Value = manual, ObjectType = BarGraphSegmentObjectTypeEnum.AutomationType});
-            barGraphSegmentList.Add(new BarGraphSegment { Label = AutomationTypeEnum.ITApplicationControl.EnumToString(), Value = iTApplicationControl, ObjectType = BarGraphSegmentObjectTypeEnum.AutomationType});
-            barGraphSegmentList.Add(new BarGraphSegment { Label = AutomationTypeEnum.ITDependentManual.EnumToString(), Value = iTDependentManual, ObjectType = BarGraphSegmentObjectTypeEnum.AutomationType});
+            barGraphSegmentList.Add(new BarGraphSegment { Label = AutomationTypeEnum.Manual.EnumToString(), Value = manual, ObjectType = BarGraphSegmentObjectTypeEnum.ManualVsAutomatedResponseBarGraphData});
+            barGraphSegmentList.Add(new BarGraphSegment { Label = AutomationTypeEnum.Automated.EnumToString(), Value = iTApplicationControl, ObjectType = BarGraphSegmentObjectTypeEnum.ManualVsAutomatedResponseBarGraphData});
+            barGraphSegmentList.Add(new BarGraphSegment { Label = AutomationTypeEnum.ManualITDependent.EnumToString(), Value = iTDependentManual, ObjectType = BarGraphSegmentObjectTypeEnum.ManualVsAutomatedResponseBarGraphData});
 
             return barGraphSegmentList;
         }
@@ -112,7 +112,7 @@ namespace GALBERIX.ISQM.Data
                 IsSpecificResponse = response.IsSpecificResponse,
                 InformationProducedBySystem = response.InformationProducedBySystem,
                 InformationSystem = response.InformationSystem,
-                AutomationType = response.AutomationType == AutomationTypeEnum.ITDependentManual ? manualITDependent : response.AutomationType.EnumToString().ToSentence(true),
+                AutomationType = response.AutomationType == AutomationTypeEnum.ManualITDependent ? manualITDependent : response.AutomationType.EnumToString().ToSentence(true),
                 PreventionType = response.PreventionType.EnumToString().ToSentence(true)
             };
         }

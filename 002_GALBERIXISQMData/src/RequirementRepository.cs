@@ -252,9 +252,9 @@ namespace GALBERIX.ISQM.Data
                         .ToList();
 
                     await _notificationRepository.CreateUserNotification(usersToNotify, returnObj,
-                        NotificationTypeEnum.Requirement, NotificationTriggerConditionEnum.AddItem); //database writes for notification
+                        NotificationTypeEnum.Requirement, NotificationTriggerConditionEnum.Item_Created); //database writes for notification
 
-                    await _auditControlChangeRepository.LogEntityChange<Domain.Requirement>(AuditChangeTypeEnum.Add, returnObj, null);
+                    await _auditControlChangeRepository.LogEntityChange<Domain.Requirement>(AuditChangeTypeEnum.Create, returnObj, null);
 
                     return returnObj;
                 }
@@ -396,7 +396,7 @@ namespace GALBERIX.ISQM.Data
                                 // complete before the next item is processed.
                                 _notificationRepository.CreateUserNotification(usersToNotify, returnObj,
                                     NotificationTypeEnum.Requirement,
-                                    NotificationTriggerConditionEnum.AddItem).Wait(); //database writes for notification
+                                    NotificationTriggerConditionEnum.Item_Created).Wait(); //database writes for notification
 
                                 requirements.Add(returnObj);
                             }
@@ -413,7 +413,7 @@ namespace GALBERIX.ISQM.Data
 
                     // Audit entries are written only after the commit, and they cover both new and
                     // matched existing requirements.
-                    await _auditControlChangeRepository.BatchLogEntityChanges(AuditChangeTypeEnum.Add, requirements);
+                    await _auditControlChangeRepository.BatchLogEntityChanges(AuditChangeTypeEnum.Create, requirements);
                     return requirements;
                 }
                 finally
@@ -483,9 +483,9 @@ namespace GALBERIX.ISQM.Data
 
                     var usersToNotify = existingOwners.Select(user => user.UserId).ToList();
                     await _notificationRepository.CreateUserNotification(usersToNotify, existing,
-                        NotificationTypeEnum.Requirement, NotificationTriggerConditionEnum.DeleteItem); //database writes for notification
+                        NotificationTypeEnum.Requirement, NotificationTriggerConditionEnum.Item_Deleted); //database writes for notification
 
-                    await _auditControlChangeRepository.LogEntityChange<DTOModels.Requirement>(softDelete ? AuditChangeTypeEnum.SoftRemove : AuditChangeTypeEnum.HardRemove, existing, existingUnmodified);
+                    await _auditControlChangeRepository.LogEntityChange<DTOModels.Requirement>(softDelete ? AuditChangeTypeEnum.SoftDelete : AuditChangeTypeEnum.Delete, existing, existingUnmodified);
 
                     await transaction.CommitAsync();
                     return;
@@ -641,7 +641,7 @@ namespace GALBERIX.ISQM.Data
 
                         await context.ItemRelationships.AddAsync(newRelationshipToAdd);
                         // This is the component named by the new relationship. Its name is copied
-                        // as the "unmodified" side of the ChildRemove audit entry.
+                        // as the "unmodified" side of the Delete audit entry.
                         var componentExisting = await context.Components.FirstOrDefaultAsync(component =>
                             component.Id == newRelationshipToAdd.SourceId);
                         var componentExistingUnmodified = new DTOModels.Component
@@ -653,11 +653,11 @@ namespace GALBERIX.ISQM.Data
                         //Log control change in cases where parent is changed
                         await _auditControlChangeRepository.BatchLogChildEntityChanges(
                             new List<DTOModels.ItemRelationship> {newRelationshipToAdd},
-                            AuditChangeTypeEnum.ChildAdd);
+                            AuditChangeTypeEnum.Create);
 
                         await _auditControlChangeRepository.BatchLogChildEntityChanges(
                             new List<DTOModels.ItemRelationship> {relationshipWithChanges},
-                            AuditChangeTypeEnum.ChildRemove, true, true, componentExisting, componentExistingUnmodified);
+                            AuditChangeTypeEnum.Delete, true, true, componentExisting, componentExistingUnmodified);
                     }
 
 
@@ -672,18 +672,18 @@ namespace GALBERIX.ISQM.Data
                     IEnumerable<DTOModels.RequirementOwner> ownersWithMetaData = await context.RequirementOwners.Include(o => o.User).Include(o => o.Requirement).Where(requirement => existingOwnerIds.Contains(requirement.Id)).ToListAsync(); //database read
                     //Log standards in cases where new standards are being added
                     await _auditControlChangeRepository.BatchLogChildEntityChanges(
-                        standardsToAdd.Cast<BaseEntity>().ToList(), AuditChangeTypeEnum.ChildAdd, true, true, existing,
+                        standardsToAdd.Cast<BaseEntity>().ToList(), AuditChangeTypeEnum.Create, true, true, existing,
                         existingUnmodified);
 
                     //Log control change in cases where new citation has been added to the graph
-                    await _auditControlChangeRepository.BatchLogChildEntityChanges(citationsToAdd.ToList(), AuditChangeTypeEnum.ChildAdd, true, true, existing,
+                    await _auditControlChangeRepository.BatchLogChildEntityChanges(citationsToAdd.ToList(), AuditChangeTypeEnum.Create, true, true, existing,
                         existingUnmodified);
 
                     //Log control change in cases where citation has been removed from the graph
-                    await _auditControlChangeRepository.BatchLogChildEntityChanges(citationsWithMetaDataToRemove.ToList(), AuditChangeTypeEnum.ChildRemove, true, true, existing,
+                    await _auditControlChangeRepository.BatchLogChildEntityChanges(citationsWithMetaDataToRemove.ToList(), AuditChangeTypeEnum.Delete, true, true, existing,
                         existingUnmodified);
 
-                    await _auditControlChangeRepository.BatchLogChildEntityChanges(ownersWithMetaData.ToList(), AuditChangeTypeEnum.ChildRemove, true, true, existing, existingUnmodified);
+                    await _auditControlChangeRepository.BatchLogChildEntityChanges(ownersWithMetaData.ToList(), AuditChangeTypeEnum.Delete, true, true, existing, existingUnmodified);
 
                     //Notification
                     var notMatchingOwners = updated.Owners.Where(updatedOwner =>
@@ -692,9 +692,9 @@ namespace GALBERIX.ISQM.Data
                     var usersToNotify = notMatchingOwners.Select(x => x.UserID).ToList();
 
                     await _notificationRepository.CreateUserNotification(usersToNotify, existing,
-                        NotificationTypeEnum.Requirement, NotificationTriggerConditionEnum.EditItem);
+                        NotificationTypeEnum.Requirement, NotificationTriggerConditionEnum.Item_Updated);
 
-                    await _auditControlChangeRepository.LogEntityChange<DTOModels.Requirement>(AuditChangeTypeEnum.Change, existing, existingUnmodified);
+                    await _auditControlChangeRepository.LogEntityChange<DTOModels.Requirement>(AuditChangeTypeEnum.Update, existing, existingUnmodified);
 
                     await transaction.CommitAsync();
                 }

@@ -105,13 +105,13 @@ namespace GALBERIX.ISQM.Data
                 var existingAppPermissions = context.ApplicationPermissions.ToList();
                 SetUserBaseMetaData(returnval, existingAppPermissions);
 
-                var relatedRisks = await _baseRepository.GetRelatedRisksForID(returnval.ID, ItemRelationshipTypeEnum.Audit);
+                var relatedRisks = await _baseRepository.GetRelatedRisksForID(returnval.ID, ItemRelationshipTypeEnum.Related);
                 returnval.RelatedRisks = relatedRisks;
 
-                var relatedRequirements = await _baseRepository.GetRelatedRequirementsForID(returnval.ID, ItemRelationshipTypeEnum.Audit);
+                var relatedRequirements = await _baseRepository.GetRelatedRequirementsForID(returnval.ID, ItemRelationshipTypeEnum.Related);
                 returnval.RelatedRequirements = relatedRequirements;
 
-                var relatedFindings = await _baseRepository.GetRelatedFindingsForID(returnval.ID, ItemRelationshipTypeEnum.Audit);
+                var relatedFindings = await _baseRepository.GetRelatedFindingsForID(returnval.ID, ItemRelationshipTypeEnum.Related);
                 returnval.RelatedFindings = relatedFindings;
             }
 
@@ -204,7 +204,7 @@ namespace GALBERIX.ISQM.Data
                         SourceType = ItemTypeEnum.Response.EnumToString(),
                         TargetId = relatedRisk.ItemID,
                         TargetType = ItemTypeEnum.Risk.EnumToString(),
-                        RelationshipType = ItemRelationshipTypeEnum.Audit.EnumToString()
+                        RelationshipType = ItemRelationshipTypeEnum.Related.EnumToString()
                     });
                 }
             }
@@ -223,7 +223,7 @@ namespace GALBERIX.ISQM.Data
                         SourceType = ItemTypeEnum.Response.EnumToString(),
                         TargetId = relatedRequirement.ItemID,
                         TargetType = ItemTypeEnum.Requirement.EnumToString(),
-                        RelationshipType = ItemRelationshipTypeEnum.Audit.EnumToString()
+                        RelationshipType = ItemRelationshipTypeEnum.Related.EnumToString()
                     });
                 }
             }
@@ -233,9 +233,9 @@ namespace GALBERIX.ISQM.Data
             await transaction.CommitAsync();
 
             var usersToNotify = existing.ResponseOwners.Select(user => user.UserId).ToList();
-            await _notificationRepository.CreateUserNotification(usersToNotify, existing, NotificationTypeEnum.ResponseNotification, NotificationTriggerConditionEnum.Update);
+            await _notificationRepository.CreateUserNotification(usersToNotify, existing, NotificationTypeEnum.Response, NotificationTriggerConditionEnum.Item_Updated);
 
-            await _auditControlChangeRepository.LogEntityChange(AuditChangeTypeEnum.Updated, existing, existingUnmodified);
+            await _auditControlChangeRepository.LogEntityChange(AuditChangeTypeEnum.Update, existing, existingUnmodified);
         }
 
         /// <summary>
@@ -350,7 +350,7 @@ namespace GALBERIX.ISQM.Data
                             SourceType = ItemTypeEnum.Response.EnumToString(),
                             TargetId = newRelatedItem.ItemID,
                             TargetType = ItemTypeEnum.Risk.EnumToString(),
-                            RelationshipType = ItemRelationshipTypeEnum.Audit.EnumToString()
+                            RelationshipType = ItemRelationshipTypeEnum.Related.EnumToString()
                         });
                     }
                 }
@@ -367,7 +367,7 @@ namespace GALBERIX.ISQM.Data
                             SourceType = ItemTypeEnum.Response.EnumToString(),
                             TargetId = newRelatedItem.ItemID,
                             TargetType = ItemTypeEnum.Requirement.EnumToString(),
-                            RelationshipType = ItemRelationshipTypeEnum.Audit.EnumToString()
+                            RelationshipType = ItemRelationshipTypeEnum.Related.EnumToString()
                         });
                     }
                 }
@@ -404,8 +404,8 @@ namespace GALBERIX.ISQM.Data
             SetUserBaseMetaData(returnObj, existingAppPermissions);
 
             var usersToNotify = returnObj.Owners.Select(user => user.UserID).ToList();
-            await _notificationRepository.CreateUserNotification(usersToNotify, returnObj, NotificationTypeEnum.ResponseNotification, NotificationTriggerConditionEnum.Create);
-            await _auditControlChangeRepository.LogEntityChange(AuditChangeTypeEnum.Created, returnObj);
+            await _notificationRepository.CreateUserNotification(usersToNotify, returnObj, NotificationTypeEnum.Response, NotificationTriggerConditionEnum.Item_Created);
+            await _auditControlChangeRepository.LogEntityChange(AuditChangeTypeEnum.Create, returnObj);
 
             return returnObj;
         }
@@ -480,7 +480,7 @@ namespace GALBERIX.ISQM.Data
                                     SourceType = ItemTypeEnum.Response.EnumToString(),
                                     TargetId = newRelatedItem.ItemID,
                                     TargetType = ItemTypeEnum.Risk.EnumToString(),
-                                    RelationshipType = ItemRelationshipTypeEnum.Audit.EnumToString()
+                                    RelationshipType = ItemRelationshipTypeEnum.Related.EnumToString()
                                 });
                             }
                         }
@@ -497,7 +497,7 @@ namespace GALBERIX.ISQM.Data
                                     SourceType = ItemTypeEnum.Response.EnumToString(),
                                     TargetId = newRelatedItem.ItemID,
                                     TargetType = ItemTypeEnum.Requirement.EnumToString(),
-                                    RelationshipType = ItemRelationshipTypeEnum.Audit.EnumToString()
+                                    RelationshipType = ItemRelationshipTypeEnum.Related.EnumToString()
                                 });
                             }
                         }
@@ -526,7 +526,7 @@ namespace GALBERIX.ISQM.Data
                         SetUserBaseMetaData(returnObj, existingAppPermissions);
 
                         var usersToNotify = returnObj.Owners.Select(user => user.UserID).ToList();
-                        _notificationRepository.CreateUserNotification(usersToNotify, returnObj, NotificationTypeEnum.ResponseNotification, NotificationTriggerConditionEnum.Create).Wait();
+                        _notificationRepository.CreateUserNotification(usersToNotify, returnObj, NotificationTypeEnum.Response, NotificationTriggerConditionEnum.Item_Created).Wait();
                         responses.Add(returnObj);
                     }
 
@@ -542,7 +542,7 @@ namespace GALBERIX.ISQM.Data
                 throw;
             }
 
-            await _auditControlChangeRepository.BatchLogEntityChanges(AuditChangeTypeEnum.Created, responses, null);
+            await _auditControlChangeRepository.BatchLogEntityChanges(AuditChangeTypeEnum.Create, responses, null);
 
             return responses;
         }
@@ -593,9 +593,9 @@ namespace GALBERIX.ISQM.Data
             await transaction.CommitAsync();
 
             var usersToNotify = existingOwners.Select(user => user.UserId).ToList();
-            await _notificationRepository.CreateUserNotification(usersToNotify, existing, NotificationTypeEnum.ResponseNotification, NotificationTriggerConditionEnum.Delete);
+            await _notificationRepository.CreateUserNotification(usersToNotify, existing, NotificationTypeEnum.Response, NotificationTriggerConditionEnum.Item_Deleted);
 
-            await _auditControlChangeRepository.LogEntityChange(softDelete ? AuditChangeTypeEnum.SoftDeleted : AuditChangeTypeEnum.HardDeleted, existing, existingUnmodified);
+            await _auditControlChangeRepository.LogEntityChange(softDelete ? AuditChangeTypeEnum.SoftDelete : AuditChangeTypeEnum.Delete, existing, existingUnmodified);
         }
 
         /// <summary>
@@ -619,7 +619,7 @@ namespace GALBERIX.ISQM.Data
 
             context.Responses.Update(existing);
 
-            await _auditControlChangeRepository.LogEntityChange(AuditChangeTypeEnum.Restored, existing, existingUnmodified);
+            await _auditControlChangeRepository.LogEntityChange(AuditChangeTypeEnum.Restore, existing, existingUnmodified);
 
             await context.SaveChangesAsync();
         }

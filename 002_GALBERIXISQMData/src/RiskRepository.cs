@@ -216,7 +216,7 @@ namespace GALBERIX.ISQM.Data
             SetUserBaseMetaData(returnObj, existingAppPermissions);
 
             var usersToNotify = returnObj.Owners.Select(user => user.UserID).ToList();
-            await _notificationRepository.CreateUserNotification(usersToNotify, returnObj, NotificationTypeEnum.Risk, NotificationTriggerConditionEnum.CA_Add);
+            await _notificationRepository.CreateUserNotification(usersToNotify, returnObj, NotificationTypeEnum.Risk, NotificationTriggerConditionEnum.Item_Created);
 
             await _auditControlChangeRepository.LogEntityChange(AuditChangeTypeEnum.Create, returnObj);
 
@@ -367,7 +367,7 @@ namespace GALBERIX.ISQM.Data
                     // Wait() blocks on each notification inside the transaction, and a failure
                     // here rolls back the whole import. Notifications already created through
                     // another context are not rolled back with it.
-                    _notificationRepository.CreateUserNotification(usersToNotify, returnObj, NotificationTypeEnum.Risk, NotificationTriggerConditionEnum.CA_Add).Wait();
+                    _notificationRepository.CreateUserNotification(usersToNotify, returnObj, NotificationTypeEnum.Risk, NotificationTriggerConditionEnum.Item_Created).Wait();
 
                     returnval.Add(returnObj);
                 }
@@ -430,9 +430,9 @@ namespace GALBERIX.ISQM.Data
             // Owners are captured before the delete, so they can still be notified after a hard
             // delete.
             var usersToNotify = existingOwners.Select(user => user.UserId).ToList();
-            await _notificationRepository.CreateUserNotification(usersToNotify, existing, NotificationTypeEnum.Risk, NotificationTriggerConditionEnum.CA_Delete);
+            await _notificationRepository.CreateUserNotification(usersToNotify, existing, NotificationTypeEnum.Risk, NotificationTriggerConditionEnum.Item_Deleted);
 
-            await _auditControlChangeRepository.LogEntityChange(softDelete ? AuditChangeTypeEnum.SoftDelete : AuditChangeTypeEnum.HardDelete, existing, existingUnmodified);
+            await _auditControlChangeRepository.LogEntityChange(softDelete ? AuditChangeTypeEnum.SoftDelete : AuditChangeTypeEnum.Delete, existing, existingUnmodified);
         }
 
         /// <summary>
@@ -584,7 +584,7 @@ namespace GALBERIX.ISQM.Data
                 var unmodifiedItemRelationship = _mapper.Map<Data.DTOModels.ItemRelationship>(existingProcessRelationship);
                 existingProcessRelationship.SourceId = updated.ProcessID;
                 context.ItemRelationships.Update(existingProcessRelationship);
-                await _auditControlChangeRepository.LogEntityChange(AuditChangeTypeEnum.Edit, existingProcessRelationship, unmodifiedItemRelationship);
+                await _auditControlChangeRepository.LogEntityChange(AuditChangeTypeEnum.Update, existingProcessRelationship, unmodifiedItemRelationship);
             }
 
             await context.SaveChangesAsync();
@@ -700,7 +700,7 @@ namespace GALBERIX.ISQM.Data
 
             // The notification record is created even when nothing changed. It is linked to the
             // owners only when notifyOwners is true.
-            var updateNotification = await _notificationRepository.CreateNotification(NotificationTypeEnum.Risk, NotificationTriggerConditionEnum.CA_Update,
+            var updateNotification = await _notificationRepository.CreateNotification(NotificationTypeEnum.Risk, NotificationTriggerConditionEnum.Item_Updated,
                 changeSummaryBuilder.ToString(), $"The risk \"{updated.Name}\" has been updated.");
 
             // The new owner list receives the notification, so owners who were just removed are
@@ -732,7 +732,7 @@ namespace GALBERIX.ISQM.Data
 
             returnValue.Owners = ownersReturned;
             // The audit entry is written before the final save of the scalar fields.
-            await _auditControlChangeRepository.LogEntityChange(AuditChangeTypeEnum.Edit, returnValue, existingUnmodified);
+            await _auditControlChangeRepository.LogEntityChange(AuditChangeTypeEnum.Update, returnValue, existingUnmodified);
 
             await context.SaveChangesAsync();
         }

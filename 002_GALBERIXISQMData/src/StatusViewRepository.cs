@@ -129,7 +129,7 @@ namespace GALBERIX.ISQM.Data
                                 risk.SignificanceOfEffectType = (SignificanceOfEffectTypeEnum)significanceOfEffect.Type;
                             }
                             else
-                                risk.SignificanceOfEffectType = SignificanceOfEffectTypeEnum.None;
+                                risk.SignificanceOfEffectType = SignificanceOfEffectTypeEnum.Default;
 
                             // Same two-step lookup as for the effect: by ID, then by matching Type
                             // text against the risk's PossibilityOfOccurrence text.
@@ -152,7 +152,7 @@ namespace GALBERIX.ISQM.Data
                                 risk.PossibilityOfOccurrenceType = (PossibilityOfOccurrenceTypeEnum)possibilityOfOccurrence.Type;
                             }
                             else
-                                risk.PossibilityOfOccurrenceType = PossibilityOfOccurrenceTypeEnum.None;
+                                risk.PossibilityOfOccurrenceType = PossibilityOfOccurrenceTypeEnum.Default;
 
                             // First throws when no mapped level has this risk's RiskLevelID, so in
                             // complex mode every risk must resolve to a level that is not deleted.

@@ -76,7 +76,7 @@ namespace GALBERIX.ISQM.Data
 
             // The audit record is written only after the row is saved. It receives the mapped
             // domain object, not the DTO.
-            await _auditControlChangeRepository.LogEntityChange(AuditChangeTypeEnum.Insert, returnObj);
+            await _auditControlChangeRepository.LogEntityChange(AuditChangeTypeEnum.Create, returnObj);
 
             return returnObj;
         }

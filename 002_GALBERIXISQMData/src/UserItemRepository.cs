@@ -40,10 +40,10 @@ namespace GALBERIX.ISQM.Data
         #region Methods
 
         /// <summary>
-        /// Maps a stored test to the status shown on dashboards. NotStarted becomes Late once its
+        /// Maps a stored test to the status shown on dashboards. NotStarted becomes PastDue once its
         /// due date has passed, and otherwise stays NotStarted. InProgress, Reviewed and
-        /// UnderReview become Late once overdue, and otherwise Pending. Both ReviewedWith...
-        /// statuses count as Completed whatever the due date. Any status not listed falls through
+        /// ReadyForReview become PastDue once overdue, and otherwise InProgress. Completed and
+        /// Closed count as Completed whatever the due date. Any status not listed falls through
         /// to NotStarted.
         /// </summary>
         private UserTestStatusEnum ResolveUserTestStatus(TestData testData)
@@ -53,30 +53,30 @@ namespace GALBERIX.ISQM.Data
             switch (testData.Status)
             {
                 case TestStatusEnum.NotStarted:
-                    // A missing due date never makes a test Late. The due date is converted to UTC
-                    // before comparing, so a test due yesterday in any time zone is already Late
+                    // A missing due date never makes a test PastDue. The due date is converted to UTC
+                    // before comparing, so a test due yesterday in any time zone is already PastDue
                     // today.
                     if (!testData.DueDate.IsNull() && testData.DueDate.ToDateTime().ToUniversalTime() < DateTime.UtcNow)
-                        return UserTestStatusEnum.Late;
+                        return UserTestStatusEnum.PastDue;
 
                     break;
 
                 case TestStatusEnum.InProgress:
                 case TestStatusEnum.Reviewed:
-                case TestStatusEnum.UnderReview:
-                    // The overdue check runs before Pending is assigned, so an overdue test in
-                    // progress shows as Late rather than Pending.
+                case TestStatusEnum.ReadyForReview:
+                    // The overdue check runs before InProgress is assigned, so an overdue test in
+                    // progress shows as PastDue rather than InProgress.
                     if (!testData.DueDate.IsNull() && testData.DueDate.ToDateTime().ToUniversalTime() < DateTime.UtcNow)
-                        return UserTestStatusEnum.Late;
+                        return UserTestStatusEnum.PastDue;
 
-                    return_value = UserTestStatusEnum.Pending;
+                    return_value = UserTestStatusEnum.InProgress;
 
                     break;
 
                 // These two statuses skip the due-date check entirely, so a completed test is
-                // never reported as Late.
-                case TestStatusEnum.ReviewedWithPendingItems:
-                case TestStatusEnum.ReviewedWithComments:
+                // never reported as PastDue.
+                case TestStatusEnum.Completed:
+                case TestStatusEnum.Closed:
                     return_value = UserTestStatusEnum.Completed;
                     break;
             }
@@ -87,23 +87,23 @@ namespace GALBERIX.ISQM.Data
         /// <summary>
         /// Works out a finding's dashboard type. The checks run in order and each later match
         /// overwrites the earlier one, so the last rule that holds wins. A Deficiency that is also
-        /// approved with its remediation plan executed ends up Remediated. An approved finding
-        /// without an executed plan ends up Approved, and only an unapproved Deficiency stays
-        /// Deficiency.
+        /// completed with its remediation plan executed ends up Remediated. A completed finding
+        /// without an executed plan ends up Completed, and only an uncompleted Deficiency stays
+        /// OpenDeficiency.
         /// </summary>
         private UserFindingTypeEnum ResolveUserFindingStatus(FindingData findingData)
         {
-            UserFindingTypeEnum return_value = UserFindingTypeEnum.Open;
+            UserFindingTypeEnum return_value = UserFindingTypeEnum.OpenFinding;
 
             if (findingData.Evaluation.Equals(FindingEvaluationEnum.Deficiency))
-                return_value = UserFindingTypeEnum.Deficiency;
+                return_value = UserFindingTypeEnum.OpenDeficiency;
 
-            if (findingData.Status.Equals(FindingStatusEnum.FindingApproved))
-                return_value = UserFindingTypeEnum.Approved;
+            if (findingData.Status.Equals(FindingStatusEnum.Completed))
+                return_value = UserFindingTypeEnum.Completed;
 
             // Only a RemediationPlanExecuted value equal to true counts, so any other value leaves
-            // an approved finding as Approved.
-            if (findingData.Status.Equals(FindingStatusEnum.FindingApproved) && findingData.RemediationPlanExecuted == true)
+            // a completed finding as Completed.
+            if (findingData.Status.Equals(FindingStatusEnum.Completed) && findingData.RemediationPlanExecuted == true)
                 return_value = UserFindingTypeEnum.Remediated;
 
             return return_value;
@@ -144,7 +144,7 @@ namespace GALBERIX.ISQM.Data
                     // form, so both must be spelled the same way for a link to be counted.
                     userComponent.RequirementsCount = userComponentRelationships.Count(itemRelationship => itemRelationship.TargetType.Equals(ItemTypeEnum.Requirement.EnumToString()));
                     userComponent.ObjectivesCount = userComponentRelationships.Count(itemRelationship => itemRelationship.TargetType.Equals(ItemTypeEnum.Objective.EnumToString()));
-                    userComponent.ComponentActivitiesCount = userComponentRelationships.Count(itemRelationship => itemRelationship.TargetType.Equals(ItemTypeEnum.ComponentActivity.EnumToString()));
+                    userComponent.ComponentActivitiesCount = userComponentRelationships.Count(itemRelationship => itemRelationship.TargetType.Equals(ItemTypeEnum.Process.EnumToString()));
                 });
 
                 // Components are returned ordered by Number.
@@ -251,7 +251,7 @@ namespace GALBERIX.ISQM.Data
                         {
                             Label = risk.RiskLevel,
                             Value = risk.RiskLevelType.ToString(),
-                            ObjectType = BarGraphSegmentObjectTypeEnum.Risk,
+                            ObjectType = BarGraphSegmentObjectTypeEnum.RiskLevel,
                             ItemID = risk.ID
                         };
 
@@ -279,7 +279,7 @@ namespace GALBERIX.ISQM.Data
                             {
                                 Label = response.ResponseType.EnumToString().ToSentence(),
                                 Value = response.ResponseType.EnumToString(),
-                                ObjectType = BarGraphSegmentObjectTypeEnum.Response,
+                                ObjectType = BarGraphSegmentObjectTypeEnum.ResponseType,
                                 ItemID = response.ID
                             };
 
@@ -437,7 +437,7 @@ namespace GALBERIX.ISQM.Data
                         {
                             Label = risk.RiskLevel,
                             Value = risk.RiskLevelType.ToString(),
-                            ObjectType = BarGraphSegmentObjectTypeEnum.Risk,
+                            ObjectType = BarGraphSegmentObjectTypeEnum.RiskLevel,
                             ItemID = risk.ID
                         };
 
@@ -464,7 +464,7 @@ namespace GALBERIX.ISQM.Data
                             {
                                 Label = response.ResponseType.EnumToString().ToSentence(),
                                 Value = response.ResponseType.EnumToString(),
-                                ObjectType = BarGraphSegmentObjectTypeEnum.Response,
+                                ObjectType = BarGraphSegmentObjectTypeEnum.ResponseType,
                                 ItemID = response.ID
                             };
 
@@ -605,7 +605,7 @@ namespace GALBERIX.ISQM.Data
                             {
                                 Label = response.ResponseType.EnumToString().ToSentence(),
                                 Value = response.ResponseType.EnumToString(),
-                                ObjectType = BarGraphSegmentObjectTypeEnum.Response,
+                                ObjectType = BarGraphSegmentObjectTypeEnum.ResponseType,
                                 ItemID = response.ID
                             };
 
@@ -726,7 +726,7 @@ namespace GALBERIX.ISQM.Data
                     {
                         Label = userRisk.RiskLevelLabel,
                         Value = userRisk.RiskLevelType.ToString(),
-                        ObjectType = BarGraphSegmentObjectTypeEnum.Risk,
+                        ObjectType = BarGraphSegmentObjectTypeEnum.RiskLevel,
                         ItemID = userRisk.ID
                     };
 
@@ -741,7 +741,7 @@ namespace GALBERIX.ISQM.Data
                         {
                             Label = response.ResponseType.EnumToString().ToSentence(),
                             Value = response.ResponseType.EnumToString(),
-                            ObjectType = BarGraphSegmentObjectTypeEnum.Response,
+                            ObjectType = BarGraphSegmentObjectTypeEnum.ResponseType,
                             ItemID = response.ID
                         };
 
@@ -872,7 +872,7 @@ namespace GALBERIX.ISQM.Data
                     {
                         Label = userResponse.ResponseType.EnumToString().ToSentence(),
                         Value = userResponse.ResponseType.EnumToString(),
-                        ObjectType = BarGraphSegmentObjectTypeEnum.Response,
+                        ObjectType = BarGraphSegmentObjectTypeEnum.ResponseType,
                         ItemID = userResponse.ID
                     };
 
@@ -894,7 +894,7 @@ namespace GALBERIX.ISQM.Data
                         {
                             Label = userTestStatus.EnumToString().ToSentence(),
                             Value = userTestStatus.EnumToString(),
-                            ObjectType = BarGraphSegmentObjectTypeEnum.Test,
+                            ObjectType = BarGraphSegmentObjectTypeEnum.TestStatus,
                             ItemID = test.ID
                         };
 
@@ -923,7 +923,7 @@ namespace GALBERIX.ISQM.Data
                             {
                                 Label = userFindingType.EnumToString().ToSentence(),
                                 Value = userFindingType.EnumToString(),
-                                ObjectType = BarGraphSegmentObjectTypeEnum.Finding,
+                                ObjectType = BarGraphSegmentObjectTypeEnum.UserFindingStatus,
                                 ItemID = finding.ID
                             };
 
@@ -1063,7 +1063,7 @@ namespace GALBERIX.ISQM.Data
                         {
                             Label = userTestStatus.EnumToString().ToSentence(),
                             Value = userTestStatus.EnumToString(),
-                            ObjectType = BarGraphSegmentObjectTypeEnum.Test,
+                            ObjectType = BarGraphSegmentObjectTypeEnum.TestStatus,
                             ItemID = userTest.ID
                         };
 
@@ -1121,7 +1121,7 @@ namespace GALBERIX.ISQM.Data
                         {
                             var existingRelatedFinding = existingFindingData.First(findingData => findingData.ID.Equals(relatedUserFinding.ItemID));
                             relatedUserFinding.Evaluation = existingRelatedFinding.Evaluation.EnumToString();
-                            relatedUserFinding.RemediationStatus = (relatedUserFinding.RemediateFinding == null ? "" : (bool)relatedUserFinding.RemediateFinding ? UserFindingIsRemediatedEnum.Yes.EnumToString() : UserFindingIsRemediatedEnum.No.EnumToString()) ?? "";
+                            relatedUserFinding.RemediationStatus = (relatedUserFinding.RemediateFinding == null ? "" : (bool)relatedUserFinding.RemediateFinding ? UserFindingIsRemediatedEnum.Remediation.EnumToString() : UserFindingIsRemediatedEnum.Open.EnumToString()) ?? "";
                         });
 
                         userTest.Findings = userTestFindings.DistinctBy(relatedUserFinding => relatedUserFinding.ItemID)
@@ -1264,7 +1264,7 @@ namespace GALBERIX.ISQM.Data
                     {
                         Label = ResolveUserFindingStatus(existingFinding).EnumToString().ToSentence(),
                         Value = ResolveUserFindingStatus(existingFinding).EnumToString(),
-                        ObjectType = BarGraphSegmentObjectTypeEnum.Finding,
+                        ObjectType = BarGraphSegmentObjectTypeEnum.UserFindingStatus,
                         ItemID = userFinding.ID
                     };
 
@@ -1285,7 +1285,7 @@ namespace GALBERIX.ISQM.Data
                         {
                             Label = userTestStatus.EnumToString().ToSentence(),
                             Value = userTestStatus.EnumToString(),
-                            ObjectType = BarGraphSegmentObjectTypeEnum.Test,
+                            ObjectType = BarGraphSegmentObjectTypeEnum.TestStatus,
                             ItemID = existingRelatedTestRelationship.Id
                         };
 
@@ -1331,14 +1331,14 @@ namespace GALBERIX.ISQM.Data
                         userFindingResponses.Add(userResponseFinding);
                     });
 
-                    // Only FindingApproved maps to Approved. Every other stored status shows as
-                    // New.
-                    userFinding.Status = existingFinding.Status.Equals(FindingStatusEnum.FindingApproved) ? UserFindingStatusEnum.Approved : UserFindingStatusEnum.New;
+                    // Only Completed maps to Completed. Every other stored status shows as
+                    // Open.
+                    userFinding.Status = existingFinding.Status.Equals(FindingStatusEnum.Completed) ? UserFindingStatusEnum.Completed : UserFindingStatusEnum.Open;
 
                     // Remediation is left unset when RemediateFinding is null, which is separate
                     // from an explicit No.
                     if (!existingFinding.RemediateFinding.IsNull())
-                        userFinding.Remediation = existingFinding.RemediateFinding.ToBoolean() ? UserRemediationStatusEnum.Yes : UserRemediationStatusEnum.No;
+                        userFinding.Remediation = existingFinding.RemediateFinding.ToBoolean() ? UserRemediationStatusEnum.Remediation : UserRemediationStatusEnum.Open;
 
                     userFinding.Responses = userFindingResponses
                         .DistinctBy(relatedUserResponse => relatedUserResponse.ItemID)

@@ -28,7 +28,7 @@ namespace GALBERIX.ISQM.Data
 
         /// <summary>
         /// The checks run from cheapest to most specific. Role checks come first, so users at
-        /// CONTRIBUTOR level or above never reach the per-item query. Only users below that level
+        /// Editor level or above never reach the per-item query. Only users below that level
         /// depend on owning, being assigned to or having created the item.
         /// </summary>
         public async Task<bool> HasEntityUserPermission(Guid entityID, Guid? currentUserID = null, string entityType = "")
@@ -39,30 +39,30 @@ namespace GALBERIX.ISQM.Data
 
             Roles userRole = _applicationPermissionRepository.GetApplicationPermissionByUserId(userID).Result.Role;
 
-            // For "UpdateTest" the bar is lowered to VIEWER, so a viewer may update a test without
+            // For "UpdateTest" the bar is lowered to ItemOwner, so an item owner may update a test without
             // any link to it. The comparison is exact and case-sensitive, and the default empty
             // entityType never matches.
-            if (entityType.Equals("UpdateTest") && AuthenticateMinimumRole(Roles.VIEWER, userRole).Result)
+            if (entityType.Equals("UpdateTest") && AuthenticateMinimumRole(Roles.ItemOwner, userRole).Result)
             {
                 return true;
             }
 
-            if (AuthenticateMinimumRole(Roles.CONTRIBUTOR, userRole).Result)
+            if (AuthenticateMinimumRole(Roles.Editor, userRole).Result)
             {
                 return true;
             }
 
-            // Reached only by roles below CONTRIBUTOR, such as VIEWER, ACTIVE, INACTIVE or
-            // NOT_AUTHORIZED, and by VIEWER itself whenever the entity type is not "UpdateTest".
+            // Reached only by roles below Editor, such as ItemOwner, Reader, ReportReader or
+            // Deleted, and by ItemOwner itself whenever the entity type is not "UpdateTest".
             bool output = _userPermissionRepository.HasEntityUserPermission(entityID, userID).Result;
 
             return output;
         }
 
         /// <summary>
-        /// Treats the roles as a ladder, from ADMINISTRATOR down through TENANT_ADMIN, CONTRIBUTOR,
-        /// VIEWER and ACTIVE to INACTIVE. A role passes when it sits at or above the required rung.
-        /// For example, a minimum of VIEWER accepts CONTRIBUTOR but rejects ACTIVE.
+        /// Treats the roles as a ladder, from ApplicationAdministrator down through SystemAdministrator, Editor,
+        /// ItemOwner and Reader to ReportReader. A role passes when it sits at or above the required rung.
+        /// For example, a minimum of ItemOwner accepts Editor but rejects Reader.
         /// </summary>
         public async Task<bool> AuthenticateMinimumRole(Roles minimumRolePermission, Roles currentUserPermissionRole)
         {
@@ -70,63 +70,63 @@ namespace GALBERIX.ISQM.Data
                     
             switch(minimumRolePermission)
             {
-                case Roles.ADMINISTRATOR:
+                case Roles.ApplicationAdministrator:
                 {
-                        if (currentUserPermissionRole == Roles.ADMINISTRATOR)
+                        if (currentUserPermissionRole == Roles.ApplicationAdministrator)
                         { output = true; }
                         else
                         { output = false; }
 
                         break;
                 }
-                case Roles.TENANT_ADMIN:
+                case Roles.SystemAdministrator:
                 {
-                        if (currentUserPermissionRole == Roles.ADMINISTRATOR || currentUserPermissionRole == Roles.TENANT_ADMIN)
+                        if (currentUserPermissionRole == Roles.ApplicationAdministrator || currentUserPermissionRole == Roles.SystemAdministrator)
                         { output = true; }
                         else
                         { output = false; }
 
                         break;
                 }
-                case Roles.CONTRIBUTOR:
+                case Roles.Editor:
                 {
-                        if (currentUserPermissionRole == Roles.ADMINISTRATOR || currentUserPermissionRole == Roles.TENANT_ADMIN || currentUserPermissionRole == Roles.CONTRIBUTOR)
+                        if (currentUserPermissionRole == Roles.ApplicationAdministrator || currentUserPermissionRole == Roles.SystemAdministrator || currentUserPermissionRole == Roles.Editor)
                         { output = true; }
                         else
                         { output = false; }
 
                         break;
                 }
-                case Roles.VIEWER:
+                case Roles.ItemOwner:
                 {
-                        if (currentUserPermissionRole == Roles.ADMINISTRATOR || currentUserPermissionRole == Roles.TENANT_ADMIN || currentUserPermissionRole == Roles.CONTRIBUTOR || currentUserPermissionRole == Roles.VIEWER)
+                        if (currentUserPermissionRole == Roles.ApplicationAdministrator || currentUserPermissionRole == Roles.SystemAdministrator || currentUserPermissionRole == Roles.Editor || currentUserPermissionRole == Roles.ItemOwner)
                         { output = true; }
                         else
                         { output = false; }
 
                         break;
                 }
-                case Roles.ACTIVE:
+                case Roles.Reader:
                 {
-                        if (currentUserPermissionRole == Roles.ADMINISTRATOR || currentUserPermissionRole == Roles.TENANT_ADMIN || currentUserPermissionRole == Roles.CONTRIBUTOR || currentUserPermissionRole == Roles.VIEWER || currentUserPermissionRole == Roles.ACTIVE)
+                        if (currentUserPermissionRole == Roles.ApplicationAdministrator || currentUserPermissionRole == Roles.SystemAdministrator || currentUserPermissionRole == Roles.Editor || currentUserPermissionRole == Roles.ItemOwner || currentUserPermissionRole == Roles.Reader)
                         { output = true; }
                         else
                         { output = false; }
 
                         break;
                 }
-                case Roles.INACTIVE:
+                case Roles.ReportReader:
                 {
-                        if (currentUserPermissionRole == Roles.ADMINISTRATOR || currentUserPermissionRole == Roles.TENANT_ADMIN || currentUserPermissionRole == Roles.CONTRIBUTOR || currentUserPermissionRole == Roles.VIEWER || currentUserPermissionRole == Roles.ACTIVE || currentUserPermissionRole == Roles.INACTIVE)
+                        if (currentUserPermissionRole == Roles.ApplicationAdministrator || currentUserPermissionRole == Roles.SystemAdministrator || currentUserPermissionRole == Roles.Editor || currentUserPermissionRole == Roles.ItemOwner || currentUserPermissionRole == Roles.Reader || currentUserPermissionRole == Roles.ReportReader)
                         { output = true; }
                         else
                         { output = false; }
 
                         break;
                 }
-                // When NOT_AUTHORIZED is the minimum, every user is refused, administrators
+                // When Deleted is the minimum, every user is refused, administrators
                 // included.
-                case Roles.NOT_AUTHORIZED:
+                case Roles.Deleted:
                 {
                     output = false;
                     break;

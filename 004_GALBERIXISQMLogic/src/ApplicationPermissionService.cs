@@ -39,8 +39,8 @@ namespace GALBERIX.ISQM.Logic
 
         private async Task ValidateAppAdminRoleStatus(Roles role)
         {
-            // Validate that only 1 person holds the role of AppAdmin
-            if (role.Equals(Roles.AppAdmin))
+            // Validate that only 1 person holds the role of ApplicationAdministrator
+            if (role.Equals(Roles.ApplicationAdministrator))
             {
                 bool isAppAdminRoleTaken = await _repository.IsAppAdminRoleAssigned(role);
                 if (isAppAdminRoleTaken)
@@ -80,6 +80,10 @@ namespace GALBERIX.ISQM.Logic
 
         public async Task<ReadAllApplicationPermissions> GetAllApplicationPermissions(int page = 0, int pageSize = 20, bool getSoftDeleted = false)
         {
+            if (page < 0) page = 0;
+            if (pageSize <= 0) pageSize = 20;
+            if (pageSize > 300) pageSize = 300; //Upper limit cap
+
             return await _repository.GetAllApplicationPermissions(page, pageSize, getSoftDeleted);
         }
 
@@ -117,7 +121,7 @@ namespace GALBERIX.ISQM.Logic
             {
                 await _repository.CreateApplicationPermission(new Domain.Create.NewApplicationPermission()
                 {
-                    Role = Roles.BasicUser,
+                    Role = Roles.Reader,
                     UserId = userID
                 });
             }

@@ -11,17 +11,6 @@ using System.Threading.Tasks;
 namespace GALBERIX.ISQM.Logic
 {
 
-    public interface IApplicationSettingService
-    {
-        Task<ApplicationSetting> GetApplicationSetting();
-        Task UpdateApplicationSetting(ApplicationSetting update);
-        Task<ExternalFile> UploadBrandingImage(IFormFile brandingImage);
-        Task<bool> HasComplexRisks();
-        Task ToggleComplexRisks();
-        Task RestoreDefaultBranding();
-        Task<ExternalFile> GetBrandingImage(Guid id);
-    }
-
     public partial class ApplicationSettingService : IApplicationSettingService
     {
         private readonly IApplicationSettingRepository _repository;

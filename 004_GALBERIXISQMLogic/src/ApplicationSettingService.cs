@@ -3,7 +3,6 @@ using GALBERIX.ISQM.Core.Extensions;
 using GALBERIX.ISQM.Data;
 using GALBERIX.ISQM.Domain;
 using GALBERIX.ISQM.Domain.File;
-using GALBERIX.ISQM.Domain.Load;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.Localization;
 using System;

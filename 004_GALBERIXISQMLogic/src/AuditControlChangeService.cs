@@ -14,7 +14,7 @@ namespace GALBERIX.ISQM.Logic
     public interface IAuditControlChangeService
     {
         Task<ExternalFile> GetAll(string searchParameters = null );
-        Task<ReadAllChangeLogs> GetAllPaginated(int page = 0, int pageSize = 20, string searchParameters = null, ChangeLogOrderBy orderBy = ChangeLogOrderBy.Created, bool isDescending = true);
+        Task<ReadAllChangeLogs> GetAllPaginated(int page = 0, int pageSize = 20, string searchParameters = null, ChangeLogOrderBy orderBy = ChangeLogOrderBy.LoggedDate, bool isDescending = true);
 
     }
 
@@ -50,7 +50,7 @@ namespace GALBERIX.ISQM.Logic
 
             if (pageSize > 300) pageSize = 300; //Upper limit cap
 
-            return _repository.GetAllPaginated(page, pageSize, searchParameters, orderBy, isDescending);
+            return _repository.GetAll(page, pageSize, searchParameters, orderBy, isDescending);
         }
     }
 }

@@ -2,7 +2,7 @@ using GALBERIX.ISQM.Data;
 using GALBERIX.ISQM.Domain;
 using GALBERIX.ISQM.Domain.Create;
 using GALBERIX.ISQM.Domain.Update;
-using GALBERIX.ISQM.Logic.Extensions;
+using GALBERIX.ISQM.Core.Extensions;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
@@ -33,7 +33,7 @@ namespace GALBERIX.ISQM.Logic
             if (newCitation.Name.IsNullOrWhiteSpace())
                 throw new ArgumentNullException(nameof(newCitation.Name));
 
-            var citation = await _repository.GetCitationByName(newCitation.Name);
+            var citation = await _repository.GetCitation(newCitation.Name);
 
             if (citation != null)
             {
@@ -66,7 +66,7 @@ namespace GALBERIX.ISQM.Logic
             if (name.IsNullOrWhiteSpace())
                 throw new ArgumentNullException(nameof(name));
 
-            return await _repository.GetCitationByName(name);
+            return await _repository.GetCitation(name);
         }
 
         public async Task UpdateCitation(UpdateCitation citation)
@@ -81,7 +81,7 @@ namespace GALBERIX.ISQM.Logic
                 return;
             }
 
-            var existingCitation = await _repository.GetCitationByName(citation.Name);
+            var existingCitation = await _repository.GetCitation(citation.Name);
 
             if (existingCitation != null)
             {

@@ -1,3 +1,4 @@
+using GALBERIX.ISQM.Core.Services.Identity;
 using GALBERIX.ISQM.Domain.Comment;
 using GALBERIX.ISQM.Data;
 using System.Threading.Tasks;
@@ -5,7 +6,6 @@ using System;
 using System.Collections.Generic;
 using Microsoft.Extensions.Configuration;
 using GALBERIX.ISQM.Domain.Comment.Create;
-using GALBERIX.ISQM.Logic.Extensions;
 using GALBERIX.ISQM.Domain.Comment.Read;
 using GALBERIX.ISQM.Domain.Comment.Update;
 
@@ -16,7 +16,7 @@ namespace GALBERIX.ISQM.Logic
     /// </summary>
     public interface ICommentService
     {
-        Task<ReadDashboardComments> GetDashboardComments(Guid? evaluationPeriodID = null, List<CommentObjectCategory> categories = null, CommentState? state = null, CommentMentionsFilter mentions = CommentMentionsFilter.Include, int page = 0, int pageSize = 10, CommentSort orderBy = CommentSort.RecordChange);
+        Task<ReadDashboardComments> GetDashboardComments(Guid? evaluationPeriodID = null, List<CommentObjectCategory> categories = null, CommentState? state = null, CommentMentionsFilter mentions = CommentMentionsFilter.All, int page = 0, int pageSize = 10, CommentSort orderBy = CommentSort.PostedOnDescending);
         Task<ReadFullComments> GetFullComments(Guid objectId, CommentObjectCategory category);
         Task<Comment> CreateComment(NewComment comment);
         Task<Comment> GetComment(Guid id);
@@ -34,13 +34,15 @@ namespace GALBERIX.ISQM.Logic
     public class CommentService : ICommentService
     {
         private readonly ICommentRepository _repository;
+        private readonly IIdentityService _identityService;
 
-        public CommentService(ICommentRepository repository)
+        public CommentService(ICommentRepository repository, IIdentityService identityService)
         {
             _repository = repository;
+            _identityService = identityService;
         }
 
-        public async Task<ReadDashboardComments> GetDashboardComments(Guid? evaluationPeriodID = null, List<CommentObjectCategory> categories = null, CommentState? state = null, CommentMentionsFilter mentions = CommentMentionsFilter.Include, int page = 0, int pageSize = 10, CommentSort orderBy = CommentSort.RecordChange)
+        public async Task<ReadDashboardComments> GetDashboardComments(Guid? evaluationPeriodID = null, List<CommentObjectCategory> categories = null, CommentState? state = null, CommentMentionsFilter mentions = CommentMentionsFilter.All, int page = 0, int pageSize = 10, CommentSort orderBy = CommentSort.PostedOnDescending)
         {
             return await _repository.GetDashboardComments(evaluationPeriodID, categories, state, mentions, page, pageSize, orderBy);
         }
@@ -52,7 +54,15 @@ namespace GALBERIX.ISQM.Logic
 
         public async Task<Comment> CreateComment(NewComment comment)
         {
-            return await _repository.CreateComment(comment);
+            return await _repository.CreateComment(new Comment
+            {
+                Content = comment.Content,
+                ObjectID = comment.ObjectID,
+                Category = comment.Category,
+                AtMentions = comment.AtMentions,
+                UserID = await _identityService.GetMyUserID(),
+                PostedOn = DateTime.UtcNow
+            });
         }
 
         public async Task<Comment> GetComment(Guid id)
@@ -62,7 +72,21 @@ namespace GALBERIX.ISQM.Logic
 
         public async Task UpdateComment(UpdateComment comment)
         {
-            await _repository.UpdateComment(comment);
+            // The repository writes every field, so the author is kept from the stored comment
+            Comment existing = await _repository.GetComment(comment.ID);
+            await _repository.UpdateComment(new Comment
+            {
+                ID = comment.ID,
+                State = comment.State,
+                ResolvedOn = comment.ResolvedOn,
+                ResolvedBy = comment.ResolvedBy,
+                Content = comment.Content,
+                ObjectID = comment.ObjectID,
+                Category = comment.Category,
+                AtMentions = comment.AtMentions,
+                PostedOn = comment.PostedOn,
+                UserID = existing.UserID
+            });
         }
 
         public async Task DeleteComment(Guid id)
@@ -72,7 +96,15 @@ namespace GALBERIX.ISQM.Logic
 
         public async Task<Reply> CreateReply(NewReply reply)
         {
-            return await _repository.CreateReply(reply);
+            return await _repository.CreateReply(new Reply
+            {
+                ParentCommentID = reply.ParentCommentID,
+                ObjectID = reply.ObjectID,
+                Content = reply.Content,
+                AtMentions = reply.AtMentions,
+                UserID = await _identityService.GetMyUserID(),
+                PostedOn = DateTime.UtcNow
+            });
         }
 
         public async Task<Reply> GetReply(Guid id)
@@ -82,7 +114,10 @@ namespace GALBERIX.ISQM.Logic
 
         public async Task UpdateReply(UpdateReply reply)
         {
-            await _repository.UpdateReply(reply);
+            Reply existing = await _repository.GetReply(reply.ID);
+            existing.Content = reply.Content;
+            existing.AtMentions = reply.AtMentions;
+            await _repository.UpdateReply(existing);
         }
 
         public async Task DeleteReply(Guid id)

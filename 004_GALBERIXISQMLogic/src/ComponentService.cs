@@ -121,5 +121,9 @@ namespace GALBERIX.ISQM.Logic
         {
             return await _repository.GetAllComponents(evaluationPeriodID);
         }
+
+        private Services.ItemValidationService<UpdateComponent> GetComponentDeleteService() => new(_repository.HasRelatedItems);
+
+        private Services.ItemValidationService<UpdateComponent> GetComponentUpdateService() => new(_repository.HasRelatedItems);
     }
 }

@@ -10,11 +10,6 @@ using System.Threading.Tasks;
 
 namespace GALBERIX.ISQM.Logic
 {
-    public interface IEmailService
-    {
-        Task SendNotificationsEmail(IEnumerable<Notification> userEmailNotifications);
-    }
-
     public class EmailService : IEmailService
     {
         private readonly IConfiguration _configuration;

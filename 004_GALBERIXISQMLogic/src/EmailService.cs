@@ -8,7 +8,6 @@ using GALBERIX.ISQM.Domain.Create;
 using GALBERIX.ISQM.Domain.Update;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Localization;
-using ExcelDataReader;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -20,7 +19,6 @@ using System.Net;
 using System.Text;
 using System.Net.Mime;
 using System.Diagnostics;
-using static GALBERIX.ISQM.Core.GenericEnums;
 
 namespace GALBERIX.ISQM.Logic
 {

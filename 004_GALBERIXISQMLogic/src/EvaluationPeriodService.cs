@@ -177,9 +177,12 @@ namespace GALBERIX.ISQM.Logic
         int page = 0,
         int pageSize = 20,
         string searchParameters = null,
-        EvaluationPeriodOrderBy orderBy = EvaluationPeriodOrderBy.Period,
+        EvaluationPeriodOrderBy orderBy = EvaluationPeriodOrderBy.EndDate,
         bool isDescending = true)
     {
+      if (page < 0) page = 0;
+      if (pageSize <= 0) pageSize = 20;
+      if (pageSize > 300) pageSize = 300; //Upper limit cap
       return await _repository.GetAllEvaluationPeriods(page, pageSize, searchParameters, orderBy, isDescending);
     }
 

@@ -549,7 +549,7 @@ namespace GALBERIX.ISQM.Logic
             if (tableName.IsNull())
                 tableName = dataToExport.First().GetClassName();
 
-            var stream = ExportToExcel(dataToExport.ToList().ToDataTable(tableName, null));
+            var stream = ExportToExcel(dataToExport.ToList().ToDataTable(tableName));
             var file = new ExternalFile
             {
                 Content = stream.ToArray(),
@@ -564,7 +564,7 @@ namespace GALBERIX.ISQM.Logic
         /// Exports the audit log, newest entries first. Each entry's Id is overwritten with its
         /// EntityKey before export, and the passed list's items are changed along with it.
         /// </summary>
-        public ExternalFile ChangeLog(IEnumerable<ChangeLog> changeLog)
+        public ExternalFile ChangeLog(IEnumerable<Data.DTOModels.ChangeLog> changeLog)
         {
             var changeLogList = changeLog.ToList();
 

@@ -90,7 +90,7 @@ namespace GALBERIX.ISQM.Logic
 			// A new finding that is completed and marked for remediation must have a remediation
 			// description and an owner. The error names the empty field and the finding's
 			// evaluation.
-			if (newFinding.Status.Equals(FindingStatusEnum.COMPLETED) && newFinding.RemediateFinding.ToBoolean())
+			if (newFinding.Status.Equals(FindingStatusEnum.Completed) && newFinding.RemediateFinding.ToBoolean())
 			{
 				if (newFinding.RemediationDescription.IsNullOrWhiteSpace()) throw new UpdateConflictException(_localizer[TEXT_SAVE_CONFLICT, "RemediationDescription".ToSentence(), newFinding.RemediationDescription.IfNullOrWhitespaceFallbackTo(_localizer[TEXT_EMPTY]), "Evaluation", Enum.GetName(typeof(FindingEvaluationEnum), newFinding.Evaluation)]);
 				if (newFinding.RemediationOwner.IsNullOrWhiteSpace()) throw new UpdateConflictException(_localizer[TEXT_SAVE_CONFLICT, "RemediationOwner".ToSentence(), newFinding.RemediationOwner.IfNullOrWhitespaceFallbackTo(_localizer[TEXT_EMPTY]), "Evaluation", Enum.GetName(typeof(FindingEvaluationEnum), newFinding.Evaluation)]);
@@ -98,7 +98,7 @@ namespace GALBERIX.ISQM.Logic
 
 			// A finding can be completed only when every reviewer has approved. An empty reviewer
 			// list passes this check.
-			if (newFinding.Status.Equals(FindingStatusEnum.COMPLETED) && newFinding.Reviewers.Any(reviewer => !reviewer.Approved))
+			if (newFinding.Status.Equals(FindingStatusEnum.Completed) && newFinding.Reviewers.Any(reviewer => !reviewer.Approved))
 				throw new UpdateConflictException(_localizer[TEXT_NOT_ALL_REVIEWERS_HAVE_APPROVED]);
 
 			// A reviewer may be marked approved only by that reviewer. Any approved entry whose
@@ -138,13 +138,13 @@ namespace GALBERIX.ISQM.Logic
 				if (updateFinding.RemediationOwner.IsNullOrWhiteSpace()) throw new UpdateConflictException(_localizer[TEXT_SAVE_CONFLICT, "RemediationOwner".ToSentence(), updateFinding.RemediationOwner.IfNullOrWhitespaceFallbackTo(_localizer[TEXT_EMPTY]), "Evaluation", Enum.GetName(typeof(FindingEvaluationEnum), updateFinding.Evaluation)]);
 			}
 
-			if (updateFinding.Status.Equals(FindingStatusEnum.COMPLETED) && updateFinding.RemediateFinding.ToBoolean())
+			if (updateFinding.Status.Equals(FindingStatusEnum.Completed) && updateFinding.RemediateFinding.ToBoolean())
 			{
 				if (updateFinding.RemediationDescription.IsNullOrWhiteSpace()) throw new UpdateConflictException(_localizer[TEXT_SAVE_CONFLICT, "RemediationDescription".ToSentence(), updateFinding.RemediationDescription.IfNullOrWhitespaceFallbackTo(_localizer[TEXT_EMPTY]), "Evaluation", Enum.GetName(typeof(FindingEvaluationEnum), updateFinding.Evaluation)]);
 				if (updateFinding.RemediationOwner.IsNullOrWhiteSpace()) throw new UpdateConflictException(_localizer[TEXT_SAVE_CONFLICT, "RemediationOwner".ToSentence(), updateFinding.RemediationOwner.IfNullOrWhitespaceFallbackTo(_localizer[TEXT_EMPTY]), "Evaluation", Enum.GetName(typeof(FindingEvaluationEnum), updateFinding.Evaluation)]);
 			}
 
-			if (updateFinding.Status.Equals(FindingStatusEnum.COMPLETED) && updateFinding.Reviewers.Any(reviewer => !reviewer.Approved))
+			if (updateFinding.Status.Equals(FindingStatusEnum.Completed) && updateFinding.Reviewers.Any(reviewer => !reviewer.Approved))
 				throw new UpdateConflictException(_localizer[TEXT_NOT_ALL_REVIEWERS_HAVE_APPROVED]);
 
 			// Only reviewers already stored on the finding are checked, and only when their
@@ -167,14 +167,14 @@ namespace GALBERIX.ISQM.Logic
 			// deficiency also needs a deficiency type and primary factors. A finding under
 			// remediation also needs a description, owner, executed flag and
 			// operating-effectiveness test result.
-			if (updateFinding.Status.Equals(FindingStatusEnum.IN_REVIEW)
-				|| updateFinding.Status.Equals(FindingStatusEnum.COMPLETED))
+			if (updateFinding.Status.Equals(FindingStatusEnum.InReview)
+				|| updateFinding.Status.Equals(FindingStatusEnum.Completed))
 			{
 				if (updateFinding.Nature.IsNullOrWhiteSpace()) throw new UpdateConflictException(_localizer[TEXT_SAVE_CONFLICT, _localizer[TEXT_FINDING_NATURE], _localizer[TEXT_EMPTY], "Status", Enum.GetName(typeof(FindingStatusEnum), updateFinding.Status).ToSentence()]);
 
 				if (updateFinding.Magnitude.IsNullOrWhiteSpace()) throw new UpdateConflictException(_localizer[TEXT_SAVE_CONFLICT, _localizer[TEXT_FINDING_MAGNITUDE], _localizer[TEXT_EMPTY], "Status", Enum.GetName(typeof(FindingStatusEnum), updateFinding.Status).ToSentence()]);
 
-				if (updateFinding.Evaluation.Equals(FindingEvaluationEnum.DEFICIENCY))
+				if (updateFinding.Evaluation.Equals(FindingEvaluationEnum.Deficiency))
 				{
 					if (updateFinding.DeficiencyType.IsNullOrWhiteSpace()) throw new UpdateConflictException(_localizer[TEXT_SAVE_CONFLICT, "DeficiencyType".ToSentence(), _localizer[TEXT_EMPTY], "Status", Enum.GetName(typeof(FindingStatusEnum), updateFinding.Status).ToSentence()]);
 					if (updateFinding.PrimaryFactors.IsNullOrWhiteSpace()) throw new UpdateConflictException(_localizer[TEXT_SAVE_CONFLICT, "PrimaryFactors".ToSentence(), _localizer[TEXT_EMPTY], "Status", Enum.GetName(typeof(FindingStatusEnum), updateFinding.Status).ToSentence()]);
@@ -206,7 +206,7 @@ namespace GALBERIX.ISQM.Logic
 			// Names must be unique within the evaluation period. The comparison is exact and
 			// case-sensitive against the trimmed list. For example, "F-1" conflicts with an
 			// existing "F-1" but not with "f-1".
-			var trimmedExistingFindings = _repository.GetAllFindings(newFinding.EvaluationPeriodID, trimResult: true).Result.ToList();
+			var trimmedExistingFindings = _repository.GetAllFindings(newFinding.EvaluationPeriodID, isTrimmed: true).Result.ToList();
 
 			if (trimmedExistingFindings.Any(finding => finding.Name.Equals(newFinding.Name))) throw new UpdateConflictException(_sharedLocalizer[TEXT_NAME_TAKEN, newFinding.Name]);
 			return await _repository.CreateFinding(newFinding);
@@ -269,7 +269,7 @@ namespace GALBERIX.ISQM.Logic
 			await _evaluationPeriodRepository.ValidateIsNotFrozen(updateFinding.EvaluationPeriodID);
 			ValidateUpdateFinding(updateFinding);
 
-			var trimmedExistingFindings = _repository.GetAllFindings(updateFinding.EvaluationPeriodID, trimResult: true).Result.ToList();
+			var trimmedExistingFindings = _repository.GetAllFindings(updateFinding.EvaluationPeriodID, isTrimmed: true).Result.ToList();
 			// The uniqueness check runs only when the name actually changes. Without this, the
 			// finding would clash with its own stored name. First throws if the ID is not among
 			// this period's findings.
@@ -297,13 +297,13 @@ namespace GALBERIX.ISQM.Logic
 			// localized and passed through ToSentence(true).
 			var findingStatusTypes = new List<FindingStatus>()
 			{
-				new FindingStatus{ Label = _localizer[TEXT_ASSESSMENT_IN_PROGRESS].ToString().ToSentence(true), Type = FindingStatusEnum.ASSESSMENT_IN_PROGRESS },
-				new FindingStatus{ Label = _localizer[TEXT_ROOT_CAUSE_IN_PROGRESS].ToString().ToSentence(true), Type = FindingStatusEnum.ROOT_CAUSES_IN_PROGRESS },
-				new FindingStatus{ Label = _localizer[TEXT_REMEDIATION_IN_PROGRESS].ToString().ToSentence(true), Type = FindingStatusEnum.REMEDIATION_IN_PROGRESS },
-				new FindingStatus{ Label = _localizer[TEXT_NEEDS_FURTHER_REMEDIATION].ToString().ToSentence(true), Type = FindingStatusEnum.NEEDS_FURTHER_REMEDIATION },
-				new FindingStatus{ Label = _localizer[TEXT_TESTING_IN_PROGRESS].ToString().ToSentence(true), Type = FindingStatusEnum.TESTING_IN_PROGRESS },
-				new FindingStatus{ Label = _localizer[TEXT_IN_REVIEW].ToString().ToSentence(true), Type = FindingStatusEnum.IN_REVIEW },
-				new FindingStatus{ Label = _localizer[TEXT_COMPLETED].ToString().ToSentence(true), Type = FindingStatusEnum.COMPLETED }
+				new FindingStatus{ Label = _localizer[TEXT_ASSESSMENT_IN_PROGRESS].ToString().ToSentence(true), Type = FindingStatusEnum.AssessmentInProgress },
+				new FindingStatus{ Label = _localizer[TEXT_ROOT_CAUSE_IN_PROGRESS].ToString().ToSentence(true), Type = FindingStatusEnum.RootCauseInProgress },
+				new FindingStatus{ Label = _localizer[TEXT_REMEDIATION_IN_PROGRESS].ToString().ToSentence(true), Type = FindingStatusEnum.RemediationInProgress },
+				new FindingStatus{ Label = _localizer[TEXT_NEEDS_FURTHER_REMEDIATION].ToString().ToSentence(true), Type = FindingStatusEnum.NeedsFurtherRemediation },
+				new FindingStatus{ Label = _localizer[TEXT_TESTING_IN_PROGRESS].ToString().ToSentence(true), Type = FindingStatusEnum.TestingInProgress },
+				new FindingStatus{ Label = _localizer[TEXT_IN_REVIEW].ToString().ToSentence(true), Type = FindingStatusEnum.InReview },
+				new FindingStatus{ Label = _localizer[TEXT_COMPLETED].ToString().ToSentence(true), Type = FindingStatusEnum.Completed }
 			};
 
 			return Task.FromResult((IEnumerable<FindingStatus>)findingStatusTypes);
@@ -316,9 +316,9 @@ namespace GALBERIX.ISQM.Logic
 		{
 			var findingNatureTypes = new List<FindingNature>()
 			{
-				new FindingNature{ Label = _localizer[TEXT_QUALITY_OBJECTIVE].ToString().ToSentence(true), Type = FindingNatureEnum.QUALITY_OBJECTIVE },
-				new FindingNature{ Label = _localizer[TEXT_QUALITY_RISK].ToString().ToSentence(true), Type = FindingNatureEnum.QUALITY_RISK },
-				new FindingNature{ Label = _localizer[TEXT_QUALITY_RESPONSE].ToString().ToSentence(true), Type = FindingNatureEnum.QUALITY_RESPONSE },
+				new FindingNature{ Label = _localizer[TEXT_QUALITY_OBJECTIVE].ToString().ToSentence(true), Type = FindingNatureEnum.QualityObjective },
+				new FindingNature{ Label = _localizer[TEXT_QUALITY_RISK].ToString().ToSentence(true), Type = FindingNatureEnum.QualityRisk },
+				new FindingNature{ Label = _localizer[TEXT_QUALITY_RESPONSE].ToString().ToSentence(true), Type = FindingNatureEnum.QualityResponse },
 			};
 
 			return Task.FromResult((IEnumerable<FindingNature>)findingNatureTypes);
@@ -333,8 +333,8 @@ namespace GALBERIX.ISQM.Logic
 			// comes from this service's own resources.
 			var findingEvaluationTypes = new List<FindingEvaluation>()
 			{
-				new FindingEvaluation{ Label = _sharedLocalizer[TEXT_FINDING], Type = FindingEvaluationEnum.FINDING },
-				new FindingEvaluation{ Label = _localizer[TEXT_DEFICIENCY], Type = FindingEvaluationEnum.DEFICIENCY },
+				new FindingEvaluation{ Label = _sharedLocalizer[TEXT_FINDING], Type = FindingEvaluationEnum.Finding },
+				new FindingEvaluation{ Label = _localizer[TEXT_DEFICIENCY], Type = FindingEvaluationEnum.Deficiency },
 			};
 
 			return Task.FromResult((IEnumerable<FindingEvaluation>)findingEvaluationTypes);
@@ -347,8 +347,8 @@ namespace GALBERIX.ISQM.Logic
 		{
 			var findingDeficiencyTypes = new List<FindingDeficiencyType>()
 			{
-				new FindingDeficiencyType{ Label = _localizer[TEXT_DESIGN], Type = FindingDeficiencyTypeEnum.DESIGN },
-				new FindingDeficiencyType{ Label = _localizer[TEXT_OPERATING], Type = FindingDeficiencyTypeEnum.OPERATING_EFFECTIVENESS },
+				new FindingDeficiencyType{ Label = _localizer[TEXT_DESIGN], Type = FindingDeficiencyTypeEnum.Design },
+				new FindingDeficiencyType{ Label = _localizer[TEXT_OPERATING], Type = FindingDeficiencyTypeEnum.Operating },
 			};
 
 			return Task.FromResult((IEnumerable<FindingDeficiencyType>)findingDeficiencyTypes);
@@ -359,7 +359,7 @@ namespace GALBERIX.ISQM.Logic
 		/// </summary>
 		public async Task<IEnumerable<Finding>> GetAllFindings(Guid evaluationPeriodID)
 		{
-			return await _repository.GetAllFindings(evaluationPeriodID, trimResult: false);
+			return await _repository.GetAllFindings(evaluationPeriodID, isTrimmed: false);
 		}
 
 		/// <summary>

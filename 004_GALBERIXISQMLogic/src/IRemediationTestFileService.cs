@@ -1,7 +1,6 @@
 using AutoMapper;
 using GALBERIX.ISQM.Core;
 using GALBERIX.ISQM.Data;
-using GALBERIX.ISQM.Domain.Common;
 using GALBERIX.ISQM.Domain.File;
 using GALBERIX.ISQM.Domain.Request;
 using Microsoft.Extensions.Localization;

@@ -2,7 +2,6 @@ using AutoMapper;
 using GALBERIX.ISQM.Core;
 using GALBERIX.ISQM.Data;
 using GALBERIX.ISQM.Domain;
-using GALBERIX.ISQM.Domain.Common;
 using GALBERIX.ISQM.Domain.Create;
 using GALBERIX.ISQM.Domain.Export;
 using GALBERIX.ISQM.Domain.File;

@@ -1,7 +1,6 @@
 using GALBERIX.ISQM.Core;
 using GALBERIX.ISQM.Data;
 using GALBERIX.ISQM.Domain;
-using GALBERIX.ISQM.Domain.Common;
 using GALBERIX.ISQM.Domain.Create;
 using GALBERIX.ISQM.Domain.Update;
 using Microsoft.Extensions.Localization;

@@ -114,5 +114,9 @@ namespace GALBERIX.ISQM.Logic
         {
             return await _repository.GetNextAvailableIdentifier(evaluationPeriodID);
         }
+
+        private ItemValidationService<UpdateObjective> GetObjectiveDeleteService() => new(_repository.HasRelatedItems);
+
+        private ItemValidationService<UpdateObjective> GetObjectiveUpdateService() => new(_repository.HasRelatedItems);
     }
 }

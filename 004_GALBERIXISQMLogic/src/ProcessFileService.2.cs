@@ -19,16 +19,6 @@ using GALBERIX.ISQM.Logic.Extensions;
 namespace GALBERIX.ISQM.Logic
 {
 
-    public interface IProcessFileService
-    {
-        Task<ExternalFile> UploadProcessFile(Guid remediationID, IFormFile uploadedFile);
-        Task<ExternalFile> GetProcessFile(Guid id);
-        Task<IEnumerable<ExternalFile>> GetAllProcessFiles(Guid remediationID);
-        Task DeleteProcessFile(Guid id, bool softDelete = true);
-        Task BatchDeleteProcessFiles(IEnumerable<Guid> ids, bool softDelete);
-        Task RestoreProcessFile(Guid id);
-    }
-
     public class ProcessFileService : IProcessFileService
     {
         private readonly IProcessFileRepository _repository;

@@ -15,22 +15,6 @@ using System.Threading.Tasks;
 namespace GALBERIX.ISQM.Logic
 {
     /// <summary>
-    /// Interface for Process Service
-    /// </summary>
-    public interface IProcessService
-    {
-        Task<Process> CreateProcess(NewProcess newProcess);
-        Task<IEnumerable<Process>> BatchCreateProcesses(IEnumerable<NewProcess> newProcesses);
-        Task DeleteProcess(Guid id, bool softDelete = true);
-        Task RestoreProcess(Guid id);
-        Task<Process> GetProcess(Guid id);
-        Task<IEnumerable<Process>> GetAllProcesses(Guid evaluationPeriodID);
-        Task<IEnumerable<Process>> GetAllProcessesByComponents(GetAllProcessesByComponents getAllProcessesByComponents);
-        Task UpdateProcess(UpdateProcess updateProcess);
-        Task<string> GetNextAvailableIdentifier(Guid evaluationPeriodID);
-    }
-
-    /// <summary>
     /// Service class for Process
     /// </summary>
     public partial class ProcessService : IProcessService

@@ -1,5 +1,4 @@
 using GALBERIX.ISQM.Core.Resources;
-using GALBERIX.ISQM.Data.Entities;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -150,8 +149,8 @@ namespace GALBERIX.ISQM.Logic
                 }
             }
 
-            // Closing a test requires every related finding to be Concluded. Each finding is
-            // loaded one at a time. All non-concluded finding IDs are collected first, so one
+            // Closing a test requires every related finding to be Completed. Each finding is
+            // loaded one at a time. All non-completed finding IDs are collected first, so one
             // error lists every blocking finding instead of only the first.
             if (updateTest.Status.Equals(TestStatusEnum.Closed))
             {
@@ -159,7 +158,7 @@ namespace GALBERIX.ISQM.Logic
                 foreach (var relatedFinding in updateTest.RelatedFindings)
                 {
                     var finding = await _findingRepository.GetFinding(relatedFinding.ItemID);
-                    if (finding.Status != FindingStatusEnum.Concluded)
+                    if (finding.Status != FindingStatusEnum.Completed)
                         propertiesWithIssues.Add(relatedFinding.ItemID.ToString());
                 }
 

@@ -178,7 +178,7 @@ namespace GALBERIX.ISQM.Site
                     {
                       Id = Guid.NewGuid(),
                       UserId = userID,
-                      RoleId = Roles.Admin,
+                      RoleId = Roles.ApplicationAdministrator,
                       DisplayName = context.Principal.Claims.First(x => x.Type == "name").Value,
                       Email = context.Principal.Claims.First(x => x.Type == "preferred_username").Value,
                       CreatedById = userID,

@@ -40,6 +40,8 @@ namespace GALBERIX.ISQM.Core.Extensions
 
         public static bool IsNull<T>(this T t) => t == null;
 
+        public static bool IsNotNull<T>(this T t) => t != null;
+
         public static bool IsNullOrWhiteSpace<T>(this T t) => string.IsNullOrWhiteSpace(t?.ToString());
 
         public static bool IsNullOrDefault<T>(this T t)
@@ -237,15 +239,6 @@ namespace GALBERIX.ISQM.Core.Extensions
         }
 
         /// <summary>
-        /// Distincts a list by whatever property the developer chooses
-        /// </summary>
-        public static IEnumerable<T> DistinctBy<T, TKey>(this IEnumerable<T> items, Func<T, TKey> property)
-        {
-            // Keeps the first item met for each key, in the order the groups first appear.
-            return items.GroupBy(property).Select(x => x.First());
-        }
-
-        /// <summary>
         /// Converts a given object collection to a separated values string with commas as the default.
         /// </summary>
         public static string ToSeparatedValues<T>(this IEnumerable<T> collection, string separator = ", ") => string.Join(separator, collection);
@@ -258,6 +251,39 @@ namespace GALBERIX.ISQM.Core.Extensions
         /// Returns the class name as a string.
         /// </summary>
         public static string GetClassName<T>(this T obj) => obj.GetType().ToString().Split('.').Last();
+
+        /// <summary>
+        /// Returns the string form of the named public property's value, or null when the object has no such
+        /// property or it holds null. The name is matched exactly first, then ignoring case ("ID" finds "Id").
+        /// </summary>
+        public static string GetPropertyValueByName(this object obj, string propertyName) => obj.GetPropertyValueByName<object>(propertyName)?.ToString();
+
+        /// <summary>
+        /// Returns the named public property's value as T, or T's default when there is no such property or its
+        /// value is not a T.
+        /// </summary>
+        public static T GetPropertyValueByName<T>(this object obj, string propertyName)
+        {
+            var property = obj.GetType().GetProperty(propertyName) ?? obj.GetType().GetProperty(propertyName, BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase);
+            return property?.GetValue(obj) is T value ? value : default(T);
+        }
+
+        /// <summary>
+        /// True when any public property, other than those named in propertiesToSkip, is null or whitespace.
+        /// </summary>
+        public static bool IsAnyPropertyNullOrWhitespace(this object obj, List<string> propertiesToSkip)
+            => obj.GetType().GetProperties()
+                  .Where(property => propertiesToSkip.IsNull() || !propertiesToSkip.Contains(property.Name))
+                  .Any(property => property.GetValue(obj).IsNullOrWhiteSpace());
+
+        /// <summary>
+        /// True when every public property of T, other than those named in propertiesToSkip, holds equal values
+        /// in both objects.
+        /// </summary>
+        public static bool IsIdenticalTo<T>(this T obj, T other, List<string> propertiesToSkip)
+            => typeof(T).GetProperties()
+                  .Where(property => propertiesToSkip.IsNull() || !propertiesToSkip.Contains(property.Name))
+                  .All(property => Equals(property.GetValue(obj), property.GetValue(other)));
 
         #endregion Util
     }

@@ -15,5 +15,17 @@ namespace GALBERIX.ISQM.Core.Extensions
         /// </summary>
         public static bool IsLocalDev(this IHostEnvironment env) => env.EnvironmentName.Equals("Local");
         public static bool IsQA(this IHostEnvironment env) => env.EnvironmentName.Equals("QA");
+
+        /// <summary>
+        /// The environments developers work in: Development and Local.
+        /// </summary>
+        public static bool IsDeveloperEnvironment(this IHostEnvironment env) => env.IsDevelopment() || env.IsLocalDev();
+
+        /// <summary>
+        /// Returns the configuration to use for the given app configuration info. Program.cs already adds
+        /// Azure App Configuration outside Local, so the configuration is returned as it is; a null or empty
+        /// info is accepted.
+        /// </summary>
+        public static IConfiguration Setup(this IConfiguration configuration, string appConfigInfo) => configuration;
     }
 }

@@ -1,5 +1,4 @@
 using System;
-using static GALBERIX.ISQM.Core.EnumUtility;
 
 namespace GALBERIX.ISQM.Domain.Create
 {

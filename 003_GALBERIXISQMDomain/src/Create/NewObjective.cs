@@ -1,4 +1,3 @@
-using GALBERIX.ISQM.Domain.Create.Validations;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,6 +1,5 @@
 using GALBERIX.ISQM.Core;
 using System.Collections.Generic;
-using static GALBERIX.ISQM.Core.EnumUtility;
 
 namespace GALBERIX.ISQM.Domain.Export
 {

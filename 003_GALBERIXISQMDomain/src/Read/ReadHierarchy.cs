@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 
 namespace GALBERIX.ISQM.Domain.Read
@@ -66,5 +67,17 @@ namespace GALBERIX.ISQM.Domain.Read
     public class ReadHierarchyFinding : ReadHierarchyBase
     {
 
+    }
+
+    /// <summary>
+    /// What every level of the tree holds: the item, its type name and its order under the parent.
+    /// </summary>
+    public class ReadHierarchyBase
+    {
+        public Guid ID { get; set; }
+        public string Name { get; set; }
+        public string Description { get; set; }
+        public string Type { get; set; }
+        public int Ordinal { get; set; }
     }
 }

@@ -27,7 +27,7 @@ namespace GALBERIX.ISQM.Site.Controllers
 			_navigationService = navigationService;
 		}
 
-		[MinimumRole(Roles.Owner)]
+		[MinimumRole(Roles.SystemAdministrator)]
 		public async Task<IActionResult> SystemRoles()
 		{
 			// The role must already be in HttpContext.Items. Casting a missing entry to Roles
@@ -38,9 +38,9 @@ namespace GALBERIX.ISQM.Site.Controllers
 		}
 
 		/// <summary>
-		/// Branding has a different minimum role, Serviceability, from the other admin pages.
+		/// Branding has a different minimum role, ApplicationAdministrator, from the other admin pages.
 		/// </summary>
-		[MinimumRole(Roles.Serviceability)]
+		[MinimumRole(Roles.ApplicationAdministrator)]
 		public async Task<IActionResult> Branding()
 		{
 			var role = (Roles)HttpContext.Items["CurrentUserRole"];
@@ -49,7 +49,7 @@ namespace GALBERIX.ISQM.Site.Controllers
 
 		}
 
-		[MinimumRole(Roles.Owner)]
+		[MinimumRole(Roles.SystemAdministrator)]
 		public async Task<IActionResult> EvaluationPeriods()
 		{
 			var role = (Roles)HttpContext.Items["CurrentUserRole"];
@@ -57,7 +57,7 @@ namespace GALBERIX.ISQM.Site.Controllers
 			return View(navItems);
 		}
 
-		[MinimumRole(Roles.Owner)]
+		[MinimumRole(Roles.SystemAdministrator)]
 		public async Task<IActionResult> CreateEvaluationPeriod()
 		{
 			var role = (Roles)HttpContext.Items["CurrentUserRole"];
@@ -68,7 +68,7 @@ namespace GALBERIX.ISQM.Site.Controllers
 		/// <summary>
 		/// The id is bound from the route segment only. The view model holds just the menu.
 		/// </summary>
-		[MinimumRole(Roles.Owner)]
+		[MinimumRole(Roles.SystemAdministrator)]
 		[Route("[controller]/[action]/{id}")]
 		public async Task<IActionResult> EditEvaluationPeriod([FromRoute] Guid id)
 		{
@@ -77,7 +77,7 @@ namespace GALBERIX.ISQM.Site.Controllers
 			return View(navItems);
 		}
 
-		[MinimumRole(Roles.Owner)]
+		[MinimumRole(Roles.SystemAdministrator)]
 		public async Task<IActionResult> UploadItems()
 		{
 			var role = (Roles)HttpContext.Items["CurrentUserRole"];
@@ -85,7 +85,7 @@ namespace GALBERIX.ISQM.Site.Controllers
 			return View(navItems);
 		}
 
-		[MinimumRole(Roles.Owner)]
+		[MinimumRole(Roles.SystemAdministrator)]
 		public async Task<IActionResult> AuditLog()
 		{
 			var role = (Roles)HttpContext.Items["CurrentUserRole"];
@@ -93,7 +93,7 @@ namespace GALBERIX.ISQM.Site.Controllers
 			return View(navItems);
 		}
 
-		[MinimumRole(Roles.Owner)]
+		[MinimumRole(Roles.SystemAdministrator)]
 		public async Task<IActionResult> Defaults()
 		{
 			var role = (Roles)HttpContext.Items["CurrentUserRole"];
@@ -102,7 +102,7 @@ namespace GALBERIX.ISQM.Site.Controllers
 		}
 
 		
-		[MinimumRole(Roles.Owner)]
+		[MinimumRole(Roles.SystemAdministrator)]
 		public async Task<IActionResult> Export()
 		{
 			var role = (Roles)HttpContext.Items["CurrentUserRole"];

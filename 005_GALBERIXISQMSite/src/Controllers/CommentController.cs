@@ -19,7 +19,7 @@ namespace GALBERIX.ISQM.Site.Controllers
 			_navigationService = navigationService;
 		}
 
-		[MinimumRole(Roles.Serviceteammember)]
+		[MinimumRole(Roles.Reader)]
 		public async Task<IActionResult> Index()
 		{
 			var role = (Roles)HttpContext.Items["CurrentUserRole"];

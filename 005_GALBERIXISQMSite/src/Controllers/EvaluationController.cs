@@ -19,7 +19,7 @@ namespace GALBERIX.ISQM.Site.Controllers
 			_navigationService = navigationService;
 		}
 
-		[MinimumRole(Roles.Serviceteammember)]
+		[MinimumRole(Roles.Reader)]
 		public async Task<IActionResult> Index()
 		{
 			// Casting a missing "CurrentUserRole" entry throws, so these actions need the role
@@ -29,7 +29,7 @@ namespace GALBERIX.ISQM.Site.Controllers
 			return View(navItems);
 		}
 
-		[MinimumRole(Roles.Serviceteammember)]
+		[MinimumRole(Roles.Reader)]
 		public async Task<IActionResult> Create()
 		{
 			var role = (Roles)HttpContext.Items["CurrentUserRole"];
@@ -37,7 +37,7 @@ namespace GALBERIX.ISQM.Site.Controllers
 			return View(navItems);
 		}
 
-		[MinimumRole(Roles.Serviceteammember)]
+		[MinimumRole(Roles.Reader)]
 		public async Task<IActionResult> Update()
 		{
 			var role = (Roles)HttpContext.Items["CurrentUserRole"];
@@ -49,7 +49,7 @@ namespace GALBERIX.ISQM.Site.Controllers
 		/// This action hides the inherited parameterless View(). The call with navItems still binds
 		/// to the inherited overload that takes a model.
 		/// </summary>
-		[MinimumRole(Roles.Serviceteammember)]
+		[MinimumRole(Roles.Reader)]
 		public async Task<IActionResult> View()
 		{
 			var role = (Roles)HttpContext.Items["CurrentUserRole"];
@@ -57,7 +57,7 @@ namespace GALBERIX.ISQM.Site.Controllers
 			return View(navItems);
 		}
 
-		[MinimumRole(Roles.Serviceteammember)]
+		[MinimumRole(Roles.Reader)]
 		public async Task<IActionResult> Component()
 		{
 			var role = (Roles)HttpContext.Items["CurrentUserRole"];
@@ -65,7 +65,7 @@ namespace GALBERIX.ISQM.Site.Controllers
 			return View(navItems);
 		}
 
-		[MinimumRole(Roles.Serviceteammember)]
+		[MinimumRole(Roles.Reader)]
 		public async Task<IActionResult> Result()
 		{
 			var role = (Roles)HttpContext.Items["CurrentUserRole"];

@@ -75,7 +75,7 @@ namespace GALBERIX.ISQM.Site.Controllers
         /// Index
         /// </summary>
         /// <returns></returns>
-        [MinimumRole(Roles.Reader)]
+        [MinimumRole(Roles.ReportReader)]
         public async Task<IActionResult> Index()
         {
             // The cast assumes the MinimumRole filter has already stored the role in
@@ -85,9 +85,9 @@ namespace GALBERIX.ISQM.Site.Controllers
                                                 "Overview",
                                                 role);
 
-            // Readers have no overview page and are sent to reports; the nav items built above are
+            // Report readers have no overview page and are sent to reports; the nav items built above are
             // discarded in that case.
-            if (role.Equals(Roles.Reader)) return Redirect("/reports");
+            if (role.Equals(Roles.ReportReader)) return Redirect("/reports");
             //// Return 
             return View(navItems);
        }
@@ -97,7 +97,7 @@ namespace GALBERIX.ISQM.Site.Controllers
         /// Notifications
         /// </summary>
         /// <returns></returns>
-        [MinimumRole(Roles.Reader)]
+        [MinimumRole(Roles.ReportReader)]
         public async Task<IActionResult> Notifications()
         {
             Roles role = (Roles)HttpContext.Items["CurrentUserRole"];
@@ -148,7 +148,7 @@ namespace GALBERIX.ISQM.Site.Controllers
         /// Overview
         /// </summary>
         /// <returns></returns>
-        [MinimumRole(Roles.Reader)]
+        [MinimumRole(Roles.ReportReader)]
         [Route("[controller]/EvaluationPeriod/{evaluationPeriodID}/[action]")]
         public async Task<IActionResult> Overview([FromRoute] Guid evaluationPeriodID)
         {

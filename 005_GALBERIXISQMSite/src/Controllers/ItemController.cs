@@ -35,7 +35,7 @@ namespace GALBERIX.ISQM.Site.Controllers
         /// View
         /// </summary>
         /// <returns></returns>
-        [MinimumRole(Roles.User)]
+        [MinimumRole(Roles.Reader)]
         public async Task<IActionResult> View([FromQuery] ItemType itemType, [FromQuery] Guid itemID)
         {
             // Relies on the MinimumRole filter having placed the role in HttpContext.Items;
@@ -53,10 +53,10 @@ namespace GALBERIX.ISQM.Site.Controllers
         /// Search
         /// </summary>
         /// <returns></returns>
-        [MinimumRole(Roles.User)]
+        [MinimumRole(Roles.Reader)]
         public async Task<IActionResult> Search()
         {
-            // Search is open to User and above, while Create below requires PowerUser.
+            // Search is open to Reader and above, while Create below requires ItemOwner.
             Roles role = (Roles) HttpContext.Items["CurrentUserRole"];
             IEnumerable<NavItem> navItems = await _navigationService.GetDefaultNavItems(
                                                 "Items",
@@ -70,7 +70,7 @@ namespace GALBERIX.ISQM.Site.Controllers
         /// Edit
         /// </summary>
         /// <returns></returns>
-        [MinimumRole(Roles.User)]
+        [MinimumRole(Roles.Reader)]
         public async Task<IActionResult> Edit([FromQuery] ItemType itemType, [FromQuery] Guid itemID)
         {
             Roles role = (Roles) HttpContext.Items["CurrentUserRole"];
@@ -86,7 +86,7 @@ namespace GALBERIX.ISQM.Site.Controllers
         /// Create
         /// </summary>
         /// <returns></returns>
-        [MinimumRole(Roles.PowerUser)]
+        [MinimumRole(Roles.ItemOwner)]
         [Route("[controller]/EvaluationPeriod/{evaluationPeriodID}/[action]")]
         public async Task<IActionResult> Create([FromRoute] Guid evaluationPeriodID, [FromQuery] ItemType itemType)
         {

@@ -33,7 +33,7 @@ namespace GALBERIX.ISQM.Site.Controllers
         /// Index
         /// </summary>
         /// <returns></returns>
-        [MinimumRole(Roles.Reader)]
+        [MinimumRole(Roles.ReportReader)]
         public async Task<IActionResult> Index()
         {
             // All report actions assume MinimumRole stored the role in HttpContext.Items; an
@@ -51,7 +51,7 @@ namespace GALBERIX.ISQM.Site.Controllers
         /// Index: Risk Heat Map
         /// </summary>
         /// <returns></returns>
-        [MinimumRole(Roles.Reader)]
+        [MinimumRole(Roles.ReportReader)]
         public async Task<IActionResult> RiskHeatMap()
         {
             // Each report page shares the "Reports" section so the same navigation entry stays
@@ -69,7 +69,7 @@ namespace GALBERIX.ISQM.Site.Controllers
         /// Index: Risk Response Matrix
         /// </summary>
         /// <returns></returns>
-        [MinimumRole(Roles.Reader)]
+        [MinimumRole(Roles.ReportReader)]
         public async Task<IActionResult> RiskResponseMatrix()
         {
             Roles role = (Roles)HttpContext.Items["CurrentUserRole"];
@@ -85,7 +85,7 @@ namespace GALBERIX.ISQM.Site.Controllers
         /// Index: Objectives
         /// </summary>
         /// <returns></returns>
-        [MinimumRole(Roles.Reader)]
+        [MinimumRole(Roles.ReportReader)]
         public async Task<IActionResult> Objectives()
         {
             Roles role = (Roles)HttpContext.Items["CurrentUserRole"];
@@ -101,7 +101,7 @@ namespace GALBERIX.ISQM.Site.Controllers
         /// Index: Findings And Deficiences
         /// </summary>
         /// <returns></returns>
-        [MinimumRole(Roles.Reader)]
+        [MinimumRole(Roles.ReportReader)]
         public async Task<IActionResult> FindingsDeficiencies()
         {
             Roles role = (Roles)HttpContext.Items["CurrentUserRole"];
@@ -117,7 +117,7 @@ namespace GALBERIX.ISQM.Site.Controllers
         /// Index: Requirements
         /// </summary>
         /// <returns></returns>
-        [MinimumRole(Roles.Reader)]
+        [MinimumRole(Roles.ReportReader)]
         public async Task<IActionResult> Requirements()
         {
             Roles role = (Roles)HttpContext.Items["CurrentUserRole"];
@@ -133,7 +133,7 @@ namespace GALBERIX.ISQM.Site.Controllers
         /// Index: Responses
         /// </summary>
         /// <returns></returns>
-        [MinimumRole(Roles.Reader)]
+        [MinimumRole(Roles.ReportReader)]
         public async Task<IActionResult> Responses()
         {
             Roles role = (Roles)HttpContext.Items["CurrentUserRole"];
@@ -148,7 +148,7 @@ namespace GALBERIX.ISQM.Site.Controllers
         /// Screen : Test Status View
         /// </summary>
         /// <returns></returns>
-        [MinimumRole(Roles.Reader)]
+        [MinimumRole(Roles.ReportReader)]
         public async Task<IActionResult> TestStatusView()
         {
             Roles role = (Roles)HttpContext.Items["CurrentUserRole"];

@@ -36,10 +36,10 @@ namespace GALBERIX.ISQM.Site.Controllers
         /// Branding
         /// </summary>
         /// <returns></returns>
-        [MinimumRole(Roles.Admin)]
+        [MinimumRole(Roles.ApplicationAdministrator)]
         public async Task<IActionResult> Branding()
         {
-            // Admin-only; the cast relies on MinimumRole having set the role first.
+            // ApplicationAdministrator only; the cast relies on MinimumRole having set the role first.
             Roles role = (Roles) HttpContext.Items["CurrentUserRole"];
             // An empty section title means no navigation entry is marked as the current one.
             IEnumerable<NavItem> navItems = await _navigationService.GetDefaultNavItems(

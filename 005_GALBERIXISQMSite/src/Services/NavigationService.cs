@@ -45,7 +45,7 @@ namespace GALBERIX.ISQM.Site.Services
 
 			// Each entry has its own role check, so changing one minimum role affects only that
 			// entry.
-			if (_userService.AuthenticateMinimumRole(Roles.Serviceteammember, role.Value).Result)
+			if (_userService.AuthenticateMinimumRole(Roles.Reader, role.Value).Result)
 			{
 				// The purple icon is chosen only when active equals the localized label. Callers
 				// must pass the text in the current culture: "Admin" matches only where TEXT_ADMIN
@@ -57,7 +57,7 @@ namespace GALBERIX.ISQM.Site.Services
 					Href = "/"
 				});
 			}
-			if (_userService.AuthenticateMinimumRole(Roles.Serviceteammember, role.Value).Result)
+			if (_userService.AuthenticateMinimumRole(Roles.Reader, role.Value).Result)
 			{
 				navItems.Add(new NavItem()
 				{
@@ -67,7 +67,7 @@ namespace GALBERIX.ISQM.Site.Services
 				});
 			}
 
-			if (_userService.AuthenticateMinimumRole(Roles.Serviceteammember, role.Value).Result)
+			if (_userService.AuthenticateMinimumRole(Roles.Reader, role.Value).Result)
 			{
 				navItems.Add(new NavItem()
 				{
@@ -77,7 +77,7 @@ namespace GALBERIX.ISQM.Site.Services
 				});
 			}
 
-			if (_userService.AuthenticateMinimumRole(Roles.Serviceteammember, role.Value).Result)
+			if (_userService.AuthenticateMinimumRole(Roles.Reader, role.Value).Result)
 			{
 				navItems.Add(new NavItem()
 				{
@@ -87,7 +87,7 @@ namespace GALBERIX.ISQM.Site.Services
 				});
 			}
 
-			if (_userService.AuthenticateMinimumRole(Roles.Serviceteammember, role.Value).Result)
+			if (_userService.AuthenticateMinimumRole(Roles.Reader, role.Value).Result)
 			{
 				// This label comes from the shared translations, not from this service's resource
 				// file.
@@ -99,12 +99,12 @@ namespace GALBERIX.ISQM.Site.Services
 				});
 			}
 
-			if (_userService.AuthenticateMinimumRole(Roles.Administrator, role.Value).Result)
+			if (_userService.AuthenticateMinimumRole(Roles.ReportReader, role.Value).Result)
 			{
-				// A role exactly equal to Administrator always gets Reports marked active,
+				// A role exactly equal to ReportReader always gets Reports marked active,
 				// overriding the caller's value. Other roles that pass the check keep the caller's
 				// value.
-				active = role.Value == Roles.Administrator ? _localizer[TEXT_REPORTS] : active;
+				active = role.Value == Roles.ReportReader ? _localizer[TEXT_REPORTS] : active;
 				navItems.Add(new NavItem()
 				{
 					Text = _localizer[TEXT_REPORTS],
@@ -113,7 +113,7 @@ namespace GALBERIX.ISQM.Site.Services
 				});
 			}
 
-			if (_userService.AuthenticateMinimumRole(Roles.Serviceteammember, role.Value).Result)
+			if (_userService.AuthenticateMinimumRole(Roles.Reader, role.Value).Result)
 			{
 				navItems.Add(new NavItem()
 				{
@@ -123,7 +123,7 @@ namespace GALBERIX.ISQM.Site.Services
 				});
 			}
 
-			if (_userService.AuthenticateMinimumRole(Roles.Owner, role.Value).Result)
+			if (_userService.AuthenticateMinimumRole(Roles.SystemAdministrator, role.Value).Result)
 			{
 				navItems.Add(new NavItem()
 				{

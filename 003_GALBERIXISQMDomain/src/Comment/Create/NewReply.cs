@@ -1,4 +1,3 @@
-using GALBERIX.ISQM.Domain.Comment.Create.Validations;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;

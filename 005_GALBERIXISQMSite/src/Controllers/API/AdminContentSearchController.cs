@@ -42,7 +42,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API
         /// </summary>
         /// <returns></returns>
         [HttpGet]
-        [MinimumRole(Roles.PowerUser)]
+        [MinimumRole(Roles.Reader)]
         [ProducesResponseType(typeof(IEnumerable<ItemType>), 200)]
         [ProducesResponseType(500)]
         [ProducesResponseType(400)]
@@ -63,7 +63,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API
         /// </summary>
         /// <returns></returns>
         [HttpGet]
-        [MinimumRole(Roles.PowerUser)]
+        [MinimumRole(Roles.Reader)]
         [ProducesResponseType(typeof(IEnumerable<ListItem>), 200)]
         [ProducesResponseType(500)]
         [ProducesResponseType(400)]
@@ -84,7 +84,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API
         /// reaches the service unchanged.
         /// </summary>
         [HttpGet]
-        [MinimumRole(Roles.PowerUser)]
+        [MinimumRole(Roles.Reader)]
         [ProducesResponseType(typeof(RelatedItemResult), 200)]
         [ProducesResponseType(500)]
         [ProducesResponseType(400)]
@@ -104,7 +104,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API
         /// Returns every item of one type in the evaluation period, with no search string applied.
         /// </summary>
         [HttpGet]
-        [MinimumRole(Roles.PowerUser)]
+        [MinimumRole(Roles.Reader)]
         [ProducesResponseType(typeof(RelatedItemResult), 200)]
         [ProducesResponseType(500)]
         [ProducesResponseType(400)]
@@ -125,7 +125,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API
         /// 200 response type differs from the action's return type.
         /// </summary>
         [HttpGet]
-        [MinimumRole(Roles.PowerUser)]
+        [MinimumRole(Roles.Reader)]
         [ProducesResponseType(typeof(RelatedItemResult), 200)]
         [ProducesResponseType(500)]
         [ProducesResponseType(400)]
@@ -147,7 +147,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API
         /// <param name="evaluationPeriodID">Evaluation Period ID</param>
         /// <returns></returns>
         [HttpGet]
-        [MinimumRole(Roles.PowerUser)]
+        [MinimumRole(Roles.Reader)]
         [ProducesResponseType(typeof(RelatedItemResult), 200)]
         [ProducesResponseType(500)]
         [ProducesResponseType(400)]

@@ -33,7 +33,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API
         [ProducesResponseType(400)]
         [ProducesResponseType(404)]
         [HttpGet("/HasComplexRisks")]
-        [MinimumRole(Roles.User)]
+        [MinimumRole(Roles.ReportReader)]
         [SwaggerOperation(OperationId = "HasComplexRisks")]
         [ProducesResponseType(typeof(bool), 200)]
         [ServiceFilter(typeof(ModelValidationAttribute))]
@@ -49,7 +49,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API
         [ProducesResponseType(409)]
         [ProducesResponseType(404)]
         [HttpPut("/ToggleComplexRisks")]
-        [MinimumRole(Roles.Unknown)]
+        [MinimumRole(Roles.SystemAdministrator)]
         [SwaggerOperation(OperationId = "ToggleComplexRisks")]
         [ServiceFilter(typeof(ModelValidationAttribute))]
         public async Task<ActionResult> ToggleComplexRisks()
@@ -77,7 +77,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API
         [ProducesResponseType(400)]
         [ProducesResponseType(404)]
         [HttpGet("/GetApplicationSettings")]
-        [MinimumRole(Roles.User)]
+        [MinimumRole(Roles.ReportReader)]
         [SwaggerOperation(OperationId = "GetApplicationSettings")]
         [ProducesResponseType(typeof(GALBERIX.ISQM.Domain.ApplicationSetting), 200)]
         [ServiceFilter(typeof(ModelValidationAttribute))]
@@ -93,7 +93,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API
         [ProducesResponseType(404)]
         [ProducesResponseType(409)]
         [HttpPost("UploadBrandingImage")]
-        [MinimumRole(Roles.None)]
+        [MinimumRole(Roles.ApplicationAdministrator)]
         [SwaggerOperation(OperationId = "UploadBrandingImage")]
         [ServiceFilter(typeof(ModelValidationAttribute))]
         public async Task<ActionResult<ExternalFile>> UploadBrandingImage([FromForm] IFormFile brandingImage)
@@ -111,7 +111,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API
         [ProducesResponseType(409)]
         [ProducesResponseType(204)]
         [HttpGet("GetBrandingImage/{id}")]
-        [MinimumRole(Roles.User)]
+        [MinimumRole(Roles.ReportReader)]
         [SwaggerOperation(OperationId = "GetBrandingImage")]
         [ServiceFilter(typeof(ModelValidationAttribute))]
         public async Task<FileContentResult> GetBrandingImage(Guid id)
@@ -127,7 +127,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API
         [ProducesResponseType(404)]
         [ProducesResponseType(409)]
         [HttpPut("RestoreDefaultBranding")]
-        [MinimumRole(Roles.None)]
+        [MinimumRole(Roles.ApplicationAdministrator)]
         [SwaggerOperation(OperationId = "RestoreDefaultBranding")]
         [ServiceFilter(typeof(ModelValidationAttribute))]
         public async Task<ActionResult> RestoreDefaultBranding()

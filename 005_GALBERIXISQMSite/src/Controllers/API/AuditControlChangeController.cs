@@ -30,7 +30,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API
         [ProducesResponseType(400)]
         [ProducesResponseType(404)]
         [HttpGet]
-        [MinimumRole(Roles.Unknown)]
+        [MinimumRole(Roles.SystemAdministrator)]
         [ProducesResponseType(typeof(IEnumerable<ChangeLog>), 200)]
         [ServiceFilter(typeof(ModelValidationAttribute))]
         [SwaggerOperation(OperationId = "GetAllLogsDownload")]
@@ -46,9 +46,9 @@ namespace GALBERIX.ISQM.Site.Controllers.API
         [ProducesResponseType(404)]
         [ProducesResponseType(typeof(ReadAllChangeLogs), 200)]
         [HttpGet("data")]
-        [MinimumRole(Roles.Unknown)]
+        [MinimumRole(Roles.SystemAdministrator)]
         [SwaggerOperation(OperationId = "GetAllLogs")]
-        public async Task<ReadAllChangeLogs> GetAllPaginated(int page = 0, int pageSize = 20, string searchParameters = null, ChangeLogOrderBy orderBy = ChangeLogOrderBy.Unknown, bool isDescending = true)
+        public async Task<ReadAllChangeLogs> GetAllPaginated(int page = 0, int pageSize = 20, string searchParameters = null, ChangeLogOrderBy orderBy = ChangeLogOrderBy.LoggedDate, bool isDescending = true)
         {
             return await _service.GetAllPaginated(page, pageSize, searchParameters, orderBy, isDescending);
         }

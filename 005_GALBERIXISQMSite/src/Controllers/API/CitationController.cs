@@ -36,7 +36,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API
 
         // GET: api/Citation/5
         [HttpGet]
-        [MinimumRole(Roles.Undefined)]
+        [MinimumRole(Roles.Reader)]
         [ProducesResponseType(typeof(Citation), (int)HttpStatusCode.OK)]
         [ProducesResponseType((int)HttpStatusCode.InternalServerError)]
         [ProducesResponseType((int)HttpStatusCode.BadRequest)]
@@ -57,7 +57,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API
         /// expects a Guid.
         /// </summary>
         [HttpGet]
-        [MinimumRole(Roles.Undefined)]
+        [MinimumRole(Roles.Reader)]
         [ProducesResponseType(typeof(Citation), (int)HttpStatusCode.OK)]
         [ProducesResponseType((int)HttpStatusCode.InternalServerError)]
         [ProducesResponseType((int)HttpStatusCode.BadRequest)]
@@ -74,7 +74,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API
 
         // GET: api/Citation
         [HttpGet]
-        [MinimumRole(Roles.Undefined)]
+        [MinimumRole(Roles.Reader)]
         [ProducesResponseType(typeof(IEnumerable<Citation>), (int)HttpStatusCode.OK)]
         [ProducesResponseType((int)HttpStatusCode.InternalServerError)]
         [ProducesResponseType((int)HttpStatusCode.BadRequest)]
@@ -91,7 +91,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API
 
         // POST: api/Citation
         [HttpPost]
-        [MinimumRole(Roles.Analyst)]
+        [MinimumRole(Roles.ItemOwner)]
         [ProducesResponseType(typeof(Citation), (int)HttpStatusCode.Created)]
         [ProducesResponseType((int)HttpStatusCode.BadRequest)]
         [ProducesResponseType((int)HttpStatusCode.InternalServerError)]

@@ -70,7 +70,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API
 
         // POST api/Comment
         [HttpPost]
-        [MinimumRole(Roles.Reviewer)]
+        [MinimumRole(Roles.Reader)]
         [ServiceFilter(typeof(ModelValidationAttribute))]
         [SwaggerOperation(OperationId = "PostComment")]
         [ProducesResponseType((int)HttpStatusCode.Created)]

@@ -31,7 +31,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API
 
         // GET: api/Component/5
         [HttpGet]
-        [MinimumRole(Roles.Undefined)]
+        [MinimumRole(Roles.Reader)]
         [ProducesResponseType(typeof(Component), (int)HttpStatusCode.OK)]
         [ProducesResponseType((int)HttpStatusCode.InternalServerError)]
         [ProducesResponseType((int)HttpStatusCode.BadRequest)]
@@ -49,7 +49,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API
 
         // POST: api/Component
         [HttpPost]
-        [MinimumRole(Roles.Analyst)]
+        [MinimumRole(Roles.ItemOwner)]
         [ProducesResponseType(typeof(Component), (int)HttpStatusCode.Created)]
         [ProducesResponseType((int)HttpStatusCode.BadRequest)]
         [ProducesResponseType((int)HttpStatusCode.InternalServerError)]
@@ -103,7 +103,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API
 
         // PUT: api/Component/restore/5
         [HttpPut]
-        [MinimumRole(Roles.Admin)]
+        [MinimumRole(Roles.SystemAdministrator)]
         [ProducesResponseType((int)HttpStatusCode.NoContent)]
         [ProducesResponseType((int)HttpStatusCode.BadRequest)]
         [ProducesResponseType((int)HttpStatusCode.NotFound)]
@@ -113,7 +113,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API
         [Route("restore/{id}")]
         public async Task<ActionResult> RestoreComponent([FromRoute] Guid id)
         {
-            // Only Admin and higher may restore, a stricter role than the Analyst minimum needed
+            // Only SystemAdministrator and higher may restore, a stricter role than the ItemOwner minimum needed
             // to create.
             await _service.RestoreComponent(id);
             return NoContent();
@@ -121,7 +121,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API
 
         // GET: api/Component/nextavailablenumber
         [HttpGet]
-        [MinimumRole(Roles.Analyst)]
+        [MinimumRole(Roles.ItemOwner)]
         [ProducesResponseType((typeof(int)), (int)HttpStatusCode.OK)]
         [ProducesResponseType((int)HttpStatusCode.BadRequest)]
         [ProducesResponseType((int)HttpStatusCode.InternalServerError)]
@@ -141,7 +141,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API
         /// GEt all
         /// </summary>
         [HttpGet]
-        [MinimumRole(Roles.Reviewer)]
+        [MinimumRole(Roles.ReportReader)]
         [ProducesResponseType(typeof(IEnumerable<Component>), (int)HttpStatusCode.OK)]
         [ProducesResponseType((int)HttpStatusCode.BadRequest)]
         [ProducesResponseType((int)HttpStatusCode.InternalServerError)]
@@ -151,8 +151,8 @@ namespace GALBERIX.ISQM.Site.Controllers.API
         [Route("getall")]
         public async Task<ActionResult> GetAllComponents(Guid evaluationPeriodID)
         {
-            // evaluationPeriodID comes from the query string like the endpoint above, and Reviewer
-            // is the minimum role here, not Analyst.
+            // evaluationPeriodID comes from the query string like the endpoint above, and ReportReader
+            // is the minimum role here, not ItemOwner.
             var result = await _service.GetAllComponents(evaluationPeriodID);
             return Ok(result);
         }

@@ -15,8 +15,8 @@ namespace GALBERIX.ISQM.Site.Controllers.API
 {
     /// <summary>
     /// Every action first requires an authenticated user; MinimumRole then narrows access per
-    /// action. Reads of standards need Audit, other reads need Partner, and every write needs
-    /// Admin.
+    /// action. Reads of standards need Reader, other reads need ReportReader, and every write needs
+    /// SystemAdministrator.
     /// </summary>
     [Authorize]
     [ApiController]
@@ -42,7 +42,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API
         /// api/Default/standard/{id}.
         /// </summary>
         [HttpGet]
-        [MinimumRole(Roles.Audit)]
+        [MinimumRole(Roles.Reader)]
         [ProducesResponseType(typeof(Standard), 200)]
         [ProducesResponseType(500)]
         [ProducesResponseType(400)]
@@ -64,7 +64,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API
         /// service returns.
         /// </summary>
         [HttpGet]
-        [MinimumRole(Roles.Audit)]
+        [MinimumRole(Roles.Reader)]
         [ProducesResponseType(typeof(IEnumerable<Standard>), 200)]
         [ProducesResponseType(500)]
         [ProducesResponseType(400)]
@@ -87,7 +87,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API
         /// creating and listing.
         /// </summary>
         [HttpPost]
-        [MinimumRole(Roles.Admin)]
+        [MinimumRole(Roles.SystemAdministrator)]
         [ProducesResponseType(typeof(Standard), 201)]
         [ProducesResponseType(400)]
         [ProducesResponseType(500)]
@@ -113,7 +113,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API
         /// {id} segment.
         /// </summary>
         [HttpPut]
-        [MinimumRole(Roles.Admin)]
+        [MinimumRole(Roles.SystemAdministrator)]
         [ProducesResponseType(204)]
         [ProducesResponseType(400)]
         [ProducesResponseType(409)]
@@ -139,7 +139,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API
         /// binding and gets a 400 response.
         /// </summary>
         [HttpDelete]
-        [MinimumRole(Roles.Admin)]
+        [MinimumRole(Roles.SystemAdministrator)]
         [ProducesResponseType(204)]
         [ProducesResponseType(400)]
         [ProducesResponseType(404)]
@@ -159,10 +159,10 @@ namespace GALBERIX.ISQM.Site.Controllers.API
         #region Get Single
 
         /// <summary>
-        /// These risk-level reads need Partner, while the standard reads above accept Audit.
+        /// These risk-level reads need ReportReader, while the standard reads above need Reader.
         /// </summary>
         [HttpGet]
-        [MinimumRole(Roles.Partner)]
+        [MinimumRole(Roles.ReportReader)]
         [ProducesResponseType(typeof(RiskLevel), 200)]
         [ProducesResponseType(500)]
         [ProducesResponseType(400)]
@@ -177,7 +177,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API
         }
 
         [HttpGet]
-        [MinimumRole(Roles.Partner)]
+        [MinimumRole(Roles.ReportReader)]
         [ProducesResponseType(typeof(IEnumerable<RiskLevel>), 200)]
         [ProducesResponseType(500)]
         [ProducesResponseType(400)]
@@ -196,7 +196,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API
         #region Post
 
         [HttpPost]
-        [MinimumRole(Roles.Admin)]
+        [MinimumRole(Roles.SystemAdministrator)]
         [ProducesResponseType(typeof(RiskLevel), 201)]
         [ProducesResponseType(400)]
         [ProducesResponseType(500)]
@@ -217,7 +217,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API
         #region Put
 
         [HttpPut]
-        [MinimumRole(Roles.Admin)]
+        [MinimumRole(Roles.SystemAdministrator)]
         [ProducesResponseType(204)]
         [ProducesResponseType(400)]
         [ProducesResponseType(409)]
@@ -239,7 +239,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API
         /// with the single PUT on "risklevel".
         /// </summary>
         [HttpPut]
-        [MinimumRole(Roles.Admin)]
+        [MinimumRole(Roles.SystemAdministrator)]
         [ProducesResponseType(204)]
         [ProducesResponseType(400)]
         [ProducesResponseType(409)]
@@ -262,7 +262,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API
         #region Delete
 
         [HttpDelete]
-        [MinimumRole(Roles.Admin)]
+        [MinimumRole(Roles.SystemAdministrator)]
         [ProducesResponseType(204)]
         [ProducesResponseType(400)]
         [ProducesResponseType(404)]
@@ -286,7 +286,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API
         /// swapTo the second.
         /// </summary>
         [HttpPut]
-        [MinimumRole(Roles.Admin)]
+        [MinimumRole(Roles.SystemAdministrator)]
         [ProducesResponseType(204)]
         [ProducesResponseType(400)]
         [ProducesResponseType(404)]
@@ -313,7 +313,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API
         /// ComplexRiskLevelMap, whatever the declared generic type says.
         /// </summary>
         [HttpGet]
-        [MinimumRole(Roles.Partner)]
+        [MinimumRole(Roles.ReportReader)]
         [ProducesResponseType(typeof(ComplexRiskLevelMap), 200)]
         [ProducesResponseType(500)]
         [ProducesResponseType(400)]
@@ -338,7 +338,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API
         /// two GET routes never collide.
         /// </summary>
         [HttpGet]
-        [MinimumRole(Roles.Partner)]
+        [MinimumRole(Roles.ReportReader)]
         [ProducesResponseType(typeof(IEnumerable<ComplexRiskLevelMap>), 200)]
         [ProducesResponseType(500)]
         [ProducesResponseType(400)]
@@ -361,7 +361,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API
         /// apart.
         /// </summary>
         [HttpPut]
-        [MinimumRole(Roles.Admin)]
+        [MinimumRole(Roles.SystemAdministrator)]
         [ProducesResponseType(204)]
         [ProducesResponseType(400)]
         [ProducesResponseType(409)]
@@ -378,7 +378,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API
         }
 
         [HttpPut]
-        [MinimumRole(Roles.Admin)]
+        [MinimumRole(Roles.SystemAdministrator)]
         [ProducesResponseType(204)]
         [ProducesResponseType(400)]
         [ProducesResponseType(409)]
@@ -409,7 +409,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API
         /// ignores case, so both forms reach the action.
         /// </summary>
         [HttpGet]
-        [MinimumRole(Roles.Partner)]
+        [MinimumRole(Roles.ReportReader)]
         [ProducesResponseType(typeof(PossibilityOfOccurrence), 200)]
         [ProducesResponseType(500)]
         [ProducesResponseType(400)]
@@ -424,7 +424,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API
         }
 
         [HttpGet]
-        [MinimumRole(Roles.Partner)]
+        [MinimumRole(Roles.ReportReader)]
         [ProducesResponseType(typeof(IEnumerable<PossibilityOfOccurrence>), 200)]
         [ProducesResponseType(500)]
         [ProducesResponseType(400)]
@@ -443,7 +443,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API
         #region Post
 
         [HttpPost]
-        [MinimumRole(Roles.Admin)]
+        [MinimumRole(Roles.SystemAdministrator)]
         [ProducesResponseType(typeof(PossibilityOfOccurrence), 201)]
         [ProducesResponseType(400)]
         [ProducesResponseType(500)]
@@ -463,7 +463,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API
         #region Put
 
         [HttpPut]
-        [MinimumRole(Roles.Admin)]
+        [MinimumRole(Roles.SystemAdministrator)]
         [ProducesResponseType(204)]
         [ProducesResponseType(400)]
         [ProducesResponseType(409)]
@@ -483,7 +483,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API
         /// The batch route lives at the controller root, separate from the single-item template.
         /// </summary>
         [HttpPut]
-        [MinimumRole(Roles.Admin)]
+        [MinimumRole(Roles.SystemAdministrator)]
         [ProducesResponseType(204)]
         [ProducesResponseType(400)]
         [ProducesResponseType(409)]
@@ -508,7 +508,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API
         /// no effect through routing.
         /// </summary>
         [HttpDelete]
-        [MinimumRole(Roles.Admin)]
+        [MinimumRole(Roles.SystemAdministrator)]
         [ProducesResponseType(204)]
         [ProducesResponseType(400)]
         [ProducesResponseType(404)]
@@ -532,7 +532,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API
         #region Get Single
 
         [HttpGet]
-        [MinimumRole(Roles.Partner)]
+        [MinimumRole(Roles.ReportReader)]
         [ProducesResponseType(typeof(SignificanceOfEffect), 200)]
         [ProducesResponseType(500)]
         [ProducesResponseType(400)]
@@ -547,7 +547,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API
         }
 
         [HttpGet]
-        [MinimumRole(Roles.Partner)]
+        [MinimumRole(Roles.ReportReader)]
         [ProducesResponseType(typeof(IEnumerable<SignificanceOfEffect>), 200)]
         [ProducesResponseType(500)]
         [ProducesResponseType(400)]
@@ -566,7 +566,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API
         #region Post
 
         [HttpPost]
-        [MinimumRole(Roles.Admin)]
+        [MinimumRole(Roles.SystemAdministrator)]
         [ProducesResponseType(typeof(SignificanceOfEffect), 201)]
         [ProducesResponseType(400)]
         [ProducesResponseType(500)]
@@ -586,7 +586,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API
         #region Put
 
         [HttpPut]
-        [MinimumRole(Roles.Admin)]
+        [MinimumRole(Roles.SystemAdministrator)]
         [ProducesResponseType(204)]
         [ProducesResponseType(400)]
         [ProducesResponseType(409)]
@@ -606,7 +606,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API
         /// The batch route lives at the controller root, separate from the single-item template.
         /// </summary>
         [HttpPut]
-        [MinimumRole(Roles.Admin)]
+        [MinimumRole(Roles.SystemAdministrator)]
         [ProducesResponseType(204)]
         [ProducesResponseType(400)]
         [ProducesResponseType(409)]
@@ -631,7 +631,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API
         /// removes it.
         /// </summary>
         [HttpDelete]
-        [MinimumRole(Roles.Admin)]
+        [MinimumRole(Roles.SystemAdministrator)]
         [ProducesResponseType(204)]
         [ProducesResponseType(400)]
         [ProducesResponseType(404)]

@@ -34,7 +34,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API
 
         //Create Route
         /// <summary>Api for Create</summary> 
-        [MinimumRole(Roles.Admin)]
+        [MinimumRole(Roles.ItemOwner)]
         [HttpPost]
         [ProducesResponseType(typeof(Evaluation), 200)]
         [ProducesResponseType(204)]
@@ -52,7 +52,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API
 
         //GetByID Route
         /// <summary>Api for GetByID</summary>
-        [MinimumRole(Roles.StandardUser)]
+        [MinimumRole(Roles.ReportReader)]
         [HttpGet]
         [ProducesResponseType(typeof(Evaluation), 200)]
         [ProducesResponseType(500)]
@@ -69,7 +69,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API
         }
         //Update Route
         /// <summary>Api for UpdateEvaluations</summary>
-        [MinimumRole(Roles.PowerUser)]
+        [MinimumRole(Roles.Reader)]
         [HttpPut]
         [ProducesResponseType(500)]
         [ProducesResponseType(400)]
@@ -84,7 +84,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API
         }
         //All Route
         /// <summary>Api for ReadAllEvaluations</summary>
-        [MinimumRole(Roles.PowerUser)]
+        [MinimumRole(Roles.Reader)]
         [HttpGet]
         [ProducesResponseType(typeof(IEnumerable<Evaluation>), 200)]
         [ProducesResponseType(500)]
@@ -117,7 +117,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API
         }
         //Restore Route
         /// <summary>Api for Restore</summary>
-        [MinimumRole(Roles.Unassigned)]
+        [MinimumRole(Roles.SystemAdministrator)]
         [HttpPut]
         [ProducesResponseType(204)]
         [ProducesResponseType(400)]

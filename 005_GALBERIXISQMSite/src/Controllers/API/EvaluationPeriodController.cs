@@ -33,7 +33,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API
         }
         //GetEvaluationPeriodList Route
         /// <summary>Api for EvaluationPeriodList</summary>
-        [MinimumRole(Roles.StandardUser)]
+        [MinimumRole(Roles.ReportReader)]
         [HttpGet]
         [ProducesResponseType(typeof(List<EvaluationPeriodListItem>), 200)]
         [ProducesResponseType(500)]
@@ -49,14 +49,14 @@ namespace GALBERIX.ISQM.Site.Controllers.API
         }
         //GetAll Route
         /// <summary>Api for GetAllEvaluationPeriods</summary>
-        [MinimumRole(Roles.StandardUser)]
+        [MinimumRole(Roles.ReportReader)]
         [HttpGet]
         [ProducesResponseType(typeof(ReadAllEvaluationPeriods), 200)]
         [ProducesResponseType(500)]
         [ProducesResponseType(400)]
         [ServiceFilter(typeof(ModelValidationAttribute))]
         [SwaggerOperation(OperationId = "GetEvaluationPeriods")]        
-        public async Task<ActionResult<ReadAllEvaluationPeriods>> GetAll(int page = 0, int pageSize = 20, string searchParameters = null, EvaluationPeriodOrderBy orderBy = EvaluationPeriodOrderBy.Default, bool isDescending = true)
+        public async Task<ActionResult<ReadAllEvaluationPeriods>> GetAll(int page = 0, int pageSize = 20, string searchParameters = null, EvaluationPeriodOrderBy orderBy = EvaluationPeriodOrderBy.Description, bool isDescending = true)
         {
             ReadAllEvaluationPeriods list = await _service.GetAllEvaluationPeriods(page, pageSize, searchParameters, orderBy, isDescending);
 
@@ -64,7 +64,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API
         }
         //GetByID Route
         /// <summary>Api for GetEvaluationPeriod</summary>
-        [MinimumRole(Roles.StandardUser)]
+        [MinimumRole(Roles.ReportReader)]
         [HttpGet]
         [ProducesResponseType(typeof(EvaluationPeriod), 200)]
         [ProducesResponseType(500)]
@@ -81,7 +81,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API
         }
         //Create Route
         /// <summary>Api for CreateEvaluationPeriod</summary>
-        [MinimumRole(Roles.Unassigned)]
+        [MinimumRole(Roles.SystemAdministrator)]
         [HttpPost]
         [ProducesResponseType(typeof(EvaluationPeriod), 201)]
         [ProducesResponseType(400)]
@@ -96,7 +96,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API
         }
         //Update Route
         /// <summary>Api for UpdateEvaluationPeriod</summary>
-        [MinimumRole(Roles.Unassigned)]
+        [MinimumRole(Roles.SystemAdministrator)]
         [HttpPut]
         [ProducesResponseType(204)]
         [ProducesResponseType(400)]
@@ -112,7 +112,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API
         }
         //Freeze Route
         /// <summary>Api for FreezeEvaluationPeriod</summary>
-        [MinimumRole(Roles.Unassigned)]
+        [MinimumRole(Roles.SystemAdministrator)]
         [HttpPut]
         [ProducesResponseType(204)]
         [ProducesResponseType(400)]
@@ -128,7 +128,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API
         }
         //UnFreeze Route
         /// <summary>Api for UnFreezeEvaluationPeriod</summary>
-        [MinimumRole(Roles.Unassigned)]
+        [MinimumRole(Roles.SystemAdministrator)]
         [HttpPut]
         [ProducesResponseType(204)]
         [ProducesResponseType(400)]
@@ -144,7 +144,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API
         }
         //RollForward Route
         /// <summary>Api for RollForward</summary>
-        [MinimumRole(Roles.Unassigned)]
+        [MinimumRole(Roles.SystemAdministrator)]
         [HttpPut]
         [ProducesResponseType(204)]
         [ProducesResponseType(400)]
@@ -160,7 +160,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API
         }
         //Delete Route
         /// <summary>Api for DeleteEvaluationPeriod</summary>
-        [MinimumRole(Roles.Unassigned)]
+        [MinimumRole(Roles.SystemAdministrator)]
         [HttpDelete]
         [ProducesResponseType(204)]
         [ProducesResponseType(400)]
@@ -176,7 +176,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API
         }
         //Restore Route
         /// <summary>Api for RestoreEvaluationPeriod</summary>
-        [MinimumRole(Roles.Unassigned)]
+        [MinimumRole(Roles.SystemAdministrator)]
         [HttpPut]
         [ProducesResponseType(204)]
         [ProducesResponseType(400)]
@@ -194,7 +194,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API
         /// <summary>
         /// Get the ID of the current Evaluation Period
         /// </summary>
-        [MinimumRole(Roles.StandardUser)]
+        [MinimumRole(Roles.ReportReader)]
         [HttpGet]
         [ProducesResponseType(typeof(Guid), 201)]
         [ProducesResponseType(204)]

@@ -42,7 +42,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API {
     /// <param name="itemsToExport">The list of requested items to export</param>
     /// <returns>Execution Status</returns>
     [HttpPost]
-    [MinimumRole(Roles.Anonymous)]
+    [MinimumRole(Roles.SystemAdministrator)]
     [ProducesResponseType(StatusCodes.Status204NoContent)]
     [ProducesResponseType(StatusCodes.Status500InternalServerError)]
     [ProducesResponseType(StatusCodes.Status400BadRequest)]
@@ -63,7 +63,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API {
     /// <param name="evaluationPeriodID">Unique ID for the Evaluation Period</param>
     /// <returns>Execution Status</returns>
     [HttpGet]
-    [MinimumRole(Roles.Read)]
+    [MinimumRole(Roles.ReportReader)]
     [ProducesResponseType(StatusCodes.Status204NoContent)]
     [ProducesResponseType(StatusCodes.Status500InternalServerError)]
     [ProducesResponseType(StatusCodes.Status400BadRequest)]
@@ -83,7 +83,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API {
     /// <param name="evaluationPeriodID">Unique ID for the Evaluation Period</param>
     /// <returns>Execution Status</returns>
     [HttpGet]
-    [MinimumRole(Roles.Read)]
+    [MinimumRole(Roles.ReportReader)]
     [ProducesResponseType(StatusCodes.Status204NoContent)]
     [ProducesResponseType(StatusCodes.Status500InternalServerError)]
     [ProducesResponseType(StatusCodes.Status400BadRequest)]
@@ -103,7 +103,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API {
     /// <param name="evaluationPeriodID">Unique ID for the Evaluation Period</param>
     /// <returns>Execution Status</returns>
     [HttpGet]
-    [MinimumRole(Roles.Read)]
+    [MinimumRole(Roles.ReportReader)]
     [ProducesResponseType(StatusCodes.Status204NoContent)]
     [ProducesResponseType(StatusCodes.Status500InternalServerError)]
     [ProducesResponseType(StatusCodes.Status400BadRequest)]
@@ -123,7 +123,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API {
     /// <param name="evaluationPeriodID">Unique ID for the Evaluation Period</param>
     /// <returns>Execution Status</returns>
     [HttpGet]
-    [MinimumRole(Roles.Read)]
+    [MinimumRole(Roles.ReportReader)]
     [ProducesResponseType(StatusCodes.Status204NoContent)]
     [ProducesResponseType(StatusCodes.Status500InternalServerError)]
     [ProducesResponseType(StatusCodes.Status400BadRequest)]
@@ -143,7 +143,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API {
     /// <param name="evaluationPeriodID">Unique ID for the Evaluation Period</param>
     /// <returns>Execution Status</returns>
     [HttpGet]
-    [MinimumRole(Roles.Read)]
+    [MinimumRole(Roles.ReportReader)]
     [ProducesResponseType(StatusCodes.Status204NoContent)]
     [ProducesResponseType(StatusCodes.Status500InternalServerError)]
     [ProducesResponseType(StatusCodes.Status400BadRequest)]
@@ -163,7 +163,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API {
     /// <param name="requirementsReportRequest">Requirements Report Model</param>
     /// <returns>Execution Status</returns>
     [HttpPost]
-    [MinimumRole(Roles.Read)]
+    [MinimumRole(Roles.ReportReader)]
     [ProducesResponseType(StatusCodes.Status204NoContent)]
     [ProducesResponseType(StatusCodes.Status500InternalServerError)]
     [ProducesResponseType(StatusCodes.Status400BadRequest)]
@@ -183,7 +183,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API {
     /// <param name="testStatusViewReportRequest">TestStatusViewReport Model</param>
     /// <returns>Execution Status</returns>
     [HttpPost]
-    [MinimumRole(Roles.Read)]
+    [MinimumRole(Roles.ReportReader)]
     [ProducesResponseType(StatusCodes.Status204NoContent)]
     [ProducesResponseType(StatusCodes.Status500InternalServerError)]
     [ProducesResponseType(StatusCodes.Status400BadRequest)]
@@ -203,7 +203,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API {
     /// <param name="objectivesReportRequest">ObjectivesReport Model</param>
     /// <returns>Execution Status</returns>
     [HttpPost]
-    [MinimumRole(Roles.Read)]
+    [MinimumRole(Roles.ReportReader)]
     [ProducesResponseType(StatusCodes.Status204NoContent)]
     [ProducesResponseType(StatusCodes.Status500InternalServerError)]
     [ProducesResponseType(StatusCodes.Status400BadRequest)]
@@ -223,7 +223,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API {
     /// <param name="findingDeficiencyReportRequest">FindingDeficiencyReport Model</param>
     /// <returns>Execution Status</returns>
     [HttpPost]
-    [MinimumRole(Roles.Read)]
+    [MinimumRole(Roles.ReportReader)]
     [ProducesResponseType(StatusCodes.Status204NoContent)]
     [ProducesResponseType(StatusCodes.Status500InternalServerError)]
     [ProducesResponseType(StatusCodes.Status400BadRequest)]
@@ -243,7 +243,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API {
     /// <param name="riskHeatMapReportRequest">Risk Heat Map Report request</param>
     /// <returns>Execution Status</returns>
     [HttpPost]
-    [MinimumRole(Roles.Read)]
+    [MinimumRole(Roles.ReportReader)]
     [ProducesResponseType(StatusCodes.Status204NoContent)]
     [ProducesResponseType(StatusCodes.Status500InternalServerError)]
     [ProducesResponseType(StatusCodes.Status400BadRequest)]
@@ -262,7 +262,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API {
     /// </summary>
     /// <returns>Execution Status</returns>
     [HttpGet]
-    [MinimumRole(Roles.Read)]
+    [MinimumRole(Roles.ReportReader)]
     [ProducesResponseType(StatusCodes.Status204NoContent)]
     [ProducesResponseType(StatusCodes.Status500InternalServerError)]
     [ProducesResponseType(StatusCodes.Status400BadRequest)]
@@ -282,7 +282,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API {
     /// <param name="responseReportRequest">responseReportRequest Model</param>
     /// <returns>Execution Status</returns>
     [HttpPost]
-    [MinimumRole(Roles.Read)]
+    [MinimumRole(Roles.ReportReader)]
     [ProducesResponseType(StatusCodes.Status204NoContent)]
     [ProducesResponseType(StatusCodes.Status500InternalServerError)]
     [ProducesResponseType(StatusCodes.Status400BadRequest)]

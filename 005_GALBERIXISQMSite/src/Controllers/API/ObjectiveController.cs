@@ -50,7 +50,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API
         /// <response code="400">Bad Request - Data Validation failed or the request data was altered by system during transit.</response>
         /// <response code="404">NotFound</response>
         /// <response code="500">Internal server error - An exception has been thrown.</response> 
-        [MinimumRole(Roles.Associate)]
+        [MinimumRole(Roles.Reader)]
         [HttpGet]
         [Route("{id}")]
         [SwaggerOperation(OperationId = "GetObjective")]
@@ -74,7 +74,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API
         /// <response code="201">ObjectiveID: The next available identifier for Objective</response>
         /// <response code="400">Bad Request</response>
         /// <response code="500">Internal server error - An exception has been thrown.</response>   
-        [MinimumRole(Roles.Analyst)]
+        [MinimumRole(Roles.ItemOwner)]
         [HttpGet]
         [Route("nextavailableidentifier")]
         [SwaggerOperation(OperationId = "GetNextAvailableIdentifier")]
@@ -99,7 +99,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API
         /// <response code="200">Success - Returns the list of Objectives.</response>
         /// <response code="400">Bad Request</response>
         /// <response code="500">Internal server error - An exception has been thrown.</response>   
-        [MinimumRole(Roles.Viewer)]
+        [MinimumRole(Roles.ReportReader)]
         [HttpGet]
         [Route("getall")]
         [SwaggerOperation(OperationId = "GetAll")]
@@ -123,7 +123,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API
         /// <response code="200">Success - Returns the list of Objectives.</response>
         /// <response code="400">Bad Request</response>
         /// <response code="500">Internal server error - An exception has been thrown.</response> 
-        [MinimumRole(Roles.Viewer)]
+        [MinimumRole(Roles.ReportReader)]
         [HttpPost]
         [Route("GetAllObjectivesByComponents")]
         [SwaggerOperation(OperationId = "GetAllObjectivesByComponents")]
@@ -135,7 +135,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API
         public async Task<ActionResult> GetAllObjectivesByComponents(GetAllObjectivesByComponents getAllObjectivesByComponents)
         {
             // This is a read that uses POST so the component filter can travel in the request
-            // body; it needs only the Viewer role, like the plain list.
+            // body; it needs only the ReportReader role, like the plain list.
             var result = await _service.GetAllObjectivesByComponents(getAllObjectivesByComponents);
             return Ok(result);
         }
@@ -151,7 +151,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API
         /// <response code="201">Created new Objective</response>
         /// <response code="400">Bad Request - Data Validation failed or the request data was altered by system during transit.</response>
         /// <response code="500">Internal server error - An exception has been thrown.</response>
-        [MinimumRole(Roles.Analyst)]
+        [MinimumRole(Roles.ItemOwner)]
         [HttpPost]
         [SwaggerOperation(OperationId = "CreateObjective")]
         [ProducesResponseType(typeof(Objective), 201)]
@@ -229,7 +229,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API
         /// <response code="400">Bad Request - Data Validation failed or the request data was altered by system during transit.</response>
         /// <response code="404">NotFound</response>
         /// <response code="500">Internal server error - An exception has been thrown.</response> 
-        [MinimumRole(Roles.Admin)]
+        [MinimumRole(Roles.SystemAdministrator)]
         [HttpPut]
         [SwaggerOperation(OperationId = "RestoreObjective")]
         [ProducesResponseType(204)]
@@ -240,7 +240,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API
         [Route("restore/{id}")]
         public async Task<ActionResult> RestoreObjective([FromRoute] Guid id)
         {
-            // Restoring needs the Admin role, higher than deleting, which uses RequiredRole
+            // Restoring needs the SystemAdministrator role, higher than deleting, which uses RequiredRole
             // instead of a minimum role.
             await _service.RestoreObjective(id);
             return NoContent();

@@ -49,7 +49,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API
         /// <response code="400">Bad Request - Data Validation failed or the request data was altered by system during transit.</response>
         /// <response code="404">NotFound</response>
         /// <response code="500">Internal server error - An exception has been thrown.</response>   
-        [MinimumRole(Roles.Associate)]
+        [MinimumRole(Roles.Reader)]
         [HttpGet]
         [Route("{id}")]
         [SwaggerOperation(OperationId = "GetProcess")]
@@ -73,7 +73,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API
         /// <response code="201">ProcessID: The Process identifier for Process</response>
         /// <response code="400">Bad Request - Data Validation failed or the request data was altered by system during transit.</response>
         /// <response code="500">Internal server error - An exception has been thrown.</response>   
-        [MinimumRole(Roles.Analyst)]
+        [MinimumRole(Roles.ItemOwner)]
         [HttpGet]
         [Route("nextavailableidentifier")]
         [SwaggerOperation(OperationId = "GetNextAvailableIdentifier")]
@@ -96,7 +96,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API
         /// <response code="200">Success - Returns the list of Processes.</response>
         /// <response code="400">Bad Request - Data Validation failed or the request data was altered by system during transit.</response>
         /// <response code="500">Internal server error - An exception has been thrown.</response>  
-        [MinimumRole(Roles.Viewer)]
+        [MinimumRole(Roles.ReportReader)]
         [HttpGet]
         [Route("getall")]
         [SwaggerOperation(OperationId = "GetAll")]
@@ -120,7 +120,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API
         /// <response code="200">Success - Returns the list of Processes.</response>
         /// <response code="400">Bad Request - Data Validation failed or the request data was altered by system during transit.</response>
         /// <response code="500">Internal server error - An exception has been thrown.</response>  
-        [MinimumRole(Roles.Viewer)]
+        [MinimumRole(Roles.ReportReader)]
         [HttpPost]
         [Route("GetAllProcessesByComponents")]
         [SwaggerOperation(OperationId = "GetAllProcessesByComponents")]
@@ -132,7 +132,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API
         public async Task<ActionResult<IEnumerable<Process>>> GetAllProcessesByComponents(GetAllProcessesByComponents getAllProcessesByComponents)
         {
             // POST is used only to carry the component filter in the body; nothing is written, and
-            // Viewer is enough to call it.
+            // ReportReader is enough to call it.
             var result = await _service.GetAllProcessesByComponents(getAllProcessesByComponents);
             return Ok(result);
         }
@@ -148,7 +148,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API
         /// <response code="201">Created new Process</response>
         /// <response code="400">Bad Request - Data Validation failed or the request data was altered by system during transit.</response>
         /// <response code="500">Internal server error - An exception has been thrown.</response>   
-        [MinimumRole(Roles.Analyst)]
+        [MinimumRole(Roles.ItemOwner)]
         [HttpPost]
         [SwaggerOperation(OperationId = "CreateProcess")]
         [ProducesResponseType(typeof(Process), 201)]
@@ -223,7 +223,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API
         /// <response code="400">Bad Request - Data Validation failed or the request data was altered by system during transit.</response>
         /// <response code="404">NotFound</response>
         /// <response code="500">Internal server error - An exception has been thrown.</response> 
-        [MinimumRole(Roles.Admin)]
+        [MinimumRole(Roles.SystemAdministrator)]
         [HttpPut]
         [SwaggerOperation(OperationId = "RestoreProcess")]
         [ProducesResponseType(204)]
@@ -234,7 +234,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API
         [Route("restore/{id}")]
         public async Task<ActionResult> RestoreProcess([FromRoute] Guid id)
         {
-            // Restore requires Admin, a stricter role than the RequiredRole gate on delete.
+            // Restore requires SystemAdministrator, a stricter role than the RequiredRole gate on delete.
             await _service.RestoreProcess(id);
             return NoContent();
         }

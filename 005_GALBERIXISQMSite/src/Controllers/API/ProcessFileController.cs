@@ -49,7 +49,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API
         /// <response code="204">Upload was sucessful and FormFile was saved.</response>
         /// <response code="400">Bad Request - Data Validation failed or the request data was altered by system during transit.</response>
         /// <response code="500">Internal server error - An exception has been thrown.</response> 
-        [MinimumRole(Roles.Analyst)]
+        [MinimumRole(Roles.ItemOwner)]
         [HttpPost]
         [SwaggerOperation(OperationId = "UploadProcessFile")]
         [ProducesResponseType(204)]
@@ -86,7 +86,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API
         /// <response code="400">Bad Request - Data Validation failed or the request data was altered by system during transit.</response>
         /// <response code="404">NotFound</response>
         /// <response code="500">Internal server error - An exception has been thrown.</response> 
-        [MinimumRole(Roles.Associate)]
+        [MinimumRole(Roles.Reader)]
         [HttpGet]
         [SwaggerOperation(OperationId = "GetProcessFile")]
         [ProducesResponseType(typeof(FileContentResult), 200)]
@@ -111,7 +111,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API
         /// <response code="200">Success - Returns the list of Files for the Process</response>
         /// <response code="400">Bad Request - Data Validation failed or the request data was altered by system during transit.</response>
         /// <response code="500">Internal server error - An exception has been thrown.</response>   
-        [MinimumRole(Roles.Associate)]
+        [MinimumRole(Roles.Reader)]
         [HttpGet]
         [Route("All/{processID}")]
         [SwaggerOperation(OperationId = "GetFiles")]
@@ -166,7 +166,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API
         /// <response code="400">Bad Request - Data Validation failed or the request data was altered by system during transit.</response>
         /// <response code="404">NotFound</response>
         /// <response code="500">Internal server error - An exception has been thrown.</response> 
-        [MinimumRole(Roles.Admin)]
+        [MinimumRole(Roles.SystemAdministrator)]
         [HttpDelete]
         [SwaggerOperation(OperationId = "BatchDeleteProcessFile")]
         [ProducesResponseType(204)]
@@ -193,7 +193,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API
         /// <response code="400">Bad Request - Data Validation failed or the request data was altered by system during transit.</response>
         /// <response code="404">NotFound</response>
         /// <response code="500">Internal server error - An exception has been thrown.</response> 
-        [MinimumRole(Roles.Admin)]
+        [MinimumRole(Roles.SystemAdministrator)]
         [HttpPut]
         [SwaggerOperation(OperationId = "RestoreProcessFile")]
         [ProducesResponseType(204)]
@@ -204,7 +204,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API
         [Route("Restore/{id}")]
         public async Task<ActionResult> Restore([FromRoute] Guid id)
         {
-            // Restore is limited to Admin, matching batch delete but stricter than the single
+            // Restore is limited to SystemAdministrator, matching batch delete but stricter than the single
             // delete.
             await _service.RestoreProcessFile(id);
             return NoContent();

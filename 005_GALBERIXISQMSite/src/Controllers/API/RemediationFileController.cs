@@ -47,7 +47,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API
 		/// <param name="uploadedFile">The uploaded file.</param>
 		/// <returns></returns>
 		[HttpPost]
-        [MinimumRole(Roles.Reviewer)]
+        [MinimumRole(Roles.ItemOwner)]
         [ProducesResponseType(204)]
         [ProducesResponseType(500)]
         [ProducesResponseType(400)]
@@ -78,7 +78,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API
         /// <param name="remediationFileID"></param>
         /// <returns></returns>
         [HttpGet("{remediationFileID}")]
-        [MinimumRole(Roles.Admin)]
+        [MinimumRole(Roles.Reader)]
         [ProducesResponseType(typeof(FileContentResult), 200)]
         [ProducesResponseType(500)]
         [ProducesResponseType(400)]
@@ -101,7 +101,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API
         /// <param name="findingID"></param>
         /// <returns></returns>
         [HttpGet("All/{findingID}")]
-        [MinimumRole(Roles.Admin)]
+        [MinimumRole(Roles.Reader)]
         [ProducesResponseType(typeof(IEnumerable<RemediationFile>), 200)]
         [ProducesResponseType(500)]
         [ProducesResponseType(400)]
@@ -145,7 +145,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API
         /// <param name="softDelete"></param>
         /// <returns></returns>
         [HttpDelete("BatchDelete/{softDelete}")]
-        [MinimumRole(Roles.Owner)]
+        [MinimumRole(Roles.SystemAdministrator)]
         [ProducesResponseType(204)]
         [ProducesResponseType(400)]
         [ProducesResponseType(404)]
@@ -167,7 +167,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API
         /// <param name="id"></param>
         /// <returns></returns>
         [HttpPut("Restore/{id}")]
-        [MinimumRole(Roles.Owner)]
+        [MinimumRole(Roles.SystemAdministrator)]
         [ProducesResponseType(204)]
         [ProducesResponseType(400)]
         [ProducesResponseType(404)]
@@ -176,7 +176,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API
         [SwaggerOperation(OperationId = "RestoreRemediationFile")]
         public async Task<ActionResult> Restore([FromRoute] Guid id)
         {
-            // Restore applies only to records removed with softDelete set to true. Owner role is
+            // Restore applies only to records removed with softDelete set to true. SystemAdministrator role is
             // required here, the same level as batch delete.
             await _service.RestoreRemediationFile(id);
             return NoContent();

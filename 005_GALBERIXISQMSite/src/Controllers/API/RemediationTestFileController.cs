@@ -46,7 +46,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API
         /// <param name="uploadedFile">The uploaded file.</param>
         /// <returns></returns>
         [HttpPost]
-        [MinimumRole(Roles.Reviewer)]
+        [MinimumRole(Roles.ItemOwner)]
         [ProducesResponseType(204)]
         [ProducesResponseType(500)]
         [ProducesResponseType(400)]
@@ -76,7 +76,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API
         /// <param name="remediationTestFileID"></param>
         /// <returns></returns>
         [HttpGet("{remediationTestFileID}")]
-        [MinimumRole(Roles.Admin)]
+        [MinimumRole(Roles.Reader)]
         [ProducesResponseType(typeof(FileContentResult), 200)]
         [ProducesResponseType(500)]
         [ProducesResponseType(400)]
@@ -98,7 +98,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API
         /// <param name="findingID"></param>
         /// <returns></returns>
         [HttpGet("All/{findingID}")]
-        [MinimumRole(Roles.Admin)]
+        [MinimumRole(Roles.Reader)]
         [ProducesResponseType(typeof(IEnumerable<ExternalFile>), 200)]
         [ProducesResponseType(500)]
         [ProducesResponseType(400)]
@@ -139,7 +139,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API
         /// <param name="id"></param>
         /// <returns></returns>
         [HttpPut("Restore/{id}")]
-        [MinimumRole(Roles.Owner)]
+        [MinimumRole(Roles.SystemAdministrator)]
         [ProducesResponseType(204)]
         [ProducesResponseType(400)]
         [ProducesResponseType(404)]
@@ -148,7 +148,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API
         [SwaggerOperation(OperationId = "RestoreRemediationTestFile")]
         public async Task<ActionResult> Restore([FromRoute] Guid id)
         {
-            // Owner role is required here, a higher level than the reviewer role needed to upload.
+            // SystemAdministrator role is required here, a higher level than the ItemOwner role needed to upload.
             await _service.RestoreRemediationTestFile(id);
             return NoContent();
         }

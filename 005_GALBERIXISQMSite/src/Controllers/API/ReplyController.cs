@@ -69,7 +69,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API
         /// </summary>
         /// <param name="value"></param>
         [HttpPost]
-        [MinimumRole(Roles.User)]
+        [MinimumRole(Roles.Reader)]
         [ServiceFilter(typeof(ModelValidationAttribute))]
         [SwaggerOperation(OperationId = "PostReply")]
         [ProducesResponseType(201)]

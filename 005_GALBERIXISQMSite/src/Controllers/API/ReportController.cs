@@ -42,8 +42,8 @@ namespace GALBERIX.ISQM.Site.Controllers.API
         [HttpGet]
         [SwaggerOperation(OperationId = "GetAllReports")]
         [Route("GetAllReports")]
-        // You must be at least a new user to get the reports
-        [MinimumRole(Roles.User)]
+        // You must be at least a ReportReader to get the reports
+        [MinimumRole(Roles.ReportReader)]
         public async Task<IActionResult> GetAllReports()
         {
             // This returns a fixed string and never calls the service, so no report data comes
@@ -58,8 +58,8 @@ namespace GALBERIX.ISQM.Site.Controllers.API
         [ServiceFilter(typeof(ModelValidationAttribute))]
         [SwaggerOperation(OperationId = "ObjectivesReport")]
         [Route("ObjectivesReport")]
-        // You must be at least a new user to get this report
-        [MinimumRole(Roles.User)]
+        // You must be at least a ReportReader to get this report
+        [MinimumRole(Roles.ReportReader)]
         public async Task<ActionResult<ObjectivesReport>> ObjectivesReport(ObjectivesReportRequest objectivesReportRequest)
         {
 
@@ -77,8 +77,8 @@ namespace GALBERIX.ISQM.Site.Controllers.API
         [ServiceFilter(typeof(ModelValidationAttribute))]
         [SwaggerOperation(OperationId = "FindingDeficiencyReport")]
         [Route("FindingDeficiencyReport")]
-        // You must be at least a new user to get this report
-        [MinimumRole(Roles.User)]
+        // You must be at least a ReportReader to get this report
+        [MinimumRole(Roles.ReportReader)]
         public async Task<ActionResult<FindingDeficiencyReport>> FindingDeficiencyReport(FindingDeficiencyReportRequest findingDeficiencyReportRequest)
         {
 
@@ -96,8 +96,8 @@ namespace GALBERIX.ISQM.Site.Controllers.API
         [ServiceFilter(typeof(ModelValidationAttribute))]
         [SwaggerOperation(OperationId = "RequirementReport")]
         [Route("RequirementReport")]
-        // You must be at least a new user to get this report
-        [MinimumRole(Roles.User)]
+        // You must be at least a ReportReader to get this report
+        [MinimumRole(Roles.ReportReader)]
         public async Task<ActionResult<RequirementsReport>> RequirementReport(RequirementsReportRequest requirementsReportRequest)
         {
             // The result is passed through as-is. The declared 500 and 400 responses come only
@@ -114,8 +114,8 @@ namespace GALBERIX.ISQM.Site.Controllers.API
         [ServiceFilter(typeof(ModelValidationAttribute))]
         [SwaggerOperation(OperationId = "TestStatusViewReport")]
         [Route("TestStatusViewReport")]
-        // You must be at least a new user to get this report
-        [MinimumRole(Roles.User)]
+        // You must be at least a ReportReader to get this report
+        [MinimumRole(Roles.ReportReader)]
         public async Task<ActionResult<TestStatusViewReport>> TestStatusViewReport(TestStatusViewReportRequest testStatusViewReportRequest)
         {
             // The service result goes straight into a 200 response, and this method adds no null
@@ -132,8 +132,8 @@ namespace GALBERIX.ISQM.Site.Controllers.API
         [ServiceFilter(typeof(ModelValidationAttribute))]
         [SwaggerOperation(OperationId = "RiskResponseMatrixData")]
         [Route("RiskResponseMatrixData")]
-        // You must be at least a new user to get this report
-        [MinimumRole(Roles.User)]
+        // You must be at least a ReportReader to get this report
+        [MinimumRole(Roles.ReportReader)]
         public async Task<ActionResult<RiskResponseMatrix>> RiskResponseMatrixData(RiskResponseMatrixRequest riskResponseMatrixRequest)
         {
 
@@ -151,8 +151,8 @@ namespace GALBERIX.ISQM.Site.Controllers.API
         [ServiceFilter(typeof(ModelValidationAttribute))]
         [SwaggerOperation(OperationId = "RiskHeatMapData")]
         [Route("RiskHeatMapData")]
-        // You must be at least a new user to get this report
-        [MinimumRole(Roles.User)]
+        // You must be at least a ReportReader to get this report
+        [MinimumRole(Roles.ReportReader)]
         public async Task<ActionResult<RiskHeatMapReport>> RiskHeatMapData(RiskHeatMapReportRequest riskHeatMapReportRequest)
         {
 
@@ -170,8 +170,8 @@ namespace GALBERIX.ISQM.Site.Controllers.API
         [ServiceFilter(typeof(ModelValidationAttribute))]
         [SwaggerOperation(OperationId = "ResponseReport")]
         [Route("ResponseReport")]
-        // You must be at least a new user to get this report
-        [MinimumRole(Roles.User)]
+        // You must be at least a ReportReader to get this report
+        [MinimumRole(Roles.ReportReader)]
         public async Task<ActionResult<RiskHeatMapReport>> ResponseReport(ResponseReportRequest responseReportRequest)
         {
 

@@ -16,8 +16,8 @@ using System.Threading.Tasks;
 namespace GALBERIX.ISQM.Site.Controllers.API
 {
     /// <summary>
-    /// Every action needs an authenticated caller, and the role rules differ per action: Reviewer,
-    /// Administrator, RequiredRole, or the default Roles value.
+    /// Every action needs an authenticated caller, and the role rules differ per action: Reader,
+    /// ItemOwner, RequiredRole, or the default Roles value.
     /// </summary>
     [Authorize]
     [ApiController]
@@ -45,8 +45,8 @@ namespace GALBERIX.ISQM.Site.Controllers.API
         [ProducesResponseType((int)HttpStatusCode.NotFound)]
         [ServiceFilter(typeof(ModelValidationAttribute))]
         [SwaggerOperation(OperationId = "GetRequirement")]
-        // You must be at least a Reviewer to consider getting a Requirement
-        [MinimumRole(Roles.Reviewer)]
+        // You must be at least a Reader to consider getting a Requirement
+        [MinimumRole(Roles.Reader)]
         public async Task<ActionResult<Requirement>> GetByID([FromRoute] Guid id)
         {
             // Any null result from the service still comes back as a 200, because this action has
@@ -62,8 +62,8 @@ namespace GALBERIX.ISQM.Site.Controllers.API
         [ProducesResponseType((int)HttpStatusCode.InternalServerError)]
         [ServiceFilter(typeof(ModelValidationAttribute))]
         [SwaggerOperation(OperationId = "CreateRequirement")]
-        // You must be at least an administrator to consider create a Requirement
-        [MinimumRole(Roles.Administrator)]
+        // You must be at least an ItemOwner to consider create a Requirement
+        [MinimumRole(Roles.ItemOwner)]
         public async Task<ActionResult> Create([FromBody] NewRequirement newRequirement)
         {
             // The ID on the returned object is what builds the Location header, so the service has
@@ -146,8 +146,8 @@ namespace GALBERIX.ISQM.Site.Controllers.API
         [ProducesResponseType((int)HttpStatusCode.BadRequest)]
         [ServiceFilter(typeof(ModelValidationAttribute))]
         [SwaggerOperation(OperationId = "GetNextAvailableIdentifier")]
-        // You must be at least an administrator to consider retrieving the next available identifier
-        [MinimumRole(Roles.Administrator)]
+        // You must be at least an ItemOwner to consider retrieving the next available identifier
+        [MinimumRole(Roles.ItemOwner)]
         public async Task<ActionResult> GetNextAvailableIdentifier(Guid evaluationPeriodID)
         {
             // The evaluationPeriodID has no binding attribute, so for this GET it is taken from
@@ -165,8 +165,8 @@ namespace GALBERIX.ISQM.Site.Controllers.API
         [ProducesResponseType((int)HttpStatusCode.InternalServerError)]
         [ServiceFilter(typeof(ModelValidationAttribute))]
         [SwaggerOperation(OperationId = "GetAll")]
-        // You must be at least a new user to get the Requirements
-        [MinimumRole(Roles.User)]
+        // You must be at least a ReportReader to get the Requirements
+        [MinimumRole(Roles.ReportReader)]
         public async Task<ActionResult> GetAllRequirements(Guid evaluationPeriodID)
         {
             // The evaluationPeriodID comes from the query string, so leaving it out passes
@@ -187,8 +187,8 @@ namespace GALBERIX.ISQM.Site.Controllers.API
         [ServiceFilter(typeof(ModelValidationAttribute))]
         [SwaggerOperation(OperationId = "GetAllRequirementsByComponents")]
         [Route("GetAllRequirementsByComponents")]
-        // You must be at least a new user to consider getting requirements
-        [MinimumRole(Roles.User)]
+        // You must be at least a ReportReader to consider getting requirements
+        [MinimumRole(Roles.ReportReader)]
         public async Task<ActionResult<IEnumerable<Requirement>>> GetAllRequirementsByComponents(GetAllRequirementsByComponents getAllRequirementsByComponents)
         {
 

@@ -42,7 +42,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API {
         /// <param name="id">Guid</param>
         /// <returns></returns>
         [HttpGet("{id}")]
-        [MinimumRole(Roles.Reviewer)]
+        [MinimumRole(Roles.Reader)]
         [ProducesResponseType(200, Type = typeof(Response))]
         [ProducesResponseType(500)]
         [ProducesResponseType(400)]
@@ -65,7 +65,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API {
         /// <param name="newResponse"></param>
         /// <returns>ActionResult of Response</returns>
         [HttpPost]
-        [MinimumRole(Roles.Member)]
+        [MinimumRole(Roles.ItemOwner)]
         [ProducesResponseType(201, Type = typeof(Response))]
         [ProducesResponseType(400)]
         [ProducesResponseType(500)]
@@ -160,7 +160,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API {
         /// <returns></returns>
         [HttpGet]
         [Route("nextavailableidentifier")]
-        [MinimumRole(Roles.Member)]
+        [MinimumRole(Roles.ItemOwner)]
         [ProducesResponseType(201, Type = typeof(string))]
         [ProducesResponseType(400)]
         [ProducesResponseType(500)]
@@ -182,7 +182,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API {
         /// <returns></returns>
         [HttpGet]
         [Route("getall")]
-        [MinimumRole(Roles.GroupSeniorAdministrator)]
+        [MinimumRole(Roles.ReportReader)]
         [ProducesResponseType(200, Type = typeof(IEnumerable<Response>))]
         [ProducesResponseType(400)]
         [ProducesResponseType(500)]
@@ -202,7 +202,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API {
         /// The lookup lists take no input and only return what the service yields.
         /// </summary>
         [HttpGet]
-        [MinimumRole(Roles.GroupSeniorAdministrator)]
+        [MinimumRole(Roles.ReportReader)]
         [Route("PreventionTypes")]
         [ProducesResponseType(200, Type = typeof(IEnumerable<PreventionType>))]
         [ProducesResponseType(500)]
@@ -220,7 +220,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API {
         /// Same pattern as the prevention types lookup: no input and a single list.
         /// </summary>
         [HttpGet]
-        [MinimumRole(Roles.GroupSeniorAdministrator)]
+        [MinimumRole(Roles.ReportReader)]
         [Route("ResponseTypes")]
         [ProducesResponseType(200, Type = typeof(IEnumerable<ResponseType>))]
         [ProducesResponseType(500)]
@@ -237,7 +237,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API {
         /// Same pattern as the other lookups: no input and a single list.
         /// </summary>
         [HttpGet]
-        [MinimumRole(Roles.GroupSeniorAdministrator)]
+        [MinimumRole(Roles.ReportReader)]
         [Route("AutomationTypes")]
         [ProducesResponseType(200, Type = typeof(IEnumerable<AutomationType>))]
         [ProducesResponseType(500)]

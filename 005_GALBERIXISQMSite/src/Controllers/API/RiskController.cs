@@ -40,7 +40,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API {
         /// <param name="id">Guid</param>
         /// <returns></returns>
         [HttpGet("{id}")]
-        [MinimumRole(Roles.Reviewer)]
+        [MinimumRole(Roles.Reader)]
         [ProducesResponseType(200, Type = typeof(Risk))]
         [ProducesResponseType(500)]
         [ProducesResponseType(400)]
@@ -62,7 +62,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API {
         /// <param name="newRisk"></param>
         /// <returns>ActionResult of Risk</returns>
         [HttpPost]
-        [MinimumRole(Roles.Member)]
+        [MinimumRole(Roles.ItemOwner)]
         [ProducesResponseType(201, Type = typeof(Risk))]
         [ProducesResponseType(400)]
         [ProducesResponseType(500)]
@@ -153,7 +153,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API {
         /// <returns></returns>
         [HttpGet]
         [Route("nextavailableidentifier")]
-        [MinimumRole(Roles.Member)]
+        [MinimumRole(Roles.ItemOwner)]
         [ProducesResponseType(201, Type = typeof(string))]
         [ProducesResponseType(400)]
         [ProducesResponseType(500)]
@@ -174,7 +174,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API {
         /// <returns></returns>
         [HttpGet]
         [Route("getall")]
-        [MinimumRole(Roles.GroupSeniorAdministrator)]
+        [MinimumRole(Roles.ReportReader)]
         [ProducesResponseType(200, Type = typeof(IEnumerable<Risk>))]
         [ProducesResponseType(400)]
         [ProducesResponseType(500)]

@@ -36,7 +36,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API {
         /// </summary>
         /// <returns></returns>
         [HttpGet]
-        [MinimumRole(Roles.Guest)]
+        [MinimumRole(Roles.ReportReader)]
         [ProducesResponseType(200, Type = typeof(IEnumerable<Role>))]
         [ProducesResponseType(500)]
         [ProducesResponseType(400)]

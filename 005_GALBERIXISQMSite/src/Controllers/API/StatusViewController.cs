@@ -36,7 +36,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API {
         /// <param name="evaluationPeriodID">Guid</param>
         /// <returns></returns>
         [HttpGet("{evaluationPeriodID}")]
-        [MinimumRole(Roles.GroupSeniorAdministrator)]
+        [MinimumRole(Roles.ReportReader)]
         [ProducesResponseType(200, Type = typeof(StatusViewResponse))]
         [ProducesResponseType(500)]
         [ProducesResponseType(400)]

@@ -61,7 +61,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API {
 		/// <param name="id">The unique identifier for the Test.</param>
 		/// <returns>As a data transfer object, a Test.</returns>
 		[HttpGet("{id}")]
-		[MinimumRole(Roles.Manager)]
+		[MinimumRole(Roles.Reader)]
 		[ProducesResponseType(typeof(Test), 200)]
 		[ProducesResponseType(500)]
 		[ProducesResponseType(400)]
@@ -89,7 +89,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API {
 		/// <param name="isBase">True if for the base version (the default value), false if for the modified version.</param>
 		/// <returns>As currently implemented by our standard backend Create methods, an ActionResult of type Test.</returns>
 		[HttpPost("{isBase}")]
-		[MinimumRole(Roles.User)]
+		[MinimumRole(Roles.ItemOwner)]
 		[ProducesResponseType(typeof(Test), 201)]
 		[ProducesResponseType(400)]
 		[ProducesResponseType(500)]
@@ -117,7 +117,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API {
 		/// <param name="isBase">True if for the base version (the default value), false if for the modified version.</param>
 		/// <returns>As currently implemented by our standard backend Update methods, with an NoContent ActionResult type.</returns>
 		[HttpPut("{isBase}")]
-		[MinimumRole(Roles.User)]
+		[MinimumRole(Roles.ItemOwner)]
 		[RequiredRole]
 		[ProducesResponseType(204)]
 		[ProducesResponseType(400)]
@@ -145,7 +145,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API {
 		/// <param name="softDelete">True (or empty) if should be soft deleted; otherwise, false.</param>
 		/// <returns>As currently implemented by our Delete methods, no content.</returns>
 		[HttpDelete("{id}/{softDelete}")]
-		[MinimumRole(Roles.User)]
+		[MinimumRole(Roles.ItemOwner)]
 		[RequiredRole]
 		[ProducesResponseType(204)]
 		[ProducesResponseType(400)]
@@ -171,7 +171,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API {
 		/// <param name="id">The unique identifier for the Test.</param>
 		/// <returns>As currently implemented by our Restore methods, no content.</returns>
 		[HttpPut("restore/{id}")]
-		[MinimumRole(Roles.Reviewer)]
+		[MinimumRole(Roles.SystemAdministrator)]
 		[ProducesResponseType(204)]
 		[ProducesResponseType(400)]
 		[ProducesResponseType(404)]
@@ -179,7 +179,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API {
 		[ServiceFilter(typeof(ModelValidationAttribute))]
 		[SwaggerOperation(OperationId = "RestoreTest")]
 		public async Task<ActionResult> RestoreTest([FromRoute] Guid id) {
-			// Restoring needs the Reviewer role, which is a different threshold from the User role
+			// Restoring needs the SystemAdministrator role, which is a different threshold from the ItemOwner role
 			// that can delete.
 			await _service.RestoreTest(id);
 			return NoContent();
@@ -198,7 +198,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API {
 		/// 	If fully successful, the next unused identifier; otherwise, String.Empty.
 		/// </returns>
 		[HttpGet("nextavailableidentifier")]
-		[MinimumRole(Roles.User)]
+		[MinimumRole(Roles.ItemOwner)]
 		[ProducesResponseType(typeof(string), 201)]
 		[ProducesResponseType(400)]
 		[ProducesResponseType(500)]
@@ -222,7 +222,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API {
 		/// <param name="evaluationPeriodID">The unique identifier for the evaluation period.</param>
 		/// <returns>As a data transfer object, an enumerable list of Test.</returns>
 		[HttpGet("getall")]
-		[MinimumRole(Roles.Observer)]
+		[MinimumRole(Roles.ReportReader)]
 		[ProducesResponseType(typeof(IEnumerable<Test>), 200)]
 		[ProducesResponseType(400)]
 		[ProducesResponseType(500)]
@@ -246,7 +246,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API {
 		/// </summary>
 		/// <returns>As a data transfer object, an enumerable list of TestStatus records.</returns>
 		[HttpGet("StatusTypes")]
-		[MinimumRole(Roles.Observer)]
+		[MinimumRole(Roles.ReportReader)]
 		[ProducesResponseType(typeof(IEnumerable<TestStatus>), 200)]
 		[ProducesResponseType(500)]
 		[ProducesResponseType(400)]
@@ -270,7 +270,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API {
 		/// <param name="evaluationPeriodID">The unique identifier for the evaluation period.</param>
 		/// <returns>An enumerable list of testers.</returns>
 		[HttpGet("GetAllTesters/{evaluationPeriodID}")]
-		[MinimumRole(Roles.Observer)]
+		[MinimumRole(Roles.ReportReader)]
 		[ProducesResponseType(typeof(IEnumerable<Owner>), 200)]
 		[ProducesResponseType(400)]
 		[ProducesResponseType(500)]

@@ -66,7 +66,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API {
 		/// <param name="uploadedFile">File to be uploaded.</param>
 		/// <returns>No content.</returns>
 		[HttpPost]
-		[MinimumRole(Roles.User)]
+		[MinimumRole(Roles.ItemOwner)]
 		[ProducesResponseType(204)]
 		[ProducesResponseType(500)]
 		[ProducesResponseType(400)]
@@ -98,7 +98,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API {
 		/// <param name="testFileID">The file unique identifier.</param>
 		/// <returns>As a data transfer object, a Test File.</returns>
 		[HttpGet("{testFileID}")]
-		[MinimumRole(Roles.Manager)]
+		[MinimumRole(Roles.Reader)]
 		[ProducesResponseType(typeof(FileContentResult), 200)]
 		[ProducesResponseType(500)]
 		[ProducesResponseType(400)]
@@ -123,7 +123,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API {
 		/// <param name="testID">The unique identifier of the Test.</param>
 		/// <returns>As a data transfer object, an enumerable list of Test Files.</returns>
 		[HttpGet("All/{testID}")]
-		[MinimumRole(Roles.Manager)]
+		[MinimumRole(Roles.Reader)]
 		[ProducesResponseType(typeof(IEnumerable<TestFile>), 200)]
 		[ProducesResponseType(500)]
 		[ProducesResponseType(400)]
@@ -172,7 +172,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API {
 		/// <param name="id">The file unique identifier.</param>
 		/// <returns>As currently implemented by our Restore methods, NoContent.</returns>
 		[HttpPut("Restore/{id}")]
-		[MinimumRole(Roles.Reviewer)]
+		[MinimumRole(Roles.SystemAdministrator)]
 		[ProducesResponseType(204)]
 		[ProducesResponseType(400)]
 		[ProducesResponseType(404)]
@@ -180,7 +180,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API {
 		[ServiceFilter(typeof(ModelValidationAttribute))]
 		[SwaggerOperation(OperationId = "RestoreTestFile")]
 		public async Task<ActionResult> Restore([FromRoute] Guid id) {
-			// Needs at least Reviewer, higher than the User role that can upload.
+			// Needs at least SystemAdministrator, higher than the ItemOwner role that can upload.
 			await _service.RestoreTestFile(id);
 
 			return NoContent();

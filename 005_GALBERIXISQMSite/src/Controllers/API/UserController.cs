@@ -56,7 +56,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API {
 		/// </summary>
 		/// <returns>As a data transfer object, a User.</returns>
 		[HttpGet("/GetCurrentUser")]
-		[MinimumRole(Roles.Observer)]
+		[MinimumRole(Roles.ReportReader)]
 		[ProducesResponseType(typeof(User), 201)]
 		[ProducesResponseType(400)]
 		[ProducesResponseType(500)]
@@ -79,7 +79,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API {
 		/// </summary>
 		/// <returns>The unique identifier of the current user.</returns>
 		[HttpGet("/GetCurrentUserID")]
-		[MinimumRole(Roles.Observer)]
+		[MinimumRole(Roles.ReportReader)]
 		[ProducesResponseType(typeof(Guid), 201)]
 		[ProducesResponseType(400)]
 		[ProducesResponseType(500)]
@@ -104,7 +104,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API {
 		/// <param name="entityID">The Entity unique identifier.</param>
 		/// <returns>True if the current user has permission; otherwise, false.</returns>
 		[HttpGet("/HasEntityUserPermission/{entityID}")]
-		[MinimumRole(Roles.Manager)]
+		[MinimumRole(Roles.Reader)]
 		[ProducesResponseType(typeof(bool), 201)]
 		[ProducesResponseType(400)]
 		[ProducesResponseType(500)]
@@ -133,7 +133,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API {
 		/// <param name="currentUserPermissionRole">The role of the current user.</param>
 		/// <returns>True if the current user has at least the minimum role; otherwise, false.</returns>
 		[HttpGet("/AuthenticateMinimumRole")]
-		[MinimumRole(Roles.Observer)]
+		[MinimumRole(Roles.ReportReader)]
 		[ProducesResponseType(typeof(bool), 201)]
 		[ProducesResponseType(400)]
 		[ProducesResponseType(500)]

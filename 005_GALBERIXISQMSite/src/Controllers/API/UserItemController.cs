@@ -38,7 +38,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API
         /// </summary>
         /// <param name="request">The request<see cref="GetUserItems"/>.</param>
         /// <returns>The <see cref="Task{ActionResult{UserComponents}}"/>.</returns>
-        [MinimumRole(Roles.Editor)]
+        [MinimumRole(Roles.Reader)]
         [HttpPut]
         [ProducesResponseType(typeof(UserComponents), 201)]
         [ProducesResponseType(400)]
@@ -48,7 +48,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API
         [Route("GetUserComponents")]
         public async Task<ActionResult<UserComponents>> GetUserComponents([FromBody] GetUserItems request)
         {
-            // By the time this runs, MinimumRole has confirmed at least the Editor role and
+            // By the time this runs, MinimumRole has confirmed at least the Reader role and
             // ModelValidationAttribute has run on the body, so the service receives a request that
             // passed both filters.
             var result = await this._service.GetUserComponents(request);
@@ -62,7 +62,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API
         /// </summary>
         /// <param name="request">The request<see cref="GetUserItems"/>.</param>
         /// <returns>The <see cref="Task{ActionResult{UserComponentActivities}}"/>.</returns>
-        [MinimumRole(Roles.Editor)]
+        [MinimumRole(Roles.Reader)]
         [HttpPut]
         [ProducesResponseType(typeof(UserComponentActivities), 201)]
         [ProducesResponseType(400)]
@@ -72,7 +72,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API
         [Route("GetUserComponentActivities")]
         public async Task<ActionResult<UserComponentActivities>> GetUserComponentActivities([FromBody] GetUserItems request)
         {
-            // Same contract as GetUserComponents: an Editor-or-higher caller, a body that passed
+            // Same contract as GetUserComponents: a Reader-or-higher caller, a body that passed
             // the validation filter, and the service result returned as 200.
             var result = await this._service.GetUserComponentActivities(request);
             return this.Ok(result);
@@ -83,7 +83,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API
         /// </summary>
         /// <param name="request">The request<see cref="GetUserItems"/>.</param>
         /// <returns>The <see cref="Task{ActionResult{UserObjectives}}"/>.</returns>
-        [MinimumRole(Roles.Editor)]
+        [MinimumRole(Roles.Reader)]
         [HttpPut]
         [ProducesResponseType(typeof(UserObjectives), 201)]
         [ProducesResponseType(400)]
@@ -104,7 +104,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API
         /// </summary>
         /// <param name="request">The request<see cref="GetUserItems"/>.</param>
         /// <returns>The <see cref="Task{ActionResult{UserRequirements}}"/>.</returns>
-        [MinimumRole(Roles.Editor)]
+        [MinimumRole(Roles.Reader)]
         [HttpPut]
         [ProducesResponseType(typeof(UserRequirements), 201)]
         [ProducesResponseType(400)]
@@ -125,7 +125,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API
         /// </summary>
         /// <param name="request">The request<see cref="GetUserItems"/>.</param>
         /// <returns>The <see cref="Task{ActionResult{UserRisks}}"/>.</returns>
-        [MinimumRole(Roles.Editor)]
+        [MinimumRole(Roles.Reader)]
         [HttpPut]
         [ProducesResponseType(typeof(UserRisks), 201)]
         [ProducesResponseType(400)]
@@ -146,7 +146,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API
         /// </summary>
         /// <param name="request">The request<see cref="GetUserItems"/>.</param>
         /// <returns>The <see cref="Task{ActionResult{UserResponses}}"/>.</returns>
-        [MinimumRole(Roles.Editor)]
+        [MinimumRole(Roles.Reader)]
         [HttpPut]
         [ProducesResponseType(typeof(UserResponses), 201)]
         [ProducesResponseType(400)]
@@ -167,7 +167,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API
         /// </summary>
         /// <param name="request">The request<see cref="GetUserItems"/>.</param>
         /// <returns>The <see cref="Task{ActionResult{UserTests}}"/>.</returns>
-        [MinimumRole(Roles.Editor)]
+        [MinimumRole(Roles.Reader)]
         [HttpPut]
         [ProducesResponseType(typeof(UserTests), 201)]
         [ProducesResponseType(400)]
@@ -189,7 +189,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API
         /// </summary>
         /// <param name="request">The request<see cref="GetUserItems"/>.</param>
         /// <returns>The <see cref="Task{ActionResult{UserFindings}}"/>.</returns>
-        [MinimumRole(Roles.Editor)]
+        [MinimumRole(Roles.Reader)]
         [HttpPut]
         [ProducesResponseType(typeof(UserFindings), 201)]
         [ProducesResponseType(400)]
