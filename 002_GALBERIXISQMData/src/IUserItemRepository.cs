@@ -2,7 +2,6 @@ using GALBERIX.ISQM.Domain.Request;
 using GALBERIX.ISQM.Domain.StatusView;
 using GALBERIX.ISQM.Domain.UserItemManagement.APIResponse;
 using System.Threading.Tasks;
-using static GALBERIX.ISQM.Domain.UserItemManagement.UserItemInfo;
 
 namespace GALBERIX.ISQM.Data
 {

@@ -1,5 +1,3 @@
-using GALBERIX.ISQM.Core.Configuration;
-using GALBERIX.ISQM.Data.Repositories;
 using GALBERIX.ISQM.Domain;
 using System;
 using System.Threading.Tasks;

@@ -83,7 +83,7 @@ namespace GALBERIX.ISQM.Data
         /// Fills the creator and last-modifier display names from the preloaded permission list; a
         /// user with no permission row shows as "Unknown".
         /// </summary>
-        private void SetUserBaseMetaData(Objective returnObj, List<ApplicationPermission> existingAppPermissions)
+        private void SetUserBaseMetaData(Objective returnObj, List<DTOModels.ApplicationPermission> existingAppPermissions)
         {
             var applicationPermission = existingAppPermissions.FirstOrDefault(x => x.UserId == returnObj.CreatedById);
             returnObj.CreatedByDisplayName = applicationPermission?.DisplayName ?? "Unknown";
@@ -112,7 +112,7 @@ namespace GALBERIX.ISQM.Data
                 Guid myUserID = await _identityService.GetMyUserID();
 
                 // Get any existing application permissions for finding display names.
-                List<ApplicationPermission> existingAppPermissions = context.ApplicationPermissions.ToList();
+                List<DTOModels.ApplicationPermission> existingAppPermissions = context.ApplicationPermissions.ToList();
 
                 // Map the new Objective to a DTOModel
                 DTOModels.Objective newDTO = _mapper.Map<DTOModels.Objective>(newObjective);
@@ -218,7 +218,7 @@ namespace GALBERIX.ISQM.Data
             var existingObjectives = await context.Objectives.Where(objective => objective.EvaluationPeriodId == newObjectives.First().EvaluationPeriodID).ToListAsync();
 
             // Get any existing application permissions for finding display names.
-            List<ApplicationPermission> existingAppPermissions = context.ApplicationPermissions.ToList();
+            List<DTOModels.ApplicationPermission> existingAppPermissions = context.ApplicationPermissions.ToList();
 
             // Get all of the existing identifiers
             var foundIdentifiers = context.Objectives
@@ -446,7 +446,7 @@ namespace GALBERIX.ISQM.Data
                 returnObj = _mapper.Map<Domain.Objective>(existingObjective);
 
                 // Get any existing application permissions for finding display names.
-                List<ApplicationPermission> existingAppPermissions = context.ApplicationPermissions.ToList();
+                List<DTOModels.ApplicationPermission> existingAppPermissions = context.ApplicationPermissions.ToList();
 
                 // Get the owners of the Objective and display their display names
                 var owners = context.ObjectiveOwners.Join(context.ApplicationPermissions,
@@ -626,7 +626,7 @@ namespace GALBERIX.ISQM.Data
                 await _auditControlChangeRepository.LogEntityChange<DTOModels.Objective>(AuditChangeTypeEnum.Update, existing, existingUnmodified);
 
                 // Get any existing application permissions for finding display names.
-                List<ApplicationPermission> existingAppPermissions = context.ApplicationPermissions.ToList();
+                List<DTOModels.ApplicationPermission> existingAppPermissions = context.ApplicationPermissions.ToList();
 
                 #region Getting display names
                 // Owners
@@ -864,7 +864,7 @@ namespace GALBERIX.ISQM.Data
             var existing = context.Objectives.Where(r => r.EvaluationPeriodId == evaluationPeriodID && r.IsDeleted == false).ToList();
             var returnval = new List<Objective>();
             // Get any existing application permissions for finding display names.
-            List<ApplicationPermission> existingAppPermissions = context.ApplicationPermissions.ToList();
+            List<DTOModels.ApplicationPermission> existingAppPermissions = context.ApplicationPermissions.ToList();
 
             // The owner query runs once per objective, so the number of database round trips grows
             // with the number of objectives unless isTrimmed is set.

@@ -7,7 +7,6 @@ using GALBERIX.ISQM.Data.DTOModels;
 using GALBERIX.ISQM.Domain;
 using GALBERIX.ISQM.Domain.AdminContentSearch;
 using GALBERIX.ISQM.Domain.Create;
-using GALBERIX.ISQM.Domain.Notifications;
 using GALBERIX.ISQM.Domain.Request;
 using GALBERIX.ISQM.Domain.Update;
 using Microsoft.EntityFrameworkCore;

@@ -5,7 +5,6 @@ using GALBERIX.ISQM.Core.Extensions;
 using GALBERIX.ISQM.Data.DTOModels;
 using GALBERIX.ISQM.Domain;
 using GALBERIX.ISQM.Domain.Report;
-using GALBERIX.ISQM.Domain.Templates;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Localization;

@@ -2,8 +2,6 @@ using AutoMapper;
 using GALBERIX.ISQM.Core.Extensions;
 using GALBERIX.ISQM.Core.Services;
 using GALBERIX.ISQM.Data.DTOModels;
-using GALBERIX.ISQM.DataInterfaces;
-using GALBERIX.ISQM.Documents;
 using GALBERIX.ISQM.Domain;
 using GALBERIX.ISQM.Domain.Report;
 using Microsoft.EntityFrameworkCore;

@@ -1,5 +1,4 @@
 using AutoMapper;
-using GALBERIX.ISQM.Azure;
 using GALBERIX.ISQM.Core;
 using GALBERIX.ISQM.Core.Extensions;
 using GALBERIX.ISQM.Data.DTOModels;

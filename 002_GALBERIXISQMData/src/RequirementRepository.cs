@@ -2,7 +2,6 @@ using AutoMapper;
 using Dapper;
 using GALBERIX.ISQM.Core.Exceptions;
 using GALBERIX.ISQM.Core.Services.Identity;
-using GALBERIX.ISQM.Core.Repositories;
 using GALBERIX.ISQM.Data.DTOModels;
 using GALBERIX.ISQM.Domain;
 using Microsoft.EntityFrameworkCore;
@@ -14,14 +13,10 @@ using System.Threading.Tasks;
 using GALBERIX.ISQM.Domain.Create;
 using GALBERIX.ISQM.Core.Extensions;
 using GALBERIX.ISQM.Domain.Update;
-using GALBERIX.ISQM.Domain.Views;
 using Microsoft.Extensions.Configuration;
-using GALBERIX.ISQM.Data.DTOModels.Views;
-using GALBERIX.ISQM.Core.Logging;
 using GALBERIX.ISQM.Domain.Request;
 using Microsoft.AspNetCore.Http;
 using GALBERIX.ISQM.Domain.Report;
-using GALBERIX.ISQM.Domain.Report.ExcelReport;
 
 namespace GALBERIX.ISQM.Data
 {
@@ -104,7 +99,7 @@ namespace GALBERIX.ISQM.Data
         /// Creator and last modifier names are looked up in permission rows the caller has already
         /// loaded. A user with no permission row shows as "Unknown" rather than null.
         /// </summary>
-        private void SetUserBaseMetaData(Domain.Requirement returnObj, List<ApplicationPermission> existingAppPermissions)
+        private void SetUserBaseMetaData(Domain.Requirement returnObj, List<DTOModels.ApplicationPermission> existingAppPermissions)
         {
             var createdBy = existingAppPermissions.FirstOrDefault(x => x.UserId == returnObj.CreatedById);
             returnObj.CreatedByDisplayName = createdBy?.DisplayName ?? "Unknown";

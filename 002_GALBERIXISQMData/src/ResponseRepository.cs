@@ -7,7 +7,6 @@ using System.Threading.Tasks;
 using AutoMapper;
 using Dapper;
 using Domain = GALBERIX.ISQM.Domain;
-using DataProfile = GALBERIX.ISQM.Core.Services.Data.Constants.DataProfiles;
 using Microsoft.Extensions.Configuration;
 using DTOModels = GALBERIX.ISQM.Data.DTOModels;
 using GALBERIX.ISQM.Core.Services.Identity;

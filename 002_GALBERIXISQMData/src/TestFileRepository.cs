@@ -1,4 +1,3 @@
-using GALBERIX.ISQM.Core.Enum;
 using GALBERIX.ISQM.Core.Exceptions;
 using GALBERIX.ISQM.Core.Extensions;
 using GALBERIX.ISQM.Core.Services.Identity;

@@ -184,7 +184,7 @@ namespace GALBERIX.ISQM.Site
                       CreatedById = userID,
                       CreatedDate = currentDateTime,
                       LastModifiedById = userID,
-                      LastModifiedDate = currentDateTime,
+                      LastModifiedByDate = currentDateTime,
                       IsDeleted = 0,
                       LastLoginDate = currentDateTime
                     };

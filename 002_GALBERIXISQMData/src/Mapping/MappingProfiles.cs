@@ -80,8 +80,6 @@ using DomainRemediationFile = GALBERIX.ISQM.Domain.File.RemediationFile;
 using DomainImportFile = GALBERIX.ISQM.Domain.File.ImportFile;
 using DomainTestFile = GALBERIX.ISQM.Domain.File.TestFile;
 using Domain = GALBERIX.ISQM.Domain;
-using GALBERIX.ISQM.Domain.ForceCloseEvaluation;
-using GALBERIX.ISQM.Domain.Notifications;
 
 namespace GALBERIX.ISQM.Data.Mapping
 {
