@@ -162,6 +162,14 @@ namespace GALBERIX.ISQM.Data
             return _mapper.Map<Domain.Citation>(dto);
         }
 
+        public async Task<IEnumerable<Domain.Citation>> GetCitations(IEnumerable<Guid> ids)
+        {
+            await using ApplicationContext context = new(_connectionStringService);
+
+            List<DTOModels.Citation> dto = await context.Citations.Where(citation => ids.Contains(citation.Id)).ToListAsync();
+            return dto.Select(x => _mapper.Map<Domain.Citation>(x)).ToList();
+        }
+
         public async Task UpdateCitation(UpdateCitation updated)
         {
             //Get Existing DTO

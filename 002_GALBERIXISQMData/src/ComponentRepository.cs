@@ -448,7 +448,7 @@ namespace GALBERIX.ISQM.Data
                                                     rt
                                                 })
                                             .Where(output => output.r.SourceId == returnObj.ID)
-                                            .Select(output => new RelatedItem { ItemRelationshipID = output.r.ID, ItemID = output.r.TargetId, ItemTypeID = output.r.TargetType, ItemType = "Component", Name = output.r.Name, Number = output.r.Number, RelationshipDescriptionID = output.r.RelationshipDescription, RelationshipType = output.r.RelationshipType, RelationshipTypeDescription = output.rt.Description })
+                                            .Select(output => new RelatedItem { ItemRelationshipID = output.r.Id, ItemID = output.r.TargetId, ItemTypeID = output.r.TargetType, ItemType = "Component", Name = output.r.Name, Number = output.r.Number, RelationshipDescriptionID = output.r.RelationshipDescription, RelationshipType = output.r.RelationshipType, RelationshipTypeDescription = output.rt.Description })
                                             .ToList();
 
                 returnObj.ParentItems = context.ItemRelationships
@@ -461,7 +461,7 @@ namespace GALBERIX.ISQM.Data
                                                     rd
                                                 })
                                                 .Where(output => output.r.TargetId == returnObj.ID)
-                                                .Select(output => new ParentItem { ItemRelationshipID = output.r.ID, ItemID = output.r.SourceId, ItemTypeID = output.r.SourceType, ItemType = "Component", Name = output.r.Name, Number = output.r.Number, RelationshipDescriptionID = output.r.RelationshipDescription, RelationshipType = output.r.RelationshipType, RelationshipDescription = output.rd.Description })
+                                                .Select(output => new ParentItem { ItemRelationshipID = output.r.Id, ItemID = output.r.SourceId, ItemTypeID = output.r.SourceType, ItemType = "Component", Name = output.r.Name, Number = output.r.Number, RelationshipDescriptionID = output.r.RelationshipDescription, RelationshipType = output.r.RelationshipType, RelationshipDescription = output.rd.Description })
                                                 .ToList();
             }
 

@@ -1,9 +1,7 @@
 using AutoMapper;
 using GALBERIX.ISQM.Core.Exceptions;
 using GALBERIX.ISQM.Core.Extensions;
-using GALBERIX.ISQM.Data.Configurations;
 using GALBERIX.ISQM.Data.DTOModels;
-using GALBERIX.ISQM.Data.Interfaces;
 using GALBERIX.ISQM.Domain;
 using GALBERIX.ISQM.Domain.Create;
 using Microsoft.EntityFrameworkCore;

@@ -11,7 +11,7 @@ namespace GALBERIX.ISQM.Data
 {
     public partial class EvaluationPeriodRepository : IEvaluationPeriodRepository
     {
-        public async ValueTask<ExportEvaluationPeriod> ExportAsEvaluationPeriodAsync(Guid evaluationPeriodID, IEnumerable<Domain.ItemTypeEnum> itemsToExport)
+        public async Task<ExportEvaluationPeriod> ExportEvaluationPeriod(Guid evaluationPeriodID, IEnumerable<Domain.ItemTypeEnum> itemsToExport)
         {
             // Every query result is materialised with ToList before further work. The context is
             // disposed at the end of this block, and no deferred query outlives it.
@@ -181,9 +181,9 @@ namespace GALBERIX.ISQM.Data
 
                         // Throws if the creator has no permission row, which ends the whole
                         // export.
-                        exportComponent.CreatedBy = existingPermissions.First(x => x.UserId == relatedDtoComponent.CreatedBy).DisplayName;
+                        exportComponent.CreatedBy = existingPermissions.First(x => x.UserId == relatedDtoComponent.CreatedById).DisplayName;
 
-                        exportComponent.LastModifiedBy = existingPermissions.First(x => x.UserId == relatedDtoComponent.LastModifiedBy).DisplayName;
+                        exportComponent.LastModifiedBy = existingPermissions.First(x => x.UserId == relatedDtoComponent.LastModifiedById).DisplayName;
 
                         // Called per item. The link depends only on the item type and the ID.
                         exportComponent.LinkToItemDetailPage = this.SetLinkToDetailPage(Domain.ItemTypeEnum.Component, exportComponent.ID);
@@ -316,9 +316,9 @@ namespace GALBERIX.ISQM.Data
 
                         // Always found, since the export objectives were mapped from this list.
                         var relatedDtoObjective = dtoObjectives.First(objective => objective.Id == exportObjective.ID);
-                        exportObjective.CreatedBy = existingPermissions.First(x => x.UserId == relatedDtoObjective.CreatedBy).DisplayName;
+                        exportObjective.CreatedBy = existingPermissions.First(x => x.UserId == relatedDtoObjective.CreatedById).DisplayName;
 
-                        exportObjective.LastModifiedBy = existingPermissions.First(x => x.UserId == relatedDtoObjective.LastModifiedBy).DisplayName;
+                        exportObjective.LastModifiedBy = existingPermissions.First(x => x.UserId == relatedDtoObjective.LastModifiedById).DisplayName;
 
                         exportObjective.LinkToItemDetailPage = this.SetLinkToDetailPage(Domain.ItemTypeEnum.Objective, exportObjective.ID);
                     }
@@ -398,9 +398,9 @@ namespace GALBERIX.ISQM.Data
 
                         var relatedDtoProcess = dtoProcesses.First(process => process.Id == exportProcess.ID);
 
-                        exportProcess.CreatedBy = existingPermissions.First(x => x.UserId == relatedDtoProcess.CreatedBy).DisplayName;
+                        exportProcess.CreatedBy = existingPermissions.First(x => x.UserId == relatedDtoProcess.CreatedById).DisplayName;
 
-                        exportProcess.LastModifiedBy = existingPermissions.First(x => x.UserId == relatedDtoProcess.LastModifiedBy).DisplayName;
+                        exportProcess.LastModifiedBy = existingPermissions.First(x => x.UserId == relatedDtoProcess.LastModifiedById).DisplayName;
 
                         exportProcess.LinkToItemDetailPage = this.SetLinkToDetailPage(Domain.ItemTypeEnum.Process, exportProcess.ID);
                     }
@@ -509,9 +509,9 @@ namespace GALBERIX.ISQM.Data
                         .FirstOrDefault()?.Name;
 
                         var relatedDtoRequirement = dtoRequirements.First(requirement => requirement.Id == exportRequirement.ID);
-                        exportRequirement.CreatedBy = existingPermissions.First(x => x.UserId == relatedDtoRequirement.CreatedBy).DisplayName;
+                        exportRequirement.CreatedBy = existingPermissions.First(x => x.UserId == relatedDtoRequirement.CreatedById).DisplayName;
 
-                        exportRequirement.LastModifiedBy = existingPermissions.First(x => x.UserId == relatedDtoRequirement.LastModifiedBy).DisplayName;
+                        exportRequirement.LastModifiedBy = existingPermissions.First(x => x.UserId == relatedDtoRequirement.LastModifiedById).DisplayName;
 
                         exportRequirement.LinkToItemDetailPage = this.SetLinkToDetailPage(Domain.ItemTypeEnum.Requirement, exportRequirement.ID);
                     }
@@ -668,9 +668,9 @@ namespace GALBERIX.ISQM.Data
                             var deactivationDate = relatedDtoRisk.DeactivationDate;
                             exportRisk.DeactivationDate = deactivationDate.IsNull() ? null : deactivationDate.ToDateTime().ToShortDateString();
 
-                            exportRisk.CreatedBy = existingPermissions.First(x => x.UserId == relatedDtoRisk.CreatedBy).DisplayName;
+                            exportRisk.CreatedBy = existingPermissions.First(x => x.UserId == relatedDtoRisk.CreatedById).DisplayName;
 
-                            exportRisk.LastModifiedBy = existingPermissions.First(x => x.UserId == relatedDtoRisk.LastModifiedBy).DisplayName;
+                            exportRisk.LastModifiedBy = existingPermissions.First(x => x.UserId == relatedDtoRisk.LastModifiedById).DisplayName;
 
                             exportRisk.LinkToItemDetailPage = this.SetLinkToDetailPage(Domain.ItemTypeEnum.Risk, exportRisk.ID);
                         }
@@ -808,9 +808,9 @@ namespace GALBERIX.ISQM.Data
 
                             exportResponse.PreventionType = relatedDtoResponse.PreventionType.IsNull() ? null : ((Domain.PreventionTypeEnum)relatedDtoResponse.PreventionType.Value).EnumToString<Domain.PreventionTypeEnum>();
 
-                            exportResponse.CreatedBy = existingPermissions.First(x => x.UserId == relatedDtoResponse.CreatedBy).DisplayName;
+                            exportResponse.CreatedBy = existingPermissions.First(x => x.UserId == relatedDtoResponse.CreatedById).DisplayName;
 
-                            exportResponse.LastModifiedBy = existingPermissions.First(x => x.UserId == relatedDtoResponse.LastModifiedBy).DisplayName;
+                            exportResponse.LastModifiedBy = existingPermissions.First(x => x.UserId == relatedDtoResponse.LastModifiedById).DisplayName;
 
                             exportResponse.LinkToItemDetailPage = this.SetLinkToDetailPage(Domain.ItemTypeEnum.Response, exportResponse.ID);
                         }
@@ -936,9 +936,9 @@ namespace GALBERIX.ISQM.Data
                         // display.
                         exportTest.Status = ((Domain.TestStatusEnum)relatedDtoTest.Status).EnumToString<Domain.TestStatusEnum>().ToSentence();
 
-                        exportTest.CreatedBy = existingPermissions.First(x => x.UserId == relatedDtoTest.CreatedBy).DisplayName;
+                        exportTest.CreatedBy = existingPermissions.First(x => x.UserId == relatedDtoTest.CreatedById).DisplayName;
 
-                        exportTest.LastModifiedBy = existingPermissions.First(x => x.UserId == relatedDtoTest.LastModifiedBy).DisplayName;
+                        exportTest.LastModifiedBy = existingPermissions.First(x => x.UserId == relatedDtoTest.LastModifiedById).DisplayName;
 
                         exportTest.LinkToItemDetailPage = this.SetLinkToDetailPage(Domain.ItemTypeEnum.Test, exportTest.ID);
                     }
@@ -1107,9 +1107,9 @@ namespace GALBERIX.ISQM.Data
                         var remediationTestOperatingEffectiveness = relatedDtoFinding.RemediationTestOperatingEffectiveness;
                         exportFinding.RemediationTestOperatingEffectiveness = remediationTestOperatingEffectiveness.IsNull() ? null : remediationTestOperatingEffectiveness.Value ? this._sharedLocalizer[TEXT_YES] : this._sharedLocalizer[TEXT_NO];
 
-                        exportFinding.CreatedBy = existingPermissions.First(x => x.UserId == relatedDtoFinding.CreatedBy).DisplayName;
+                        exportFinding.CreatedBy = existingPermissions.First(x => x.UserId == relatedDtoFinding.CreatedById).DisplayName;
 
-                        exportFinding.LastModifiedBy = existingPermissions.First(x => x.UserId == relatedDtoFinding.LastModifiedBy).DisplayName;
+                        exportFinding.LastModifiedBy = existingPermissions.First(x => x.UserId == relatedDtoFinding.LastModifiedById).DisplayName;
 
                         exportFinding.LinkToItemDetailPage = this.SetLinkToDetailPage(Domain.ItemTypeEnum.Finding, exportFinding.ID);
                     }
@@ -1377,6 +1377,56 @@ namespace GALBERIX.ISQM.Data
 
                 return exportEvaluationPeriod;
             }
+        }
+
+        public async Task<ExportEvaluationPeriod> ExportObjectivesWithoutRisks(Guid evaluationPeriodID)
+        {
+            var exportEvaluationPeriod = await this.ExportEvaluationPeriod(evaluationPeriodID, new[] { Domain.ItemTypeEnum.Objective });
+            exportEvaluationPeriod.ExportObjectives = exportEvaluationPeriod.ExportObjectives.Where(objective => string.IsNullOrEmpty(objective.RelatedRiskNames)).ToList();
+            return KeepItemRelationshipsOf(exportEvaluationPeriod, Domain.ItemTypeEnum.Objective, exportEvaluationPeriod.ExportObjectives.Select(objective => objective.Identifier));
+        }
+
+        public async Task<ExportEvaluationPeriod> ExportRequirementsWithoutResponses(Guid evaluationPeriodID)
+        {
+            var exportEvaluationPeriod = await this.ExportEvaluationPeriod(evaluationPeriodID, new[] { Domain.ItemTypeEnum.Requirement });
+            exportEvaluationPeriod.ExportRequirements = exportEvaluationPeriod.ExportRequirements.Where(requirement => string.IsNullOrEmpty(requirement.RelatedResponseNames)).ToList();
+            return KeepItemRelationshipsOf(exportEvaluationPeriod, Domain.ItemTypeEnum.Requirement, exportEvaluationPeriod.ExportRequirements.Select(requirement => requirement.Identifier));
+        }
+
+        public async Task<ExportEvaluationPeriod> ExportRisksWithoutResponses(Guid evaluationPeriodID)
+        {
+            var exportEvaluationPeriod = await this.ExportEvaluationPeriod(evaluationPeriodID, new[] { Domain.ItemTypeEnum.Risk });
+            exportEvaluationPeriod.ExportRisks = exportEvaluationPeriod.ExportRisks.Where(risk => string.IsNullOrEmpty(risk.RelatedResponses)).ToList();
+            return KeepItemRelationshipsOf(exportEvaluationPeriod, Domain.ItemTypeEnum.Risk, exportEvaluationPeriod.ExportRisks.Select(risk => risk.Identifier));
+        }
+
+        public async Task<ExportEvaluationPeriod> ExportResponsesWithoutRisks(Guid evaluationPeriodID)
+        {
+            var exportEvaluationPeriod = await this.ExportEvaluationPeriod(evaluationPeriodID, new[] { Domain.ItemTypeEnum.Response });
+            exportEvaluationPeriod.ExportResponses = exportEvaluationPeriod.ExportResponses.Where(response => string.IsNullOrEmpty(response.RelatedRiskNames)).ToList();
+            return KeepItemRelationshipsOf(exportEvaluationPeriod, Domain.ItemTypeEnum.Response, exportEvaluationPeriod.ExportResponses.Select(response => response.Identifier));
+        }
+
+        public async Task<ExportEvaluationPeriod> ExportResponsesWithoutTests(Guid evaluationPeriodID)
+        {
+            var exportEvaluationPeriod = await this.ExportEvaluationPeriod(evaluationPeriodID, new[] { Domain.ItemTypeEnum.Response });
+            exportEvaluationPeriod.ExportResponses = exportEvaluationPeriod.ExportResponses.Where(response => string.IsNullOrEmpty(response.RelatedTestNames)).ToList();
+            return KeepItemRelationshipsOf(exportEvaluationPeriod, Domain.ItemTypeEnum.Response, exportEvaluationPeriod.ExportResponses.Select(response => response.Identifier));
+        }
+
+        /// <summary>
+        /// The gap exports above export one item type, keep the items whose related names of the
+        /// other type are empty, and here keep only the relationships with one of those items at
+        /// one end.
+        /// </summary>
+        private static ExportEvaluationPeriod KeepItemRelationshipsOf(ExportEvaluationPeriod exportEvaluationPeriod, Domain.ItemTypeEnum itemType, IEnumerable<string> identifiers)
+        {
+            var type = itemType.EnumToString();
+            var keptIdentifiers = identifiers.ToList();
+            exportEvaluationPeriod.ExportItemRelationships = exportEvaluationPeriod.ExportItemRelationships
+                .Where(itemRelationship => (itemRelationship.SourceType == type && keptIdentifiers.Contains(itemRelationship.SourceID)) || (itemRelationship.TargetType == type && keptIdentifiers.Contains(itemRelationship.TargetID)))
+                .ToList();
+            return exportEvaluationPeriod;
         }
     }
 }

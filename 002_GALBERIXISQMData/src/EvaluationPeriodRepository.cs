@@ -6,6 +6,7 @@ using GALBERIX.ISQM.Core.Resources;
 using GALBERIX.ISQM.Core.Services.Identity;
 using GALBERIX.ISQM.Domain;
 using GALBERIX.ISQM.Domain.Create;
+using GALBERIX.ISQM.Domain.Read;
 using Microsoft.AspNetCore.Http;
 using System.Data.SqlClient;
 using Microsoft.EntityFrameworkCore;
@@ -467,6 +468,181 @@ namespace GALBERIX.ISQM.Data
             }
         }
 
+        public async Task<IEnumerable<EvaluationPeriodListItem>> GetAllEvaluationPeriodList(bool isDescending = true, bool includeFrozen = true)
+        {
+            await using var context = new ApplicationContext(_connectionStringService);
 
+            // Soft-deleted periods are left out; the newest period is the one that starts last.
+            var existing = context.EvaluationPeriods.Where(x => !x.IsDeleted && (includeFrozen || !x.IsFrozen));
+            existing = isDescending ? existing.OrderByDescending(x => x.StartDate) : existing.OrderBy(x => x.StartDate);
+
+            return _mapper.Map<IEnumerable<EvaluationPeriodListItem>>(await existing.ToListAsync());
+        }
+
+        public async Task<ReadAllEvaluationPeriods> GetAllEvaluationPeriods(int page = 0, int pageSize = 20, string searchParameters = null, EvaluationPeriodOrderBy evaluationPeriodOrderBy = EvaluationPeriodOrderBy.Description, bool isDescending = true)
+        {
+            await using var context = new ApplicationContext(_connectionStringService);
+            var existingAppPermissions = context.ApplicationPermissions.ToList();
+
+            // The search text matches any part of the description.
+            var existing = context.EvaluationPeriods.Where(x => !x.IsDeleted);
+            if (!string.IsNullOrWhiteSpace(searchParameters))
+                existing = existing.Where(x => x.Description.Contains(searchParameters));
+
+            existing = evaluationPeriodOrderBy switch
+            {
+                EvaluationPeriodOrderBy.StartDate => isDescending ? existing.OrderByDescending(x => x.StartDate) : existing.OrderBy(x => x.StartDate),
+                EvaluationPeriodOrderBy.EndDate => isDescending ? existing.OrderByDescending(x => x.EndDate) : existing.OrderBy(x => x.EndDate),
+                _ => isDescending ? existing.OrderByDescending(x => x.Description) : existing.OrderBy(x => x.Description)
+            };
+
+            var allEvaluationPeriods = _mapper.Map<List<EvaluationPeriod>>(await existing.ToListAsync());
+            allEvaluationPeriods.ForEach(evaluationPeriod => SetUserBaseMetaData(evaluationPeriod, existingAppPermissions));
+
+            // Page is zero-based: page 2 of 20 per page holds the 41st to 60th periods.
+            return new ReadAllEvaluationPeriods
+            {
+                EvaluationPeriods = allEvaluationPeriods.Skip(page * pageSize).Take(pageSize).ToList(),
+                AllEvaluationPeriods = allEvaluationPeriods,
+                Page = page,
+                TotalPeriods = allEvaluationPeriods.Count
+            };
+        }
+
+        public async Task<EvaluationPeriod> GetEvaluationPeriod(Guid id)
+        {
+            await using var context = new ApplicationContext(_connectionStringService);
+
+            var existing = await context.EvaluationPeriods.FindAsync(id);
+
+            if (existing.IsNull()) throw new NotFoundException();
+
+            var returnObj = _mapper.Map<EvaluationPeriod>(existing);
+            SetUserBaseMetaData(returnObj, context.ApplicationPermissions.ToList());
+
+            return returnObj;
+        }
+
+        public async Task UpdateEvaluationPeriod(EvaluationPeriod evaluationPeriod)
+        {
+            await using var context = new ApplicationContext(_connectionStringService);
+            await using var transaction = await context.Database.BeginTransactionAsync();
+
+            var existing = await context.EvaluationPeriods.FindAsync(evaluationPeriod.ID);
+
+            if (existing.IsNull()) throw new NotFoundException();
+
+            var existingUnmodified = _mapper.Map<DTOModels.EvaluationPeriod>(existing);
+            existing.Description = evaluationPeriod.Description;
+            existing.StartDate = evaluationPeriod.StartDate;
+            // As in CreateEvaluationPeriod, the end date is kept at the last second of its day; an
+            // end date that is already stored that way stays the same.
+            existing.EndDate = evaluationPeriod.EndDate.Date.AddDays(1).AddSeconds(-1);
+            // Nothing else sets Evaluated, which roll forward requires. Freezing and rolling
+            // forward keep their own methods, so those flags are not taken from the update.
+            existing.Evaluated = evaluationPeriod.Evaluated;
+            existing.LastModifiedById = await _identityService.GetMyUserID();
+            existing.LastModifiedDate = DateTime.Now.ToUniversalTime();
+            context.EvaluationPeriods.Update(existing);
+
+            await context.SaveChangesAsync();
+            await transaction.CommitAsync();
+
+            await _auditControlChangeRepository.LogEntityChange<DTOModels.EvaluationPeriod>(AuditChangeTypeEnum.Update, existing, existingUnmodified);
+        }
+
+        public async Task DeleteEvaluationPeriod(Guid id, bool softDelete = true)
+        {
+            await using var context = new ApplicationContext(_connectionStringService);
+            await using var transaction = await context.Database.BeginTransactionAsync();
+
+            var existing = await context.EvaluationPeriods.FindAsync(id);
+
+            if (existing.IsNull()) throw new NotFoundException();
+
+            var existingUnmodified = _mapper.Map<DTOModels.EvaluationPeriod>(existing);
+
+            // A soft delete only flags the period, so RestoreEvaluationPeriod can undo it.
+            if (softDelete)
+            {
+                existing.LastModifiedById = await _identityService.GetMyUserID();
+                existing.LastModifiedDate = DateTime.Now.ToUniversalTime();
+                existing.IsDeleted = true;
+                context.EvaluationPeriods.Update(existing);
+                await context.SaveChangesAsync();
+            }
+            else
+            {
+                // The batch runs on its own connection: it removes every item of the period, and
+                // the period row too unless it is the current period.
+                await HardDeleteAllEvaluationPeriodRelatedData(id);
+                existing = null;
+            }
+            await transaction.CommitAsync();
+
+            await _notificationRepository.CreateNotification(new NewNotification()
+            {
+                Name = NotificationTriggerConditionEnum.EvaluationPeriod_Deleted.EnumToString().Replace('_', ' ').ToSentence(),
+                NotificationType = NotificationTypeEnum.EvaluationPeriod,
+                NotificationTriggerCondition = NotificationTriggerConditionEnum.EvaluationPeriod_Deleted
+            }, existingUnmodified);
+
+            await _auditControlChangeRepository.LogEntityChange<DTOModels.EvaluationPeriod>(softDelete ? AuditChangeTypeEnum.SoftDelete : AuditChangeTypeEnum.Delete, existing, existingUnmodified);
+        }
+
+        public async Task RestoreEvaluationPeriod(Guid id)
+        {
+            await using var context = new ApplicationContext(_connectionStringService);
+
+            var existing = await context.EvaluationPeriods.FindAsync(id);
+
+            if (existing.IsNull()) throw new NotFoundException();
+
+            var existingUnmodified = _mapper.Map<DTOModels.EvaluationPeriod>(existing);
+            existing.LastModifiedById = await _identityService.GetMyUserID();
+            existing.LastModifiedDate = DateTime.Now.ToUniversalTime();
+            existing.IsDeleted = false;
+            context.EvaluationPeriods.Update(existing);
+            await context.SaveChangesAsync();
+
+            await _auditControlChangeRepository.LogEntityChange<DTOModels.EvaluationPeriod>(AuditChangeTypeEnum.Restore, existing, existingUnmodified);
+        }
+
+        public bool IsEvaluationPeriodDateRangeAvailable(DateTime startDate, DateTime endDate, Guid? id = null)
+        {
+            using var context = new ApplicationContext(_connectionStringService);
+
+            // Two ranges clash when each starts before the other ends. Soft-deleted periods and
+            // the period with the given id are not counted.
+            return !context.EvaluationPeriods.Any(x => !x.IsDeleted && x.Id != id && x.StartDate <= endDate && x.EndDate >= startDate);
+        }
+
+        public async Task<Guid> GetCurrentEvaluationPeriodId()
+        {
+            await using var context = new ApplicationContext(_connectionStringService);
+
+            // The current period is the one whose range holds the present moment; with none,
+            // Guid.Empty is returned, which the callers read as "no current period".
+            var now = DateTime.Now;
+            var current = await context.EvaluationPeriods.FirstOrDefaultAsync(x => !x.IsDeleted && x.StartDate <= now && x.EndDate >= now);
+
+            return current.IsNull() ? Guid.Empty : current.Id;
+        }
+
+        public async Task<bool> HasRelatedItems(Guid id)
+        {
+            await using var context = new ApplicationContext(_connectionStringService);
+
+            // Any item of the period that is not soft-deleted counts.
+            return await context.Components.AnyAsync(x => x.EvaluationPeriodId == id && !x.IsDeleted)
+                || await context.Evaluations.AnyAsync(x => x.EvaluationPeriodId == id && !x.IsDeleted)
+                || await context.Findings.AnyAsync(x => x.EvaluationPeriodId == id && !x.IsDeleted)
+                || await context.Objectives.AnyAsync(x => x.EvaluationPeriodId == id && !x.IsDeleted)
+                || await context.Processes.AnyAsync(x => x.EvaluationPeriodId == id && !x.IsDeleted)
+                || await context.Requirements.AnyAsync(x => x.EvaluationPeriodId == id && !x.IsDeleted)
+                || await context.Responses.AnyAsync(x => x.EvaluationPeriodId == id && !x.IsDeleted)
+                || await context.Risks.AnyAsync(x => x.EvaluationPeriodId == id && !x.IsDeleted)
+                || await context.Tests.AnyAsync(x => x.EvaluationPeriodId == id && !x.IsDeleted);
+        }
     }
 }

@@ -24,6 +24,11 @@ namespace GALBERIX.ISQM.Data
         public Task BatchLogEntityChanges<T>(AuditChangeTypeEnum changeType, IEnumerable<T> domainObjects, IEnumerable<T> currentDomainObjects = null);
 
         /// <summary>
+        /// This will log a set of child entity changes (relationships, standards, citations, owners) and, when asked, the parent's update
+        /// </summary>
+        public Task BatchLogChildEntityChanges<T>(IEnumerable<T> childEntities, AuditChangeTypeEnum changeType, bool logChildEntities = true, bool logParentEntity = false, object parentEntity = null, object parentEntityUnmodified = null);
+
+        /// <summary>
         /// Get all the change logs that match the given params. This will NOT use pagination. 
         /// </summary>
         /// <param name="searchParameters">the search params - what year, what user?</param>

@@ -52,6 +52,13 @@ namespace GALBERIX.ISQM.Data
         /// <returns></returns>
         public Task<Citation> GetCitation(string name);
 
+        /// <summary>
+        /// This will retrieve the Citations with the given ids
+        /// </summary>
+        /// <param name="ids"></param>
+        /// <returns></returns>
+        public Task<IEnumerable<Citation>> GetCitations(IEnumerable<Guid> ids);
+
         public Task UpdateCitation(UpdateCitation citation);
 
         /// <summary>

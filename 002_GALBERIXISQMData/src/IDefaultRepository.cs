@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Text;
 using System.Threading.Tasks;
 using GALBERIX.ISQM.Domain;
 using GALBERIX.ISQM.Domain.Create;
@@ -70,7 +71,7 @@ namespace GALBERIX.ISQM.Data
         /// </summary>
         Task<RiskLevel> MapComplexRiskLevel(PossibilityOfOccurrenceTypeEnum possibilityOfOccurrenceType, SignificanceOfEffectTypeEnum significanceOfEffectType);
         Task<RiskLevel> MapComplexRiskLevel(int possibilityOfOccurrenceInt, int significanceOfEffectTypeInt);
-        Task<RiskLevel> MapComplexRiskLevel(Guid possibilityOfOccurrenceId, Guid significanceOfEffectId);
+        Task<RiskLevel> MapComplexRiskLevel(Guid possibilityOfOccurrenceID, Guid significanceOfEffectID);
         /// <summary>
         /// Resolves the risk level for every risk passed in and returns the risks.
         /// </summary>
@@ -125,5 +126,10 @@ namespace GALBERIX.ISQM.Data
         Task<bool> SignificanceOfEffectTypeIsNotInUse(NewSignificanceOfEffect significanceOfEffect);
         Task<bool> SignificanceOfEffectTypeIsNotInUse(IEnumerable<NewSignificanceOfEffect> significanceOfEffects);
         Task<bool> SignificanceOfEffectTypeIsNotInUse(IEnumerable<SignificanceOfEffect> significanceOfEffects);
+
+        /// <summary>
+        /// Builds the text of an item update notification from the change statements that apply.
+        /// </summary>
+        StringBuilder CreateUpdateChangeSummaryBuilder(string displayName, IEnumerable<string> changeStatements, bool listChanges, bool ownersChanged);
     }
 }

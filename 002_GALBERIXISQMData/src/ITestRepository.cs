@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using GALBERIX.ISQM.Domain;
 using GALBERIX.ISQM.Domain.AdminContentSearch;
 using GALBERIX.ISQM.Domain.Create;
-using GALBERIX.ISQM.Domain.Task;
 using GALBERIX.ISQM.Domain.Update;
 
 namespace GALBERIX.ISQM.Data

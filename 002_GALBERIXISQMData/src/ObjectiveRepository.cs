@@ -470,7 +470,7 @@ namespace GALBERIX.ISQM.Data
                     .Where(objectiveStandard => objectiveStandard.ObjectiveId == id)
                     .ToListAsync();
 
-                var standards = new List<Standard>();
+                var standards = new List<Domain.Standard>();
 
             foreach (var objectiveStandard in existingStandards)
                 standards.Add(await _defaultRepository.GetStandard(objectiveStandard.StandardId));
@@ -481,7 +481,7 @@ namespace GALBERIX.ISQM.Data
                     .Where(objectiveCitation => objectiveCitation.ObjectiveId == id)
                     .ToListAsync();
 
-                var citations = new List<Citation>();
+                var citations = new List<Domain.Citation>();
                 foreach (var objectiveCitation in existingCitations)
                     citations.Add(await _citationRepository.GetCitation(objectiveCitation.CitationId));
 
@@ -517,12 +517,11 @@ namespace GALBERIX.ISQM.Data
                 Guid usersID = await _identityService.GetMyUserID();
 
                 Objective returnObj = new Objective();
-                DTOModels.Objective existing = await context.Objectives.FirstOrDefaultAsync(objective => objective.Id == updated.ID);
+                DTOModels.Objective existing = await context.Objectives.Include(objective => objective.ObjectiveOwners).FirstOrDefaultAsync(objective => objective.Id == updated.ID);
                 if (existing.IsNull()) throw new NotFoundException();
 
                 DTOModels.Objective existingUnmodified = _mapper.Map<DTOModels.Objective>(existing);
-                // ObjectiveOwners is not included in this query, so this collection depends on
-                // lazy loading or tracking; if it is null, the owner loops below throw.
+                // ObjectiveOwners is included in the query above, so this holds the stored owners.
                 ICollection<ObjectiveOwner> existingOwners = existing.ObjectiveOwners;
                 List<ObjectiveStandard> existingStandards = await context.ObjectiveStandards.Where(x => x.ObjectiveId == updated.ID).ToListAsync();
                 List<ObjectiveCitation> existingCitations = await context.ObjectiveCitations.Where(x => x.ObjectiveId == updated.ID).ToListAsync();
@@ -580,14 +579,14 @@ namespace GALBERIX.ISQM.Data
                 #region CITATIONS
 
                 // Compare existing citations with updated and remove any that are not in the updated collection
-                IEnumerable<Citation> newCitations = await _citationRepository.BatchCreateCitations(updated.Citations);
+                IEnumerable<Domain.Citation> newCitations = await _citationRepository.BatchCreateCitations(updated.Citations);
                 bool citationIsAlreadyRelated;
                 foreach (ObjectiveCitation existingCitation in existingCitations)
                     if (newCitations.All(updatedCitation => !existingCitation.CitationId.Equals(updatedCitation.ID)))
                         context.ObjectiveCitations.Remove(existingCitation);
 
                 // Compare updated citations with existing and add any that aren't already in the collection
-                foreach (Citation updatedCitation in newCitations)
+                foreach (Domain.Citation updatedCitation in newCitations)
                 {
                     citationIsAlreadyRelated = existingCitations.Any(existingCitation => existingCitation.CitationId.Equals(updatedCitation.ID));
                     if (!citationIsAlreadyRelated)
@@ -648,7 +647,7 @@ namespace GALBERIX.ISQM.Data
                 returnObj.Owners = owners;
 
                
-                var standards = new List<Standard>();
+                var standards = new List<Domain.Standard>();
 
             // existingStandards is the list from before the update, so the returned standards do
             // not reflect the standards just added or removed.

@@ -16,6 +16,13 @@ using System.IO.Compression;
 using System.Linq;
 using System.Threading.Tasks;
 using RiskLevel = GALBERIX.ISQM.Data.DTOModels.RiskLevel;
+using Risk = GALBERIX.ISQM.Data.DTOModels.Risk;
+using Objective = GALBERIX.ISQM.Data.DTOModels.Objective;
+using Process = GALBERIX.ISQM.Data.DTOModels.Process;
+using Component = GALBERIX.ISQM.Data.DTOModels.Component;
+using Response = GALBERIX.ISQM.Data.DTOModels.Response;
+using SignificanceOfEffect = GALBERIX.ISQM.Data.DTOModels.SignificanceOfEffect;
+using PossibilityOfOccurrence = GALBERIX.ISQM.Data.DTOModels.PossibilityOfOccurrence;
 
 
 namespace GALBERIX.ISQM.Data

@@ -14,6 +14,12 @@ using System.Data.SqlClient;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Threading.Tasks;
+using Component = GALBERIX.ISQM.Data.DTOModels.Component;
+using Objective = GALBERIX.ISQM.Data.DTOModels.Objective;
+using Process = GALBERIX.ISQM.Data.DTOModels.Process;
+using Requirement = GALBERIX.ISQM.Data.DTOModels.Requirement;
+using Response = GALBERIX.ISQM.Data.DTOModels.Response;
+using Risk = GALBERIX.ISQM.Data.DTOModels.Risk;
 
 namespace GALBERIX.ISQM.Data
 {

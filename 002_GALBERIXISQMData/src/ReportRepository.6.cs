@@ -76,7 +76,7 @@ namespace GALBERIX.ISQM.Data
                                         .Where(output => component.ID == output.relatedItem.SourceId)
                                         .Select(output => output.objective).Distinct().ToList();
 
-                var request = kzi.objectivesReportRequest;
+                var request = objectivesReportRequest;
 
                 foreach (var objective in component.Objectives)
                 {
@@ -213,7 +213,7 @@ namespace GALBERIX.ISQM.Data
             {
                 // In findings or deficiencies mode, only rows that carry a finding reach the
                 // parsed list.
-                if ((kzi.objectivesReportRequest.WithDeficiencies || kzi.objectivesReportRequest.WithFindings) && tableRow.FindingID.IsNull())
+                if ((objectivesReportRequest.WithDeficiencies || objectivesReportRequest.WithFindings) && tableRow.FindingID.IsNull())
                     return;
 
                 // Repeats are dropped by comparing against every row kept so far. The cost grows

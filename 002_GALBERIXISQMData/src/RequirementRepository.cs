@@ -663,11 +663,11 @@ namespace GALBERIX.ISQM.Data
 
                     // This reads the owners that remain after the save, with their user and
                     // requirement, for the audit entry that follows.
-                    var existingOwnerIds = context.RequirementOwners.Where(x => x.RequirementId == updated.ID).Select(x => x.Id).ToList();
-                    IEnumerable<DTOModels.RequirementOwner> ownersWithMetaData = await context.RequirementOwners.Include(o => o.User).Include(o => o.Requirement).Where(requirement => existingOwnerIds.Contains(requirement.Id)).ToListAsync(); //database read
+                    var existingOwnerIds = context.RequirementOwners.Where(x => x.RequirementId == updated.ID).Select(x => x.UserId).ToList();
+                    IEnumerable<DTOModels.RequirementOwner> ownersWithMetaData = await context.RequirementOwners.Include(o => o.User).Include(o => o.Requirement).Where(requirement => existingOwnerIds.Contains(requirement.UserId)).ToListAsync(); //database read
                     //Log standards in cases where new standards are being added
                     await _auditControlChangeRepository.BatchLogChildEntityChanges(
-                        standardsToAdd.Cast<BaseEntity>().ToList(), AuditChangeTypeEnum.Create, true, true, existing,
+                        standardsToAdd.Cast<object>().ToList(), AuditChangeTypeEnum.Create, true, true, existing,
                         existingUnmodified);
 
                     //Log control change in cases where new citation has been added to the graph
@@ -947,14 +947,14 @@ namespace GALBERIX.ISQM.Data
         {
             await using var context = new ApplicationContext(_connectionStringService);
             {
-                IEnumerable<DTOModels.Requirement> existingRequirements = context.Requirements.Where(c => c.EvaluationPeriodId == getAllRequirementsByComponents.EvaluationID && c.IsDeleted == false).ToList();
-                IEnumerable<DTOModels.Component> existingComponents = context.Components.Where(c => c.EvaluationPeriodId == getAllRequirementsByComponents.EvaluationID && c.IsDeleted == false).ToList();
-                IEnumerable<DTOModels.ItemRelationship> existingItemRelationships = context.ItemRelationships.Where(c => c.EvaluationPeriodId == getAllRequirementsByComponents.EvaluationID && c.IsDeleted == false).ToList();
+                IEnumerable<DTOModels.Requirement> existingRequirements = context.Requirements.Where(c => c.EvaluationPeriodId == getAllRequirementsByComponents.EvaluationPeriodID && c.IsDeleted == false).ToList();
+                IEnumerable<DTOModels.Component> existingComponents = context.Components.Where(c => c.EvaluationPeriodId == getAllRequirementsByComponents.EvaluationPeriodID && c.IsDeleted == false).ToList();
+                IEnumerable<DTOModels.ItemRelationship> existingItemRelationships = context.ItemRelationships.Where(c => c.EvaluationPeriodId == getAllRequirementsByComponents.EvaluationPeriodID && c.IsDeleted == false).ToList();
 
                 List<Domain.Requirement> returnval = new List<Domain.Requirement>();
 
                 var filteredComponentsIDs = from c in existingComponents
-                    where getAllRequirementsByComponents.FilteredComponentIDs.Any(fcid => fcid.Equals(c.Id))
+                    where getAllRequirementsByComponents.ComponentIDs.Any(fcid => fcid.Equals(c.Id))
                     select c.Id;
 
                 var relatedStandardIDsInRequirementScope = getAllRequirementsByComponents.StandardIDs.Select(standardID => standardID);
@@ -987,7 +987,7 @@ namespace GALBERIX.ISQM.Data
                         Domain.Requirement returnObj = _mapper.Map<Domain.Requirement>(requirement);
                         returnObj.Standards = _mapper.Map<List<Domain.Standard>>(standardsToAdd.ToList());
                         returnObj.Relationships =
-                            _mapper.Map<List<Domain.ItemRelationship>>(relationshipsToAdd.ToList());
+                            _mapper.Map<List<Domain.Export.ExportItemRelationship>>(relationshipsToAdd.ToList());
                         returnObj.RelatedComponentIDs = context.RequirementComponents
                             .Where(x => x.RequirementId == requirement.Id).Select(x => x.ComponentId).ToList();
                         returnObj.RelatedStandardIDsInRequirementScope = context.RequirementStandards

@@ -7,6 +7,7 @@ using System.Threading.Tasks;
 using AutoMapper;
 using Dapper;
 using Domain = GALBERIX.ISQM.Domain;
+using GALBERIX.ISQM.Domain;
 using Microsoft.Extensions.Configuration;
 using DTOModels = GALBERIX.ISQM.Data.DTOModels;
 using GALBERIX.ISQM.Core.Services.Identity;

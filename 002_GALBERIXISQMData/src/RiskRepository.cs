@@ -698,16 +698,16 @@ namespace GALBERIX.ISQM.Data
                 },
                 true, ownerStatement);
 
-            // The notification record is created even when nothing changed. It is linked to the
-            // owners only when notifyOwners is true.
-            var updateNotification = await _notificationRepository.CreateNotification(NotificationTypeEnum.Risk, NotificationTriggerConditionEnum.Item_Updated,
-                changeSummaryBuilder.ToString(), $"The risk \"{updated.Name}\" has been updated.");
+            // The notification is built even when nothing changed. It is created for the owners
+            // only when notifyOwners is true.
+            var updateNotification = new NewNotification { NotificationType = NotificationTypeEnum.Risk, NotificationTriggerCondition = NotificationTriggerConditionEnum.Item_Updated, ItemID = updated.ID,
+                Content = changeSummaryBuilder.ToString(), Name = $"The risk \"{updated.Name}\" has been updated." };
 
             // The new owner list receives the notification, so owners who were just removed are
             // not told.
-            var usersToNotify = updated.Owners.Select(user => user.UserID).ToList();
+            updateNotification.UserIDs = updated.Owners.Select(user => user.UserID).ToList();
             if (notifyOwners)
-                await _notificationRepository.CreateUserNotification(usersToNotify, updateNotification.ID);
+                await _notificationRepository.CreateNotification(updateNotification);
 
             var returnValue = _mapper.Map<Domain.Risk>(existing);
 
@@ -732,7 +732,7 @@ namespace GALBERIX.ISQM.Data
 
             returnValue.Owners = ownersReturned;
             // The audit entry is written before the final save of the scalar fields.
-            await _auditControlChangeRepository.LogEntityChange(AuditChangeTypeEnum.Update, returnValue, existingUnmodified);
+            await _auditControlChangeRepository.LogEntityChange(AuditChangeTypeEnum.Update, existing, existingUnmodified);
 
             await context.SaveChangesAsync();
         }

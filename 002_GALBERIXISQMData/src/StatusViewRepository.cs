@@ -62,25 +62,25 @@ namespace GALBERIX.ISQM.Data
                 {
                     // Each set is loaded whole for the period, with deleted rows left out, and all
                     // linking is done in memory.
-                    List<Component> components = context.Components.Where(component => (component.EvaluationPeriodId == evaluationPeriodID) && (component.IsDeleted == false)).ToList();
+                    List<DTOModels.Component> components = context.Components.Where(component => (component.EvaluationPeriodId == evaluationPeriodID) && (component.IsDeleted == false)).ToList();
 
                     List<ComponentData> componentData = _mapper.Map<List<ComponentData>>(components);
 
-                    List<Objective> objectives = context.Objectives.Where(objective => (objective.EvaluationPeriodId == evaluationPeriodID) && (objective.IsDeleted == false)).ToList();
+                    List<DTOModels.Objective> objectives = context.Objectives.Where(objective => (objective.EvaluationPeriodId == evaluationPeriodID) && (objective.IsDeleted == false)).ToList();
 
                     List<ObjectiveData> objectiveData = _mapper.Map<List<ObjectiveData>>(objectives);
 
-                    List<Process> processes = context.Processes.Where(process => (process.EvaluationPeriodId == evaluationPeriodID) && (process.IsDeleted == false)).ToList();
+                    List<DTOModels.Process> processes = context.Processes.Where(process => (process.EvaluationPeriodId == evaluationPeriodID) && (process.IsDeleted == false)).ToList();
 
                     List<ProcessData> processData = _mapper.Map<List<ProcessData>>(processes);
 
                     // RequirementStandards are loaded eagerly, because the context is disposed
                     // before the result is read.
-                    List<Requirement> requirements = context.Requirements.Include(requirement => requirement.RequirementStandards).Where(requirement => (requirement.EvaluationPeriodId == evaluationPeriodID) && (requirement.IsDeleted == false)).ToList();
+                    List<DTOModels.Requirement> requirements = context.Requirements.Include(requirement => requirement.RequirementStandards).Where(requirement => (requirement.EvaluationPeriodId == evaluationPeriodID) && (requirement.IsDeleted == false)).ToList();
 
                     List<RequirementData> requirementData = _mapper.Map<List<RequirementData>>(requirements);
 
-                    List<Risk> risks = context.Risks.Include(risk => risk.RiskLevel).Where(risk => (risk.EvaluationPeriodId == evaluationPeriodID) && (risk.IsDeleted == false)).ToList();
+                    List<DTOModels.Risk> risks = context.Risks.Include(risk => risk.RiskLevel).Where(risk => (risk.EvaluationPeriodId == evaluationPeriodID) && (risk.IsDeleted == false)).ToList();
 
                     // Risk levels are not limited to the evaluation period, only to rows that are
                     // not deleted; both branches below resolve level IDs against this list.
@@ -189,15 +189,15 @@ namespace GALBERIX.ISQM.Data
                         });
                     }
 
-                    List<Response> responses = context.Responses.Where(response => (response.EvaluationPeriodId == evaluationPeriodID) && (response.IsDeleted == false)).ToList();
+                    List<DTOModels.Response> responses = context.Responses.Where(response => (response.EvaluationPeriodId == evaluationPeriodID) && (response.IsDeleted == false)).ToList();
 
                     List<ResponseData> responseData = _mapper.Map<List<ResponseData>>(responses);
 
-                    List<Test> tests = context.Tests.Where(test => (test.EvaluationPeriodId == evaluationPeriodID) && (test.IsDeleted == false)).ToList();
+                    List<DTOModels.Test> tests = context.Tests.Where(test => (test.EvaluationPeriodId == evaluationPeriodID) && (test.IsDeleted == false)).ToList();
 
                     List<TestData> testData = _mapper.Map<List<TestData>>(tests);
 
-                    List<Finding> findings = context.Findings.Where(finding => (finding.EvaluationPeriodId == evaluationPeriodID) && (finding.IsDeleted == false)).ToList();
+                    List<DTOModels.Finding> findings = context.Findings.Where(finding => (finding.EvaluationPeriodId == evaluationPeriodID) && (finding.IsDeleted == false)).ToList();
 
                     List<FindingData> findingData = _mapper.Map<List<FindingData>>(findings);
 

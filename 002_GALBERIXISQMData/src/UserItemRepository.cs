@@ -122,7 +122,7 @@ namespace GALBERIX.ISQM.Data
             try
             {
                 // Gets the Components of the evaluation period
-                List<Component> existingComponents = await context.Components
+                List<DTOModels.Component> existingComponents = await context.Components
                     .Where(component => component.EvaluationPeriodId == request.EvaluationPeriodID && !component.IsDeleted)
                     .ToListAsync();
 
@@ -176,13 +176,13 @@ namespace GALBERIX.ISQM.Data
             try
             {
                 // Gets the processes owned by the user
-                List<Process> existingProcesses = await context.Processes.Include(process => process.ProcessOwners)
+                List<DTOModels.Process> existingProcesses = await context.Processes.Include(process => process.ProcessOwners)
                     .Where(process => process.EvaluationPeriodId == request.EvaluationPeriodID && !process.IsDeleted)
                     .ToListAsync();
                 // Owner and search filtering happen in memory after the whole period is loaded. An
                 // empty or whitespace search text matches every name. string.Contains is
                 // case-sensitive, so "audit" does not match "Audit".
-                List<Process> processes = existingProcesses.Where(process => process.ProcessOwners.Any(processOwner => processOwner.UserId.Equals(request.UserID)) && (request.SearchConditions.IsNullOrWhiteSpace() || process.Name.Contains(request.SearchConditions))).ToList();
+                List<DTOModels.Process> processes = existingProcesses.Where(process => process.ProcessOwners.Any(processOwner => processOwner.UserId.Equals(request.UserID)) && (request.SearchConditions.IsNullOrWhiteSpace() || process.Name.Contains(request.SearchConditions))).ToList();
 
                 var userComponentActivities = _mapper.Map<List<UserComponentActivity>>(processes);
 
@@ -196,7 +196,7 @@ namespace GALBERIX.ISQM.Data
                 // RiskLevel.Type from whatever risk list this step leaves behind.
                 if (useComplexRisks)
                 {
-                    IEnumerable<Risk> parsedExistingRisks = await _defaultRepository.MapComplexRiskLevels(existingRisks);
+                    IEnumerable<DTOModels.Risk> parsedExistingRisks = await _defaultRepository.MapComplexRiskLevels(existingRisks);
                     existingRisks = parsedExistingRisks.ToList();
                 }
 
@@ -330,11 +330,11 @@ namespace GALBERIX.ISQM.Data
                 });
                 // Totals are de-duplicated across all activities, so a response shared by two
                 // activities counts once in the overall chart.
-                returnValue.AllComponentActivitiesResponseTypeBarGraphData = allComponentActivitiesResponseTypeBarGraphData
+                returnValue.AllComponentActivityResponseTypeBarGraphData = allComponentActivitiesResponseTypeBarGraphData
                     .DistinctBy(barGraphSegment => barGraphSegment.ItemID)
                     .OrderBy(barGraphSegment => barGraphSegment.Value.ToEnum<ResponseTypeEnum>());
 
-                returnValue.AllComponentActivitiesRiskAssessmentTypeBarGraphData = allComponentActivitiesRiskAssessmentTypeBarGraphData
+                returnValue.AllComponentActivityRiskAssessmentTypeBarGraphData = allComponentActivitiesRiskAssessmentTypeBarGraphData
                     .DistinctBy(barGraphSegment => barGraphSegment.ItemID)
                     .OrderBy(barGraphSegment => barGraphSegment.Value.ToEnum<RiskLevelTypeEnum>());
 
@@ -367,12 +367,12 @@ namespace GALBERIX.ISQM.Data
             try
             {
                 // Gets the objectives owned by the user
-                List<Objective> existingObjectives = await context.Objectives.Include(objective => objective.ObjectiveOwners)
+                List<DTOModels.Objective> existingObjectives = await context.Objectives.Include(objective => objective.ObjectiveOwners)
                     .Where(objective => objective.EvaluationPeriodId == request.EvaluationPeriodID && !objective.IsDeleted)
                     .ToListAsync();
                 // Filtering is in memory. An empty search text keeps every owned objective, and
                 // the name match is case-sensitive.
-                List<Objective> objectives = existingObjectives.Where(objective => objective.ObjectiveOwners.Any(objectiveOwner => objectiveOwner.UserId.Equals(request.UserID)) && (request.SearchConditions.IsNullOrWhiteSpace() || objective.Name.Contains(request.SearchConditions))).ToList();
+                List<DTOModels.Objective> objectives = existingObjectives.Where(objective => objective.ObjectiveOwners.Any(objectiveOwner => objectiveOwner.UserId.Equals(request.UserID)) && (request.SearchConditions.IsNullOrWhiteSpace() || objective.Name.Contains(request.SearchConditions))).ToList();
 
                 var userObjectives = _mapper.Map<List<UserObjective>>(objectives);
 
@@ -386,7 +386,7 @@ namespace GALBERIX.ISQM.Data
                 // replaces existingRisks.
                 if (useComplexRisks)
                 {
-                    IEnumerable<Risk> parsedExistingRisks = await _defaultRepository.MapComplexRiskLevels(existingRisks);
+                    IEnumerable<DTOModels.Risk> parsedExistingRisks = await _defaultRepository.MapComplexRiskLevels(existingRisks);
                     existingRisks = parsedExistingRisks.ToList();
                 }
 
@@ -563,7 +563,7 @@ namespace GALBERIX.ISQM.Data
 
                     if (useComplexRisks)
                     {
-                        IEnumerable<Risk> parsedExistingRisks = await _defaultRepository.MapComplexRiskLevels(existingRisks);
+                        IEnumerable<DTOModels.Risk> parsedExistingRisks = await _defaultRepository.MapComplexRiskLevels(existingRisks);
                         existingRisks = parsedExistingRisks.ToList();
                     }
 
@@ -682,7 +682,7 @@ namespace GALBERIX.ISQM.Data
                 // the mapped risks.
                 if (useComplexRisks)
                 {
-                    IEnumerable<Risk> parsedExistingRisks = await _defaultRepository.MapComplexRiskLevels(existingRisks);
+                    IEnumerable<DTOModels.Risk> parsedExistingRisks = await _defaultRepository.MapComplexRiskLevels(existingRisks);
                     existingRisks = parsedExistingRisks.ToList();
                 }
 
@@ -812,7 +812,7 @@ namespace GALBERIX.ISQM.Data
 
                 if (useComplexRisks)
                 {
-                    IEnumerable<Risk> parsedExistingRisks = await _defaultRepository.MapComplexRiskLevels(existingRisks);
+                    IEnumerable<DTOModels.Risk> parsedExistingRisks = await _defaultRepository.MapComplexRiskLevels(existingRisks);
                     existingRisks = parsedExistingRisks.ToList();
                 }
 
@@ -1003,7 +1003,7 @@ namespace GALBERIX.ISQM.Data
 
                     if (useComplexRisks)
                     {
-                        IEnumerable<Risk> parsedExistingRisks = await _defaultRepository.MapComplexRiskLevels(existingRisks);
+                        IEnumerable<DTOModels.Risk> parsedExistingRisks = await _defaultRepository.MapComplexRiskLevels(existingRisks);
                         existingRisks = parsedExistingRisks.ToList();
                     }
 
@@ -1172,7 +1172,7 @@ namespace GALBERIX.ISQM.Data
 
                 if (useComplexRisks)
                 {
-                    IEnumerable<Risk> parsedExistingRisks = await _defaultRepository.MapComplexRiskLevels(existingRisks);
+                    IEnumerable<DTOModels.Risk> parsedExistingRisks = await _defaultRepository.MapComplexRiskLevels(existingRisks);
                     existingRisks = parsedExistingRisks.ToList();
                 }
 

@@ -19,5 +19,7 @@ namespace GALBERIX.ISQM.Domain
 
         [Required]
         public string Name { get; set; }
+
+        public string StandardOrder { get; set; }
     }
 }

@@ -14,6 +14,7 @@ namespace GALBERIX.ISQM.Domain
         /// </summary>
         [Required]
         public Guid ID { get; set; }
+        public Guid? LockedBy { get; set; }
 
         [Required]
         public Guid EvaluationPeriodID { get; set; }
@@ -47,5 +48,9 @@ namespace GALBERIX.ISQM.Domain
         public IEnumerable<RelatedItem> RelatedRequirements { get; set; }
 
         public IEnumerable<RelatedItem> RelatedFindings { get; set; }
+
+        public IEnumerable<RelatedItem> RelatedItems { get; set; }
+
+        public IEnumerable<ParentItem> ParentItems { get; set; }
     }
 }

@@ -14,6 +14,7 @@ namespace GALBERIX.ISQM.Domain
         /// </summary>
         [Required]
         public Guid ID { get; set; }
+        public Guid? LockedBy { get; set; }
 
         /// <summary>
         /// The objective may belong to no component. RelatedComponent below mirrors this ID.
@@ -53,5 +54,7 @@ namespace GALBERIX.ISQM.Domain
         public IEnumerable<RelatedItem> RelatedFindings { get; set; }
 
         public RelatedItem RelatedComponent { get; set; }
+
+        public IEnumerable<RelatedItem> Parents { get; set; }
     }
 }

@@ -47,5 +47,7 @@ namespace GALBERIX.ISQM.Domain
         public IEnumerable<RelatedItem> RelatedRisks { get; set; }
 
         public RelatedItem RelatedComponent { get; set; }
+
+        public IEnumerable<RelatedItem> RelatedItems { get; set; }
     }
 }

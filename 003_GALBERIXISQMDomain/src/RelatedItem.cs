@@ -15,5 +15,19 @@ namespace GALBERIX.ISQM.Domain
         public string Name { get; set; }
 
         public string Identifier { get; set; }
+
+        public Guid ItemRelationshipID { get; set; }
+
+        public string ItemTypeID { get; set; }
+
+        public string ItemType { get; set; }
+
+        public int? Number { get; set; }
+
+        public Guid? RelationshipDescriptionID { get; set; }
+
+        public string RelationshipType { get; set; }
+
+        public string RelationshipTypeDescription { get; set; }
     }
 }

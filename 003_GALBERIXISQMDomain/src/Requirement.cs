@@ -45,5 +45,13 @@ namespace GALBERIX.ISQM.Domain
         public IEnumerable<RelatedItem> RelatedResponses { get; set; }
 
         public RelatedItem RelatedComponent { get; set; }
+
+        public IEnumerable<Export.ExportItemRelationship> Relationships { get; set; }
+
+        public IEnumerable<Guid> RelatedComponentIDs { get; set; }
+
+        public IEnumerable<Guid> RelatedStandardIDsInRequirementScope { get; set; }
+
+        public IEnumerable<Guid> RelatedStandardIDsInComponentScope { get; set; }
     }
 }

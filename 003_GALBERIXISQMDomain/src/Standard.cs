@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 
 namespace GALBERIX.ISQM.Domain
@@ -12,5 +13,7 @@ namespace GALBERIX.ISQM.Domain
         public Guid ID { get; set; }
         [Required]
         public string Name { get; set; }
+
+        public List<string> Citations { get; set; } = new List<string>();
     }
 }

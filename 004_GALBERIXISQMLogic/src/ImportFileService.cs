@@ -1,17 +1,16 @@
 namespace GALBERIX.ISQM.Logic
 {
+    using AutoMapper;
     using GALBERIX.ISQM.Core;
     using GALBERIX.ISQM.Core.Exceptions;
     using GALBERIX.ISQM.Core.Extensions;
     using GALBERIX.ISQM.Core.Resources;
-    using GALBERIX.ISQM.Core.Settings;
-    using GALBERIX.ISQM.Core.Settings.IOptions;
     using GALBERIX.ISQM.Data;
-    using GALBERIX.ISQM.Data.DataBrokers.Abstract;
+    using GALBERIX.ISQM.Domain;
+    using GALBERIX.ISQM.Domain.Create;
+    using GALBERIX.ISQM.Domain.File;
     using GALBERIX.ISQM.Domain.Import;
-    using GALBERIX.ISQM.Domain.Models.DataModels;
-    using GALBERIX.ISQM.Logic.Helpers;
-    using GALBERIX.ISQM.Logic.Helpers.Import;
+    using GALBERIX.ISQM.Domain.Read;
     using Microsoft.AspNetCore.Http;
     using Microsoft.Extensions.Localization;
     using System;
@@ -21,14 +20,267 @@ namespace GALBERIX.ISQM.Logic
     using System.Dynamic;
     using System.IO;
     using System.Security.Claims;
-    using GALBERIX.ISQM.Data.DataBrokers.Concrete;
     using Microsoft.Extensions.Configuration;
+    using System.ComponentModel.DataAnnotations;
+    using System.Reflection;
+    using System.Threading.Tasks;
 
     /// <summary>
     /// ImportFileService
     /// </summary>
     public partial class ImportFileService : IImportFileService
     {
+        #region Fields
+
+        private readonly IImportFileRepository _repository;
+        private readonly IBlobService _blobService;
+        private readonly IValidationService _validationService;
+        private readonly IEvaluationPeriodService _evaluationPeriodService;
+        private readonly IApplicationSettingService _applicationSettingService;
+        private readonly IApplicationPermissionService _applicationPermissionService;
+        private readonly IDefaultService _defaultService;
+        private readonly IExportService _exportService;
+        private readonly IComponentService _componentService;
+        private readonly IProcessService _processService;
+        private readonly IObjectiveService _objectiveService;
+        private readonly IRequirementService _requirementService;
+        private readonly IRiskService _riskService;
+        private readonly IResponseService _responseService;
+        private readonly ITestService _testService;
+        private readonly IMapper _mapper;
+        private readonly IStringLocalizer<ImportFileService> _localizer;
+        private readonly IStringLocalizer<SharedTranslations> _sharedLocalizer;
+
+        // The state of one import (the service is scoped, so one request imports one workbook).
+        private Dictionary<string, List<string>> _importItemNames = new Dictionary<string, List<string>>();
+        private Dictionary<string, List<ExistingItem>> _existingItems = new Dictionary<string, List<ExistingItem>>();
+        private List<string> _importValidationAnomalyLog = new List<string>();
+        private List<ImportComponent> _importComponents = new List<ImportComponent>();
+        private List<ImportObjective> _importObjectives = new List<ImportObjective>();
+        private List<ImportProcess> _importProcesses = new List<ImportProcess>();
+        private List<ImportRequirement> _importRequirements = new List<ImportRequirement>();
+        private List<ImportResponse> _importResponses = new List<ImportResponse>();
+        private List<ImportRisk> _importRisks = new List<ImportRisk>();
+        private List<ImportTest> _importTests = new List<ImportTest>();
+        private Dictionary<string, string> _foundUsers = new Dictionary<string, string>();
+        private List<Standard> _foundStandards = new List<Standard>();
+        private List<RiskLevel> _foundRiskLevels = new List<RiskLevel>();
+        private List<PossibilityOfOccurrence> _foundPossibilityOfOccurrences = new List<PossibilityOfOccurrence>();
+        private List<SignificanceOfEffect> _foundSignificanceOfEffects = new List<SignificanceOfEffect>();
+        private EvaluationPeriod _evaluationPeriod;
+        private readonly List<string> _approvedBooleanValues = new List<string> { "1", "0", "yes", "no" };
+
+        // The keys of IValidationService.GetAllPreExistingItemsByEvaluationPeriod.
+        private const string FullTypeName_ImportComponent = "GALBERIX.ISQM.Domain.Import.ImportComponent";
+        private const string FullTypeName_ImportObjective = "GALBERIX.ISQM.Domain.Import.ImportObjective";
+        private const string FullTypeName_ImportProcess = "GALBERIX.ISQM.Domain.Import.ImportProcess";
+        private const string FullTypeName_ImportRequirement = "GALBERIX.ISQM.Domain.Import.ImportRequirement";
+        private const string FullTypeName_ImportRisk = "GALBERIX.ISQM.Domain.Import.ImportRisk";
+        private const string FullTypeName_ImportResponse = "GALBERIX.ISQM.Domain.Import.ImportResponse";
+        private const string FullTypeName_ImportTest = "GALBERIX.ISQM.Domain.Import.ImportTest";
+
+        private const string TEXT_COMPONENT = "TEXT_COMPONENT";
+        private const string TEXT_OBJECTIVE = "TEXT_OBJECTIVE";
+        private const string TEXT_PROCESS = "TEXT_PROCESS";
+        private const string TEXT_REQUIREMENT = "TEXT_REQUIREMENT";
+        private const string TEXT_RESPONSE = "TEXT_RESPONSE";
+        private const string TEXT_RISK = "TEXT_RISK";
+        private const string TEXT_TEST = "TEXT_TEST";
+        private const string TEXT_NEW_COMPONENTS = "TEXT_NEW_COMPONENTS";
+        private const string TEXT_NEW_OBJECTIVES = "TEXT_NEW_OBJECTIVES";
+        private const string TEXT_NEW_PROCESSES = "TEXT_NEW_PROCESSES";
+        private const string TEXT_NEW_REQUIREMENTS = "TEXT_NEW_REQUIREMENTS";
+        private const string TEXT_NEW_RESPONSES = "TEXT_NEW_RESPONSES";
+        private const string TEXT_NEW_RISKS = "TEXT_NEW_RISKS";
+        private const string TEXT_NEW_TESTS = "TEXT_NEW_TESTS";
+        private const string TEXT_FAILED_RELATIONSHIP_MAPPING = "TEXT_FAILED_RELATIONSHIP_MAPPING";
+        private const string TEXT_FAILED_RELATIONSHIP_MAPPING_OBJECT_DOES_NOT_EXIST = "TEXT_FAILED_RELATIONSHIP_MAPPING_OBJECT_DOES_NOT_EXIST";
+        private const string TEXT_ZERO_BYTES_READ = "TEXT_ZERO_BYTES_READ";
+        private const string TEXT_NO_EXCEL_RAW_DATA = "TEXT_NO_EXCEL_RAW_DATA";
+        private const string TEXT_INVALID_VALUE = "TEXT_INVALID_VALUE";
+        private const string TEXT_INVALID_DATE = "TEXT_INVALID_DATE";
+        private const string TEXT_DUE_DATE_CONFLICT = "TEXT_DUE_DATE_CONFLICT";
+        private const string TEXT_USER_NOT_FOUND = "TEXT_USER_NOT_FOUND";
+        private const string TEXT_NO_PRIMARY_OWNER = "TEXT_NO_PRIMARY_OWNER";
+        private const string TEXT_NOT_PRIMARY = "TEXT_NOT_PRIMARY";
+        private const string TEXT_REQUIRED_VALUE_MISSING = "TEXT_REQUIRED_VALUE_MISSING";
+        private const string TEXT_INVALID_STANDARD = "TEXT_INVALID_STANDARD";
+        private const string TEXT_INVALID_RESPONSE_TYPE = "TEXT_INVALID_RESPONSE_TYPE";
+        private const string TEXT_INVALID_OCCURRENCE_TYPE = "TEXT_INVALID_OCCURRENCE_TYPE";
+        private const string TEXT_INVALID_EFFECT_TYPE = "TEXT_INVALID_EFFECT_TYPE";
+        private const string TEXT_INVALID_RISK_LEVEL = "TEXT_INVALID_RISK_LEVEL";
+        private const string TEXT_INVALID_RESIDUAL_RISK_LEVEL = "TEXT_INVALID_RESIDUAL_RISK_LEVEL";
+        private const string TEXT_INVALID_AUTOMATION_TYPE = "TEXT_INVALID_AUTOMATION_TYPE";
+        private const string TEXT_INVALID_PREVENTION_TYPE = "TEXT_INVALID_PREVENTION_TYPE";
+        private const string TEXT_NAME_TOO_LONG = "TEXT_NAME_TOO_LONG";
+        private const string TEXT_ONLY_ONE_RELATIONSHIP_ALLOWED = "TEXT_ONLY_ONE_RELATIONSHIP_ALLOWED";
+        private const string TEXT_INVALID_DATA_TYPE = "TEXT_INVALID_DATA_TYPE";
+        private const string TEXT_IMPORT_ERRORS = "TEXT_IMPORT_ERRORS";
+
+        // The tab names of the import workbook (the switch in ff.bbk needs them as constants).
+        private const string CASE_NEW_COMPONENTS = "New Components";
+        private const string CASE_COMPONENT = "Component";
+        private const string CASE_NEW_COMPONENT_ACTIVITIES = "New Component Activities";
+        private const string CASE_COMPONENT_ACTIVITY = "Component Activity";
+        private const string CASE_NEW_OBJECTIVES = "New Objectives";
+        private const string CASE_OBJECTIVE = "Objective";
+        private const string CASE_NEW_REQUIREMENTS = "New Requirements";
+        private const string CASE_REQUIREMENT = "Requirement";
+        private const string CASE_NEW_RISKS = "New Risks";
+        private const string CASE_RISK = "Risk";
+        private const string CASE_NEW_RESPONSES = "New Responses";
+        private const string CASE_RESPONSE = "Response";
+        private const string CASE_NEW_TESTS = "New Tests";
+        private const string CASE_TEST = "Test";
+
+        // The range of the SQL datetime column.
+        private const string DATE_SQL_MIN = "1753-01-01";
+        private const string DATE_SQL_MAX = "9999-12-31";
+
+        // The blobs BlobService.AddImportTemplate / AddImportInstructions write.
+        private const string IMPORT_TEMPLATE = "ImportTemplate";
+        private const string IMPORT_INSTRUCTIONS = "ImportInstructions";
+        private const string EXTENSION_XLSX = ".xlsx";
+
+        #endregion
+
+        #region Dependency Injection
+
+        public ImportFileService(IImportFileRepository repository
+            , IBlobService blobService
+            , IValidationService validationService
+            , IEvaluationPeriodService evaluationPeriodService
+            , IApplicationSettingService applicationSettingService
+            , IApplicationPermissionService applicationPermissionService
+            , IDefaultService defaultService
+            , IExportService exportService
+            , IComponentService componentService
+            , IProcessService processService
+            , IObjectiveService objectiveService
+            , IRequirementService requirementService
+            , IRiskService riskService
+            , IResponseService responseService
+            , ITestService testService
+            , IMapper mapper
+            , IStringLocalizer<ImportFileService> localizer
+            , IStringLocalizer<SharedTranslations> sharedLocalizer)
+        {
+            this._repository = repository;
+            this._blobService = blobService;
+            this._validationService = validationService;
+            this._evaluationPeriodService = evaluationPeriodService;
+            this._applicationSettingService = applicationSettingService;
+            this._applicationPermissionService = applicationPermissionService;
+            this._defaultService = defaultService;
+            this._exportService = exportService;
+            this._componentService = componentService;
+            this._processService = processService;
+            this._objectiveService = objectiveService;
+            this._requirementService = requirementService;
+            this._riskService = riskService;
+            this._responseService = responseService;
+            this._testService = testService;
+            this._mapper = mapper;
+            this._localizer = localizer;
+            this._sharedLocalizer = sharedLocalizer;
+        }
+
+        #endregion
+
+        #region Public Methods
+
+        /// <summary>
+        /// Imports the uploaded workbook into the evaluation period: every row of a known tab is read and validated
+        /// (ff.bbk), the rows without anomalies are created through the item services, the file is kept and the
+        /// anomalies are logged against its name.
+        /// </summary>
+        public async Task<ImportFile> UploadFile(Guid evaluationPeriodID, IFormFile uploadedFile, string fileDescription = null)
+        {
+            DataSet workbook = WorkbookReader.ReadWorkbook(Convert.FromBase64String(FormFileToBase64Raw(uploadedFile)));
+
+            _evaluationPeriod = await _evaluationPeriodService.GetEvaluationPeriod(evaluationPeriodID);
+            _existingItems = await _validationService.GetAllPreExistingItemsByEvaluationPeriod(evaluationPeriodID);
+            _foundStandards = (await _defaultService.GetAllStandards()).ToList();
+            _foundRiskLevels = (await _defaultService.GetAllRiskLevels()).ToList();
+            _foundPossibilityOfOccurrences = (await _defaultService.GetAllPossibilityOfOccurrences()).ToList();
+            _foundSignificanceOfEffects = (await _defaultService.GetAllSignificanceOfEffects()).ToList();
+            ImportClosure importClosure = new ImportClosure { bba = this, hasComplexRisks = await _applicationSettingService.HasComplexRisks() };
+
+            foreach (DataTable sheet in workbook.Tables)
+            {
+                // Tabs of no known item type (instructions, lists) are not read.
+                if (ResolveObjectType(sheet).IsNull())
+                    continue;
+
+                ff rowReader = new ff
+                {
+                    bbi = new SheetClosure { sheet = sheet, bbb = importClosure },
+                    columns = sheet.Columns.Cast<DataColumn>().Select(column => column.ColumnName).ToList()
+                };
+
+                foreach (DataRow dataRow in sheet.Rows)
+                {
+                    // A row is imported only when reading it logged no anomaly.
+                    int anomalyCount = _importValidationAnomalyLog.Count;
+                    object importItem = rowReader.bbk(rowReader.columns.ToDictionary(column => column, column => dataRow[column]));
+                    if (_importValidationAnomalyLog.Count == anomalyCount)
+                        AddImportItem(importItem);
+                }
+            }
+
+            ValidateAllItemNames();
+            await CreateImportItems(evaluationPeriodID);
+
+            ImportFile importFile = await _repository.UploadFile(evaluationPeriodID, uploadedFile, fileDescription);
+            if (_importValidationAnomalyLog.Count.IsZero() == false)
+                await _repository.LogImportFileErrors(_importValidationAnomalyLog, importFile.Name);
+
+            return importFile;
+        }
+
+        /// <summary>
+        /// An uploaded import by its id, or the import template / instructions (id not used).
+        /// </summary>
+        public async Task<ImportFile> GetFile(GetFileType fileType, Guid? id = null)
+        {
+            ImportFile importFile;
+            if (fileType == GetFileType.Imported)
+                importFile = await _repository.GetFile(id.GetValueOrDefault());
+            else
+                importFile = new ImportFile { Name = fileType == GetFileType.Template ? IMPORT_TEMPLATE : IMPORT_INSTRUCTIONS, Extension = EXTENSION_XLSX, FileType = "application/vnd.openxmlformats-officedocument.spreadsheetml.sheet" };
+
+            importFile.Data = await _blobService.DownloadBlobImportFileAsync(importFile, fileType);
+            return importFile;
+        }
+
+        public async Task<ReadAllImportFiles> GetAllFiles(Guid evaluationPeriodID, int page, int pageSize, string searchParameters, ImportFileOrderBy orderBy, bool isDescending)
+        {
+            return await _repository.GetAllFiles(evaluationPeriodID, page, pageSize, searchParameters, orderBy, isDescending);
+        }
+
+        public async Task DeleteFile(Guid id)
+        {
+            ImportFile existingImportFile = await _repository.GetFile(id);
+            await _blobService.DeleteImportFileFromBlobAsync(existingImportFile);
+            await _repository.DeleteFile(id);
+        }
+
+        public async Task LogImportFileErrors(IEnumerable<string> errorLog, string fileName)
+        {
+            await _repository.LogImportFileErrors(errorLog, fileName);
+        }
+
+        /// <summary>
+        /// All logged import errors as one workbook.
+        /// </summary>
+        public async Task<ExternalFile> GetAllImportFileErrors()
+        {
+            IEnumerable<ImportError> importErrors = await _repository.GetAllImportFileErrors();
+            return _exportService.BuildExportFile(importErrors, _localizer[TEXT_IMPORT_ERRORS]);
+        }
+
+        #endregion
+
         #region Private Methods
 
         /// <summary>
@@ -298,6 +550,175 @@ namespace GALBERIX.ISQM.Logic
             // The result is null when the sheet name matches no known type, and callers must
             // handle that.
             return objectToImport;
+        }
+
+        #endregion
+
+        #region Import Methods
+
+        /// <summary>
+        /// Logs a required property (DataAnnotations [Required]) left without a value; an empty list counts as no value.
+        /// </summary>
+        private void ValidateCellData(object importItem, PropertyInfo property, DataTable sheet, string columnName, int rowIndex)
+        {
+            if (!property.IsDefined(typeof(RequiredAttribute)))
+                return;
+
+            object value = property.GetValue(importItem);
+            if (value.IsNullOrWhiteSpace() || (value is System.Collections.IEnumerable items && !(value is string) && !items.Cast<object>().Any()))
+                _importValidationAnomalyLog.Add(_localizer[TEXT_REQUIRED_VALUE_MISSING, sheet.TableName, columnName, rowIndex + 1]);
+        }
+
+        /// <summary>
+        /// The application users with exactly this email address (owners, testers and reviewers must be users of the application).
+        /// </summary>
+        private List<User> ValidateUserInFile(string email)
+        {
+            return _applicationPermissionService.AppUserSearch(email.Trim()).Result
+                .Where(user => string.Equals(user.Email?.Trim(), email.Trim(), StringComparison.OrdinalIgnoreCase))
+                .ToList();
+        }
+
+        private void AddImportItem(object importItem)
+        {
+            switch (importItem)
+            {
+                case ImportComponent importComponent: _importComponents.Add(importComponent); break;
+                case ImportObjective importObjective: _importObjectives.Add(importObjective); break;
+                case ImportProcess importProcess: _importProcesses.Add(importProcess); break;
+                case ImportRequirement importRequirement: _importRequirements.Add(importRequirement); break;
+                case ImportRisk importRisk: _importRisks.Add(importRisk); break;
+                case ImportResponse importResponse: _importResponses.Add(importResponse); break;
+                case ImportTest importTest: _importTests.Add(importTest); break;
+            }
+        }
+
+        /// <summary>
+        /// Creates the imported items top down through the item services' batch creates, so every parent exists (and
+        /// is found by name among the existing items) before its children are created.
+        /// </summary>
+        private async Task CreateImportItems(Guid evaluationPeriodID)
+        {
+            int componentNumber = await _componentService.GetNextAvailableComponentNumber(evaluationPeriodID);
+            await CreateItems(_importComponents, FullTypeName_ImportComponent, (ImportComponent importItem, NewComponent newItem) =>
+            {
+                newItem.EvaluationPeriodID = evaluationPeriodID;
+                newItem.Number = componentNumber++;
+                return true;
+            }, async newItems => (await _componentService.BatchCreateComponents(newItems)).Select(item => new ExistingItem { ItemID = item.ID, Name = item.Name }));
+
+            await CreateItems(_importProcesses, FullTypeName_ImportProcess, (ImportProcess importItem, NewProcess newItem) =>
+            {
+                newItem.EvaluationPeriodID = evaluationPeriodID;
+                newItem.ComponentID = FindItemID(FullTypeName_ImportComponent, importItem.ComponentName, TEXT_COMPONENT).GetValueOrDefault();
+                return newItem.ComponentID != Guid.Empty;
+            }, async newItems => (await _processService.BatchCreateProcesses(newItems)).Select(item => new ExistingItem { ItemID = item.ID, Name = item.Name }));
+
+            await CreateItems(_importObjectives, FullTypeName_ImportObjective, (ImportObjective importItem, NewObjective newItem) =>
+            {
+                newItem.EvaluationPeriodID = evaluationPeriodID;
+                newItem.ComponentID = FindItemID(FullTypeName_ImportComponent, importItem.ComponentName, TEXT_COMPONENT).GetValueOrDefault();
+                return newItem.ComponentID != Guid.Empty;
+            }, async newItems => (await _objectiveService.BatchCreateObjectives(newItems)).Select(item => new ExistingItem { ItemID = item.ID, Name = item.Name }));
+
+            await CreateItems(_importRequirements, FullTypeName_ImportRequirement, (ImportRequirement importItem, NewRequirement newItem) =>
+            {
+                newItem.EvaluationPeriodID = evaluationPeriodID;
+                newItem.ComponentID = FindItemID(FullTypeName_ImportComponent, importItem.ComponentName, TEXT_COMPONENT).GetValueOrDefault();
+                return newItem.ComponentID != Guid.Empty;
+            }, async newItems => (await _requirementService.BatchCreateRequirements(newItems)).Select(item => new ExistingItem { ItemID = item.ID, Name = item.Name }));
+
+            await CreateItems(_importRisks, FullTypeName_ImportRisk, (ImportRisk importItem, NewRisk newItem) =>
+            {
+                newItem.EvaluationPeriodID = evaluationPeriodID;
+                newItem.ProcessID = FindItemID(FullTypeName_ImportProcess, importItem.ComponentActivityName, TEXT_PROCESS).GetValueOrDefault();
+                newItem.RelatedObjectives = FindRelatedItems(FullTypeName_ImportObjective, importItem.ObjectiveName);
+                return newItem.ProcessID != Guid.Empty;
+            }, async newItems => (await _riskService.BatchCreateRisks(newItems)).Select(item => new ExistingItem { ItemID = item.ID, Name = item.Name }));
+
+            await CreateItems(_importResponses, FullTypeName_ImportResponse, (ImportResponse importItem, NewResponse newItem) =>
+            {
+                newItem.EvaluationPeriodID = evaluationPeriodID;
+                newItem.RelatedRisks = FindRelatedItems(FullTypeName_ImportRisk, importItem.RiskName);
+                newItem.RelatedRequirements = FindRelatedItems(FullTypeName_ImportRequirement, importItem.RequirementName);
+                return true;
+            }, async newItems => (await _responseService.BatchCreateResponses(newItems)).Select(item => new ExistingItem { ItemID = item.ID, Name = item.Name }));
+
+            await CreateItems(_importTests, FullTypeName_ImportTest, (ImportTest importItem, NewTest newItem) =>
+            {
+                newItem.EvaluationPeriodID = evaluationPeriodID;
+                newItem.ResponseID = importItem.ResponseName.IsNullOrWhiteSpace() ? null : FindItemID(FullTypeName_ImportResponse, importItem.ResponseName, TEXT_RESPONSE);
+                return importItem.ResponseName.IsNullOrWhiteSpace() || newItem.ResponseID.HasValue;
+            }, async newItems => (await _testService.BatchCreateTests(newItems)).Select(item => new ExistingItem { ItemID = item.ID, Name = item.Name }));
+        }
+
+        /// <summary>
+        /// Maps the import rows to New* items, keeps those whose parents were resolved and creates them; the created
+        /// items join the existing ones so the children created next find them by name.
+        /// </summary>
+        private async Task CreateItems<TImport, TNew>(List<TImport> importItems, string key, Func<TImport, TNew, bool> resolveParents, Func<List<TNew>, Task<IEnumerable<ExistingItem>>> batchCreate)
+        {
+            List<TNew> newItems = new List<TNew>();
+            foreach (TImport importItem in importItems)
+            {
+                TNew newItem = _mapper.Map<TNew>(importItem);
+                if (resolveParents(importItem, newItem))
+                    newItems.Add(newItem);
+            }
+
+            if (newItems.Count.IsZero())
+                return;
+
+            _existingItems[key].AddRange(await batchCreate(newItems));
+        }
+
+        /// <summary>
+        /// The id of the existing (or already created) item of this name; a name that is not found is logged once.
+        /// </summary>
+        private Guid? FindItemID(string key, string name, string typeText)
+        {
+            ExistingItem existingItem = _existingItems[key].FirstOrDefault(item => item.Name.Trim().Equals((name ?? string.Empty).Trim()));
+            if (existingItem.IsNull())
+            {
+                string anomaly = _localizer[TEXT_FAILED_RELATIONSHIP_MAPPING_OBJECT_DOES_NOT_EXIST, _sharedLocalizer[typeText], name];
+                if (!_importValidationAnomalyLog.Contains(anomaly))
+                    _importValidationAnomalyLog.Add(anomaly);
+            }
+
+            return existingItem?.ItemID;
+        }
+
+        private List<NewRelatedItem> FindRelatedItems(string key, string names)
+        {
+            return (names ?? string.Empty).ParseSeparatedValuesToList(";")
+                .Select(name => _existingItems[key].FirstOrDefault(item => item.Name.Trim().Equals(name)))
+                .Where(item => item.IsNotNull())
+                .Select(item => new NewRelatedItem { ItemID = item.ItemID })
+                .ToList();
+        }
+
+        #endregion
+
+        #region Row Reader Closures
+
+        // ff (ImportFileService.2.cs) reads one row; these hold what it reads per import, per tab and per row.
+        private sealed class ImportClosure
+        {
+            internal ImportFileService bba;
+            internal bool hasComplexRisks;
+        }
+
+        private sealed class SheetClosure
+        {
+            internal ImportClosure bbb;
+            internal DataTable sheet;
+        }
+
+        private sealed partial class ff
+        {
+            internal SheetClosure bbi;
+            internal List<string> columns;
+            internal int rowIndex;
         }
 
         #endregion

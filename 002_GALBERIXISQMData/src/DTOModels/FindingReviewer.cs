@@ -11,6 +11,7 @@ namespace GALBERIX.ISQM.Data.DTOModels
     {
         public Guid Id { get; set; }
         public Guid FindingId { get; set; }
+        public Guid EvaluationPeriodId { get; set; }
         public Guid UserId { get; set; }
         /// <summary>
         /// The display name is copied onto the row.

@@ -19,5 +19,13 @@ namespace GALBERIX.ISQM.Data.DTOModels
         /// Ordinal is a nullable byte, so it allows at most 256 positions.
         /// </summary>
         public byte? Ordinal { get; set; }
+        /// <summary>
+        /// Name and Number are not stored (ApplicationContext ignores them); they stay null when read.
+        /// </summary>
+        public string Name { get; set; }
+        public int? Number { get; set; }
+        public Guid? RelationshipDescription { get; set; }
+        public Guid? EvaluationPeriodId { get; set; }
+        public bool IsDeleted { get; set; }
     }
 }

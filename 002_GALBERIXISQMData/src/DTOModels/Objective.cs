@@ -37,6 +37,9 @@ namespace GALBERIX.ISQM.Data.DTOModels
         /// here.
         /// </summary>
         public bool IsDeleted { get; set; }
+        public string Version { get; set; }
+        public string Category { get; set; }
+        public int OptimisticLockField { get; set; }
 
         public virtual ICollection<ObjectiveCitation> ObjectiveCitations { get; set; }
         public virtual ICollection<ObjectiveOwner> ObjectiveOwners { get; set; }

@@ -14,5 +14,6 @@ namespace GALBERIX.ISQM.Data.DTOModels
         public bool IsPrimary { get; set; }
 
         public virtual Requirement Requirement { get; set; }
+        public virtual ApplicationPermission User { get; set; }
     }
 }

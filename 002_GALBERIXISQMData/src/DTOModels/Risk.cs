@@ -33,6 +33,10 @@ namespace GALBERIX.ISQM.Data.DTOModels
         public Guid? LastModifiedById { get; set; }
         public DateTime? LastModifiedDate { get; set; }
         public bool IsDeleted { get; set; }
+        public int Status { get; set; }
+        public Guid? AssertionLink { get; set; }
+        public string Nature { get; set; }
+        public bool IsSignificantRisk { get; set; }
 
         public virtual RiskLevel ResidualRiskLevel { get; set; }
         public virtual RiskLevel RiskLevel { get; set; }

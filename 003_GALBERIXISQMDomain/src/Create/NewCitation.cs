@@ -15,5 +15,7 @@ namespace GALBERIX.ISQM.Domain.Create
         /// </summary>
         [Required]
         public string Name { get; set; }
+
+        public Guid ID { get; set; }
     }
 }

@@ -48,5 +48,9 @@ namespace GALBERIX.ISQM.Domain.Update
         public IEnumerable<UpdateRelatedItem> RelatedRisks { get; set; }
 
         public IEnumerable<UpdateRelatedItem> RelatedFindings { get; set; }
+
+        public string Version { get; set; }
+
+        public string Category { get; set; }
     }
 }

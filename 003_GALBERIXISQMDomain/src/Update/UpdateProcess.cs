@@ -38,5 +38,7 @@ namespace GALBERIX.ISQM.Domain.Update
         public string Narrative { get; set; }
 
         public IEnumerable<UpdateRelatedItem> RelatedRisks { get; set; }
+
+        public IEnumerable<UpdateRelatedItem> RelatedItems { get; set; }
     }
 }

@@ -79,5 +79,13 @@ namespace GALBERIX.ISQM.Domain.Update
 
         // Related Findings
         public IEnumerable<UpdateRelatedItem> RelatedFindings { get; set; }
+
+        public int Status { get; set; }
+
+        public Guid? AssertionLink { get; set; }
+
+        public string Nature { get; set; }
+
+        public bool IsSignificantRisk { get; set; }
     }
 }

@@ -115,7 +115,7 @@ namespace GALBERIX.ISQM.Site.Filters
                   controller = "Home",
                   Message = HttpUtility.HtmlEncode(details.Message),
                   StackTrace = HttpUtility.HtmlEncode(details.StackTrace),
-                  Path = HttpUtility.HtmlEncode($"{context.HttpContext.Request.Path}")
+                  ReturnURL = HttpUtility.HtmlEncode($"{context.HttpContext.Request.Path}")
                });
                context.ExceptionHandled = true;
                context.Result = new RedirectToRouteResult(result);

@@ -41,7 +41,10 @@ CREATE TABLE [dbo].[Objective] (
     [Identifier] nvarchar(50) NULL,
     [Description] nvarchar(max) NULL,
     [CreatedById] uniqueidentifier NULL, [CreatedDate] datetime2 NULL, [LastModifiedById] uniqueidentifier NULL, [LastModifiedDate] datetime2 NULL,
-    [IsDeleted] bit NOT NULL
+    [IsDeleted] bit NOT NULL,
+    [Version] nvarchar(max) NULL,
+    [Category] nvarchar(max) NULL,
+    [OptimisticLockField] int NOT NULL
 );
 
 CREATE TABLE [dbo].[Requirement] (
@@ -72,7 +75,11 @@ CREATE TABLE [dbo].[Risk] (
     [DeactivationDate] datetime2 NULL,
     [DeactivationReason] nvarchar(max) NULL,
     [CreatedById] uniqueidentifier NULL, [CreatedDate] datetime2 NULL, [LastModifiedById] uniqueidentifier NULL, [LastModifiedDate] datetime2 NULL,
-    [IsDeleted] bit NOT NULL
+    [IsDeleted] bit NOT NULL,
+    [Status] int NOT NULL,
+    [AssertionLink] uniqueidentifier NULL,
+    [Nature] nvarchar(max) NULL,
+    [IsSignificantRisk] bit NOT NULL
 );
 
 CREATE TABLE [dbo].[Response] (
@@ -95,7 +102,14 @@ CREATE TABLE [dbo].[Response] (
     [AutomationType] int NULL,
     [PreventionType] int NULL,
     [CreatedById] uniqueidentifier NULL, [CreatedDate] datetime2 NULL, [LastModifiedById] uniqueidentifier NULL, [LastModifiedDate] datetime2 NULL,
-    [IsDeleted] bit NOT NULL
+    [IsDeleted] bit NOT NULL,
+    [AnalysisName] nvarchar(max) NULL,
+    [AnalysisDescription] nvarchar(max) NULL,
+    [AnalysisSourceId] uniqueidentifier NULL,
+    [StatusId] int NULL,
+    [DueDate] datetime2 NULL,
+    [RelevantFacts] nvarchar(max) NULL,
+    [Conclusion] nvarchar(max) NULL
 );
 
 CREATE TABLE [dbo].[Test] (
@@ -220,9 +234,12 @@ CREATE TABLE [dbo].[ObjectiveCitation] ([ObjectiveId] uniqueidentifier NOT NULL,
 CREATE TABLE [dbo].[RequirementStandard] ([RequirementId] uniqueidentifier NOT NULL, [StandardId] uniqueidentifier NOT NULL, PRIMARY KEY ([RequirementId], [StandardId]));
 CREATE TABLE [dbo].[RequirementCitation] ([RequirementId] uniqueidentifier NOT NULL, [CitationId] uniqueidentifier NOT NULL, PRIMARY KEY ([RequirementId], [CitationId]));
 
+CREATE TABLE [dbo].[RequirementComponent] ([RequirementId] uniqueidentifier NOT NULL, [ComponentId] uniqueidentifier NOT NULL, PRIMARY KEY ([RequirementId], [ComponentId]));
+
 CREATE TABLE [dbo].[FindingReviewer] (
     [Id] uniqueidentifier NOT NULL PRIMARY KEY,
     [FindingId] uniqueidentifier NOT NULL,
+    [EvaluationPeriodId] uniqueidentifier NOT NULL,
     [UserId] uniqueidentifier NOT NULL,
     [DisplayName] nvarchar(256) NULL,
     [Approved] bit NOT NULL,
@@ -237,8 +254,13 @@ CREATE TABLE [dbo].[ItemRelationship] (
     [TargetId] uniqueidentifier NOT NULL,
     [TargetType] nvarchar(50) NULL,
     [RelationshipType] nvarchar(50) NULL,
-    [Ordinal] tinyint NULL
+    [Ordinal] tinyint NULL,
+    [RelationshipDescription] uniqueidentifier NULL,
+    [EvaluationPeriodId] uniqueidentifier NULL,
+    [IsDeleted] bit NOT NULL
 );
+CREATE TABLE [dbo].[RelationshipType] ([Id] nvarchar(50) NOT NULL PRIMARY KEY, [Description] nvarchar(200) NULL);
+CREATE TABLE [dbo].[RelationshipDescription] ([ID] uniqueidentifier NOT NULL PRIMARY KEY, [Description] nvarchar(200) NULL);
 CREATE INDEX [IX_ItemRelationship_SourceId] ON [dbo].[ItemRelationship] ([SourceId]);
 CREATE INDEX [IX_ItemRelationship_TargetId] ON [dbo].[ItemRelationship] ([TargetId]);
 
@@ -444,6 +466,8 @@ GO
 INSERT INTO [dbo].[ApplicationSetting] ([Id], [UseComplexRisks], [AppUrl]) VALUES ('00000000-0000-0000-0000-000000000001', 0, N'https://127.0.0.1:5001');
 
 INSERT INTO [dbo].[Role] ([Id], [RoleName]) VALUES (-1, N'ApplicationAdministrator'), (0, N'SystemAdministrator'), (1, N'Editor'), (2, N'ItemOwner'), (3, N'Reader'), (4, N'ReportReader'), (117, N'Deleted');
+
+INSERT INTO [dbo].[RelationshipType] ([Id], [Description]) VALUES (N'Parent', N'Parent'), (N'Related', N'Related');
 
 INSERT INTO [dbo].[RiskLevel] ([Id], [Name], [Type], [IsDeleted]) VALUES
     ('00000000-0000-0000-0001-000000000001', N'Low', -1, 0),

@@ -4,7 +4,6 @@ using GALBERIX.ISQM.Domain;
 using GALBERIX.ISQM.Domain.AdminContentSearch;
 using GALBERIX.ISQM.Logic;
 using GALBERIX.ISQM.Site.Attributes;
-using GALBERIX.ISQM.Site.Helpers;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using Swashbuckle.AspNetCore.Annotations;

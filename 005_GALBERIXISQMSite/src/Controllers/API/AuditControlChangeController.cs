@@ -10,6 +10,7 @@ using GALBERIX.ISQM.Domain;
 using GALBERIX.ISQM.Domain.Read;
 using GALBERIX.ISQM.Logic;
 using GALBERIX.ISQM.Site.Attributes;
+using ChangeLog = GALBERIX.ISQM.Domain.ChangeLog;
 using Swashbuckle.AspNetCore.Annotations;
 
 namespace GALBERIX.ISQM.Site.Controllers.API

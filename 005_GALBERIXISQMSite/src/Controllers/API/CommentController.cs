@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Net;
 using System.Threading.Tasks;
 using GALBERIX.ISQM.Core.ActionFilters;
+using GALBERIX.ISQM.Domain;
 using GALBERIX.ISQM.Domain.Comment;
 using GALBERIX.ISQM.Domain.Comment.Create;
 using GALBERIX.ISQM.Domain.Comment.Read;

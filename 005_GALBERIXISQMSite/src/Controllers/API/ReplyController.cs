@@ -1,16 +1,12 @@
 using System;
 using System.Threading.Tasks;
 using GALBERIX.ISQM.Core.ActionFilters;
-using GALBERIX.ISQM.DTOConversion;
 using GALBERIX.ISQM.Domain.Comment;
 using Microsoft.AspNetCore.Mvc;
 using GALBERIX.ISQM.Logic;
 using Microsoft.Extensions.Configuration;
-using GALBERIX.ISQM.Domain.Common;
 using GALBERIX.ISQM.Domain.Comment.Create;
-using GALBERIX.ISQM.Domain.Comment.Create.Convert;
 using GALBERIX.ISQM.Domain.Comment.Update;
-using GALBERIX.ISQM.Domain.Comment.Update.Convert;
 using Microsoft.AspNetCore.Authorization;
 using Swashbuckle.AspNetCore.Annotations;
 using GALBERIX.ISQM.Site.Attributes;
