@@ -113,11 +113,8 @@ namespace GALBERIX.ISQM.Logic
         {
             Guid userID = await _identityService.GetMyUserID();
 
-            try
-            {
-                ApplicationPermission permission = await _repository.GetApplicationPermissionByUserId(userID);
-            }
-            catch(Core.Exceptions.NotFoundException)
+            ApplicationPermission permission = await _repository.GetApplicationPermissionByUserId(userID);
+            if (permission.IsNull())
             {
                 await _repository.CreateApplicationPermission(new Domain.Create.NewApplicationPermission()
                 {
