@@ -67,7 +67,7 @@ namespace GALBERIX.ISQM.Site.Attributes
 
             // Only in local development, the current user's application permission is ensured
             // before it is looked up.
-            if (env.IsLocalDev()) appPermissionService.EnsureCurrentUserAppPermission();
+            if (env.IsLocalDev()) appPermissionService.EnsureCurrentUserAppPermission().Wait();
             var userID = identityService.GetMyUserID().Result;
             // An empty user ID is treated as an idle or expired login and thrown outside the try,
             // so it is never rewrapped.
