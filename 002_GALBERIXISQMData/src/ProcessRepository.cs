@@ -757,7 +757,7 @@ namespace GALBERIX.ISQM.Data
 
                 //Get the relevant ItemRelationships (the ones that link the Components that we want to get to the relevant Processes)
                 ICollection<DTOModels.ItemRelationship> relevantItemRelationships = await context.ItemRelationships
-                    .Where(itemRelationship => relevantComponents.Any(component => component.Id == itemRelationship.SourceId))
+                    .Where(itemRelationship => relevantComponents.Select(component => component.Id).Contains(itemRelationship.SourceId))
                 .ToListAsync();
 
                 //Get the ProcessIds that the relevant ItemRelationships are pointing to
@@ -781,6 +781,7 @@ namespace GALBERIX.ISQM.Data
                                           UserID = data.UserId,
                                           IsPrimary = data.IsPrimary,
                                       })
+                                      .AsEnumerable()
                                       .OrderBy(x => x.IsPrimary)
                                     .ThenBy(x => x.DisplayName)
                                       .ToList();

@@ -143,8 +143,7 @@ namespace GALBERIX.ISQM.Data
                         IsPrimary = owner.IsPrimary
                     });
 
-                // Related objectives are optional here, but line 153 calls Select on the same list
-                // without a null check.
+                // Related objectives are optional.
                 if (!newRisk.RelatedObjectives.IsNull())
                 {
                     foreach (var newRelatedItem in newRisk.RelatedObjectives)
@@ -185,7 +184,7 @@ namespace GALBERIX.ISQM.Data
             }
 
             var returnObj = _mapper.Map<Domain.Risk>(dto);
-            returnObj.RelatedObjectives = newRisk.RelatedObjectives.Select(newRelatedItem => new Domain.RelatedItem
+            returnObj.RelatedObjectives = newRisk.RelatedObjectives?.Select(newRelatedItem => new Domain.RelatedItem
             {
                 ItemID = newRelatedItem.ItemID
             });
@@ -459,13 +458,14 @@ namespace GALBERIX.ISQM.Data
         }
 
         /// <summary>
-        /// Loads one risk with its owners and related items. A missing ID leaves dto null, and line
-        /// 385 then throws a NullReferenceException rather than a NotFoundException.
+        /// Loads one risk with its owners and related items. A missing ID throws NotFoundException.
         /// </summary>
         public async Task<Domain.Risk> GetRisk(Guid id)
         {
             await using var context = new ApplicationContext(_connectionStringService);
             var dto = await context.Risks.FirstOrDefaultAsync(x => x.Id == id);
+            if (dto.IsNull())
+                throw new NotFoundException();
 
             var returnObj = _mapper.Map<Domain.Risk>(dto);
 
@@ -545,10 +545,6 @@ namespace GALBERIX.ISQM.Data
             // Only a different number of owners counts as an owner change. Swapping one owner for
             // another keeps the count the same and is not reported.
             var ownerStatement = existing.RiskOwners.Count != updated.Owners.Count();
-
-            // The navigation is cleared so that the Update on line 592 does not attach the old
-            // owner rows again.
-            existing.RiskOwners = null;
 
             // Update item relationships
             var myUserID = (await _identityService.GetMyUserID());

@@ -951,7 +951,7 @@ namespace GALBERIX.ISQM.Data
 
                     userResponse.TestStatusBarGraphData = userResponseTestStatusBarGraphData
                         .DistinctBy(barGraphSegment => barGraphSegment.ItemID)
-                        .OrderBy(barGraphSegment => barGraphSegment.Value.ToEnum<TestStatusEnum>());
+                        .OrderBy(barGraphSegment => barGraphSegment.Value.ToEnum<UserTestStatusEnum>());
 
                     // Findings are de-duplicated by ItemID and ordered by type, then by name.
                     userResponse.Findings = userResponseFindings

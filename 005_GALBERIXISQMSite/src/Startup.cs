@@ -459,7 +459,7 @@ namespace GALBERIX.ISQM.Site
           var noLicenseException = exceptionAggregation.Any(exception => exception is Core.Exceptions.NoLicenseException);
 
           if (noLicenseException)
-            context.Response.Redirect("/License");
+            context.Response.Redirect("/Home/License");
         });
       });
       #endregion

@@ -12,6 +12,10 @@ using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.Extensions.Configuration;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using Xunit;
+
+// Hangfire keeps its job storage in a process-wide static, so test classes (each its own Site) run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace GALBERIX.ISQM.Tests
 {

@@ -163,7 +163,7 @@ namespace GALBERIX.ISQM.Core.Extensions
                 data.ForEach(item =>
                 {
                     for (var i = 0; i < values.Length; i++)
-                        values[i] = properties[i].GetValue(item).IfNullFallbackTo(string.Empty);
+                        values[i] = properties[i].GetValue(item).IfNullFallbackTo(DBNull.Value);
                     dataTable.Rows.Add(values);
                 });
 

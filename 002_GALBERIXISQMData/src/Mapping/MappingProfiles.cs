@@ -473,10 +473,6 @@ namespace GALBERIX.ISQM.Data.Mapping
             CreateMap<Domain.Create.NewExternalFile, DataProcessFile>()
                 .ForMember(dest => dest.ProcessId, opt => opt.MapFrom(src => src.ParentID));
 
-            CreateMap<DataProcessFile, DomainExternalFile>();
-            CreateMap<DomainExternalFile, DataProcessFile>();
-            CreateMap<Domain.Create.NewExternalFile, DataProcessFile>();
-
             // Remediation files rename the type field in both directions, ContentType in the
             // business model and FileType in the record. This keeps the value from being lost on a
             // round trip.

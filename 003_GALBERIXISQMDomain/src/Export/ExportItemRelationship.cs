@@ -1,3 +1,5 @@
+using System;
+
 namespace GALBERIX.ISQM.Domain.Export
 {
     /// <summary>
@@ -6,6 +8,7 @@ namespace GALBERIX.ISQM.Domain.Export
     /// </summary>
     public class ExportItemRelationship
     {
+        public Guid ID { get; set; }
         public string SourceType { get; set; }
         public string SourceID { get; set; }
         public string SourceName { get; set; }

@@ -36,10 +36,10 @@ namespace GALBERIX.ISQM.Site.Attributes
             var appPermissionService = (IApplicationPermissionService)context.HttpContext.RequestServices.GetService(typeof(IApplicationPermissionService));
             // Blocking on Result is used because OnActionExecuting is synchronous.
             Guid userID = identityService.GetMyUserID().Result;
-            // Assumes the action's first argument is the entity request object and that it has an
-            // ID property; with no arguments First throws.
+            // The action's first argument is either the entity request object with an ID property
+            // or the item's Guid itself (delete routes); with no arguments First throws.
             var id = context.ActionArguments.First().Value;
-            var uID = id.GetPropertyValueByName("ID").ToGuid();
+            var uID = id is Guid guid ? guid : id.GetPropertyValueByName("ID").ToGuid();
             // The short type name, the last segment after a dot, selects which entity kind the
             // permission check uses.
             var className = id.GetType().ToString().Split('.').Last();

@@ -63,7 +63,7 @@ namespace GALBERIX.ISQM.Site.Filters
          }
          else if (ex.Any(ex => ex is NoLicenseException))
          {
-            context.HttpContext.Response.Redirect("/License");
+            context.HttpContext.Response.Redirect("/Home/License");
          }
          else
          {
