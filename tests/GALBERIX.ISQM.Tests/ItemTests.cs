@@ -86,7 +86,9 @@ namespace GALBERIX.ISQM.Tests
             Assert.Equal(new[] { 1, 2 }, (await c.GetJson(list)).Select(x => (int)x["number"]));
             Assert.Equal(3, (int)await c.GetJson($"/api/Component/nextavailablenumber?evaluationPeriodID={period}"));
 
-            await Update(c, "Component", (string)c1["id"], null, "Leadership");
+            // Edited straight from the create response: its times must match the stored row.
+            c1["name"] = "Leadership";
+            await c.SendJson(HttpMethod.Put, "/api/Component", c1);
             Assert.Equal("Leadership", (string)(await c.GetJson($"/api/Component/{c1["id"]}"))["name"]);
 
             await c.SendJson(HttpMethod.Delete, $"/api/Component/{c2}/true", null);
