@@ -117,11 +117,12 @@ namespace GALBERIX.ISQM.Logic
         private const string TEXT_INVALID_DATA_TYPE = "TEXT_INVALID_DATA_TYPE";
         private const string TEXT_IMPORT_ERRORS = "TEXT_IMPORT_ERRORS";
 
-        // The tab names of the import workbook (the switch in ff.bbk needs them as constants).
+        // The tab names of the import workbook (the switch in ff.bbk needs them as constants): the TEXT_NEW_* and shared
+        // TEXT_* texts that ResolveObjectType matches, so a component activity is a process tab.
         private const string CASE_NEW_COMPONENTS = "New Components";
         private const string CASE_COMPONENT = "Component";
-        private const string CASE_NEW_COMPONENT_ACTIVITIES = "New Component Activities";
-        private const string CASE_COMPONENT_ACTIVITY = "Component Activity";
+        private const string CASE_NEW_COMPONENT_ACTIVITIES = "New Processes";
+        private const string CASE_COMPONENT_ACTIVITY = "Process";
         private const string CASE_NEW_OBJECTIVES = "New Objectives";
         private const string CASE_OBJECTIVE = "Objective";
         private const string CASE_NEW_REQUIREMENTS = "New Requirements";
