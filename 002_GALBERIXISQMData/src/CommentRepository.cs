@@ -195,8 +195,8 @@ namespace GALBERIX.ISQM.Data
                 // TotalCount is the number of distinct rows over all pages, taken before paging.
                 var totalCount = comments.Count();
 
-                // Apply in-memory paging
-                var results = comments.Skip((page - 1) * pageSize).Take(pageSize).ToList();
+                // Apply in-memory paging; page 0 is the first page.
+                var results = comments.Skip(page * pageSize).Take(pageSize).ToList();
 
                 var result = new ReadDashboardComments
                 {
@@ -219,6 +219,11 @@ namespace GALBERIX.ISQM.Data
             var result = new ReadFullComments();
             result.Category = category;
             result.ObjectID = objectID;
+            result.UserID = await _identityService.GetMyUserID();
+
+            // As on the dashboard: the title is the object's item type and unknown users are named 'Unknown'.
+            await using (var connection = new SqlConnection(_connectionStringService.GetApplicationConnectionString()))
+                result.Title = await connection.QueryFirstOrDefaultAsync<string>("SELECT ItemType FROM ReadItems WHERE ID = @ObjectID", new { ObjectID = objectID });
 
             List<ReadComment> readComments = new List<ReadComment>();
 
@@ -231,10 +236,14 @@ namespace GALBERIX.ISQM.Data
                     .Include(x => x.Replies)
                     .Where(x => x.ObjectId == objectID && (int?)x.Category == (byte) category)
                     .ToListAsync();
+                var userNames = (await context.ApplicationPermissions.ToListAsync()).GroupBy(x => x.UserId).ToDictionary(x => x.Key, x => x.First().DisplayName);
+                string UserName(Guid userId) => userNames.TryGetValue(userId, out var name) ? name : "Unknown";
 
                 foreach (var dtoComment in dtoComments)
                 {
                     var readComment = _mapper.Map<ReadComment>(dtoComment);
+                    readComment.UserName = UserName(dtoComment.UserId);
+                    readComment.ResolvedByUserName = dtoComment.ResolvedBy.HasValue ? UserName(dtoComment.ResolvedBy.Value) : null;
                     // Mentions are fetched with one query per comment and one per reply. A thread
                     // of n comments with m replies in total costs 1 + n + m round trips.
                     readComment.AtMentions = await context.AtMentions
@@ -246,6 +255,7 @@ namespace GALBERIX.ISQM.Data
                     foreach (var dtoReply in dtoComment.Replies)
                     {
                         var readReply = _mapper.Map<ReadReply>(dtoReply);
+                        readReply.UserName = UserName(dtoReply.UserId);
                         readReply.AtMentions = await context.AtMentions
                             .Where(x => x.ParentId == dtoReply.Id)
                             .Select(x => x.AtMention1)

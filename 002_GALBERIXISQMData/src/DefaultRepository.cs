@@ -306,14 +306,16 @@ namespace GALBERIX.ISQM.Data
 
         /// <summary>
         /// Risks that are not deleted (by risk level or residual risk level) and cells of the
-        /// complex risk level map count as related.
+        /// complex risk level map whose possibility and significance are not deleted count as related.
         /// </summary>
         public async Task<bool> RiskLevelHasRelatedItems(Guid id)
         {
             await using ApplicationContext context = new(_connectionStringService);
 
             return await context.Risks.AnyAsync(x => !x.IsDeleted && (x.RiskLevelId == id || x.ResidualRiskLevelId == id))
-                || await context.ComplexRiskLevelMaps.AnyAsync(x => !x.IsDeleted && x.RiskLevelId == id);
+                || await context.ComplexRiskLevelMaps.AnyAsync(x => !x.IsDeleted && x.RiskLevelId == id
+                    && context.PossibilityOfOccurrences.Any(p => !p.IsDeleted && p.Id == x.PossibilityOfOccurrenceId)
+                    && context.SignificanceOfEffects.Any(s => !s.IsDeleted && s.Id == x.SignificanceOfEffectId));
         }
 
         /// <summary>

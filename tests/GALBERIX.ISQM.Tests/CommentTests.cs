@@ -31,18 +31,20 @@ namespace GALBERIX.ISQM.Tests
             var first = thread["comments"].First(x => (string)x["id"] == (string)comment["id"]);
             Assert.Equal(ItemSetup.Ben, (string)first["atMentions"].Single());
             Assert.Equal("Done", (string)first["replies"].Single()["content"]);
+            Assert.Equal(("Risk", ItemSetup.Ada, "Lindqvist, Ada", "Lindqvist, Ada"), ((string)thread["title"], (string)thread["userID"], (string)first["userName"], (string)first["replies"][0]["userName"]));
 
-            var mentioned = await ben.GetJson($"/api/Comment/comments?evaluationPeriodID={period}&mentions=Mentioned&page=1");
+            var mentioned = await ben.GetJson($"/api/Comment/comments?evaluationPeriodID={period}&mentions=Mentioned&page=0");
             Assert.Equal(new[] { "Done", "Please check @Ben" }, mentioned["comments"].Values("content"));
             Assert.Equal("Fraud", (string)mentioned["comments"][0]["objectName"]);
-            Assert.Equal(3, (int)(await c.GetJson($"/api/Comment/comments?evaluationPeriodID={period}&page=1"))["totalCount"]);
+            Assert.Equal(3, (int)(await c.GetJson($"/api/Comment/comments?evaluationPeriodID={period}&page=0"))["totalCount"]);
+            Assert.Equal(new[] { "Please check @Ben" }, (await c.GetJson($"/api/Comment/comments?evaluationPeriodID={period}&page=1&pageSize=2"))["comments"].Values("content"));
 
             await c.Put("/api/Reply", new { ID = reply["id"], Content = "Done, see file", AtMentions = new string[0] });
             await c.Put("/api/Comment", new { ID = comment["id"], State = "Resolved", Content = "Please check", ObjectID = risk, Category = "Risk", AtMentions = new string[0], PostedOn = comment["postedOn"] });
             var edited = await c.GetJson($"/api/Comment/{comment["id"]}");
             Assert.Equal(("Resolved", "Please check", ItemSetup.Ada), ((string)edited["state"], (string)edited["content"], (string)edited["userID"]));
             Assert.Equal("Done, see file", (string)(await c.GetJson($"/api/Reply/{reply["id"]}"))["content"]);
-            Assert.Empty((await ben.GetJson($"/api/Comment/comments?evaluationPeriodID={period}&mentions=Mentioned&page=1"))["comments"]);
+            Assert.Empty((await ben.GetJson($"/api/Comment/comments?evaluationPeriodID={period}&mentions=Mentioned&page=0"))["comments"]);
 
             await c.SendJson(HttpMethod.Delete, $"/api/Reply/{reply["id"]}", null);
             await c.SendJson(HttpMethod.Delete, $"/api/Comment/{comment["id"]}", null);

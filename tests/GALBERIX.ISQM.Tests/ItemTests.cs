@@ -95,6 +95,8 @@ namespace GALBERIX.ISQM.Tests
             Assert.Equal(2, (int)await c.GetJson($"/api/Component/nextavailablenumber?evaluationPeriodID={period}"));
             await c.SendJson(HttpMethod.Put, $"/api/Component/restore/{c2}", null);
             Assert.Equal(new[] { "Leadership", "Resources" }, await Names(c, list));
+            await c.SendJson(HttpMethod.Delete, $"/api/Component/{c2}/false", null);
+            Assert.Equal(new[] { "Leadership" }, await Names(c, list));
         }
 
         [Fact]

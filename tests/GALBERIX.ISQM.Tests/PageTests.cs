@@ -41,6 +41,7 @@ namespace GALBERIX.ISQM.Tests
         public async Task StartupDeploysTheSchemaSchedulesTheJobsAndAnswersHealth()
         {
             Assert.Equal("Ok", await _factory.CreateClient().GetStringAsync("/Health"));
+            Assert.Contains("\"/api/ProcessFile/upload/{processID}\"", await _factory.CreateClient().GetStringAsync("/swagger/v1/swagger.json"));
 
             using var scope = _factory.Services.CreateScope();
             await using var db = new SqlConnection(scope.ServiceProvider.GetRequiredService<IConnectionStringService>().GetApplicationConnectionString());

@@ -259,11 +259,13 @@ namespace GALBERIX.ISQM.Core.Extensions
         public static string GetPropertyValueByName(this object obj, string propertyName) => obj.GetPropertyValueByName<object>(propertyName)?.ToString();
 
         /// <summary>
-        /// Returns the named public property's value as T, or T's default when there is no such property or its
-        /// value is not a T.
+        /// Returns the named public property's value as T, or T's default when the object is null, there is no such
+        /// property or its value is not a T.
         /// </summary>
         public static T GetPropertyValueByName<T>(this object obj, string propertyName)
         {
+            if (obj == null)
+                return default(T);
             var property = obj.GetType().GetProperty(propertyName) ?? obj.GetType().GetProperty(propertyName, BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase);
             return property?.GetValue(obj) is T value ? value : default(T);
         }

@@ -96,7 +96,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API
         [MinimumRole(Roles.ApplicationAdministrator)]
         [SwaggerOperation(OperationId = "UploadBrandingImage")]
         [ServiceFilter(typeof(ModelValidationAttribute))]
-        public async Task<ActionResult<ExternalFile>> UploadBrandingImage([FromForm] IFormFile brandingImage)
+        public async Task<ActionResult<ExternalFile>> UploadBrandingImage(IFormFile brandingImage)
         {
             if (brandingImage.IsNull())
                 throw new FileNotFoundException();

@@ -58,7 +58,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API
         [ProducesResponseType(404)]
         [ServiceFilter(typeof(ModelValidationAttribute))]
         [Route("upload/{processID}")]
-        public async Task<ActionResult<ExternalFile>> Upload([FromRoute] Guid processID, [FromForm] IFormFile uploadedFile)
+        public async Task<ActionResult<ExternalFile>> Upload([FromRoute] Guid processID, IFormFile uploadedFile)
         {
             // A request without a form file named uploadedFile binds to null; this check stops it
             // before the service is called.

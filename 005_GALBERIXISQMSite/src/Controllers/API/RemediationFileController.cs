@@ -54,7 +54,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API
         [ProducesResponseType(404)]
         [ServiceFilter(typeof(ModelValidationAttribute))]
         [SwaggerOperation(OperationId = "UploadRemediationFile")]
-        public async Task<ActionResult<RemediationFile>> Upload(Guid findingID, [FromForm] IFormFile uploadedFile)
+        public async Task<ActionResult<RemediationFile>> Upload(Guid findingID, IFormFile uploadedFile)
         {
             // A missing form field binds to null, so stop here before any service call. The
             // exception type decides the status code the caller sees.

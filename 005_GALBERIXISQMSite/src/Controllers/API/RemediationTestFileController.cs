@@ -53,7 +53,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API
         [ProducesResponseType(404)]
         [ServiceFilter(typeof(ModelValidationAttribute))]
         [SwaggerOperation(OperationId = "UploadRemediationTestFile")]
-        public async Task<ActionResult<ExternalFile>> Upload(Guid findingID, [FromForm] IFormFile uploadedFile)
+        public async Task<ActionResult<ExternalFile>> Upload(Guid findingID, IFormFile uploadedFile)
         {
             // A missing form field binds to null. Fail before the service is called, so no partial
             // record is created.

@@ -73,7 +73,7 @@ namespace GALBERIX.ISQM.Site.Controllers.API {
 		[ProducesResponseType(404)]
 		[ServiceFilter(typeof(ModelValidationAttribute))]
 		[SwaggerOperation(OperationId = "UploadTestFile")]
-		public async Task<ActionResult<TestFile>> Upload(Guid testID, [FromForm] IFormFile uploadedFile) {
+		public async Task<ActionResult<TestFile>> Upload(Guid testID, IFormFile uploadedFile) {
 			// A missing or unnamed form part binds to null; throwing here stops the service from
 			// receiving a null file, and the resulting status depends on how exceptions are
 			// handled for the site.
