@@ -497,7 +497,7 @@ namespace GALBERIX.ISQM.Data
                         // A response whose copy would carry no links is not created, so no
                         // cross-reference entry gets a ToID for it. Tests and findings that point
                         // at it then find no new id.
-                        if (toResponse.RelatedRisks.Count().IsZero() && toRequirements.Count.IsZero())
+                        if (toResponse.RelatedRisks.Count().IsZero() && toResponse.RelatedRequirements.Count().IsZero())
                         {
                             // move on, it was never associated with anything.
                         }
@@ -525,19 +525,13 @@ namespace GALBERIX.ISQM.Data
                         .Where(item => item.IsDeleted == false && item.EvaluationPeriodId == fromId)
                         .ToListAsync();
 
-                    // Due dates are cleared before mapping so the copies start with none. These
-                    // source entities are tracked by this context, so SaveChangesAsync below also
-                    // writes the cleared value to the source tests.
-                    foreach (var test in fromTests)
-                    {
-                        test.DueDate = null;
-                    }
-
                     List<NewTest> toTests = new List<NewTest>();
                     foreach (var item in fromTests)
                     {
                         var toTest = _mapper.Map<NewTest>(item);
                         toTest.EvaluationPeriodID = toEvaluationPeriod.Id;
+                        // The copies start with no due date; the source tests keep theirs.
+                        toTest.DueDate = null;
                         // Reviewers and testers carry only the user id, since there is no primary
                         // flag for them.
                         toTest.Reviewers = item.TestReviewers.Select(testReviewer => new NewUser()
@@ -577,10 +571,10 @@ namespace GALBERIX.ISQM.Data
                         }
                         else
                         {
-                            // This uses First(). If the parent response was left out of the copy
-                            // by the check above, its entry has no ToID, so ResponseID gets that
-                            // unset value.
+                            // A parent response left out of the copy by the check above has no
+                            // ToID, and its test is skipped.
                             toTest.ResponseID = rolloverItemsXref.First(x => x.Name.Equals(parentResponse.Name) && x.FromType.Equals(ItemTypeEnum.Response)).ToID;
+                            if (toTest.ResponseID == Guid.Empty) continue;
                             toTests.Add(toTest);
                         }
                     }

@@ -240,8 +240,11 @@ namespace GALBERIX.ISQM.Data
 
                         var relatedDtoCitations = dtoObjectiveCitations.Where(objectiveCitation => objectiveCitation.ObjectiveId == exportObjective.ID).ToList();
 
-                        List<Domain.Citation> dtoCitations = relatedDtoCitations.Select(objectiveCitation => new Domain.Citation
+                        List<Domain.Citation> dtoCitations = relatedDtoCitations
+                        .Join(existingCitations, objectiveCitation => objectiveCitation.CitationId, citation => citation.Id, (objectiveCitation, citation) => citation)
+                        .Join(existingStandards, citation => citation.StandardId, standard => standard.Id, (citation, standard) => new Domain.Citation
                         {
+                            StandardOrder = $"{standard.Name}:{citation.Name}"
                         })
                         .ToList();
                         // Set list of citation Standard values as string[]
@@ -453,8 +456,11 @@ namespace GALBERIX.ISQM.Data
 
                         var relatedDtoCitations = dtoRequirementCitations.Where(requirementCitation => requirementCitation.RequirementId == exportRequirement.ID).ToList();
 
-                        List<Domain.Citation> dtoCitations = relatedDtoCitations.Select(requirementCitation => new Domain.Citation
+                        List<Domain.Citation> dtoCitations = relatedDtoCitations
+                        .Join(existingCitations, requirementCitation => requirementCitation.CitationId, citation => citation.Id, (requirementCitation, citation) => citation)
+                        .Join(existingStandards, citation => citation.StandardId, standard => standard.Id, (citation, standard) => new Domain.Citation
                         {
+                            StandardOrder = $"{standard.Name}:{citation.Name}"
                         })
                         .ToList();
 

@@ -408,10 +408,8 @@ namespace GALBERIX.ISQM.Data
             var existingUnmodified = _mapper.Map<DTOModels.EvaluationPeriod>(existing);
             existing.LastModifiedById = await _identityService.GetMyUserID();
             existing.LastModifiedDate = DateTime.Now.ToUniversalTime();
-            // This toggles rather than sets the flag, so calling it on an already frozen period
-            // that still meets the conditions unfreezes it, and the notice still reports a closed
-            // period.
-            existing.IsFrozen = !existing.IsFrozen;
+            // This sets the flag, so a period frozen already stays frozen; UnFreeze clears it.
+            existing.IsFrozen = true;
             context.EvaluationPeriods.Update(existing);
             await context.SaveChangesAsync();
 

@@ -705,9 +705,7 @@ namespace GALBERIX.ISQM.Logic
         }
 
         /// <summary>
-        /// Exports risks that have no responses, together with their relationships. Unlike the full
-        /// export, this list never passes the risk level names, so it does not depend on the
-        /// complex risk setting for those columns.
+        /// Exports risks that have no responses, together with their relationships.
         /// </summary>
         public ExternalFile RisksWithoutResponses(Guid evaluationPeriodID)
         {
@@ -723,9 +721,9 @@ namespace GALBERIX.ISQM.Logic
                     //include additional columns dependent on feature flags
                     complexRisksEnabled ?
                     exportEvaluationPeriod.ExportRisks.ToList().ToDataTable(_sharedLocalizer[TEXT_RISK], new List<string>()
-                    { PROPERTY_ID, PROPERTY_POSSIBILITY_Of_OCCURRENCE_ID, PROPERTY_SIGNIFICANCE_OF_EFFECT_ID}) :
+                    { PROPERTY_ID, PROPERTY_POSSIBILITY_Of_OCCURRENCE_ID, PROPERTY_SIGNIFICANCE_OF_EFFECT_ID, PROPERTY_RISK_LEVEL_ID, PROPERTY_RESIDUAL_RISK_LEVEL_ID}) :
                     exportEvaluationPeriod.ExportRisks.ToList().ToDataTable(_sharedLocalizer[TEXT_RISK], new List<string>()
-                    { PROPERTY_ID, PROPERTY_POSSIBILITY_Of_OCCURRENCE, PROPERTY_POSSIBILITY_Of_OCCURRENCE_ID, PROPERTY_SIGNIFICANCE_OF_EFFECT, PROPERTY_SIGNIFICANCE_OF_EFFECT_ID}),
+                    { PROPERTY_ID, PROPERTY_POSSIBILITY_Of_OCCURRENCE, PROPERTY_POSSIBILITY_Of_OCCURRENCE_ID, PROPERTY_SIGNIFICANCE_OF_EFFECT, PROPERTY_SIGNIFICANCE_OF_EFFECT_ID, PROPERTY_RISK_LEVEL_ID, PROPERTY_RESIDUAL_RISK_LEVEL_ID}),
                     exportEvaluationPeriod.ExportItemRelationships.ToList().ToDataTable(_sharedLocalizer[TEXT_ITEM_RELATIONSHIP], PROPERTY_ID)
                 };
 

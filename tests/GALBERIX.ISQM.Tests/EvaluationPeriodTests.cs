@@ -75,6 +75,7 @@ namespace GALBERIX.ISQM.Tests
             Assert.Equal(409, (await Send(ada, "PUT", "/api/EvaluationPeriod/Freeze/" + period["id"])).Status);
             var evaluation = (await Send(ada, "GET", "/api/Evaluation/" + (await Evaluation(ada, period, "Year end", "2006-12-31")).Json["id"])).Json;
             Assert.Equal(204, (await Send(ada, "PUT", "/api/EvaluationPeriod/Freeze/" + period["id"])).Status);
+            Assert.Equal(204, (await Send(ada, "PUT", "/api/EvaluationPeriod/Freeze/" + period["id"])).Status);
 
             period = (await Send(ada, "GET", "/api/EvaluationPeriod/" + period["id"])).Json;
             Assert.True((bool)period["isFrozen"]);
@@ -105,6 +106,30 @@ namespace GALBERIX.ISQM.Tests
             Assert.Contains((await Send(ada, "GET", "/api/Component/getall?evaluationPeriodID=" + to["id"])).Json, c => (string)c["name"] == "Leadership");
             Assert.True((bool)(await Send(ada, "GET", "/api/EvaluationPeriod/" + from["id"])).Json["hasRolledForward"]);
             Assert.Equal(409, (await Send(ada, "PUT", $"/api/EvaluationPeriod/RollForward/{from["id"]}/{to["id"]}")).Status);
+        }
+
+        [Fact]
+        public async Task RollForwardLeavesUnlinkedResponsesWithTheirTestsAndTheSourceDueDates()
+        {
+            var ada = await Ada(_factory);
+            var from = await Period(ada, "Roll 2011", 2011);
+            var to = await Period(ada, "Roll 2012", 2012);
+            var owners = new[] { new { UserID = (string)(await Send(ada, "GET", "/GetCurrentUser")).Json["userID"], IsPrimary = true } };
+            var component = (await Send(ada, "POST", "/api/Component", new { EvaluationPeriodID = from["id"], Number = 1, Name = "Resources", Owners = owners })).Json["id"];
+            var requirement = (await Send(ada, "POST", "/api/Requirement", new { ComponentID = component, EvaluationPeriodID = from["id"], Name = "Staffing", Identifier = "RQ-1", Owners = owners, Standards = new object[0], Citations = new object[0] })).Json["id"];
+            string test = null;
+            foreach (var (name, requirements) in new[] { ("Linked", new object[] { new { ItemID = requirement } }), ("Unlinked", new object[0]) })
+            {
+                var response = (await Send(ada, "POST", "/api/Response", new { EvaluationPeriodID = from["id"], Name = name, Identifier = name, ResponseType = "Policy", ResponseDetails = "d", ImplementationDate = "2011-01-31", ImplementationReason = "i", Owners = owners, RelatedRisks = new object[0], RelatedRequirements = requirements, RelatedFindings = new object[0] })).Json["id"];
+                test = (string)(await Send(ada, "POST", "/api/Test/true", new { ResponseID = response, EvaluationPeriodID = from["id"], Identifier = name, Name = name + " test", Status = "InProgress", DueDate = "2011-06-30", Testers = owners, Reviewers = owners, RelatedFindings = new object[0] })).Json["id"];
+            }
+
+            from["evaluated"] = true;
+            await Send(ada, "PUT", "/api/EvaluationPeriod", from);
+            Assert.Equal(204, (await Send(ada, "PUT", $"/api/EvaluationPeriod/RollForward/{from["id"]}/{to["id"]}")).Status);
+            Assert.Equal("Linked", (string)(await Send(ada, "GET", "/api/Response/getall?evaluationPeriodID=" + to["id"])).Json.Single()["name"]);
+            Assert.Equal("Linked test", (string)(await Send(ada, "GET", "/api/Test/getall?evaluationPeriodID=" + to["id"])).Json.Single()["name"]);
+            Assert.Equal(new DateTime(2011, 6, 30), (DateTime?)(await Send(ada, "GET", "/api/Test/" + test)).Json["dueDate"]);
         }
 
         [Fact]

@@ -60,6 +60,22 @@ namespace GALBERIX.ISQM.Tests
         }
 
         [Fact]
+        public async Task PeriodContentWritesEachCitationWithItsStandard()
+        {
+            var s = await _factory.Seeded();
+            var owners = new[] { new { s.UserID, IsPrimary = true } };
+            var period = (string)(await s.Post("/api/EvaluationPeriod", new { Description = "Citations", StartDate = "2090-01-01", EndDate = "2090-12-31" }))["id"];
+            var standard = (string)(await s.Post("/api/Default/standard", new { Name = "ISQM 2" }))["id"];
+            var component = (string)(await s.Post("/api/Component", new { EvaluationPeriodID = period, Number = 1, Name = "Resources", Owners = owners }))["id"];
+            foreach (var kind in new[] { "Objective", "Requirement" })
+                await s.Post("/api/" + kind, new { ComponentID = component, EvaluationPeriodID = period, Name = kind, Identifier = kind, Owners = owners, Standards = new[] { new { ID = standard } },
+                    Citations = new[] { new { StandardID = standard, Name = "Para 30" }, new { StandardID = standard, Name = "Para 31" } } });
+            var workbook = await ItemSeed.Workbook(await s.Ada.PostAsync("/api/Export/EvaluationPeriodContent?evaluationPeriodID=" + period, Json(new[] { "Objective", "Requirement" })));
+            foreach (var kind in new[] { "Objective", "Requirement" })
+                Assert.Equal(new[] { "ISQM 2:Para 30", "ISQM 2:Para 31" }, Column(workbook[kind], "Standard Citations").Single().Split("; ").OrderBy(c => c));
+        }
+
+        [Fact]
         public async Task GapExportsKeepOnlyItemsWithoutTheOtherSide()
         {
             var s = await _factory.Seeded();
@@ -69,6 +85,7 @@ namespace GALBERIX.ISQM.Tests
             {
                 var workbook = await ItemSeed.Workbook(await s.Ada.GetAsync($"/api/Export/{export}?evaluationPeriodID={s.PeriodID}"));
                 Assert.Equal(new[] { kept }, Column(workbook[sheet], "Name"));
+                Assert.DoesNotContain(workbook[sheet][0], header => header.EndsWith(" Id"));
                 Assert.All(workbook["Item relationship"].Skip(1), row => Assert.Contains(kept, row));
             }
         }
