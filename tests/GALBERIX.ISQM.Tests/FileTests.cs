@@ -24,7 +24,7 @@ namespace GALBERIX.ISQM.Tests
             var (c, _) = await ItemSetup.SignIn(_factory);
             var (period, _, process, _) = await ItemSetup.Period(c, name);
             var test = (string)(await c.Post("/api/Test/true", new { EvaluationPeriodID = period, Identifier = "TST-1", Name = "Walkthrough", Status = "NotStarted" }))["id"];
-            var finding = Guid.NewGuid().ToString(); // findings have no API of their own; remediation files only keep the id
+            var finding = Guid.NewGuid().ToString(); // remediation files keep only the id (ServiceStartTests uploads onto a real finding)
             return (c, new[]
             {
                 ("ProcessFile", $"/api/ProcessFile/upload/{process}", process, "process-files", true),

@@ -18,8 +18,8 @@ using Xunit;
 namespace GALBERIX.ISQM.Tests
 {
     /// <summary>
-    /// A factory whose database holds one period of items, made once through the program's APIs (findings, which
-    /// have no endpoint, through FindingService): Risk One concerns Obj One, Resp One answers Risk One and Req One,
+    /// A factory whose database holds one period of items, made once through the program's APIs (findings through
+    /// FindingService): Risk One concerns Obj One, Resp One answers Risk One and Req One,
     /// Test One (past due) tests Resp One; the "Two" items stand alone. Finding One (a finding) concerns Governance and Obj One,
     /// Deficiency One (remediated) concerns Risk One.
     /// </summary>
@@ -57,7 +57,7 @@ namespace GALBERIX.ISQM.Tests
                 await s.Add(name, "/api/Response", new { EvaluationPeriodID = s.PeriodID, Name = name, Identifier = "RS-" + risks.Length, ResponseType = type, ResponseDetails = "d", IsSpecificResponse = risks.Any(), ImplementationDate = DateTime.Today, ImplementationReason = "i", Owners = owners, RelatedRisks = s.Related(risks), RelatedRequirements = s.Related(requirements), RelatedFindings = None });
             await s.Add("Test One", "/api/Test/true", new { ResponseID = s.ID["Resp One"], EvaluationPeriodID = s.PeriodID, Identifier = "TS-1", Name = "Test One", Status = "InProgress", DueDate = DateTime.Today.AddDays(-1), Testers = owners, Reviewers = owners, RelatedFindings = None });
 
-            // Findings have no endpoint: FindingService as the signed-in Ada would call it.
+            // Findings through FindingService, as the signed-in Ada's request calls it.
             using var scope = factory.Services.CreateScope();
             scope.ServiceProvider.GetRequiredService<IHttpContextAccessor>().HttpContext = new DefaultHttpContext { User = new ClaimsPrincipal(new ClaimsIdentity(new[] { new Claim("http://schemas.microsoft.com/identity/claims/objectidentifier", s.UserID) }, "Test")) };
             var findings = scope.ServiceProvider.GetRequiredService<IFindingService>();
