@@ -352,6 +352,7 @@ namespace GALBERIX.ISQM.Data
                 }
                 else
                 {
+                    newDTO.Id = existing.Id;
                     var existingUserNotificationIDs = existing.UserNotifications.Select(x => x.UserId).ToList();
                     newUserNotificationIDs = newUserNotificationIDs.Where(newwUserNotificationID => existingUserNotificationIDs.All(existingUserNotificationID => !existingUserNotificationID.Equals(newwUserNotificationID))).ToList();
                     if (newUserNotificationIDs.Count.IsZero())

@@ -73,7 +73,7 @@ namespace GALBERIX.ISQM.Data
                 // is written.
                 newDTO.DataUrl = await _blobService.UploadProcessFileToBlobAsync(newDTO.Id, uploadedFile);
                 newDTO.CreatedById = await _identityService.GetMyUserID();
-                newDTO.CreatedDate = newDTO.CreatedDate;
+                newDTO.CreatedDate = DateTime.Now.ToUniversalTime();
                 await context.ProcessFiles.AddAsync(newDTO);
                 await context.SaveChangesAsync();
 

@@ -80,7 +80,7 @@ namespace GALBERIX.ISQM.Data
                 newDTO.Id = Guid.NewGuid();
                 newDTO.DataUrl = await _blobService.UploadRemediationFileToBlobAsync(newDTO.Id, uploadedFile);
                 newDTO.CreatedById = await _identityService.GetMyUserID();
-                newDTO.CreatedDate = newDTO.CreatedDate;
+                newDTO.CreatedDate = DateTime.Now.ToUniversalTime();
                 await context.RemediationFiles.AddAsync(newDTO);
 
                 await context.SaveChangesAsync();
@@ -103,7 +103,7 @@ namespace GALBERIX.ISQM.Data
         }
 
         /// <summary>
-        /// Returns soft-deleted files too, unlike the list methods below.
+        /// Returns soft-deleted files too, unlike GetAllRemediationFiles below.
         /// </summary>
         public async Task<RemediationFile> GetRemediationFile(Guid id)
         {
@@ -124,11 +124,11 @@ namespace GALBERIX.ISQM.Data
             try
             {
                 var dtos = await context.RemediationFiles
-                    .Where(remediationFile => ids.Any(id => id.Equals(remediationFile.Id)) && remediationFile.IsDeleted == false)
+                    .Where(remediationFile => ids.Any(id => id.Equals(remediationFile.Id)))
                     .ToListAsync();
                 // An empty match is reported as NotFoundException rather than an empty list. Ids
-                // that are missing or deleted are skipped silently as long as at least one id
-                // matches.
+                // that are missing are skipped silently as long as at least one id matches.
+                // Soft-deleted files are found too, as GetProcessFiles finds them.
                 if (dtos.Count.IsZero()) throw new NotFoundException();
 
                 var result = _mapper.Map<IEnumerable<RemediationFile>>(dtos);

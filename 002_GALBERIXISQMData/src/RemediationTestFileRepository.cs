@@ -75,7 +75,7 @@ namespace GALBERIX.ISQM.Data
                 // delete pass later.
                 newDTO.DataUrl = await _blobService.UploadRemediationTestFileToBlobAsync(newDTO.Id, uploadedFile);
                 newDTO.CreatedById = await _identityService.GetMyUserID();
-                newDTO.CreatedDate = newDTO.CreatedDate;
+                newDTO.CreatedDate = DateTime.Now.ToUniversalTime();
                 await context.RemediationTestFiles.AddAsync(newDTO);
                 await context.SaveChangesAsync();
 

@@ -134,20 +134,27 @@ namespace GALBERIX.ISQM.Data
             // update existing
             existing.Name = updated.Name;
             existing.Description = updated.Description;
-            existing.AnalysisName = updated.AnalysisName;
-            existing.AnalysisDescription = updated.AnalysisDescription;
-            existing.AnalysisSourceId = updated.AnalysisSourceId;
+            existing.ResponseType = (int)updated.ResponseType;
+            existing.ResponseDetails = updated.ResponseDetails;
+            existing.ExternalDocumentReference = updated.ExternalDocumentReference;
             existing.Identifier = updated.Identifier;
-            existing.StatusId = updated.StatusId;
-            existing.DueDate = updated.DueDate;
-            existing.RelevantFacts = updated.RelevantFacts;
-            existing.Conclusion = updated.Conclusion;
+            existing.IsSpecificResponse = updated.IsSpecificResponse;
+            existing.ImplementationDate = updated.ImplementationDate;
+            existing.ImplementationReason = updated.ImplementationReason;
+            existing.DeactivationDate = updated.DeactivationDate;
+            existing.DeactivationReason = updated.DeactivationReason;
+            existing.InformationProducedBySystem = updated.InformationProducedBySystem;
+            existing.InformationSystem = updated.InformationSystem;
+            existing.Frequency = updated.Frequency;
+            existing.AutomationType = (int?)updated.AutomationType;
+            existing.PreventionType = (int?)updated.PreventionType;
             existing.LastModifiedById = myUserID;
             existing.LastModifiedDate = DateTime.Now.ToUniversalTime();
 
             await context.SaveChangesAsync();
 
             // owners
+            context.ResponseOwners.RemoveRange(existing.ResponseOwners.Where(existingOwner => !updated.Owners.Any(updatedOwner => existingOwner.UserId.Equals(updatedOwner.UserID))));
             List<Domain.Owner> orphanedOwners = updated.Owners.Where(updatedOwner => !existing.ResponseOwners.Any(existingOwner => existingOwner.UserId.Equals(updatedOwner.UserID))).ToList();
             foreach (Domain.Owner newOwner in orphanedOwners)
             {
@@ -193,6 +200,7 @@ namespace GALBERIX.ISQM.Data
             if (!updated.RelatedRisks.IsNull())
             {
                 List<DTOModels.ItemRelationship> existingRelatedRisks = await context.ItemRelationships.Where(x => x.SourceId == updated.ID && x.SourceType == ItemTypeEnum.Response.EnumToString() && x.TargetType == ItemTypeEnum.Risk.EnumToString()).ToListAsync();
+                context.ItemRelationships.RemoveRange(existingRelatedRisks.Where(existingRisk => !updated.RelatedRisks.Any(updatedRisk => updatedRisk.ItemID.Equals(existingRisk.TargetId))));
 
                 List<Domain.Update.UpdateRelatedItem> orphanedRelatedRisks = updated.RelatedRisks.Where(updatedRisk => !existingRelatedRisks.Any(existingRisk => existingRisk.TargetId.Equals(updatedRisk.ItemID))).ToList();
                 foreach (Domain.Update.UpdateRelatedItem relatedRisk in orphanedRelatedRisks)
@@ -212,6 +220,7 @@ namespace GALBERIX.ISQM.Data
             if (!updated.RelatedRequirements.IsNull())
             {
                 List<DTOModels.ItemRelationship> existingRelatedRequirements = await context.ItemRelationships.Where(x => x.SourceId == updated.ID && x.SourceType == ItemTypeEnum.Response.EnumToString() && x.TargetType == ItemTypeEnum.Requirement.EnumToString()).ToListAsync();
+                context.ItemRelationships.RemoveRange(existingRelatedRequirements.Where(existingRequirement => !updated.RelatedRequirements.Any(updatedRequirement => updatedRequirement.ItemID.Equals(existingRequirement.TargetId))));
 
                 List<Domain.Update.UpdateRelatedItem> orphanedRelatedRequirements = updated.RelatedRequirements.Where(updatedRequirement => !existingRelatedRequirements.Any(existingRequirement => existingRequirement.TargetId.Equals(updatedRequirement.ItemID))).ToList();
                 foreach (Domain.Update.UpdateRelatedItem relatedRequirement in orphanedRelatedRequirements)

@@ -470,13 +470,12 @@ namespace GALBERIX.ISQM.Data
             var returnObj = _mapper.Map<Domain.Risk>(dto);
 
             var possibilityOfOccurrence = context.PossibilityOfOccurrences.FirstOrDefault(possibilityOfOccurrence => possibilityOfOccurrence.Type.Equals(dto.PossibilityOfOccurrence));
-            // The returned ID is replaced by the ID of the lookup entry whose type matches the
-            // stored type. This keeps it consistent even if the stored ID and type disagree. An
-            // unmatched type throws on .Id.
-            returnObj.PossibilityOfOccurrenceID = possibilityOfOccurrence.Id.Equals(returnObj.PossibilityOfOccurrenceID) ? returnObj.PossibilityOfOccurrenceID : possibilityOfOccurrence.Id;
+            // The stored ID is kept when one is set. Only a risk without one gets the ID of the
+            // lookup entry whose type matches the stored type. An unmatched type throws on .Id.
+            returnObj.PossibilityOfOccurrenceID = returnObj.PossibilityOfOccurrenceID ?? possibilityOfOccurrence.Id;
 
             var significanceOfEffect = context.SignificanceOfEffects.FirstOrDefault(significanceOfEffect => significanceOfEffect.Type.Equals(dto.SignificanceOfEffect));
-            returnObj.SignificanceOfEffectID = significanceOfEffect.Id.Equals(returnObj.SignificanceOfEffectID) ? returnObj.SignificanceOfEffectID : significanceOfEffect.Id;
+            returnObj.SignificanceOfEffectID = returnObj.SignificanceOfEffectID ?? significanceOfEffect.Id;
 
             var owners = context.RiskOwners
                 .Join(context.ApplicationPermissions,
@@ -496,14 +495,14 @@ namespace GALBERIX.ISQM.Data
 
             returnObj.Owners = owners;
 
-            // Every relationship that targets this risk is returned as a related objective,
-            // including the parent process relationship. Each item is the source of its
-            // relationship.
-            var relatedItems = await context.ItemRelationships.Where(x => x.TargetId == returnObj.ID).ToListAsync();
+            // The process is the source of the risk's Parent link. The related objectives are the
+            // targets of the Risk->Objective links that CreateRisk writes.
+            returnObj.ProcessID = (await context.ItemRelationships.FirstOrDefaultAsync(x => x.TargetId == returnObj.ID && x.SourceType == ItemTypeEnum.Process.EnumToString() && x.RelationshipType == ItemRelationshipTypeEnum.Parent.EnumToString()))?.SourceId;
+            var relatedItems = await context.ItemRelationships.Where(x => x.SourceId == returnObj.ID && x.TargetType == ItemTypeEnum.Objective.EnumToString()).ToListAsync();
             
             returnObj.RelatedObjectives = relatedItems.Select(rItem => new Domain.RelatedItem
             {
-                ItemID = rItem.SourceId
+                ItemID = rItem.TargetId
             });
 
             return returnObj;
@@ -531,6 +530,11 @@ namespace GALBERIX.ISQM.Data
             var ownersToRemove = existing.RiskOwners.Where(existingOwner => !updated.Owners.Any(updatedOwner => existingOwner.UserId.Equals(updatedOwner.UserID)));
             context.RiskOwners.RemoveRange(ownersToRemove);
 
+            // Only a different number of owners counts as an owner change. Swapping one owner for
+            // another keeps the count the same and is not reported. The count is taken before the
+            // new owners are added to existing.RiskOwners.
+            var ownerStatement = existing.RiskOwners.Count != updated.Owners.Count();
+
             // add owners
             var ownersToAdd = updated.Owners.Where(updatedOwner => !existing.RiskOwners.Any(existingOwner => existingOwner.UserId.Equals(updatedOwner.UserID)));
             foreach (var owner in ownersToAdd)
@@ -542,9 +546,6 @@ namespace GALBERIX.ISQM.Data
                 });
 
             var notifyOwners = false;
-            // Only a different number of owners counts as an owner change. Swapping one owner for
-            // another keeps the count the same and is not reported.
-            var ownerStatement = existing.RiskOwners.Count != updated.Owners.Count();
 
             // Update item relationships
             var myUserID = (await _identityService.GetMyUserID());
@@ -554,7 +555,7 @@ namespace GALBERIX.ISQM.Data
             if (!updated.RelatedObjectives.IsNull())
             {
                 var existingObjectiveRelationships =
-                    await context.ItemRelationships.Where(x => x.TargetId == updated.ID && x.SourceType == ItemTypeEnum.Objective.EnumToString()).ToListAsync();
+                    await context.ItemRelationships.Where(x => x.SourceId == updated.ID && x.TargetType == ItemTypeEnum.Objective.EnumToString()).ToListAsync();
                 foreach (var relationship in existingObjectiveRelationships)
                     context.ItemRelationships.Remove(relationship);
 
@@ -563,11 +564,11 @@ namespace GALBERIX.ISQM.Data
                     context.ItemRelationships.Add(new Data.DTOModels.ItemRelationship
                     {
                         Id = Guid.NewGuid(),
-                        SourceId = newObjective.ItemID,
-                        SourceType = ItemTypeEnum.Objective.EnumToString(),
-                        TargetId = updated.ID,
-                        TargetType = ItemTypeEnum.Risk.EnumToString(),
-                        RelationshipType = ItemRelationshipTypeEnum.Parent.EnumToString()
+                        SourceId = updated.ID,
+                        SourceType = ItemTypeEnum.Risk.EnumToString(),
+                        TargetId = newObjective.ItemID,
+                        TargetType = ItemTypeEnum.Objective.EnumToString(),
+                        RelationshipType = ItemRelationshipTypeEnum.Related.EnumToString()
                     });
                 }
             }
@@ -606,6 +607,40 @@ namespace GALBERIX.ISQM.Data
             if (descriptionStatement)
             {
                 existing.Description = updated.Description;
+                notifyOwners = true;
+            }
+
+            var identifierStatement = existing.Identifier != updated.Identifier;
+            var identifierChangedString = identifierStatement ? $"Identifier changed, from \"{existing.Identifier}\" to \"{updated.Identifier}\"." : null;
+            if (identifierStatement)
+            {
+                existing.Identifier = updated.Identifier;
+                notifyOwners = true;
+            }
+
+            var assessmentRationaleStatement = existing.AssessmentRationale != updated.AssessmentRationale;
+            var assessmentRationaleUpdatedString = assessmentRationaleStatement ? "Assessment rationale updated." : null;
+            if (assessmentRationaleStatement)
+            {
+                existing.AssessmentRationale = updated.AssessmentRationale;
+                notifyOwners = true;
+            }
+
+            var identificationStatement = !existing.IdentificationDate.Equals(updated.IdentificationDate) || existing.IdentificationReason != updated.IdentificationReason;
+            var identificationUpdatedString = identificationStatement ? "Identification updated." : null;
+            if (identificationStatement)
+            {
+                existing.IdentificationDate = updated.IdentificationDate;
+                existing.IdentificationReason = updated.IdentificationReason;
+                notifyOwners = true;
+            }
+
+            var deactivationStatement = !existing.DeactivationDate.Equals(updated.DeactivationDate) || existing.DeactivationReason != updated.DeactivationReason;
+            var deactivationUpdatedString = deactivationStatement ? "Deactivation updated." : null;
+            if (deactivationStatement)
+            {
+                existing.DeactivationDate = updated.DeactivationDate;
+                existing.DeactivationReason = updated.DeactivationReason;
                 notifyOwners = true;
             }
 
@@ -653,6 +688,19 @@ namespace GALBERIX.ISQM.Data
                 if (riskLevelStatement) notifyOwners = true;
                 existing.RiskLevelId = newRiskLevel.ID;
             }
+            else if (!existing.RiskLevelId.Equals(updated.RiskLevelID))
+            {
+                existing.RiskLevelId = updated.RiskLevelID;
+                notifyOwners = true;
+            }
+
+            var residualRiskLevelStatement = !existing.ResidualRiskLevelId.Equals(updated.ResidualRiskLevelID);
+            var residualRiskLevelUpdatedString = residualRiskLevelStatement ? "Residual risk level updated." : null;
+            if (residualRiskLevelStatement)
+            {
+                existing.ResidualRiskLevelId = updated.ResidualRiskLevelID;
+                notifyOwners = true;
+            }
 
             var assertionStatement = !existing.AssertionLink.Equals(updated.AssertionLink);
             var assertionChangedString = assertionStatement ? $"Assertion link changed, from \"{existing.AssertionLink}\" to \"{updated.AssertionLink}\"." : null;
@@ -684,10 +732,15 @@ namespace GALBERIX.ISQM.Data
             var changeSummaryBuilder = _defaultRepository.CreateUpdateChangeSummaryBuilder(currentUser.DisplayName,
                 new[] {
                     nameChangedString,
+                    identifierChangedString,
                     descriptionUpdatedString,
+                    assessmentRationaleUpdatedString,
+                    identificationUpdatedString,
+                    deactivationUpdatedString,
                     statusChangedString,
                     possibilityOfOccurrenceUpdatedString,
                     significanceOfEffectUpdatedString,
+                    residualRiskLevelUpdatedString,
                     assertionChangedString,
                     natureUpdatedString,
                     isSignificantRiskChangedString

@@ -65,7 +65,7 @@ namespace GALBERIX.ISQM.Data
             newDTO.Id = Guid.NewGuid();
             newDTO.DataUrl = await _blobService.UploadTestFileToBlobAsync(newDTO.Id, uploadedFile);
             newDTO.CreatedById = await _identityService.GetMyUserID();
-            newDTO.CreatedDate = newDTO.CreatedDate;
+            newDTO.CreatedDate = DateTime.Now.ToUniversalTime();
 
             await context.TestFiles.AddAsync(newDTO);
             await context.SaveChangesAsync();

@@ -46,10 +46,9 @@ namespace GALBERIX.ISQM.Logic
         {
             string extension = Path.GetExtension(fileToValidate.FileName)?.TrimStart('.'); //Must remove the dot in the extension in order to match correctly
 
-            // The extension must match an enum member name exactly, case-sensitive since
-            // ignoreCase is false, so "XLSX" is rejected; a name with no extension gives an empty
-            // string, which matches no member.
-            bool embeddedIsValidExt = Enum.TryParse<ApprovedMIMETypesEnum>(extension, false, out ApprovedMIMETypesEnum _);
+            // The extension must match an enum member name, ignoring case, so "XLSX" is accepted;
+            // a name with no extension gives an empty string, which matches no member.
+            bool embeddedIsValidExt = Enum.TryParse<ApprovedMIMETypesEnum>(extension, true, out ApprovedMIMETypesEnum _);
             // Extension and MIME type are checked independently, so an .xls name sent with the
             // .xlsx MIME type still passes.
             bool mimeTypeIsValid = _approvedMimeTypes.ContainsValue(fileToValidate.ContentType);

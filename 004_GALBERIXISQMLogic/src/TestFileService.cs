@@ -53,11 +53,11 @@ namespace GALBERIX.ISQM.Logic
         private void ValidateFormFile(IFormFile fileToValidate)
         {
             // A file name with no extension yields an empty string, which fails the parse below. A
-            // name like "a.XLSX" also fails, because the parse is case-sensitive.
+            // name like "a.XLSX" passes, because the parse ignores case.
             var fileExtension = Path.GetExtension(fileToValidate.FileName)?.TrimStart('.');
             // Enum.TryParse also accepts numeric strings, so an extension of "0" or "1" parses as
             // a member of the enum.
-            bool validFileType = Enum.TryParse(fileExtension, false, out ApprovedMIMETypesEnum giveMeTheMIMEEnumFromFileExtension);
+            bool validFileType = Enum.TryParse(fileExtension, true, out ApprovedMIMETypesEnum giveMeTheMIMEEnumFromFileExtension);
             // The extension and the content type are checked independently. A ".xls" name sent
             // with the xlsx MIME type still passes.
             bool validMimeType = _approvedMimeTypes.ContainsValue(fileToValidate.ContentType);

@@ -51,16 +51,23 @@ namespace GALBERIX.ISQM.Logic
 
         private void ValidateNewTest(NewTest newTest)
         {
+            if ((newTest.Status.Equals(TestStatusEnum.NotStarted) || newTest.Status.Equals(TestStatusEnum.InProgress)) && !newTest.Conclusion.IsNull())
+                throw new UpdateConflictException(_localizer[TEXT_SAVE_CONFLICT, Core.Extensions.StringExtensions.ToSentence(nameof(newTest.Conclusion)), newTest.Conclusion.ToString().IfNullOrWhitespaceFallbackTo("Blank"), Core.Extensions.StringExtensions.ToSentence(nameof(newTest.Status)), Enum.GetName(typeof(TestStatusEnum), newTest.Status)]);
+
             // Any status past NotStarted needs a start date. A default date value counts as
             // missing, just like null.
             if (!newTest.Status.Equals(TestStatusEnum.NotStarted) && newTest.StartDate.IsNullOrDefault())
                 throw new UpdateConflictException(_localizer[TEXT_SAVE_CONFLICT, Core.Extensions.StringExtensions.ToSentence(nameof(newTest.StartDate)), newTest.StartDate, Core.Extensions.StringExtensions.ToSentence(nameof(newTest.Status)), Enum.GetName(typeof(TestStatusEnum), newTest.Status)]);
 
+            // As on update, the effectiveness and conclusion rules apply only to a test created as
+            // Reviewed, Completed or Closed.
+            if (!(newTest.Status.Equals(TestStatusEnum.Reviewed) || newTest.Status.Equals(TestStatusEnum.Closed) || newTest.Status.Equals(TestStatusEnum.Completed)))
+                return;
+
             // The branches below form an else-if chain, so only the first matching rule reports. A
             // test that breaks several rules shows one message per save. Its order is: conclusion
             // true with a false effectiveness, then missing operating effectiveness, then a
-            // missing true conclusion, then the status/conclusion mismatch, then a missing
-            // finding.
+            // missing true conclusion, then a missing finding.
             if ((!newTest.DesignEffectiveness.ToBoolean() || !newTest.OperatingEffectiveness.ToBoolean()) && newTest.Conclusion.ToBoolean().Equals(true))
             {
                 List<string> falseProperties = new List<string>();
@@ -81,9 +88,6 @@ namespace GALBERIX.ISQM.Logic
             {
                 throw new UpdateConflictException(_localizer[TEXT_SAVE_CONFLICT, Core.Extensions.StringExtensions.ToSentence(nameof(newTest.Conclusion)), newTest.Conclusion.ToString().IfNullOrWhitespaceFallbackTo("Blank"), Core.Extensions.StringExtensions.ToSentence(nameof(newTest.DesignEffectiveness)) + " & " + Core.Extensions.StringExtensions.ToSentence(nameof(newTest.OperatingEffectiveness)), "True"]);
             }
-
-            else if ((newTest.Status.Equals(TestStatusEnum.NotStarted) || newTest.Status.Equals(TestStatusEnum.InProgress)) && !newTest.Conclusion.IsNull())
-                throw new UpdateConflictException(_localizer[TEXT_SAVE_CONFLICT, Core.Extensions.StringExtensions.ToSentence(nameof(newTest.Conclusion)), newTest.Conclusion.ToString().IfNullOrWhitespaceFallbackTo("Blank"), Core.Extensions.StringExtensions.ToSentence(nameof(newTest.Status)), Enum.GetName(typeof(TestStatusEnum), newTest.Status)]);
 
             else if ((!newTest.DesignEffectiveness.ToBoolean() || (!newTest.OperatingEffectiveness.IsNull() && !newTest.OperatingEffectiveness.ToBoolean())) && newTest.FindingID.IsNull())
             {
@@ -112,8 +116,7 @@ namespace GALBERIX.ISQM.Logic
                 throw new UpdateConflictException(_localizer[TEXT_SAVE_CONFLICT, Core.Extensions.StringExtensions.ToSentence(nameof(updateTest.StartDate)), updateTest.StartDate, Core.Extensions.StringExtensions.ToSentence(nameof(updateTest.Status)), Enum.GetName(typeof(TestStatusEnum), updateTest.Status)]);
 
             // The effectiveness and conclusion rules apply only once a test reaches Reviewed,
-            // Completed or Closed. ReadyForReview and earlier states may hold partial results. For
-            // new tests the same rules apply regardless of status.
+            // Completed or Closed. ReadyForReview and earlier states may hold partial results.
             if (updateTest.Status.Equals(TestStatusEnum.Reviewed) || updateTest.Status.Equals(TestStatusEnum.Closed) || updateTest.Status.Equals(TestStatusEnum.Completed))
             {
                 if ((!updateTest.DesignEffectiveness.ToBoolean() || !updateTest.OperatingEffectiveness.ToBoolean()) && updateTest.Conclusion.ToBoolean().Equals(true))
@@ -182,7 +185,7 @@ namespace GALBERIX.ISQM.Logic
             {
                 var evaluationPeriod = _evaluationPeriodRepository.GetEvaluationPeriod(newTest.EvaluationPeriodID).Result;
                 // A due date on the period's end date is allowed, and only a later date is
-                // rejected. UpdateTest is stricter and rejects the end date itself.
+                // rejected, as in UpdateTest.
                 if (evaluationPeriod.EndDate < newTest.DueDate.ToDateTime())
                     throw new UpdateConflictException(_localizer[TEXT_DUE_DATE_CONFLICT, newTest.DueDate.ToDateTime().ToShortDateString(), evaluationPeriod.EndDate.ToShortDateString()]);
             }
@@ -245,11 +248,8 @@ namespace GALBERIX.ISQM.Logic
             if (!updateTest.DueDate.IsNull())
             {
                 var evaluationPeriod = _evaluationPeriodRepository.GetEvaluationPeriod(updateTest.EvaluationPeriodID).Result;
-                // Here a due date equal to the period end date is rejected. CreateTest accepts
-                // that same date because it uses a strict comparison. For example, with a period
-                // ending on 31 Dec, a new test may be due 31 Dec, but an updated test must be due
-                // by 30 Dec.
-                if (evaluationPeriod.EndDate <= updateTest.DueDate.ToDateTime())
+                // As in CreateTest, a due date on the period end date is allowed.
+                if (evaluationPeriod.EndDate < updateTest.DueDate.ToDateTime())
                     throw new UpdateConflictException(_localizer[TEXT_DUE_DATE_CONFLICT, updateTest.DueDate.ToDateTime().ToShortDateString(), evaluationPeriod.EndDate.ToShortDateString()]);
             }
 

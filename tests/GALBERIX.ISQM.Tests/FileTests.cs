@@ -50,7 +50,7 @@ namespace GALBERIX.ISQM.Tests
             foreach (var (kind, upload, parent, container, _) in kinds)
             {
                 Assert.Equal(204, await Upload(c, upload, "budget.xls", kind + " budget"));
-                Assert.Equal(204, await Upload(c, upload, "plan.xls", kind + " plan"));
+                Assert.Equal(204, await Upload(c, upload, "plan.XLS", kind + " plan")); // extensions in any case
 
                 var files = await c.GetJson($"/api/{kind}/All/{parent}");
                 Assert.Equal(new[] { "budget", "plan" }, files.Values("name"));
@@ -80,12 +80,15 @@ namespace GALBERIX.ISQM.Tests
                 Assert.Equal(ids, (await c.GetJson($"/api/{kind}/All/{parent}")).Values("id"));
 
                 if (batch)
+                {
+                    await c.SendJson(HttpMethod.Delete, $"/api/{kind}/{ids[1]}/true", null); // a soft-deleted file goes with the batch, blob and all
                     await c.SendJson(HttpMethod.Delete, $"/api/{kind}/BatchDelete/false", ids);
+                }
                 else
                     foreach (var id in ids)
                         await c.SendJson(HttpMethod.Delete, $"/api/{kind}/{id}/false", null);
                 Assert.Empty(await c.GetJson($"/api/{kind}/All/{parent}"));
-                Assert.False(File.Exists(Path.Combine(BlobRoot, container, ids[0])));
+                Assert.All(ids, id => Assert.False(File.Exists(Path.Combine(BlobRoot, container, id))));
                 Assert.Equal(418, await c.Status(HttpMethod.Get, $"/api/{kind}/{ids[0]}"));
             }
         }

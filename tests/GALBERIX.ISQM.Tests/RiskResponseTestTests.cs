@@ -1,10 +1,14 @@
 using System;
+using System.Data.SqlClient;
 using System.Linq;
 using System.Net.Http;
 using System.Runtime.CompilerServices;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
+using Dapper;
+using GALBERIX.ISQM.Data;
+using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -94,6 +98,71 @@ namespace GALBERIX.ISQM.Tests
         }
 
         [Fact]
+        public async Task RiskGetAndPutKeepItsProcessAndObjectiveLinks()
+        {
+            var (c, _) = await ItemSetup.SignIn(_factory);
+            var (period, component, process, _) = await ItemSetup.Period(c, "Risk links");
+            async Task<string> objective(string name) => (string)(await c.Post("/api/Objective", new { ComponentID = component, EvaluationPeriodID = period, Name = name, Identifier = name, Owners = ItemSetup.Owners, Standards = new object[0], Citations = new object[0] }))["id"];
+            var (ethics, staffing) = (await objective("OBJ-1"), await objective("OBJ-2"));
+            var body = ItemSetup.Risk(period, process, "Fraud", "RSK-1");
+            body["RelatedObjectives"] = JArray.FromObject(new[] { new { ItemID = ethics } });
+            var created = await c.Post("/api/Risk", body);
+            await c.Post("/api/Response", ItemSetup.Response(period, "Review", "RSP-1", created));
+
+            var risk = (JObject)await c.GetJson($"/api/Risk/{created["id"]}");
+            Assert.Equal((process, ethics), ((string)risk["processID"], (string)risk["relatedObjectives"].Single()["itemID"]));
+            risk["relatedObjectives"] = JArray.FromObject(new[] { new { itemID = staffing } });
+            await c.Put("/api/Risk", risk);
+            risk = (JObject)await c.GetJson($"/api/Risk/{created["id"]}");
+            Assert.Equal((process, staffing), ((string)risk["processID"], (string)risk["relatedObjectives"].Single()["itemID"]));
+        }
+
+        [Fact]
+        public async Task RiskGetKeepsTheStoredOccurrenceAndEffect()
+        {
+            var (c, _) = await ItemSetup.SignIn(_factory);
+            var (period, _, process, _) = await ItemSetup.Period(c, "Risk scores");
+            var (likely, major) = ((await c.GetJson("/api/Default/PossibilityOfOccurrence"))[2]["id"], (await c.GetJson("/api/Default/SignificanceOfEffect"))[2]["id"]);
+            var body = ItemSetup.Risk(period, process, "Fraud", "RSK-1");
+            (body["PossibilityOfOccurrenceID"], body["SignificanceOfEffectID"]) = (likely, major); // references alone, no type numbers
+            var risk = await c.GetJson($"/api/Risk/{(await c.Post("/api/Risk", body))["id"]}");
+            Assert.Equal(((string)likely, (string)major), ((string)risk["possibilityOfOccurrenceID"], (string)risk["significanceOfEffectID"]));
+        }
+
+        [Fact]
+        public async Task UpdatesAfterOwnerChangesKeepTheirChangesNoticesAndRemovals()
+        {
+            var (c, _) = await ItemSetup.SignIn(_factory);
+            var (period, _, process, _) = await ItemSetup.Period(c, "Owner changes");
+            var fraud = await c.Post("/api/Risk", ItemSetup.Risk(period, process, "Fraud", "RSK-1"));
+            var response = await c.Post("/api/Response", ItemSetup.Response(period, "Review", "RSP-1", fraud, await c.Post("/api/Risk", ItemSetup.Risk(period, process, "Outage", "RSK-2"))));
+            async Task<int> put(string kind, JToken item, Action<JObject> change)
+            {
+                var body = (JObject)await c.GetJson($"/api/{kind}/{item["id"]}");
+                change(body);
+                return await c.Status(HttpMethod.Put, $"/api/{kind}", body);
+            }
+
+            await put("Response", response, r =>
+            {
+                r["owners"] = JArray.FromObject(new[] { new { userID = ItemSetup.Ben, isPrimary = true, displayName = "Okafor, Ben", email = "ben.okafor@isqm.local" } });
+                r["relatedRisks"] = new JArray();
+            });
+            var updated = await c.GetJson($"/api/Response/{response["id"]}");
+            Assert.Equal((ItemSetup.Ben, 0), ((string)updated["owners"].Single()["userID"], updated["relatedRisks"].Count()));
+
+            foreach (var description in new[] { "first", "second" })
+                await put("Risk", fraud, r => r["description"] = description);
+            await put("Risk", fraud, r => { r["name"] = "Fraud risk"; ((JArray)r["owners"]).Add(JObject.FromObject(new { userID = ItemSetup.Ben, isPrimary = false, displayName = "Okafor, Ben", email = "ben.okafor@isqm.local" })); });
+            using (var scope = _factory.Services.CreateScope())
+            await using (var db = new SqlConnection(scope.ServiceProvider.GetRequiredService<IConnectionStringService>().GetApplicationConnectionString()))
+                Assert.Contains(await db.QueryAsync<string>("SELECT Content FROM Notification WHERE ItemID = @id", new { id = (string)fraud["id"] }), n => n.Contains("Name changed") && n.EndsWith("Owners updated."));
+            // "third" gives the same summary as "second", whose notice Ben has not had yet.
+            Assert.Equal(204, await put("Risk", fraud, r => r["description"] = "third"));
+            Assert.Equal("third", (string)(await c.GetJson($"/api/Risk/{fraud["id"]}"))["description"]);
+        }
+
+        [Fact]
         public async Task ComplexRisksTakeTheirLevelFromOccurrenceAndEffect()
         {
             var (c, _) = await ItemSetup.SignIn(_factory);
@@ -155,11 +224,11 @@ namespace GALBERIX.ISQM.Tests
         public async Task TestsAreCreatedUpdatedAndListedWithTheirTesters()
         {
             var (c, _) = await ItemSetup.SignIn(_factory);
-            var (period, _, _, _) = await ItemSetup.Period(c, "Tests");
+            var (period, _, _, raw) = await ItemSetup.Period(c, "Tests");
             var response = await c.Post("/api/Response", ItemSetup.Response(period, "Review", "RSP-1"));
             var created = await c.Post("/api/Test/true", new
             {
-                ResponseID = response["id"], EvaluationPeriodID = period, Identifier = "TST-1", Name = "Walkthrough", Status = "NotStarted",
+                ResponseID = response["id"], EvaluationPeriodID = period, Identifier = "TST-1", Name = "Walkthrough", Status = "NotStarted", DueDate = raw["endDate"], // the period's last second, saved again below
                 Testers = new[] { new { UserID = ItemSetup.Ada } }, Reviewers = new[] { new { UserID = ItemSetup.Ben } }
             });
             await c.Post("/api/Test/false", new
@@ -180,6 +249,16 @@ namespace GALBERIX.ISQM.Tests
         }
 
         [Fact]
+        public async Task NormalTestsAreCreatedNotStartedOrInProgressWithoutResults()
+        {
+            var (c, _) = await ItemSetup.SignIn(_factory);
+            var (period, _, _, _) = await ItemSetup.Period(c, "Open tests");
+            await c.Post("/api/Test/false", new { EvaluationPeriodID = period, Identifier = "TST-1", Name = "Open", Status = "NotStarted" });
+            await c.Post("/api/Test/false", new { EvaluationPeriodID = period, Identifier = "TST-2", Name = "Started", Status = "InProgress", StartDate = DateTime.Today, DesignEffectiveness = true, OperatingEffectiveness = true });
+            Assert.Equal(new[] { "Open", "Started" }, (await c.GetJson($"/api/Test/getall?evaluationPeriodID={period}")).Values("name"));
+        }
+
+        [Fact]
         public async Task ItemRulesRefuseDuplicatesRelatedDeletesAndUnknownIds()
         {
             var (c, _) = await ItemSetup.SignIn(_factory);
@@ -190,7 +269,7 @@ namespace GALBERIX.ISQM.Tests
 
             Assert.Equal(409, await c.Status(HttpMethod.Post, "/api/Risk", ItemSetup.Risk(period, process, "Fraud", "RSK-2")));
             Assert.Equal(409, await c.Status(HttpMethod.Post, "/api/Response", ItemSetup.Response(period, "Review", "RSP-2")));
-            Assert.Equal(409, await c.Status(HttpMethod.Post, "/api/Test/false", new { EvaluationPeriodID = period, Identifier = "TST-2", Name = "Open", Status = "NotStarted" }));
+            Assert.Equal(409, await c.Status(HttpMethod.Post, "/api/Test/false", new { EvaluationPeriodID = period, Identifier = "TST-2", Name = "Open", Status = "NotStarted", Conclusion = true }));
             var noPrimary = ItemSetup.Risk(period, process, "Orphan", "RSK-3");
             noPrimary["Owners"][0]["IsPrimary"] = false;
             Assert.Equal(409, await c.Status(HttpMethod.Post, "/api/Risk", noPrimary));

@@ -55,13 +55,6 @@ namespace GALBERIX.ISQM.Data.DTOModels
         public Guid? LastModifiedById { get; set; }
         public DateTime? LastModifiedDate { get; set; }
         public bool IsDeleted { get; set; }
-        public string AnalysisName { get; set; }
-        public string AnalysisDescription { get; set; }
-        public Guid? AnalysisSourceId { get; set; }
-        public int? StatusId { get; set; }
-        public DateTime? DueDate { get; set; }
-        public string RelevantFacts { get; set; }
-        public string Conclusion { get; set; }
 
         public virtual EvaluationPeriod EvaluationPeriod { get; set; }
         public virtual ICollection<ResponseOwner> ResponseOwners { get; set; }

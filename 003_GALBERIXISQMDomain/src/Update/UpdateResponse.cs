@@ -133,19 +133,5 @@ namespace GALBERIX.ISQM.Domain.Update
         /// Related Findings
         /// </summary>
         public IEnumerable<UpdateRelatedItem> RelatedFindings { get; set; }
-
-        public string AnalysisName { get; set; }
-
-        public string AnalysisDescription { get; set; }
-
-        public Guid? AnalysisSourceId { get; set; }
-
-        public int? StatusId { get; set; }
-
-        public DateTime? DueDate { get; set; }
-
-        public string RelevantFacts { get; set; }
-
-        public string Conclusion { get; set; }
     }
 }

@@ -102,14 +102,7 @@ CREATE TABLE [dbo].[Response] (
     [AutomationType] int NULL,
     [PreventionType] int NULL,
     [CreatedById] uniqueidentifier NULL, [CreatedDate] datetime2 NULL, [LastModifiedById] uniqueidentifier NULL, [LastModifiedDate] datetime2 NULL,
-    [IsDeleted] bit NOT NULL,
-    [AnalysisName] nvarchar(max) NULL,
-    [AnalysisDescription] nvarchar(max) NULL,
-    [AnalysisSourceId] uniqueidentifier NULL,
-    [StatusId] int NULL,
-    [DueDate] datetime2 NULL,
-    [RelevantFacts] nvarchar(max) NULL,
-    [Conclusion] nvarchar(max) NULL
+    [IsDeleted] bit NOT NULL
 );
 
 CREATE TABLE [dbo].[Test] (
