@@ -51,6 +51,14 @@ namespace GALBERIX.ISQM.Data
                 risks = risks.Where(risk => riskResponseMatrixRequest.RiskLevelIDs.Any(riskLevelID => riskLevelID.Equals(risk.RiskLevelId)))
                     .ToList();
 
+            // The occurrence and effect filters run the same way on the stored IDs.
+            if (!riskResponseMatrixRequest.PossibilityOfOccurrenceIDs.IsNull() && !riskResponseMatrixRequest.PossibilityOfOccurrenceIDs.Count().IsZero())
+                risks = risks.Where(risk => riskResponseMatrixRequest.PossibilityOfOccurrenceIDs.Any(possibilityOfOccurrenceID => possibilityOfOccurrenceID.Equals(risk.PossibilityOfOccurrenceId)))
+                    .ToList();
+            if (!riskResponseMatrixRequest.SignificanceOfEffectIDs.IsNull() && !riskResponseMatrixRequest.SignificanceOfEffectIDs.Count().IsZero())
+                risks = risks.Where(risk => riskResponseMatrixRequest.SignificanceOfEffectIDs.Any(significanceOfEffectID => significanceOfEffectID.Equals(risk.SignificanceOfEffectId)))
+                    .ToList();
+
             List<RiskData> riskData = _mapper.Map<List<RiskData>>(risks);
             List<RiskLevel> riskLevels = await context.RiskLevels.Where(riskLevel => !riskLevel.IsDeleted).ToListAsync();
 

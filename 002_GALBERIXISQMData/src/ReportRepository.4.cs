@@ -127,7 +127,7 @@ namespace GALBERIX.ISQM.Data
 
                 // The objective list is narrowed only when objectives alone are filtered; when
                 // activity IDs are also given, every objective of the period stays loaded, and the
-                // row loops below then skip the objective branch.
+                // row loops below then skip the objectives not asked for.
                 if (riskHeatMapReportRequest.ObjectiveIDs.Count() != 0 && riskHeatMapReportRequest.ProcessIDs.Count() == 0)
                 {
                     objectives = objectives.Where((GALBERIX.ISQM.Data.DTOModels.Objective objective) => riskHeatMapReportRequest.ObjectiveIDs.Any((Guid objectiveID) => objectiveID.Equals(objective.Id))).ToList();
@@ -281,9 +281,9 @@ namespace GALBERIX.ISQM.Data
                         continue;
                     }
 
-                    // Activity risks are used only when no objective filter is given; with an
-                    // objective filter, rows come only from the objective branch below.
-                    if (riskHeatMapReportRequest.ObjectiveIDs.Count() == 0)
+                    // Activity risks are used unless only an objective filter is given; then rows
+                    // come only from the objective branch below.
+                    if (riskHeatMapReportRequest.ObjectiveIDs.Count() == 0 || riskHeatMapReportRequest.ProcessIDs.Count() != 0)
                     {
                         foreach (GALBERIX.ISQM.Domain.Report.ProcessData process in component.Processes)
                         {
@@ -325,10 +325,10 @@ namespace GALBERIX.ISQM.Data
                         }
                     }
 
-                    // Objective risks are used only when no activity filter is given; with neither
-                    // filter, both branches run and the shared duplicate check keeps each risk
-                    // once.
-                    if (!riskHeatMapReportRequest.ProcessIDs.Any())
+                    // Objective risks are used unless only an activity filter is given; with both
+                    // filters or neither, both branches run and the shared duplicate check keeps
+                    // each risk once.
+                    if (!riskHeatMapReportRequest.ProcessIDs.Any() || riskHeatMapReportRequest.ObjectiveIDs.Any())
                     {
                         foreach (ObjectiveData objective in component.Objectives)
                         {

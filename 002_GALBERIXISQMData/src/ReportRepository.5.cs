@@ -141,8 +141,8 @@ namespace GALBERIX.ISQM.Data
                 // A requirement is linked to a response with the response as SourceId and the
                 // requirement as TargetId. Requirement ids are not part of the relationship query.
                 // These links are reached only because response ids appear in its SourceId test.
-                // Requirements are never filtered by the request, so every requirement under a
-                // selected component contributes its responses.
+                // Without a process or objective filter, every requirement under a selected
+                // component contributes its responses.
                 requirement.Responses = responseData.Join(relatedItems, response => response.ID, relatedItem => relatedItem.SourceId, (response, relatedItem) => new { response, relatedItem }).Where(output => requirement.ID == output.relatedItem.TargetId).Select(output => output.response).Distinct().ToList();
             });
 
@@ -170,6 +170,9 @@ namespace GALBERIX.ISQM.Data
                 // Iterate over every Requirement.
                 foreach (RequirementData requirement in component.Requirements)
                 {
+                    // Skip the Requirements when filtered by Process or Objective ids: only the Responses reached through those belong in the report.
+                    if (!responseReportRequest.ProcessIDs.Count().IsZero() || !responseReportRequest.ObjectiveIDs.Count().IsZero()) continue;
+
                     // Iterate over every Requirement Response.
                     foreach (ResponseData response in requirement.Responses)
                     {

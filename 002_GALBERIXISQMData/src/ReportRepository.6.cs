@@ -95,6 +95,9 @@ namespace GALBERIX.ISQM.Data
 
                     foreach (var risk in objective.Risks)
                     {
+                        // Each risk starts from the objective's row.
+                        tableRow = new ObjectivesReportTableRow { Objective = objective.Name, ObjectiveDescription = objective.Description, ObjectiveID = objective.ID };
+
                         if ((request.WithFindings || request.WithDeficiencies) && risk.Responses.Count().IsZero())
                             continue;
 
@@ -186,13 +189,10 @@ namespace GALBERIX.ISQM.Data
                         if (risk.Responses.Count().IsZero())
                             objectivesReportData.Add(tableRow);
 
-                        // totalRisks is shared across components and keyed by ID. A risk already
-                        // counted skips the componentRisks step below, so it adds to the count
-                        // only of the first component that reaches it.
-                        if (!totalRisks.Count.IsZero() && totalRisks.Any(data => data.ID.Equals(risk.ID)))
-                            continue;
-
-                        totalRisks.Add(risk);
+                        // totalRisks is shared across components and keyed by ID; componentRisks
+                        // counts each risk once for every component that reaches it.
+                        if (totalRisks.Count.IsZero() || !totalRisks.Any(data => data.ID.Equals(risk.ID)))
+                            totalRisks.Add(risk);
 
                         if (!componentRisks.Count.IsZero() && componentRisks.Any(data => data.ID.Equals(risk.ID)))
                             continue;
@@ -204,7 +204,7 @@ namespace GALBERIX.ISQM.Data
                         objectivesReportData.Add(tableRow);
                 }
 
-                // Only components with at least one newly counted risk get an entry.
+                // Only components with at least one risk get an entry.
                 if (componentRisks.Count > 0)
                     componentsWithRisks.Add(component.Name, componentRisks.Count);
             }

@@ -112,8 +112,8 @@ namespace GALBERIX.ISQM.Data
                 IsSpecificResponse = response.IsSpecificResponse,
                 InformationProducedBySystem = response.InformationProducedBySystem,
                 InformationSystem = response.InformationSystem,
-                AutomationType = response.AutomationType == AutomationTypeEnum.ManualITDependent ? manualITDependent : response.AutomationType.EnumToString().ToSentence(true),
-                PreventionType = response.PreventionType.EnumToString().ToSentence(true)
+                AutomationType = response.AutomationType == AutomationTypeEnum.ManualITDependent ? manualITDependent : response.AutomationType?.EnumToString().ToSentence(true),
+                PreventionType = response.PreventionType?.EnumToString().ToSentence(true)
             };
         }
     }

@@ -110,9 +110,9 @@ namespace GALBERIX.ISQM.Data
         }
                 
         /// <summary>
-        /// Returns every non-deleted component of the evaluation period, without filtering by user
-        /// or search text. Each component gets counts of the requirements, objectives and component
-        /// activities it is linked to as source.
+        /// Returns every non-deleted component of the evaluation period whose name holds the search
+        /// text, without filtering by user. Each component gets counts of the non-deleted
+        /// requirements, objectives and component activities it is linked to as source.
         /// </summary>
         public async Task<UserComponents> GetUserComponents(GetUserItems request)
         {
@@ -126,10 +126,11 @@ namespace GALBERIX.ISQM.Data
                     .Where(component => component.EvaluationPeriodId == request.EvaluationPeriodID && !component.IsDeleted)
                     .ToListAsync();
 
-                var userComponents = _mapper.Map<List<UserComponent>>(existingComponents);
+                var userComponents = _mapper.Map<List<UserComponent>>(existingComponents.Where(component => request.SearchConditions.IsNullOrWhiteSpace() || component.Name.Contains(request.SearchConditions)).ToList());
 
-                // Gets the relationships in which the Components are the source
-                List<ItemRelationship> userItemRelationships = await context.ItemRelationships.Where(itemRelationship => userComponents.Select(userComponent => userComponent.ID).Contains(itemRelationship.SourceId))
+                // Gets the relationships in which the Components are the source and the target is not deleted
+                List<ItemRelationship> userItemRelationships = await context.ItemRelationships.Where(itemRelationship => userComponents.Select(userComponent => userComponent.ID).Contains(itemRelationship.SourceId)
+                    && (context.Requirements.Any(requirement => requirement.Id == itemRelationship.TargetId && !requirement.IsDeleted) || context.Objectives.Any(objective => objective.Id == itemRelationship.TargetId && !objective.IsDeleted) || context.Processes.Any(process => process.Id == itemRelationship.TargetId && !process.IsDeleted)))
                     .ToListAsync();
 
                 // Relationships are de-duplicated by Id before counting, so a row matched more

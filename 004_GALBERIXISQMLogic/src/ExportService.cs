@@ -949,7 +949,14 @@ namespace GALBERIX.ISQM.Logic
                 _mapper.Map<ExportResponseReport>(responseReport)
             };
 
-            var tableRows = _mapper.Map<List<ResponseReportTableRow>>(responseReport.ReportData);
+            var tableRows = new List<ExportResponseReportTableRow>();
+
+            foreach (var reportTableRow in responseReport.ReportData)
+            {
+                var exportRow = _mapper.Map<ExportResponseReportTableRow>(reportTableRow);
+                exportRow.IsSpecificResponse = reportTableRow.IsSpecificResponse ? _sharedLocalizer[TEXT_YES] : _sharedLocalizer[TEXT_NO];
+                tableRows.Add(exportRow);
+            }
 
             var dataTables = new List<DTODataTable>
             {

@@ -53,6 +53,17 @@ namespace GALBERIX.ISQM.Tests
         }
 
         [Fact]
+        public async Task MyComponentsCountOnlyUndeletedItemsAndFollowTheSearch()
+        {
+            var s = await _factory.Seeded();
+            var dropped = (string)(await s.Post("/api/Objective", new { s.ComponentID, EvaluationPeriodID = s.PeriodID, Name = "Obj Dropped", Identifier = "OB-8", Owners = new[] { new { s.UserID, IsPrimary = true } }, Standards = ItemSeed.None, Citations = ItemSeed.None }))["id"];
+            await s.Ada.SendJson(HttpMethod.Delete, $"/api/Objective/{dropped}/true", null);
+
+            Assert.Equal(2, (int)(await MyItems(s.Ada, "Components", s))["components"].Single()["objectivesCount"]);
+            Assert.Empty((await MyItems(s.Ada, "Components", s, "no such name"))["components"]);
+        }
+
+        [Fact]
         public async Task AdminContentSearchFindsItemsTheirRelatedItemsAndOwners()
         {
             var s = await _factory.Seeded();

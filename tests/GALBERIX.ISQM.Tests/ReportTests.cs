@@ -39,12 +39,12 @@ namespace GALBERIX.ISQM.Tests
 
         public async Task<JToken> Post(string url, object body) => await Ada.SendJson(HttpMethod.Post, url, body);
 
-        public static async Task<ItemSeed> Create(IsqmFactory factory)
+        public static async Task<ItemSeed> Create(IsqmFactory factory, int yearsAhead = 0)
         {
             var s = new ItemSeed { Ada = await factory.SignIn("Ada") };
             s.UserID = (string)(await s.Ada.GetJson("/GetCurrentUser"))["userID"];
             var owners = new[] { new { UserID = s.UserID, IsPrimary = true } };
-            s.PeriodID = (string)(await s.Post("/api/EvaluationPeriod", new { Description = "FY", StartDate = DateTime.Today.AddDays(-30), EndDate = DateTime.Today.AddDays(300) }))["id"];
+            s.PeriodID = (string)(await s.Post("/api/EvaluationPeriod", new { Description = "FY", StartDate = DateTime.Today.AddYears(yearsAhead).AddDays(-30), EndDate = DateTime.Today.AddYears(yearsAhead).AddDays(300) }))["id"];
             var standard = new[] { new { ID = (string)(await s.Post("/api/Default/standard", new { Name = "ISQM 1" }))["id"] } };
             var riskLevel = (string)(await s.Ada.GetJson("/api/Default/risklevel")).First["id"];
             s.ComponentID = (string)(await s.Post("/api/Component", new { EvaluationPeriodID = s.PeriodID, Number = 1, Name = "Governance", Owners = owners }))["id"];
@@ -185,6 +185,50 @@ namespace GALBERIX.ISQM.Tests
             var report = await Report("ResponseReport");
             Assert.Equal(new[] { "Resp One" }, Column(report["reportData"], "name"));
             Assert.Equal("1", (string)report["cumulativeResponseBarGraphData"].Single(bar => (string)bar["label"] == "Control")["value"]);
+        }
+
+        [Fact]
+        public async Task ResponseReportCountsOnlySetTypesKeepsToTheObjectiveFilterAndExportsItsCounts()
+        {
+            var s = await _factory.Seeded();
+            var report = await Report("ResponseReport");
+            Assert.All(report["preventativeVsDetectiveResponseBarGraphData"].Concat(report["manualVsAutomatedResponseBarGraphData"]), bar => Assert.Equal("0", (string)bar["value"]));
+            Assert.Empty((await Report("ResponseReport", new { ObjectiveIDs = new[] { s.ID["Obj Two"] } }))["reportData"]);
+
+            var workbook = await ItemSeed.Workbook(await s.Ada.PostAsync("/api/Export/ResponseReport", new StringContent(s.Request().ToString(), System.Text.Encoding.UTF8, "application/json")));
+            Assert.Equal(new[] { "1", "1", "0", "0", "1", "0", "0", "0", "0", "0" }, workbook["Report"][1].Skip(1));
+            Assert.Equal(new[] { "Name", "Resp One", "Yes" }, new[] { workbook["Response report"][0][0], workbook["Response report"][1][0], workbook["Response report"][1][Array.IndexOf(workbook["Response report"][0], "Is Specific Response")] });
+        }
+
+        [Fact]
+        public async Task ObjectivesReportCountsASharedRiskForEachComponentAndGivesARisklessRiskItsObjectiveRow()
+        {
+            // A period of its own (a year on), where Risk 3 and Risk 4, each with a response, concern Obj One and Resources' Obj Three.
+            var s = await ItemSeed.Create(_factory, 1);
+            var owners = new[] { new { s.UserID, IsPrimary = true } };
+            var resources = (string)(await s.Post("/api/Component", new { EvaluationPeriodID = s.PeriodID, Number = 2, Name = "Resources", Owners = owners }))["id"];
+            var three = (string)(await s.Post("/api/Objective", new { ComponentID = resources, EvaluationPeriodID = s.PeriodID, Name = "Obj Three", Identifier = "OB-3", Owners = owners, Standards = ItemSeed.None, Citations = ItemSeed.None }))["id"];
+            foreach (var number in new[] { 3, 4 })
+            {
+                var risk = (string)(await s.Post("/api/Risk", new { s.ProcessID, EvaluationPeriodID = s.PeriodID, Name = $"Risk {number}", Identifier = $"RK-{number}", RiskLevelID = (string)(await s.Ada.GetJson("/api/Default/risklevel")).First["id"], AssessmentRationale = "r", IdentificationDate = DateTime.Today, IdentificationReason = "i", Owners = owners, RelatedObjectives = new[] { new { ItemID = s.ID["Obj One"] }, new { ItemID = three } }, RelatedResponses = ItemSeed.None, RelatedFindings = ItemSeed.None }))["id"];
+                await s.Post("/api/Response", new { EvaluationPeriodID = s.PeriodID, Name = $"Resp {number}", Identifier = $"RS-{number}", ResponseType = "Control", ResponseDetails = "d", IsSpecificResponse = true, ImplementationDate = DateTime.Today, ImplementationReason = "i", Owners = owners, RelatedRisks = new[] { new { ItemID = risk } }, RelatedRequirements = ItemSeed.None, RelatedFindings = ItemSeed.None });
+            }
+            // The risk Obj Three reads last loses its response.
+            var last = (await s.Post("/api/Report/ObjectivesReport", s.Request()))["reportData"].Last(row => (string)row["objective"] == "Obj Three");
+            await s.Ada.SendJson(HttpMethod.Delete, $"/api/Response/{(string)last["responseID"]}/true", null);
+
+            var report = await s.Post("/api/Report/ObjectivesReport", s.Request());
+            Assert.Equal(new[] { "Governance 3", "Resources 2" }, report["componentBreakdownBarGraphData"].Select(bar => $"{bar["label"]} {bar["value"]}").OrderBy(bar => bar));
+            Assert.Contains(report["reportData"], row => (string)row["objective"] == "Obj Three" && (string)row["response"] == null);
+        }
+
+        [Fact]
+        public async Task RiskResponseMatrixFiltersByOccurrenceAndTheHeatMapTakesAProcessAndAnObjectiveTogether()
+        {
+            var s = await _factory.Seeded();
+            var likely = (string)(await s.Ada.GetJson("/api/Default/PossibilityOfOccurrence")).Single(occurrence => (string)occurrence["name"] == "Likely")["id"];
+            Assert.Empty((await Report("RiskResponseMatrixData", new { PossibilityOfOccurrenceIDs = new[] { likely } }))["riskData"]);
+            Assert.Contains("Risk One", Column((await Report("RiskHeatMapData", new { ProcessIDs = new[] { s.ProcessID }, ObjectiveIDs = new[] { s.ID["Obj One"] } }))["reportData"], "name"));
         }
 
         [Fact]

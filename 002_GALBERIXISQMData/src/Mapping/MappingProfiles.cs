@@ -11,6 +11,7 @@ using GALBERIX.ISQM.Domain.Report;
 using GALBERIX.ISQM.Domain.UserItemManagement;
 using System;
 using System.Data.SqlClient;
+using System.Linq;
 using DataApplicationSetting = GALBERIX.ISQM.Data.DTOModels.ApplicationSetting;
 using DataApplicationPermission = GALBERIX.ISQM.Data.DTOModels.ApplicationPermission;
 using DataRole = GALBERIX.ISQM.Data.DTOModels.Role;
@@ -866,7 +867,16 @@ namespace GALBERIX.ISQM.Data.Mapping
             CreateMap<RiskHeatMapReportTableRow, ExportRiskHeatMapReportTableRow>();
             CreateMap<ExportRiskHeatMapReportTableRow, RiskHeatMapReportTableRow>();
 
-            CreateMap<ResponseReport, ExportResponseReport>();
+            // Each bar graph segment's count goes to the summary column named as its label.
+            CreateMap<ResponseReport, ExportResponseReport>()
+                .ForMember(dest => dest.Policy, opt => opt.MapFrom(src => src.CumulativeResponseBarGraphData.Single(segment => segment.Label == nameof(ResponseTypeEnum.Policy)).Value))
+                .ForMember(dest => dest.Procedure, opt => opt.MapFrom(src => src.CumulativeResponseBarGraphData.Single(segment => segment.Label == nameof(ResponseTypeEnum.Procedure)).Value))
+                .ForMember(dest => dest.Control, opt => opt.MapFrom(src => src.CumulativeResponseBarGraphData.Single(segment => segment.Label == nameof(ResponseTypeEnum.Control)).Value))
+                .ForMember(dest => dest.Preventative, opt => opt.MapFrom(src => src.PreventativeVsDetectiveResponseBarGraphData.Single(segment => segment.Label == nameof(PreventionTypeEnum.Preventative)).Value))
+                .ForMember(dest => dest.Detective, opt => opt.MapFrom(src => src.PreventativeVsDetectiveResponseBarGraphData.Single(segment => segment.Label == nameof(PreventionTypeEnum.Detective)).Value))
+                .ForMember(dest => dest.Manual, opt => opt.MapFrom(src => src.ManualVsAutomatedResponseBarGraphData.Single(segment => segment.Label == nameof(AutomationTypeEnum.Manual)).Value))
+                .ForMember(dest => dest.Automated, opt => opt.MapFrom(src => src.ManualVsAutomatedResponseBarGraphData.Single(segment => segment.Label == nameof(AutomationTypeEnum.Automated)).Value))
+                .ForMember(dest => dest.ManualITDependent, opt => opt.MapFrom(src => src.ManualVsAutomatedResponseBarGraphData.Single(segment => segment.Label == nameof(AutomationTypeEnum.ManualITDependent)).Value));
             CreateMap<ExportResponseReport, ResponseReport>();
             CreateMap<ResponseReportTableRow, ExportResponseReportTableRow>();
             CreateMap<ExportResponseReportTableRow, ResponseReportTableRow>();

@@ -17,12 +17,17 @@ namespace GALBERIX.ISQM.Domain.Export
         public int SpecifiedResponses { get; set; }
 
         /// <summary>
-        /// Each graph is a sequence of segments; the totals above are held separately from these
-        /// segments.
+        /// The count of each bar graph segment, one column each, as the other report summaries
+        /// show their counts.
         /// </summary>
-        public IEnumerable<BarGraphSegment> CumulativeResponseBarGraphData { get; set; }
-        public IEnumerable<BarGraphSegment> PreventativeVsDetectiveResponseBarGraphData { get; set; }
-        public IEnumerable<BarGraphSegment> ManualVsAutomatedResponseBarGraphData { get; set; }
+        public int Policy { get; set; }
+        public int Procedure { get; set; }
+        public int Control { get; set; }
+        public int Preventative { get; set; }
+        public int Detective { get; set; }
+        public int Manual { get; set; }
+        public int Automated { get; set; }
+        public int ManualITDependent { get; set; }
     }
 
     /// <summary>
@@ -35,10 +40,7 @@ namespace GALBERIX.ISQM.Domain.Export
         public string Description { get; set; }
         public string ResponseType { get; set; }
         public string ResponseDetails { get; set; }
-        /// <summary>
-        /// Kept as a boolean, so the export layer decides how it displays.
-        /// </summary>
-        public bool IsSpecificResponse { get; set; }
+        public string IsSpecificResponse { get; set; }
         public string Frequency { get; set; }
         public string InformationProducedBySystem { get; set; }
         public string InformationSystem { get; set; }

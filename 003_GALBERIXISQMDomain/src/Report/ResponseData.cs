@@ -19,8 +19,8 @@ namespace GALBERIX.ISQM.Domain.Report
         public string Frequency { get; set; }
         public string InformationProducedBySystem { get; set; }
         public string InformationSystem { get; set; }
-        public AutomationTypeEnum AutomationType { get; set; }
-        public PreventionTypeEnum PreventionType { get; set; }
+        public AutomationTypeEnum? AutomationType { get; set; }
+        public PreventionTypeEnum? PreventionType { get; set; }
         public IEnumerable<RiskData> Risks { get; set; }
         public IEnumerable<TestData> Tests { get; set; }
         public IEnumerable<FindingData> Findings { get; set; }
