@@ -84,12 +84,15 @@ namespace GALBERIX.ISQM.Data
                 //bulk operations not supported by SQL EF Core Provider
                 foreach (NewCitation newCitation in newCitations)
                 {
-                    //Create a new DTO and give it a new ID
+                    //Create a new DTO and give it a new ID; a citation sent with its ID is stored already and only returned
                     DTOModels.Citation newDTO = _mapper.Map<DTOModels.Citation>(newCitation);
-                    newDTO.Id = Guid.NewGuid();
+                    if (newDTO.Id == Guid.Empty)
+                    {
+                        newDTO.Id = Guid.NewGuid();
 
-                    //Save new DTO and return
-                    await context.Citations.AddAsync(newDTO);
+                        //Save new DTO and return
+                        await context.Citations.AddAsync(newDTO);
+                    }
                     // The returned objects are mapped before saving, using the Guid set here, so
                     // they already carry the IDs that will be stored.
                     citations.Add(_mapper.Map<Domain.Citation>(newDTO));
@@ -109,7 +112,7 @@ namespace GALBERIX.ISQM.Data
             }
 
             //Log Changes
-            await _auditControlChangeRepository.BatchLogEntityChanges(Domain.AuditChangeTypeEnum.Create, citations);
+            await _auditControlChangeRepository.BatchLogEntityChanges(Domain.AuditChangeTypeEnum.Create, citations.Where(citation => newCitations.All(newCitation => newCitation.ID != citation.ID)));
 
             return citations;
         }

@@ -436,8 +436,8 @@ namespace GALBERIX.ISQM.Data
                                           .ToList();
 
                 // Related items are relationships where this component is the source; parent
-                // items, below, are those where it is the target. ItemType is fixed to "Component"
-                // in both, whatever the stored source or target type is.
+                // items, below, are those where it is the target. ItemType is the stored target or
+                // source type.
                 returnObj.RelatedItems = context.ItemRelationships
                                           .Join(context.RelationshipTypes,
                                                 r => r.RelationshipType,
@@ -448,7 +448,7 @@ namespace GALBERIX.ISQM.Data
                                                     rt
                                                 })
                                             .Where(output => output.r.SourceId == returnObj.ID)
-                                            .Select(output => new RelatedItem { ItemRelationshipID = output.r.Id, ItemID = output.r.TargetId, ItemTypeID = output.r.TargetType, ItemType = "Component", Name = output.r.Name, Number = output.r.Number, RelationshipDescriptionID = output.r.RelationshipDescription, RelationshipType = output.r.RelationshipType, RelationshipTypeDescription = output.rt.Description })
+                                            .Select(output => new RelatedItem { ItemRelationshipID = output.r.Id, ItemID = output.r.TargetId, ItemTypeID = output.r.TargetType, ItemType = output.r.TargetType, Name = output.r.Name, Number = output.r.Number, RelationshipDescriptionID = output.r.RelationshipDescription, RelationshipType = output.r.RelationshipType, RelationshipTypeDescription = output.rt.Description })
                                             .ToList();
 
                 returnObj.ParentItems = context.ItemRelationships
@@ -461,7 +461,7 @@ namespace GALBERIX.ISQM.Data
                                                     rd
                                                 })
                                                 .Where(output => output.r.TargetId == returnObj.ID)
-                                                .Select(output => new ParentItem { ItemRelationshipID = output.r.Id, ItemID = output.r.SourceId, ItemTypeID = output.r.SourceType, ItemType = "Component", Name = output.r.Name, Number = output.r.Number, RelationshipDescriptionID = output.r.RelationshipDescription, RelationshipType = output.r.RelationshipType, RelationshipDescription = output.rd.Description })
+                                                .Select(output => new ParentItem { ItemRelationshipID = output.r.Id, ItemID = output.r.SourceId, ItemTypeID = output.r.SourceType, ItemType = output.r.SourceType, Name = output.r.Name, Number = output.r.Number, RelationshipDescriptionID = output.r.RelationshipDescription, RelationshipType = output.r.RelationshipType, RelationshipDescription = output.rd.Description })
                                                 .ToList();
             }
 
@@ -492,7 +492,8 @@ namespace GALBERIX.ISQM.Data
                     if (existing.IsNull()) throw new NotFoundException();
 
                     //validations
-                    if (updated.Owners.Any(updatedOwner => !existing.ComponentOwners.Any(existingOwner => existingOwner.UserId.Equals(updatedOwner.UserID))))
+                    if (updated.Owners.Any(updatedOwner => !existing.ComponentOwners.Any(existingOwner => existingOwner.UserId.Equals(updatedOwner.UserID) && existingOwner.IsPrimary == updatedOwner.IsPrimary))
+                        || existing.ComponentOwners.Any(existingOwner => !updated.Owners.Any(updatedOwner => updatedOwner.UserID.Equals(existingOwner.UserId))))
                     {
                         ownershipChanged = true;
                     }

@@ -550,7 +550,7 @@ namespace GALBERIX.ISQM.Data
                     if (updated.Owners.All(updatedOwner => !existingOwner.UserId.Equals(updatedOwner.UserID)))
                         context.ObjectiveOwners.Remove(existingOwner);
 
-                // Compare updated owners with existing and add any that aren't already in the collection
+                // Compare updated owners with existing and add any that aren't already in the collection; those that are take the sent primary flag
                 foreach (UpdateOwner updatedOwner in updated.Owners)
                     if (existingOwners.All(existingOwner => !existingOwner.UserId.Equals(updatedOwner.UserID)))
                         context.ObjectiveOwners.Add(new ObjectiveOwner
@@ -559,6 +559,8 @@ namespace GALBERIX.ISQM.Data
                             UserId = updatedOwner.UserID,
                             IsPrimary = updatedOwner.IsPrimary
                         });
+                    else
+                        existingOwners.First(existingOwner => existingOwner.UserId.Equals(updatedOwner.UserID)).IsPrimary = updatedOwner.IsPrimary;
 
                 #endregion
 
@@ -656,9 +658,7 @@ namespace GALBERIX.ISQM.Data
 
                 returnObj.Standards = standards;
 
-                // BatchCreateCitations is called a second time here to build the returned
-                // citations.
-                returnObj.Citations = await _citationRepository.BatchCreateCitations(updated.Citations);
+                returnObj.Citations = newCitations;
                 #endregion
 
                 #endregion
@@ -912,8 +912,7 @@ namespace GALBERIX.ISQM.Data
             await using var context = new ApplicationContext(_connectionStringService);
             var returnval = new List<Objective>();
          
-            // Unlike GetAllObjectives, this does not filter out soft-deleted objectives.
-            var existingObjectives = context.Objectives.Where(r => r.EvaluationPeriodId == getAllObjectivesByComponents.EvaluationPeriodID).ToList();
+            var existingObjectives = context.Objectives.Where(r => r.EvaluationPeriodId == getAllObjectivesByComponents.EvaluationPeriodID && r.IsDeleted == false).ToList();
             var existingItemRelationships = context.ItemRelationships.Where(itemRelationship => itemRelationship.RelationshipType == ItemRelationshipTypeEnum.Parent.EnumToString()).ToList();
             var existingComponents = context.Components.ToList();
 
@@ -945,9 +944,9 @@ namespace GALBERIX.ISQM.Data
                     (filteredObjective, objectiveStandard) => new { filteredObjective.filteredObjective.objective, objectiveStandard = objectiveStandard ?? new ObjectiveStandard() })
                 .Where(x =>
                 {
-                    // Only objectives that are the target of some Parent relationship are kept,
-                    // whatever their component.
-                    var objectiveIsRelatedToStandard = existingItemRelationships.Any(itemRelationship => itemRelationship.TargetId == x.objective.Id);
+                    // Only objectives that are the target of a Parent relationship from one of the
+                    // given components are kept.
+                    var objectiveIsRelatedToStandard = existingItemRelationships.Any(itemRelationship => itemRelationship.TargetId == x.objective.Id && getAllObjectivesByComponents.ComponentIDs.Contains(itemRelationship.SourceId));
 
                     // We have to make sure there aren't any duplicates because objectives can be related to
                     // multiple standards or the same standard, and if we don't take this extra step, then the

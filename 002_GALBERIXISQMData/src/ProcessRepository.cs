@@ -462,8 +462,8 @@ namespace GALBERIX.ISQM.Data
         }
 
         /// <summary>
-        /// Replaces the name, description, full owner set and parent component of a process. Names
-        /// must be unique among non-deleted processes, checked across all evaluation periods.
+        /// Replaces the name, identifier, description, narrative, full owner set and parent component
+        /// of a process. Names must be unique among the non-deleted processes of its evaluation period.
         /// </summary>
         public async Task UpdateProcess(UpdateProcess updated)
         {
@@ -479,11 +479,13 @@ namespace GALBERIX.ISQM.Data
                 Guid myUserID = await _identityService.GetMyUserID();
                 // The process itself is excluded from the check, so saving without renaming does
                 // not count as a duplicate. Deleted processes never count as duplicates.
-                if (context.Processes.Where(x => x.Name == updated.Name && x.IsDeleted == false && x.Id != updated.ID).ToList().Count > 0)
+                if (context.Processes.Where(x => x.Name == updated.Name && x.IsDeleted == false && x.Id != updated.ID && x.EvaluationPeriodId == existing.EvaluationPeriodId).ToList().Count > 0)
                     throw new Core.Exceptions.DuplicateException();
 
                 existing.Name = updated.Name;
+                existing.Identifier = updated.Identifier;
                 existing.Description = updated.Description;
+                existing.Narrative = updated.Narrative;
                 existing.LastModifiedById = myUserID;
                 existing.LastModifiedDate = DateTime.Now.ToUniversalTime();
 
@@ -746,6 +748,7 @@ namespace GALBERIX.ISQM.Data
                 ICollection<DTOModels.Process> allData = context.Processes.ToList();
                 ICollection<DTOModels.Component> allComponents = context.Components.Where(component => component.IsDeleted == false).ToList();
                 ICollection<DTOModels.Component> relevantComponents = new List<DTOModels.Component>();
+                var existingAppPermissions = context.ApplicationPermissions.ToList();
 
                 //Only take the relevant Components (based on getAllProcessesByComponents.ComponentIDs)
                 foreach (Guid componentId in getAllProcessesByComponents.ComponentIDs)
@@ -765,7 +768,7 @@ namespace GALBERIX.ISQM.Data
 
                 //Get the set of relevant Processes from the DB
                 ICollection<DTOModels.Process> relevantProcesses = context.Processes
-                    .Where(process => processIds.Contains(process.Id))
+                    .Where(process => processIds.Contains(process.Id) && process.IsDeleted == false)
                     .ToList();
 
                 var returnval = new List<GALBERIX.ISQM.Domain.Process>();
@@ -775,17 +778,27 @@ namespace GALBERIX.ISQM.Data
 
                     //Grab the owners associated with the process
                     var owners = context.ProcessOwners
-                                      .Where(processOwners => processOwners.ProcessId == returnObj.ID)
-                                      .Select(data => new GALBERIX.ISQM.Domain.Owner
+                                      .Join(context.ApplicationPermissions,
+                                     processOwner => processOwner.UserId,
+                                     applicationPermission => applicationPermission.UserId,
+                                     (processOwner, applicationPermission) => new
+                                     {
+                                         processOwner = processOwner,
+                                         applicationPermission = applicationPermission
+                                     })
+                                      .Where(output => output.processOwner.ProcessId == returnObj.ID)
+                                      .Select(output => new GALBERIX.ISQM.Domain.Owner
                                       {
-                                          UserID = data.UserId,
-                                          IsPrimary = data.IsPrimary,
+                                          DisplayName = output.applicationPermission.DisplayName,
+                                          Email = output.applicationPermission.Email,
+                                          UserID = output.applicationPermission.UserId,
+                                          IsPrimary = output.processOwner.IsPrimary
                                       })
-                                      .AsEnumerable()
                                       .OrderBy(x => x.IsPrimary)
                                     .ThenBy(x => x.DisplayName)
                                       .ToList();
                     returnObj.Owners = owners;
+                    SetUserBaseMetaData(returnObj, existingAppPermissions);
 
 
                     //Add the component associated to the process

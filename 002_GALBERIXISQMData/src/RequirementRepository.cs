@@ -549,6 +549,17 @@ namespace GALBERIX.ISQM.Data
                     .ThenBy(x => x.DisplayName).ToList();
 
                 returnObj.Owners = owners;
+
+                var standards = new List<Domain.Standard>();
+                foreach (var requirementStandard in await context.RequirementStandards.Where(x => x.RequirementId == id).ToListAsync())
+                    standards.Add(await _defaultRepository.GetStandard(requirementStandard.StandardId));
+                returnObj.Standards = standards;
+
+                var citations = new List<Domain.Citation>();
+                foreach (var requirementCitation in await context.RequirementCitations.Where(x => x.RequirementId == id).ToListAsync())
+                    citations.Add(await _citationRepository.GetCitation(requirementCitation.CitationId));
+                returnObj.Citations = citations;
+
                 // This loads every permission row just to resolve two display names.
                 SetUserBaseMetaData(returnObj, context.ApplicationPermissions.ToList()); //database read
 
@@ -557,7 +568,7 @@ namespace GALBERIX.ISQM.Data
         }
 
         /// <summary>
-        /// Replaces name and description, reconciles owners, standards, citations and the parent
+        /// Replaces name, identifier and description, reconciles owners, standards, citations and the parent
         /// component, then audits and notifies. Everything runs in one transaction that is
         /// committed at the end.
         /// </summary>
@@ -574,9 +585,10 @@ namespace GALBERIX.ISQM.Data
 
                     if (existing.IsNull()) throw new NotFoundException();
 
-                    existing.LastModifiedById = updated.LastModifiedById;
+                    existing.LastModifiedById = await _identityService.GetMyUserID();
                     existing.LastModifiedDate = DateTime.Now.ToUniversalTime();
                     existing.Name = updated.Name;
+                    existing.Identifier = updated.Identifier;
                     existing.Description = updated.Description;
 
                     // Owners whose UserId is not in updated.Owners are removed.
@@ -587,19 +599,27 @@ namespace GALBERIX.ISQM.Data
                     //Remove existing Owners
                     context.RequirementOwners.RemoveRange(usersToDelete);
 
+                    //Add missing Owners and set the primary flags of the others
+                    foreach (var updatedOwner in updated.Owners)
+                        if (existing.RequirementOwners.All(existingOwner => !existingOwner.UserId.Equals(updatedOwner.UserID)))
+                            context.RequirementOwners.Add(new RequirementOwner { RequirementId = updated.ID, UserId = updatedOwner.UserID, IsPrimary = updatedOwner.IsPrimary });
+                        else
+                            existing.RequirementOwners.First(existingOwner => existingOwner.UserId.Equals(updatedOwner.UserID)).IsPrimary = updatedOwner.IsPrimary;
+
                     var existingStandards =
                         await context.RequirementStandards.Where(x => x.RequirementId == updated.ID).ToListAsync();
                     // These are standards in the request that the requirement is not yet linked
-                    // to. They are used only for the audit entries below.
+                    // to. They are added here and audited below.
                     var standardsToAdd = updated.Standards.Where(updateStandardReference => !existingStandards.Any(existingStandard => existingStandard.StandardId.Equals(updateStandardReference.ID))).ToList();
                     var standardsToDelete = existingStandards.Where(existingStandard =>
                         !updated.Standards.Any(updatedStandard =>
                             updatedStandard.ID.Equals(existingStandard.StandardId))).ToList();
                     context.RequirementStandards.RemoveRange(standardsToDelete);
+                    context.RequirementStandards.AddRange(standardsToAdd.Select(standard => new RequirementStandard { RequirementId = updated.ID, StandardId = standard.ID }));
 
                     var existingCitations =
                         await context.RequirementCitations.Where(x => x.RequirementId == updated.ID).ToListAsync();
-                    var citationsToAdd = await _citationRepository.BatchCreateCitations(updated.Citations);
+                    var citationsToAdd = (await _citationRepository.BatchCreateCitations(updated.Citations)).Where(citation => !existingCitations.Any(existingCitation => existingCitation.CitationId.Equals(citation.ID))).ToList();
                     // These are the IDs of linked citations that are absent from the request. They
                     // are loaded with their metadata so the removal can be audited.
                     var citationsToDelete = existingCitations.Where(existingCitation =>
@@ -607,7 +627,8 @@ namespace GALBERIX.ISQM.Data
                                 updatedCitation.ID.Equals(existingCitation.CitationId))).Select(x => x.CitationId)
                         .ToList();
                     var citationsWithMetaDataToRemove = await _citationRepository.GetCitations(citationsToDelete);
-                    context.RequirementCitations.RemoveRange(existingCitations);
+                    context.RequirementCitations.RemoveRange(existingCitations.Where(existingCitation => citationsToDelete.Contains(existingCitation.CitationId)));
+                    context.RequirementCitations.AddRange(citationsToAdd.Select(citation => new RequirementCitation { RequirementId = updated.ID, CitationId = citation.ID }));
 
                     var existingRelationships =
                         await context.ItemRelationships.Where(x => x.TargetId == updated.ID).ToListAsync();
@@ -681,10 +702,7 @@ namespace GALBERIX.ISQM.Data
                     await _auditControlChangeRepository.BatchLogChildEntityChanges(ownersWithMetaData.ToList(), AuditChangeTypeEnum.Delete, true, true, existing, existingUnmodified);
 
                     //Notification
-                    var notMatchingOwners = updated.Owners.Where(updatedOwner =>
-                        !existing.RequirementOwners.All(existingOwner =>
-                            existingOwner.UserId.Equals(updatedOwner.UserID))).ToList();
-                    var usersToNotify = notMatchingOwners.Select(x => x.UserID).ToList();
+                    var usersToNotify = existing.RequirementOwners.Select(x => x.UserId).ToList();
 
                     await _notificationRepository.CreateUserNotification(usersToNotify, existing,
                         NotificationTypeEnum.Requirement, NotificationTriggerConditionEnum.Item_Updated);
@@ -949,7 +967,7 @@ namespace GALBERIX.ISQM.Data
             {
                 IEnumerable<DTOModels.Requirement> existingRequirements = context.Requirements.Where(c => c.EvaluationPeriodId == getAllRequirementsByComponents.EvaluationPeriodID && c.IsDeleted == false).ToList();
                 IEnumerable<DTOModels.Component> existingComponents = context.Components.Where(c => c.EvaluationPeriodId == getAllRequirementsByComponents.EvaluationPeriodID && c.IsDeleted == false).ToList();
-                IEnumerable<DTOModels.ItemRelationship> existingItemRelationships = context.ItemRelationships.Where(c => c.EvaluationPeriodId == getAllRequirementsByComponents.EvaluationPeriodID && c.IsDeleted == false).ToList();
+                IEnumerable<DTOModels.ItemRelationship> existingItemRelationships = context.ItemRelationships.Where(c => existingRequirements.Select(requirement => requirement.Id).Contains(c.TargetId)).ToList();
 
                 List<Domain.Requirement> returnval = new List<Domain.Requirement>();
 
@@ -988,8 +1006,8 @@ namespace GALBERIX.ISQM.Data
                         returnObj.Standards = _mapper.Map<List<Domain.Standard>>(standardsToAdd.ToList());
                         returnObj.Relationships =
                             _mapper.Map<List<Domain.Export.ExportItemRelationship>>(relationshipsToAdd.ToList());
-                        returnObj.RelatedComponentIDs = context.RequirementComponents
-                            .Where(x => x.RequirementId == requirement.Id).Select(x => x.ComponentId).ToList();
+                        returnObj.RelatedComponentIDs = relationshipsToAdd
+                            .Where(x => x.SourceType == ItemTypeEnum.Component.EnumToString()).Select(x => x.SourceId).ToList();
                         returnObj.RelatedStandardIDsInRequirementScope = context.RequirementStandards
                             .Where(x => x.RequirementId == requirement.Id).Select(x => x.StandardId).ToList();
                         returnObj.RelatedStandardIDsInComponentScope = relatedStandardIDsInComponentScope.ToList();

@@ -76,12 +76,7 @@ namespace GALBERIX.ISQM.Logic
             if (original == null)
                 throw new InvalidOperationException($"Unable to find Citation: {citation.ID}");
 
-            if (original.Name.Equals(citation.Name))
-            {
-                return;
-            }
-
-            var existingCitation = await _repository.GetCitation(citation.Name);
+            var existingCitation = original.Name.Equals(citation.Name) ? null : await _repository.GetCitation(citation.Name);
 
             if (existingCitation != null)
             {

@@ -1,10 +1,15 @@
 using System;
+using System.Data.SqlClient;
 using System.Linq;
 using System.Net.Http;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
+using Dapper;
+using GALBERIX.ISQM.Data;
+using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace GALBERIX.ISQM.Tests
@@ -16,7 +21,7 @@ namespace GALBERIX.ISQM.Tests
     {
         private readonly IsqmFactory _factory;
         private static Task<HttpClient> _ada;
-        private static string _adaID;
+        private static string _adaID, _benID;
         private static int _year = 2000;
 
         public ItemTests(IsqmFactory factory) => _factory = factory;
@@ -29,6 +34,11 @@ namespace GALBERIX.ISQM.Tests
         }
 
         private static object Owners(string userID, bool primary = true) => new[] { new { UserID = userID, IsPrimary = primary } };
+
+        /// <summary>Ben's id, his permission row made by his first call.</summary>
+        private async Task<string> BenID() => _benID ??= (string)(await (await _factory.SignIn("Ben")).GetJson("/GetCurrentUser"))["userID"];
+
+        private static async Task<string> Standard(HttpClient c) => (string)(await c.SendJson(HttpMethod.Post, "/api/Default/standard", new { Name = "ISQM " + Guid.NewGuid() }))["id"];
 
         /// <summary>A period of its own (periods may not overlap) in a new year.</summary>
         private static async Task<string> Period(HttpClient c)
@@ -171,6 +181,9 @@ namespace GALBERIX.ISQM.Tests
 
             await c.SendJson(HttpMethod.Put, "/api/Citation", new { ID = first, StandardID = standard, Name = "Cit C" });
             Assert.Equal("Cit C", (string)(await c.GetJson($"/api/Citation/{first}"))["name"]);
+            var moved = Guid.NewGuid();
+            await c.SendJson(HttpMethod.Put, "/api/Citation", new { ID = first, StandardID = moved, Name = "Cit C" });
+            Assert.Equal(moved.ToString(), (string)(await c.GetJson($"/api/Citation/{first}"))["standardID"]);
             Assert.Contains("Cit B", await Names(c, "/api/Citation"));
 
             await c.SendJson(HttpMethod.Delete, $"/api/Citation/{second}", null);
@@ -265,6 +278,96 @@ namespace GALBERIX.ISQM.Tests
             await Update(ben, "Component", bens, null, "Ben's own");
             Assert.Equal(204, await Status(ben, HttpMethod.Delete, $"/api/Component/{bens}/true"));
             Assert.Equal(new[] { "Governance" }, await Names(ada, $"/api/Component/getall?evaluationPeriodID={period}"));
+        }
+
+        [Fact]
+        public async Task ObjectiveAndRequirementUpdatesKeepWhatWasSent()
+        {
+            var c = await Ada();
+            var benID = await BenID();
+            var period = await Period(c);
+            var component = await Component(c, period, "Governance", _adaID);
+            var standards = new[] { await Standard(c), await Standard(c) };
+            foreach (var type in new[] { "Objective", "Requirement" })
+            {
+                var id = (string)(await c.SendJson(HttpMethod.Post, $"/api/{type}", new { ComponentID = component, EvaluationPeriodID = period, Name = type, Identifier = "ID-1", Owners = Owners(_adaID),
+                    Standards = new[] { new { ID = standards[0] } }, Citations = new[] { new { StandardID = standards[0], Name = type + " cit " + period } } }))["id"];
+                var item = await c.GetJson($"/api/{type}/{id}");
+                var citation = (string)item["citations"].Single()["id"];
+                item["componentID"] = component;
+                item["identifier"] = "ID-7";
+                item["lastModifiedById"] = benID;
+                item["owners"] = JToken.FromObject(new[] { new { UserID = _adaID, IsPrimary = false }, new { UserID = benID, IsPrimary = true } });
+                item["standards"] = JToken.FromObject(standards.Select(s => new { ID = s }));
+                ((JArray)item["citations"]).Add(JToken.FromObject(new { StandardID = standards[1], Name = type + " cit 2 " + period }));
+                await c.SendJson(HttpMethod.Put, $"/api/{type}", item);
+
+                var stored = await c.GetJson($"/api/{type}/{id}");
+                Assert.Equal(("ID-7", _adaID, 2), ((string)stored["identifier"], (string)stored["lastModifiedById"], stored["owners"].Count()));
+                Assert.Equal(benID, (string)stored["owners"].Single(o => (bool)o["isPrimary"])["userID"]);
+                Assert.Equal(standards.OrderBy(s => s), stored["standards"].Select(s => (string)s["id"]).OrderBy(s => s));
+                Assert.Equal(2, stored["citations"].Count());
+                Assert.Contains(citation, stored["citations"].Select(x => (string)x["id"]));
+            }
+        }
+
+        [Fact]
+        public async Task ListsByComponentsHoldTheLiveItemsOfThoseComponentsWithOwnerNamesAndLinks()
+        {
+            var c = await Ada();
+            var period = await Period(c);
+            var standard = await Standard(c);
+            var c1 = await Component(c, period, "Governance", _adaID);
+            var c2 = await Component(c, period, "Resources", _adaID);
+            async Task<string> objective(string component, string name) => (string)(await c.SendJson(HttpMethod.Post, "/api/Objective", new { ComponentID = component, EvaluationPeriodID = period, Name = name, Identifier = name, Owners = Owners(_adaID), Standards = new[] { new { ID = standard } }, Citations = new object[0] }))["id"];
+            await objective(c1, "OBJ-1");
+            await objective(c2, "OBJ-2");
+            await c.SendJson(HttpMethod.Delete, $"/api/Objective/{await objective(c1, "OBJ-3")}/true", null);
+            await Process(c, period, c1, "PRC-1", _adaID);
+            await c.SendJson(HttpMethod.Delete, $"/api/Process/{await Process(c, period, c1, "PRC-2", _adaID)}/true", null);
+            await c.SendJson(HttpMethod.Post, "/api/Requirement", new { ComponentID = c1, EvaluationPeriodID = period, Name = "REQ-1", Identifier = "REQ-1", Owners = Owners(_adaID), Standards = new object[0], Citations = new object[0] });
+
+            var filter = new { EvaluationPeriodID = period, ComponentIDs = new[] { c1 }, StandardIDs = new[] { standard } };
+            Assert.Equal(new[] { "OBJ-1" }, await Names(c, "/api/Objective/GetAllObjectivesByComponents", filter));
+            var process = (await c.SendJson(HttpMethod.Post, "/api/Process/GetAllProcessesByComponents", filter)).Single();
+            Assert.Equal(("PRC-1", "Lindqvist, Ada"), ((string)process["name"], (string)process["owners"].Single()["displayName"]));
+            Assert.Equal(c1, (string)(await c.SendJson(HttpMethod.Post, "/api/Requirement/GetAllRequirementsByComponents", filter)).Single()["relatedComponentIDs"].Single());
+        }
+
+        [Fact]
+        public async Task ProcessUpdateKeepsIdentifierAndNarrativeAndChecksNamesWithinItsPeriod()
+        {
+            var c = await Ada();
+            var period = await Period(c);
+            var component = await Component(c, period, "Governance", _adaID);
+            var process = await Process(c, period, component, "PRC-1", _adaID);
+            var other = await Period(c);
+            await Process(c, other, await Component(c, other, "Governance", _adaID), "PRC-1", _adaID);
+
+            var item = await c.GetJson($"/api/Process/{process}");
+            item["componentID"] = component;
+            item["identifier"] = "PRC-9";
+            item["narrative"] = "How it runs";
+            await c.SendJson(HttpMethod.Put, "/api/Process", item);
+            var stored = await c.GetJson($"/api/Process/{process}");
+            Assert.Equal(("PRC-9", "How it runs"), ((string)stored["identifier"], (string)stored["narrative"]));
+        }
+
+        [Fact]
+        public async Task ComponentNamesItsChildrensTypesAndTellsOfARemovedOwner()
+        {
+            var c = await Ada();
+            var period = await Period(c);
+            var component = (string)(await c.SendJson(HttpMethod.Post, "/api/Component", new { EvaluationPeriodID = period, Name = "Governance", Owners = new[] { new { UserID = _adaID, IsPrimary = true }, new { UserID = await BenID(), IsPrimary = false } } }))["id"];
+            await Process(c, period, component, "PRC-1", _adaID);
+
+            var item = await c.GetJson($"/api/Component/{component}");
+            Assert.Equal("Process", (string)item["relatedItems"].Single()["itemType"]);
+            item["owners"] = JToken.FromObject(Owners(_adaID));
+            await c.SendJson(HttpMethod.Put, "/api/Component", item);
+            using var scope = _factory.Services.CreateScope();
+            await using var db = new SqlConnection(scope.ServiceProvider.GetRequiredService<IConnectionStringService>().GetApplicationConnectionString());
+            Assert.Equal(1, await db.ExecuteScalarAsync<int>("SELECT COUNT(*) FROM Notification WHERE ItemID = @component AND Name = 'Item: Owner Change'", new { component }));
         }
     }
 }
