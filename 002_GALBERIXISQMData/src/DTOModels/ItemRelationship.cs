@@ -25,7 +25,5 @@ namespace GALBERIX.ISQM.Data.DTOModels
         public string Name { get; set; }
         public int? Number { get; set; }
         public Guid? RelationshipDescription { get; set; }
-        public Guid? EvaluationPeriodId { get; set; }
-        public bool IsDeleted { get; set; }
     }
 }

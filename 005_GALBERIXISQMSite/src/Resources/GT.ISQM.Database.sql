@@ -227,7 +227,6 @@ CREATE TABLE [dbo].[ObjectiveCitation] ([ObjectiveId] uniqueidentifier NOT NULL,
 CREATE TABLE [dbo].[RequirementStandard] ([RequirementId] uniqueidentifier NOT NULL, [StandardId] uniqueidentifier NOT NULL, PRIMARY KEY ([RequirementId], [StandardId]));
 CREATE TABLE [dbo].[RequirementCitation] ([RequirementId] uniqueidentifier NOT NULL, [CitationId] uniqueidentifier NOT NULL, PRIMARY KEY ([RequirementId], [CitationId]));
 
-CREATE TABLE [dbo].[RequirementComponent] ([RequirementId] uniqueidentifier NOT NULL, [ComponentId] uniqueidentifier NOT NULL, PRIMARY KEY ([RequirementId], [ComponentId]));
 
 CREATE TABLE [dbo].[FindingReviewer] (
     [Id] uniqueidentifier NOT NULL PRIMARY KEY,
@@ -248,9 +247,7 @@ CREATE TABLE [dbo].[ItemRelationship] (
     [TargetType] nvarchar(50) NULL,
     [RelationshipType] nvarchar(50) NULL,
     [Ordinal] tinyint NULL,
-    [RelationshipDescription] uniqueidentifier NULL,
-    [EvaluationPeriodId] uniqueidentifier NULL,
-    [IsDeleted] bit NOT NULL
+    [RelationshipDescription] uniqueidentifier NULL
 );
 CREATE TABLE [dbo].[RelationshipType] ([Id] nvarchar(50) NOT NULL PRIMARY KEY, [Description] nvarchar(200) NULL);
 CREATE TABLE [dbo].[RelationshipDescription] ([ID] uniqueidentifier NOT NULL PRIMARY KEY, [Description] nvarchar(200) NULL);
