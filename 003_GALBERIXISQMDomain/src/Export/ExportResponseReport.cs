@@ -1,5 +1,4 @@
 using GALBERIX.ISQM.Core;
-using System.Collections.Generic;
 
 namespace GALBERIX.ISQM.Domain.Export
 {
