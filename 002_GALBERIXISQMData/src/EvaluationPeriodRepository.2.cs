@@ -644,10 +644,10 @@ namespace GALBERIX.ISQM.Data
                             FromType = ItemTypeEnum.Finding
                         });
 
-                        // A test that was not copied has no entry or no ToID, and the null filter
-                        // on the next line drops it from the links.
+                        // A test that was not copied has no entry or no ToID, and the filter on the
+                        // next line drops it from the links in both cases.
                         var toFindingRelatedTests = relatedTests.Select(relatedItem => rolloverItemsXref.FirstOrDefault(rolloverItemXref => rolloverItemXref.Name.Equals(relatedItem.Name) && rolloverItemXref.FromType.Equals(ItemTypeEnum.Test))).ToList();
-                        toFinding.RelatedTests = toFindingRelatedTests.Where(rolloverItemXref => !rolloverItemXref.IsNullOrDefault()).Select(relatedItemXref => new NewRelatedItem
+                        toFinding.RelatedTests = toFindingRelatedTests.Where(rolloverItemXref => !rolloverItemXref.IsNullOrDefault() && !rolloverItemXref.ToID.IsNullOrDefault()).Select(relatedItemXref => new NewRelatedItem
                         {
                             ItemID = relatedItemXref.ToID
                         }).ToList();
@@ -670,7 +670,7 @@ namespace GALBERIX.ISQM.Data
                         .ToList();
 
                         var toFindingRelatedResponses = relatedResponses.Select(relatedItem => rolloverItemsXref.FirstOrDefault(rolloverItemXref => rolloverItemXref.Name.Equals(relatedItem.Name) && rolloverItemXref.FromType.Equals(ItemTypeEnum.Response))).ToList();
-                        toFinding.RelatedResponses = toFindingRelatedResponses.Where(rolloverItemXref => !rolloverItemXref.IsNullOrDefault()).Select(relatedItemXref => new NewRelatedItem
+                        toFinding.RelatedResponses = toFindingRelatedResponses.Where(rolloverItemXref => !rolloverItemXref.IsNullOrDefault() && !rolloverItemXref.ToID.IsNullOrDefault()).Select(relatedItemXref => new NewRelatedItem
                         {
                             ItemID = relatedItemXref.ToID
                         }).ToList();

@@ -109,7 +109,7 @@ namespace GALBERIX.ISQM.Tests
         }
 
         [Fact]
-        public async Task RollForwardLeavesUnlinkedResponsesWithTheirTestsAndTheSourceDueDates()
+        public async Task RollForwardLeavesUnlinkedResponsesWithTheirTestsAndFindingsAndTheSourceDueDates()
         {
             var ada = await Ada(_factory);
             var from = await Period(ada, "Roll 2011", 2011);
@@ -124,12 +124,16 @@ namespace GALBERIX.ISQM.Tests
                 test = (string)(await Send(ada, "POST", "/api/Test/true", new { ResponseID = response, EvaluationPeriodID = from["id"], Identifier = name, Name = name + " test", Status = "InProgress", DueDate = "2011-06-30", Testers = owners, Reviewers = owners, RelatedFindings = new object[0] })).Json["id"];
             }
 
+            await Send(ada, "POST", "/api/Finding", new { EvaluationPeriodID = from["id"], Identifier = "F-1", Name = "On the unlinked test", Status = "AssessmentInProgress", Evaluation = "Finding", Nature = "QualityResponse",
+                Owners = owners, Reviewers = new object[0], RelatedTests = new[] { new { ItemID = test } } });
+
             from["evaluated"] = true;
             await Send(ada, "PUT", "/api/EvaluationPeriod", from);
             Assert.Equal(204, (await Send(ada, "PUT", $"/api/EvaluationPeriod/RollForward/{from["id"]}/{to["id"]}")).Status);
             Assert.Equal("Linked", (string)(await Send(ada, "GET", "/api/Response/getall?evaluationPeriodID=" + to["id"])).Json.Single()["name"]);
             Assert.Equal("Linked test", (string)(await Send(ada, "GET", "/api/Test/getall?evaluationPeriodID=" + to["id"])).Json.Single()["name"]);
             Assert.Equal(new DateTime(2011, 6, 30), (DateTime?)(await Send(ada, "GET", "/api/Test/" + test)).Json["dueDate"]);
+            Assert.Empty((await Send(ada, "GET", "/api/Finding/getall?evaluationPeriodID=" + to["id"])).Json);
         }
 
         [Fact]

@@ -47,6 +47,15 @@ namespace GALBERIX.ISQM.Tests
         }
 
         [Fact]
+        public async Task FindingWorkbookNamesEachRowsAssociatedItems()
+        {
+            var s = await _factory.Seeded();
+            var workbook = await ItemSeed.Workbook(await s.Ada.PostAsync("/api/Export/FindingDeficiencyReport", Json(s.Request())));
+            Assert.Equal(new[] { "Governance | Obj One" }, Column(workbook["Findings"], "Associated Item"));
+            Assert.Equal(new[] { "Risk One" }, Column(workbook["Deficiencies"], "Associated Item"));
+        }
+
+        [Fact]
         public async Task PeriodContentHasATabPerChosenTypeAndTheirRelationships()
         {
             var s = await _factory.Seeded();

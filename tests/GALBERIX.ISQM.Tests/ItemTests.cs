@@ -171,6 +171,23 @@ namespace GALBERIX.ISQM.Tests
         }
 
         [Fact]
+        public async Task ItemsStillOpenWithTheirOtherCitationAfterOneIsDeleted()
+        {
+            var c = await Ada();
+            var period = await Period(c);
+            var standard = (string)(await c.SendJson(HttpMethod.Post, "/api/Default/standard", new { Name = "ISQM 1 " + Guid.NewGuid() }))["id"];
+            var component = await Component(c, period, "Governance", _adaID);
+            foreach (var kind in new[] { "Objective", "Requirement" })
+            {
+                var id = (string)(await c.SendJson(HttpMethod.Post, "/api/" + kind, new { ComponentID = component, EvaluationPeriodID = period, Name = kind, Identifier = kind, Owners = Owners(_adaID),
+                    Standards = new[] { new { ID = standard } }, Citations = new[] { new { StandardID = standard, Name = kind + " A" }, new { StandardID = standard, Name = kind + " B" } } }))["id"];
+                var deleted = (await c.GetJson($"/api/{kind}/{id}"))["citations"].First(citation => (string)citation["name"] == kind + " A");
+                await c.SendJson(HttpMethod.Delete, $"/api/Citation/{deleted["id"]}", null);
+                Assert.Equal(kind + " B", (string)(await c.GetJson($"/api/{kind}/{id}"))["citations"].Single()["name"]);
+            }
+        }
+
+        [Fact]
         public async Task CitationsAreCreatedFoundUpdatedAndDeleted()
         {
             var c = await Ada();

@@ -844,22 +844,18 @@ namespace GALBERIX.ISQM.Data.Mapping
 
             CreateMap<FindingsReport, ExportFindingsReport>();
             CreateMap<ExportFindingsReport, FindingsReport>();
-            // AssociatedItem is not copied into exported finding rows, so it stays at its default
-            // after mapping.
-            CreateMap<FindingsReportTableRow, ExportFindingsReportTableRow>().ForMember(dest => dest.AssociatedItem, opt => opt.Ignore());
+            // AssociatedItem holds the names of the row's associated items, joined as the other reports join them.
+            CreateMap<FindingsReportTableRow, ExportFindingsReportTableRow>().ForMember(dest => dest.AssociatedItem, opt => opt.MapFrom(src => string.Join(" | ", src.AssociatedItems.Select(item => item.Name))));
             CreateMap<ExportFindingsReportTableRow, FindingsReportTableRow>();
 
             CreateMap<DeficienciesReport, ExportDeficienciesReport>();
             CreateMap<ExportDeficienciesReport, DeficienciesReport>();
-            // Deficiency rows leave AssociatedItem at its default in the export, the same as
-            // finding rows.
-            CreateMap<DeficienciesReportTableRow, ExportDeficienciesReportTableRow>().ForMember(dest => dest.AssociatedItem, opt => opt.Ignore());
+            CreateMap<DeficienciesReportTableRow, ExportDeficienciesReportTableRow>().ForMember(dest => dest.AssociatedItem, opt => opt.MapFrom(src => string.Join(" | ", src.AssociatedItems.Select(item => item.Name))));
             CreateMap<ExportDeficienciesReportTableRow, DeficienciesReportTableRow>();
 
             CreateMap<RemediationDetailsReport, ExportRemediationDetailsReport>();
             CreateMap<ExportRemediationDetailsReport, RemediationDetailsReport>();
-            // Remediation detail rows also leave AssociatedItem at its default when exported.
-            CreateMap<RemediationDetailsReportTableRow, ExportRemediationDetailsReportTableRow>().ForMember(dest => dest.AssociatedItem, opt => opt.Ignore());
+            CreateMap<RemediationDetailsReportTableRow, ExportRemediationDetailsReportTableRow>().ForMember(dest => dest.AssociatedItem, opt => opt.MapFrom(src => string.Join(" | ", src.AssociatedItems.Select(item => item.Name))));
             CreateMap<ExportRemediationDetailsReportTableRow, RemediationDetailsReportTableRow>();
 
             CreateMap<RiskHeatMapReport, ExportRiskHeatMapReport>();

@@ -223,9 +223,12 @@ CREATE TABLE [dbo].[FindingOwner] ([FindingId] uniqueidentifier NOT NULL, [UserI
 CREATE TABLE [dbo].[TestReviewer] ([TestId] uniqueidentifier NOT NULL, [UserId] uniqueidentifier NOT NULL, [Approved] bit NULL, [ApprovedDate] datetime2 NULL, PRIMARY KEY ([TestId], [UserId]));
 CREATE TABLE [dbo].[TestTester] ([TestId] uniqueidentifier NOT NULL, [UserId] uniqueidentifier NOT NULL, [Approved] bit NULL, [ApprovedDate] datetime2 NULL, PRIMARY KEY ([TestId], [UserId]));
 CREATE TABLE [dbo].[ObjectiveStandard] ([ObjectiveId] uniqueidentifier NOT NULL, [StandardId] uniqueidentifier NOT NULL, PRIMARY KEY ([ObjectiveId], [StandardId]));
-CREATE TABLE [dbo].[ObjectiveCitation] ([ObjectiveId] uniqueidentifier NOT NULL, [CitationId] uniqueidentifier NOT NULL, PRIMARY KEY ([ObjectiveId], [CitationId]));
+CREATE TABLE [dbo].[Citation] ([Id] uniqueidentifier NOT NULL PRIMARY KEY, [StandardId] uniqueidentifier NOT NULL, [Name] nvarchar(200) NULL);
+CREATE TABLE [dbo].[ObjectiveCitation] ([ObjectiveId] uniqueidentifier NOT NULL, [CitationId] uniqueidentifier NOT NULL, PRIMARY KEY ([ObjectiveId], [CitationId]),
+    CONSTRAINT [FK_ObjectiveCitation_Citation] FOREIGN KEY ([CitationId]) REFERENCES [dbo].[Citation] ([Id]) ON DELETE CASCADE);
 CREATE TABLE [dbo].[RequirementStandard] ([RequirementId] uniqueidentifier NOT NULL, [StandardId] uniqueidentifier NOT NULL, PRIMARY KEY ([RequirementId], [StandardId]));
-CREATE TABLE [dbo].[RequirementCitation] ([RequirementId] uniqueidentifier NOT NULL, [CitationId] uniqueidentifier NOT NULL, PRIMARY KEY ([RequirementId], [CitationId]));
+CREATE TABLE [dbo].[RequirementCitation] ([RequirementId] uniqueidentifier NOT NULL, [CitationId] uniqueidentifier NOT NULL, PRIMARY KEY ([RequirementId], [CitationId]),
+    CONSTRAINT [FK_RequirementCitation_Citation] FOREIGN KEY ([CitationId]) REFERENCES [dbo].[Citation] ([Id]) ON DELETE CASCADE);
 
 
 CREATE TABLE [dbo].[FindingReviewer] (
@@ -260,8 +263,6 @@ CREATE TABLE [dbo].[Standard] (
     [CreatedById] uniqueidentifier NULL, [CreatedDate] datetime2 NULL, [LastModifiedById] uniqueidentifier NULL, [LastModifiedDate] datetime2 NULL,
     [IsDeleted] bit NOT NULL
 );
-
-CREATE TABLE [dbo].[Citation] ([Id] uniqueidentifier NOT NULL PRIMARY KEY, [StandardId] uniqueidentifier NOT NULL, [Name] nvarchar(200) NULL);
 
 CREATE TABLE [dbo].[RiskLevel] (
     [Id] uniqueidentifier NOT NULL PRIMARY KEY,
