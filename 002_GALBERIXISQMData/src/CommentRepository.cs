@@ -190,6 +190,8 @@ namespace GALBERIX.ISQM.Data
                 catch (Exception e)
                 {
                     var message = e.Message;
+                    Trace.WriteLine(e);
+                    throw;
                 }
 
                 // TotalCount is the number of distinct rows over all pages, taken before paging.
