@@ -666,7 +666,7 @@ namespace GALBERIX.ISQM.Data
 
                 union
 
-                select f.ID, 'Finding' as TypeLabel, 'Finding' as Type, Name, f.Description, fo.UserID as OwnerID, 0 as IsPrimary, ap.DisplayName, ap.Email, f.LastModifiedDate as LastActivityDateTime
+                select f.ID, 'Finding' as TypeLabel, 'Finding' as Type, f.Name, f.Description, fo.UserID as OwnerID, 0 as IsPrimary, ap.DisplayName, ap.Email, f.LastModifiedDate as LastActivityDateTime
                 from Finding f
 	                left join FindingOwner fo on f.ID = fo.FindingID
 	                join ApplicationPermission ap on fo.UserID = ap.UserId
