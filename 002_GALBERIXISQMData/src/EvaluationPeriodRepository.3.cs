@@ -240,11 +240,10 @@ namespace GALBERIX.ISQM.Data
 
         private List<RelatedItem> GetRelatedRisksByRiskRelationship(List<ItemRelationship> risks, List<ItemRelationship> activeProcessRisks)
         {
-            ItemRelationship newItemRelationship = activeProcessRisks.FirstOrDefault();
             List<Guid> targetIds = risks.Select(itemRelationship => itemRelationship.TargetId).ToList();
             List<ExportRisk> exportRisks = this.Context.Risk.Where(risk => targetIds.Contains(risk.ID)).ToList();
 
-            List<RelatedItem> relatedItems = exportRisks.Join(new[] { newItemRelationship }, risk => risk.ID, itemRelationship => itemRelationship.TargetId, (risk, itemRelationship) => new { risk, itemRelationship })
+            List<RelatedItem> relatedItems = exportRisks.Join(activeProcessRisks, risk => risk.ID, itemRelationship => itemRelationship.TargetId, (risk, itemRelationship) => new { risk, itemRelationship })
                                                   .Select(output => new RelatedItem() { Name = output.risk.Name }).ToList();
 
             return relatedItems;
