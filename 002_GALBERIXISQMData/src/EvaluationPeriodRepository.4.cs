@@ -295,8 +295,11 @@ namespace GALBERIX.ISQM.Data
                 var acronymsQuery = "SELECT * FROM [Acronym] WHERE StandardId = @id";
                 var methodologiesQuery = "SELECT * FROM [Methodology] WHERE StandardId = @id";
 
+                await conn.OpenAsync();
+                using var transaction = conn.BeginTransaction();
+
                 // STEP: delete existing evaluation period standards
-                var successToDelete = await conn.ExecuteAsync(queryToDelete, new { evaluationPeriodID });
+                var successToDelete = await conn.ExecuteAsync(queryToDelete, new { evaluationPeriodID }, transaction);
 
                 // STEP: create group combinations of standards-audit programs, standards-acronym and standards-methodology
                 int order = 0;
@@ -306,13 +309,13 @@ namespace GALBERIX.ISQM.Data
                 foreach (var standardToAdd in standardsToAdd)
                 {
                     // STEP: get the child audit programs associated with a standard
-                    var auditPrograms = await conn.QueryAsync<DTOModels.AuditProgram>(auditProgramsQuery, new { id = standardToAdd.ID.ToString().ToUpper() });
+                    var auditPrograms = await conn.QueryAsync<DTOModels.AuditProgram>(auditProgramsQuery, new { id = standardToAdd.ID.ToString().ToUpper() }, transaction);
                     
                     // STEP: get the standard's acronym
-                    var acronym = await conn.QueryFirstAsync<DTOModels.Acronym>(acronymsQuery, new { id = standardToAdd.ID.ToString().ToUpper() });
+                    var acronym = await conn.QueryFirstAsync<DTOModels.Acronym>(acronymsQuery, new { id = standardToAdd.ID.ToString().ToUpper() }, transaction);
 
                     // STEP: get the standard's methodologies
-                    var methodologies = await conn.QueryAsync<DTOModels.Methodology>(methodologiesQuery, new { id = standardToAdd.ID.ToString().ToUpper() });
+                    var methodologies = await conn.QueryAsync<DTOModels.Methodology>(methodologiesQuery, new { id = standardToAdd.ID.ToString().ToUpper() }, transaction);
 
                     foreach (var auditProgram in auditPrograms)
                     {
@@ -328,11 +331,12 @@ namespace GALBERIX.ISQM.Data
                                 // The order counter is declared outside the standards loop, so it
                                 // keeps counting across standards. For example, two standards with
                                 // 3 and 2 matching pairs get orders 0 to 2 and then 3 to 4.
-                                var successToCreate = await conn.ExecuteAsync(queryToInsert, new { id = Guid.NewGuid(), standardId = standardToAdd.ID, methodologyId = methodology.Id, auditProgramId = auditProgram.Id, acronymId = acronym.Id, evaluationPeriodId = evaluationPeriodID, order = order++ });
+                                var successToCreate = await conn.ExecuteAsync(queryToInsert, new { id = Guid.NewGuid(), standardId = standardToAdd.ID, methodologyId = methodology.Id, auditProgramId = auditProgram.Id, acronymId = acronym.Id, evaluationPeriodId = evaluationPeriodID, order = order++ }, transaction);
                             }
                         }
                     }
                 }
+                transaction.Commit();
                 conn.Close();
             }
 
@@ -355,22 +359,25 @@ namespace GALBERIX.ISQM.Data
                 // STEP: use insert operator carefully! Making any small error (missing column, wrong data type, etc.)
                 // STEP: in insert statement can cause the subsequent insert operations to fail
                 var queryToInsert = "INSERT INTO [EvaluationPeriodStandard] (Id, StandardId, MethodologyId, AuditProgramId, AcronymId, EvaluationPeriodId, [Order])" +
-                                    "SELECT NEWID(), @StandardId, @MethodologyId, @AuditProgramId, @AcronymId, @EvaluationPeriodId, @Order WHERE NOT EXISTS (SELECT * FROM [EvaluationPeriodStandard] WHERE StandardId = @StandardId and EvaluationPeriodId = @EvaluationPeriodId)";
+                                    "SELECT NEWID(), @StandardId, @MethodologyId, @AuditProgramId, @AcronymId, @EvaluationPeriodId, @Order WHERE NOT EXISTS (SELECT * FROM [EvaluationPeriodStandard] WHERE StandardId = @StandardId and MethodologyId = @MethodologyId and AuditProgramId = @AuditProgramId and EvaluationPeriodId = @EvaluationPeriodId)";
                 var queryToDelete = "DELETE FROM [EvaluationPeriodStandard] WHERE EvaluationPeriodId = @evaluationPeriodID";
 
                 var auditProgramsQuery = "SELECT * FROM [AuditProgram] WHERE ParentId = @id";
                 var acronymsQuery = "SELECT * FROM [Acronym] WHERE StandardId = @id";
                 var methodologiesQuery = "SELECT * FROM [Methodology] WHERE StandardId = @id";
 
+                await conn.OpenAsync();
+                using var transaction = conn.BeginTransaction();
+
                 // The period's existing links are cleared first, so afterwards the period holds
                 // only rows for standardToAdd.
-                await conn.ExecuteAsync(queryToDelete, new { evaluationPeriodID });
+                await conn.ExecuteAsync(queryToDelete, new { evaluationPeriodID }, transaction);
 
-                var auditPrograms = await conn.QueryAsync<DTOModels.AuditProgram>(auditProgramsQuery, new { id = standardToAdd.ID.ToString().ToUpper() });
+                var auditPrograms = await conn.QueryAsync<DTOModels.AuditProgram>(auditProgramsQuery, new { id = standardToAdd.ID.ToString().ToUpper() }, transaction);
                 // This throws when the standard has no Acronym row, in the same way as in
                 // AddEvaluationPeriodStandards.
-                var acronym = await conn.QueryFirstAsync<DTOModels.Acronym>(acronymsQuery, new { id = standardToAdd.ID.ToString().ToUpper() });
-                var methodologies = await conn.QueryAsync<DTOModels.Methodology>(methodologiesQuery, new { id = standardToAdd.ID.ToString().ToUpper() });
+                var acronym = await conn.QueryFirstAsync<DTOModels.Acronym>(acronymsQuery, new { id = standardToAdd.ID.ToString().ToUpper() }, transaction);
+                var methodologies = await conn.QueryAsync<DTOModels.Methodology>(methodologiesQuery, new { id = standardToAdd.ID.ToString().ToUpper() }, transaction);
 
                 // STEP: create group combinations of standards-audit programs, standards-acronym and standards-methodology
                 int order = 0;
@@ -381,11 +388,12 @@ namespace GALBERIX.ISQM.Data
                         if ((methodology.StandardId.ToString().ToLower() == auditProgram.ParentId.ToString()) ||
                             (methodology.StandardId.ToString().ToLower() == auditProgram.DefaultParentId.ToString()))
                         {
-                            var successToCreate = await conn.ExecuteAsync(queryToInsert, new { id = Guid.NewGuid(), standardId = standardToAdd.ID, methodologyId = methodology.Id, auditProgramId = auditProgram.Id, acronymId = acronym.Id, evaluationPeriodId = evaluationPeriodID, order = order++ });
+                            var successToCreate = await conn.ExecuteAsync(queryToInsert, new { id = Guid.NewGuid(), standardId = standardToAdd.ID, methodologyId = methodology.Id, auditProgramId = auditProgram.Id, acronymId = acronym.Id, evaluationPeriodId = evaluationPeriodID, order = order++ }, transaction);
                         }
                     }
                 }
 
+                transaction.Commit();
                 conn.Close();
             }
 
@@ -438,7 +446,7 @@ namespace GALBERIX.ISQM.Data
                 // methodology combination, so the same standard repeats before Distinct.
                 List<Standard> standards = (from evaluationPeriodStandard in dbContext.EvaluationPeriodStandards.Include(s => s.Standard).Include(s => s.AuditProgram).Include(s => s.Methodology).Include(s => s.Acronym)
                                             where evaluationPeriodStandard.EvaluationPeriodId == evaluationPeriodID
-                                            select _mapper.Map<Standard>(evaluationPeriodStandard.Standard)).Distinct().ToList();
+                                            select evaluationPeriodStandard.Standard).Distinct().AsEnumerable().Select(s => _mapper.Map<Standard>(s)).ToList();
                 // Citations and standards are loaded fully into memory so the lookups below can
                 // run without further queries.
                 List<DTOModels.Citation> existingCitations = dbContext.Citations.Include(s => s.Standard).ToList();
@@ -460,10 +468,10 @@ namespace GALBERIX.ISQM.Data
                                                          select map2(objectiveCitation)
                                                 ), m => m.ID, n => n.StandardID, (m, n) => new { m, n }).Distinct().Select(x => x.n);
 
-                // This walks every ObjectiveStandard row in the table, not only those linked to
-                // this period's standards. First throws if a row names a StandardId that is
+                // This walks the ObjectiveStandard rows linked to this period's standards. First
+                // throws if a row names a StandardId that is
                 // missing from Standards.
-                foreach (var dtoObjectiveStandard in ObjectiveStandards)
+                foreach (var dtoObjectiveStandard in ObjectiveStandards.AsEnumerable().Where(os => standards.Any(s => s.ID == os.StandardId)))
                 {
                     var standardMap = existingStandards.First(standard => standard.Id == dtoObjectiveStandard.StandardId);
                     exportItemRelationships.Add(new ExportItemRelationship
@@ -476,9 +484,9 @@ namespace GALBERIX.ISQM.Data
                     });
                 };
 
-                // Every ObjectiveCitation row is exported as an Objective-to-Citation Mapped
-                // relationship, with no filter by period.
-                var objectiveCitationRelations = dbContext.ObjectiveCitations.Select(x => new ExportItemRelationship
+                // Every ObjectiveCitation row whose citation belongs to this period's standards is
+                // exported as an Objective-to-Citation Mapped relationship.
+                var objectiveCitationRelations = dbContext.ObjectiveCitations.AsEnumerable().Where(x => existingCitations.Any(c => c.Id == x.CitationId && c.Standard != null && standards.Any(s => s.ID == c.Standard.Id))).Select(x => new ExportItemRelationship
                 {
                     SourceId = x.ObjectiveId,
                     SourceType = RelationshipTypeEnum.Objective.EnumToString(),
@@ -537,7 +545,7 @@ namespace GALBERIX.ISQM.Data
 
                 // Only the first exported standard is applied to the target period, and an empty
                 // Standards list throws. The old links of the period are deleted inside this call.
-                UpdateEvaluationPeriodStandards(evaluationPeriodID, evaluationPeriodExport.Standards[0]);
+                UpdateEvaluationPeriodStandards(evaluationPeriodID, evaluationPeriodExport.Standards[0]).GetAwaiter().GetResult();
 
                 Action<RelatedItem> action = relatedItem =>
                 {
