@@ -342,8 +342,8 @@ namespace GALBERIX.ISQM.Data
                     .FirstOrDefaultAsync(notification => notification.ItemId == newNotification.ItemID
                                                          && notification.NotificationType == (int) newNotification.NotificationType
                                                          && notification.TriggerCondition == (int) newNotification.NotificationTriggerCondition
-                                                         && notification.Content == newNotification.Content
-                                                         && notification.Hyperlink == newNotification.Hyperlink);
+                                                         && notification.Content == newDTO.Content
+                                                         && notification.Hyperlink == newDTO.Hyperlink);
                 /* start notification doesn't exist */
                 if (existing.IsNull())
                 {
@@ -417,6 +417,7 @@ namespace GALBERIX.ISQM.Data
             var notificationName = trigger.EnumToString()?.Split('_');
             var notification = new NewNotification
             {
+                UserIDs = new List<Guid> { userID },
                 ItemID = item.GetPropertyValueByName(PROPERTY_ID).ToGuid(),
                 NotificationType = type,
                 NotificationTriggerCondition = trigger,
