@@ -45,9 +45,9 @@ namespace GALBERIX.ISQM.Data
                 .ToList();
 
             // This first level filter runs on the stored RiskLevelId, before any level is worked
-            // out. With complex risk levels it can keep or drop a risk whose worked-out level
-            // differs from the stored one.
-            if (!riskResponseMatrixRequest.RiskLevelIDs.IsNull() && !riskResponseMatrixRequest.RiskLevelIDs.Count().IsZero())
+            // out. It is skipped with complex risk levels, where the later filter tests the
+            // worked-out level instead.
+            if (!useComplexRiskLevels && !riskResponseMatrixRequest.RiskLevelIDs.IsNull() && !riskResponseMatrixRequest.RiskLevelIDs.Count().IsZero())
                 risks = risks.Where(risk => riskResponseMatrixRequest.RiskLevelIDs.Any(riskLevelID => riskLevelID.Equals(risk.RiskLevelId)))
                     .ToList();
 
@@ -134,13 +134,16 @@ namespace GALBERIX.ISQM.Data
             {
                 riskData.ForEach(risk =>
                 {
-                    // Without complex levels the stored RiskLevelID must match an undeleted level.
-                    // A risk that points at a deleted or missing level gets null here, and reading
-                    // .Type then throws.
+                    // Without complex levels the stored RiskLevelID is looked up among undeleted levels.
+                    // A risk that points at a deleted or missing level keeps its mapped level
+                    // values.
                     RiskLevel riskLevel = riskLevels.FirstOrDefault(x => x.Id.Equals(risk.RiskLevelID));
-                    risk.RiskLevelType = (RiskLevelTypeEnum)riskLevel.Type;
-                    risk.RiskLevel = riskLevel.Name;
-                    risk.RiskLevelID = riskLevel.Id;
+                    if (!riskLevel.IsNull())
+                    {
+                        risk.RiskLevelType = (RiskLevelTypeEnum)riskLevel.Type;
+                        risk.RiskLevel = riskLevel.Name;
+                        risk.RiskLevelID = riskLevel.Id;
+                    }
 
                     RiskLevel residualRiskLevel = riskLevels.FirstOrDefault(x => x.Id.Equals(risk.ResidualRiskLevelID));
                     if (!residualRiskLevel.IsNull())

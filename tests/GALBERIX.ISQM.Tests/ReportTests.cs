@@ -171,6 +171,20 @@ namespace GALBERIX.ISQM.Tests
         }
 
         [Fact]
+        public async Task RiskReportsAndTheStatusViewStillAnswerWhenARisksLevelIsHidden()
+        {
+            // A period of its own (two years on), whose Risk Hidden has a level that is then hidden.
+            var s = await ItemSeed.Create(_factory, 2, (await _factory.Seeded()).Ada);
+            var level = (string)(await s.Post("/api/Default/risklevel", new { Name = "Hidden", Type = 3 }))["id"];
+            await s.Post("/api/Risk", new { s.ProcessID, EvaluationPeriodID = s.PeriodID, Name = "Risk Hidden", Identifier = "RK-9", RiskLevelID = level, AssessmentRationale = "r", IdentificationDate = DateTime.Today, IdentificationReason = "i", Owners = new[] { new { s.UserID, IsPrimary = true } }, RelatedObjectives = ItemSeed.None, RelatedResponses = ItemSeed.None, RelatedFindings = ItemSeed.None });
+            await s.Ada.SendJson(HttpMethod.Put, "/api/Default/BatchUpdateRiskLevels", new[] { new { ID = level, Name = "Hidden", Type = 3, IsDeleted = true } });
+
+            Assert.Contains("Risk Hidden", Column((await s.Post("/api/Report/RiskResponseMatrixData", s.Request()))["riskData"], "name"));
+            Assert.Contains("Risk Hidden", Column((await s.Post("/api/Report/RiskHeatMapData", s.Request()))["reportData"], "name"));
+            Assert.NotEmpty((await s.Ada.GetJson("/api/StatusView/" + s.PeriodID))["data"]);
+        }
+
+        [Fact]
         public async Task RiskHeatMapPlacesEveryRiskAtItsLevel()
         {
             var report = await Report("RiskHeatMapData");
