@@ -107,9 +107,12 @@ namespace GALBERIX.ISQM.Data
                     riskData.ForEach((GALBERIX.ISQM.Domain.Report.RiskData risk) =>
                     {
                         DTOModels.RiskLevel currentRiskLevel = riskLevels.FirstOrDefault(x => x.Id.Equals(risk.RiskLevelID));
-                        risk.RiskLevelType = (GALBERIX.ISQM.Domain.RiskLevelTypeEnum)currentRiskLevel.Type;
-                        risk.RiskLevel = currentRiskLevel.Name;
-                        risk.RiskLevelID = currentRiskLevel.Id;
+                        if (!currentRiskLevel.IsNull())
+                        {
+                            risk.RiskLevelType = (GALBERIX.ISQM.Domain.RiskLevelTypeEnum)currentRiskLevel.Type;
+                            risk.RiskLevel = currentRiskLevel.Name;
+                            risk.RiskLevelID = currentRiskLevel.Id;
+                        }
                         DTOModels.RiskLevel residualRiskLevel = riskLevels.FirstOrDefault(x => x.Id.Equals(risk.ResidualRiskLevelID));
                         if (!residualRiskLevel.IsNull())
                         {
