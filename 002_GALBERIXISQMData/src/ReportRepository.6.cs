@@ -95,9 +95,6 @@ namespace GALBERIX.ISQM.Data
 
                     foreach (var risk in objective.Risks)
                     {
-                        // Each risk starts from the objective's row.
-                        tableRow = new ObjectivesReportTableRow { Objective = objective.Name, ObjectiveDescription = objective.Description, ObjectiveID = objective.ID };
-
                         if ((request.WithFindings || request.WithDeficiencies) && risk.Responses.Count().IsZero())
                             continue;
 
@@ -184,10 +181,10 @@ namespace GALBERIX.ISQM.Data
                                 objectivesReportData.Add(tableRow);
                         }
 
-                        // With no responses, the current tableRow is added in place of response
-                        // rows.
+                        // With no responses, a row for the risk itself is added in place of
+                        // response rows.
                         if (risk.Responses.Count().IsZero())
-                            objectivesReportData.Add(tableRow);
+                            objectivesReportData.Add(new ObjectivesReportTableRow { Objective = objective.Name, ObjectiveDescription = objective.Description, ObjectiveID = objective.ID, RiskID = risk.ID });
 
                         // totalRisks is shared across components and keyed by ID; componentRisks
                         // counts each risk once for every component that reaches it.
