@@ -362,10 +362,10 @@ namespace GALBERIX.ISQM.Data
 
                             foreach (RequirementData requirement in risk.Requirements)
                             {
-                                // Responses here come from requirement → response edges. This
-                                // replaces the response → requirement join made earlier for the
-                                // same RequirementData instance.
-                                requirement.Responses = responseData.Where((ResponseData data) => relatedItems.Any((DTO.ItemRelationship relatedItem) => relatedItem.SourceId.Equals(requirement.ID) && relatedItem.TargetId.Equals(data.ID))).ToList();
+                                // Responses here come from response → requirement edges. This
+                                // replaces the join result made earlier for the same
+                                // RequirementData instance.
+                                requirement.Responses = responseData.Where((ResponseData data) => relatedItems.Any((DTO.ItemRelationship relatedItem) => relatedItem.SourceId.Equals(data.ID) && relatedItem.TargetId.Equals(requirement.ID))).ToList();
 
                                 foreach (ResponseData response in requirement.Responses)
                                 {
@@ -801,14 +801,12 @@ namespace GALBERIX.ISQM.Data
 
             requirementData.ForEach((RequirementData requirement) =>
             {
-                // Every requirement reaching this point needs at least one edge whose SourceType
-                // is Component, because First throws InvalidOperationException when none matches.
-                // Only the first such edge is used, even if the requirement belongs to several
-                // components.
-                DTO.ItemRelationship requirementComponentRelationship = relatedItems.First((DTO.ItemRelationship relatedItem) => relatedItem.TargetId.Equals(requirement.ID) && relatedItem.SourceType.Equals(ItemTypeEnum.Component.EnumToString()));
-                // A requirement is skipped unless that first component is in the request's
-                // ComponentIDs.
-                if (!requirementsReportRequest.ComponentIDs.Any((Guid filterID) => filterID.Equals(requirementComponentRelationship.SourceId)))
+                // The first edge whose SourceType is Component is used, even if the requirement
+                // belongs to several components. It is null when no such edge exists.
+                DTO.ItemRelationship requirementComponentRelationship = relatedItems.FirstOrDefault((DTO.ItemRelationship relatedItem) => relatedItem.TargetId.Equals(requirement.ID) && relatedItem.SourceType.Equals(ItemTypeEnum.Component.EnumToString()));
+                // When the request has ComponentIDs, a requirement is skipped unless that first
+                // component is among them.
+                if (requirementsReportRequest.ComponentIDs.Any() && (requirementComponentRelationship == null || !requirementsReportRequest.ComponentIDs.Any((Guid filterID) => filterID.Equals(requirementComponentRelationship.SourceId))))
                 {
                     return;
                 }
@@ -953,7 +951,7 @@ namespace GALBERIX.ISQM.Data
                 parsedRequirementsReportData.Add(tableRow);
             });
 
-            return requirementsReportData;
+            return parsedRequirementsReportData;
         }
         #endregion
     }
