@@ -475,11 +475,14 @@ namespace GALBERIX.ISQM.Data
 
                         break;
                     case false:
-                        // A finding counts as not process-related when it is explicitly not
-                        // test-related, or when its component key differs from the latest
-                        // component's key.
-                        findingDeficiencyReport.FindingsView.Findings = allFindings.Where(f => (f.IsRelatedToTest.HasValue && !f.IsRelatedToTest.Value) || !f.ExecutionProfileComponentKeyDd.EqualsIgnoreCase(component)).ToList();
-                        findingDeficiencyReport.DeficienciesView.Deficiencies = allFindings.Where(f => (f.IsRelatedToTest.HasValue && !f.IsRelatedToTest.Value) || !f.ExecutionProfileComponentKeyDd.EqualsIgnoreCase(component)).ToList();
+                        // A finding counts as not process-related when it does not meet the
+                        // process-related rule above.
+                        findingDeficiencyReport.FindingsView.Findings = allFindings.Where(f => !((f.IsRelatedToTest.HasValue && f.IsRelatedToTest.Value) || f.ExecutionProfileComponentKeyDd.EqualsIgnoreCase(component)
+                            || f.ExecutionProfileComponentKeyDd.EqualsIgnoreCase(ExecutionProfileComponentKeyDdTypeEnum.Engagement.ToStringWithSpace()) || f.ExecutionProfileComponentKeyDd.EqualsIgnoreCase(ExecutionProfileComponentKeyDdTypeEnum.LCR.ToStringWithSpace())
+                            || f.ExecutionProfileComponentKeyDd.EqualsIgnoreCase(ExecutionProfileComponentKeyDdTypeEnum.LOW.ToStringWithSpace()))).ToList();
+                        findingDeficiencyReport.DeficienciesView.Deficiencies = allFindings.Where(f => !((f.IsRelatedToTest.HasValue && f.IsRelatedToTest.Value) || f.ExecutionProfileComponentKeyDd.EqualsIgnoreCase(component)
+                            || f.ExecutionProfileComponentKeyDd.EqualsIgnoreCase(ExecutionProfileComponentKeyDdTypeEnum.Engagement.ToStringWithSpace()) || f.ExecutionProfileComponentKeyDd.EqualsIgnoreCase(ExecutionProfileComponentKeyDdTypeEnum.LCR.ToStringWithSpace())
+                            || f.ExecutionProfileComponentKeyDd.EqualsIgnoreCase(ExecutionProfileComponentKeyDdTypeEnum.LOW.ToStringWithSpace()))).ToList();
                         break;
                 }
             }
@@ -1242,7 +1245,7 @@ namespace GALBERIX.ISQM.Data
                     }
                     else
                         riskLevels = await context.RiskLevel
-                            .FromSqlRaw("EXEC [dbo].[spSelectRiskLevels] {0}", new object[] { }).ToListAsync();
+                            .FromSqlRaw("EXEC [dbo].[spSelectRiskLevels]", new object[] { }).ToListAsync();
                     riskLevels.ForEach(component => barGraphSegments.Add(new BarGraphSegment()
                     {
                         Label = component.ObjectName,
@@ -1269,11 +1272,12 @@ namespace GALBERIX.ISQM.Data
                     // segment.
                     labelTotalCounters.ForEach(x => totalCounters.Add(x, 0));
 
-                    // Each risk's RiskLevel name must be one of the loaded level names, or the
-                    // dictionary lookup throws.
+                    // Risks whose RiskLevel name is not one of the loaded level names are not
+                    // counted.
                     totalRisks.ForEach(process =>
                     {
-                        totalCounters[process.RiskLevel]++;
+                        if (totalCounters.ContainsKey(process.RiskLevel))
+                            totalCounters[process.RiskLevel]++;
                     });
 
                     // One segment is produced per level, carrying the count as a string. For
@@ -1299,15 +1303,15 @@ namespace GALBERIX.ISQM.Data
                     else
                     {
                         List<SignificanceOfEffect> significanceOfEffects = await context.SignificanceOfEffect
-                            .FromSqlRaw("EXEC [dbo].[spSelectSignificanceOfEffect] {0}", new object[] { }).ToListAsync();
+                            .FromSqlRaw("EXEC [dbo].[spSelectSignificanceOfEffect]", new object[] { }).ToListAsync();
 
                         List<PossibilityOfOccurrence> possibilityOfOccurrence = await context.PossibilityOfOccurrence
-                            .FromSqlRaw("EXEC [dbo].[spSelectPossibilityOfOccurences] {0}", new object[] { }).ToListAsync();
+                            .FromSqlRaw("EXEC [dbo].[spSelectPossibilityOfOccurences]", new object[] { }).ToListAsync();
                     }
 
                     if (isCoreExecutionTeamLead)
                     {
-                        cep.Components
+                        objectivesTableRows.AddRange(new[] { component }
                             .Select(component => new ObjectivesReportTableRow
                             {
                                 EngagementID = objectivesReportRequest.EngagementID,
@@ -1337,7 +1341,7 @@ namespace GALBERIX.ISQM.Data
                                     TestStatus = string.Empty
                                 },
                                 ReportTemplateID = (int)ReportTemplateIDTypeEnum.ObjectivesReport_IsAssessmentLead
-                            }).ToList();
+                            }).ToList());
                     }
 
                     // A copy is enumerated so the component's process list is not changed while
