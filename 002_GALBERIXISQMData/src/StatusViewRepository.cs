@@ -176,9 +176,12 @@ namespace GALBERIX.ISQM.Data
                         riskData.ForEach(risk =>
                         {
                             var riskLevel = riskLevels.FirstOrDefault(x => x.Id.Equals(risk.RiskLevelID));
-                            risk.RiskLevelType = (RiskLevelTypeEnum)riskLevel.Type;
-                            risk.RiskLevel = riskLevel.Name;
-                            risk.RiskLevelID = riskLevel.Id;
+                            if (!riskLevel.IsNull())
+                            {
+                                risk.RiskLevelType = (RiskLevelTypeEnum)riskLevel.Type;
+                                risk.RiskLevel = riskLevel.Name;
+                                risk.RiskLevelID = riskLevel.Id;
+                            }
                             var residualRiskLevel = riskLevels.FirstOrDefault(x => x.Id.Equals(risk.ResidualRiskLevelID));
                             if (!residualRiskLevel.IsNull())
                             {
