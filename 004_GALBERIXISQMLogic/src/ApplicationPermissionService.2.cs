@@ -24,6 +24,7 @@ namespace GALBERIX.ISQM.Logic
             _userService = userService;
         }
 
+        [Logic.Attributes.AuthorizeRoleByAppPerm(Domain.Validations.ApplicationPermissionValidationConstants.RoleRequiredForModifyAppPerm)]
         public async Task<ApplicationPermission> CreateApplicationPermission(NewApplicationPermission newApplicationPermission)
         {
             return await _repository.CreateApplicationPermission(newApplicationPermission);
