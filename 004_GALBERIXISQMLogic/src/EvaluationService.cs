@@ -97,8 +97,13 @@ namespace GALBERIX.ISQM.Logic
 
     public async Task UpdateEvaluation(UpdateEvaluation updateEvaluation)
     {
-      // The frozen check uses the period ID supplied in the update, not the period stored on the
-      // existing evaluation.
+      // The frozen check covers both the period stored on the existing evaluation and the period
+      // ID supplied in the update.
+      Evaluation existing = await _repository.GetEvaluation(updateEvaluation.ID);
+      if (existing != null)
+      {
+        await _evaluationPeriodRepository.ValidateIsNotFrozen(existing.EvaluationPeriodID);
+      }
       await _evaluationPeriodRepository.ValidateIsNotFrozen(updateEvaluation.EvaluationPeriodID);
 
       if (!_repository.IsEvaluationDateAvailable(updateEvaluation.AsAtDate, updateEvaluation.ID, updateEvaluation.EvaluationPeriodID).Result)

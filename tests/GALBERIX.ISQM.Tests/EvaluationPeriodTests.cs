@@ -85,6 +85,8 @@ namespace GALBERIX.ISQM.Tests
             Assert.Equal(409, (await Evaluation(ada, period, "Late", "2006-11-30")).Status);
             evaluation["name"] = "Renamed";
             Assert.Equal(409, (await Send(ada, "PUT", "/api/Evaluation/Update", evaluation)).Status);
+            var open = await Period(ada, "Open 2013", 2013);
+            Assert.Equal(409, (await Send(ada, "PUT", "/api/Evaluation/Update", new JObject((JObject)evaluation) { ["evaluationPeriodID"] = open["id"], ["asAtDate"] = "2013-12-31" })).Status);
             Assert.Equal(409, (await Send(ada, "DELETE", $"/api/Evaluation/{evaluation["id"]}/true")).Status);
 
             Assert.Equal(204, (await Send(ada, "PUT", "/api/EvaluationPeriod/UnFreeze/" + period["id"])).Status);
