@@ -101,10 +101,12 @@ namespace GALBERIX.ISQM.Logic
                             else if (columnName.Contains("Due Date", StringComparison.OrdinalIgnoreCase))
                             {
                                 // A due date later than the evaluation period end is logged as a
-                                // conflict. Valid due dates are never assigned in this branch, so
-                                // the property keeps its default.
+                                // conflict. Due dates within the period are assigned to the
+                                // property.
                                 if (GenericExtensions.ToDateTime<string>(row[columnName].ToString()) > bbi.bbb.bba._evaluationPeriod.EndDate)
                                     bbi.bbb.bba._importValidationAnomalyLog.Add((string)bbi.bbb.bba._localizer[TEXT_DUE_DATE_CONFLICT, bbi.sheet.TableName, columnName, rowIndex + 1, StringExtensions.ToSentence(row[columnName].ToString(), false), bbi.bbb.bba._evaluationPeriod.EndDate.ToShortDateString()]);
+                                else
+                                    property.SetValue(importItem, parsedDate);
                             }
                             else
                             {
