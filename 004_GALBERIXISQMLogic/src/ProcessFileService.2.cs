@@ -62,6 +62,7 @@ namespace GALBERIX.ISQM.Logic
             {
                 URL = String.Join("/", urlParts),
                 FileName = file.FileName,
+                Data = file.Data,
                 ContentType = file.ContentType                
             };
         }
