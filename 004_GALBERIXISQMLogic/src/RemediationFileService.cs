@@ -64,7 +64,7 @@ namespace GALBERIX.ISQM.Logic
             string fileExtension = Path.GetExtension(fileToValidate.FileName)?.Remove(0, 1);
             // Enum.TryParse also accepts numeric strings, so an extension such as "1" parses as a
             // defined member.
-            bool isValidFileExtensionType = System.Enum.TryParse(fileExtension, out ApprovedMIMETypesEnum _);
+            bool isValidFileExtensionType = System.Enum.TryParse(fileExtension, true, out ApprovedMIMETypesEnum _);
             // The content type must match one of the two listed MIME strings exactly; both the
             // extension test and this test must pass.
             bool isValidContentType = _approvedMimeTypes.ContainsValue(fileToValidate.ContentType);
@@ -84,7 +84,8 @@ namespace GALBERIX.ISQM.Logic
         /// <returns>The remediationFile that was created</returns>
         public async Task<RemediationFile> UploadRemediationFile(Guid remediationID, IFormFile uploadedFile)
         {           
-            // Upload passes the file straight to the repository without calling ValidateFormFile.
+            // Upload checks the file type with ValidateFormFile before passing it to the repository.
+            ValidateFormFile(uploadedFile);
             return await _repository.UploadRemediationFile(remediationID, uploadedFile);
         }
 

@@ -67,8 +67,7 @@ namespace GALBERIX.ISQM.Tests
             var (c, kinds) = await Setup("Deletes");
             foreach (var (kind, upload, parent, container, batch) in kinds)
             {
-                if (!kind.StartsWith("Remediation")) // only process and test files are held to Excel workbooks
-                    Assert.Equal(400, await Upload(c, upload, "notes.txt", "text", "text/plain"));
+                Assert.Equal(400, await Upload(c, upload, "notes.txt", "text", "text/plain"));
                 await Upload(c, upload, "a.xls", "a");
                 await Upload(c, upload, "b.xls", "b");
                 var ids = (await c.GetJson($"/api/{kind}/All/{parent}")).Values("id");

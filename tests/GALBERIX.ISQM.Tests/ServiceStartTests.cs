@@ -53,7 +53,7 @@ namespace GALBERIX.ISQM.Tests
             await c.Put($"/api/Finding/restore/{id}");
             Assert.Equal(new[] { "Gap found" }, (await c.GetJson($"/api/Finding/GetAllComponentFindings/{component}")).Values("name"));
 
-            await c.PostAsync($"/api/RemediationFile?findingID={id}", new MultipartFormDataContent { { new ByteArrayContent(Encoding.UTF8.GetBytes("plan")), "uploadedFile", "plan.xls" } });
+            await c.PostAsync($"/api/RemediationFile?findingID={id}", new MultipartFormDataContent { { new ByteArrayContent(Encoding.UTF8.GetBytes("plan")) { Headers = { ContentType = new MediaTypeHeaderValue("application/vnd.ms-excel") } }, "uploadedFile", "plan.xls" } });
             Assert.Equal(new[] { "plan" }, (await c.GetJson($"/api/RemediationFile/All/{id}")).Values("name"));
             var report = await c.Post("/api/Report/FindingDeficiencyReport", new ItemSeed { PeriodID = period }.Request());
             Assert.Equal(1, (int)report["findingsReport"]["findings"]);
