@@ -61,7 +61,7 @@ namespace GALBERIX.ISQM.Logic
             string fileExtension = Path.GetExtension(fileToValidate.FileName)?.Remove(0, 1);
             // An extension-less name gives an empty string here, which TryParse rejects. Numeric
             // text such as "0" is accepted by TryParse.
-            bool isValidFileExtensionType = System.Enum.TryParse(fileExtension, out ApprovedMIMETypesEnum _);
+            bool isValidFileExtensionType = System.Enum.TryParse(fileExtension, true, out ApprovedMIMETypesEnum _);
             bool isValidContentType = _approvedMimeTypes.ContainsValue(fileToValidate.ContentType);
 
             // If it isn't a valid file extension type or content type do not allow it
@@ -81,7 +81,8 @@ namespace GALBERIX.ISQM.Logic
         /// <returns>The remediationTestFile that was created</returns>
         public async Task<ExternalFile> UploadRemediationTestFile(Guid findingID, IFormFile uploadedFile)
         {           
-            // The file goes to the repository without passing through ValidateFormFile.
+            // The file passes through ValidateFormFile before it goes to the repository.
+            ValidateFormFile(uploadedFile);
             return await _repository.UploadRemediationTestFile(findingID, uploadedFile);
         }
 
