@@ -166,7 +166,7 @@ namespace GALBERIX.ISQM.Logic
                 }
 
                 if (propertiesWithIssues.Count > 0)
-                    throw new UpdateConflictException(_localizer[TEXT_SAVE_CONFLICT, Core.Extensions.StringExtensions.ToSentence(nameof(updateTest.Status)), Enum.GetName(typeof(TestStatusEnum), updateTest.Status), propertiesWithIssues, "False"]);
+                    throw new UpdateConflictException(_localizer[TEXT_SAVE_CONFLICT, Core.Extensions.StringExtensions.ToSentence(nameof(updateTest.Status)), Enum.GetName(typeof(TestStatusEnum), updateTest.Status), string.Join(", ", propertiesWithIssues), "False"]);
             }
         }
 
