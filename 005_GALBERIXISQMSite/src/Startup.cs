@@ -527,7 +527,10 @@ namespace GALBERIX.ISQM.Site
               // If a login is present, then check if the logins match
               var cookie = context.Request.Cookies.FirstOrDefault(x => x.Key == "DeviceLoginID");
               if (cookie.Value != cachedUserVal)
+              {
                 context.Response.Redirect("/ConcurrentLogin");
+                return;
+              }
             }
             else
             {

@@ -39,9 +39,9 @@ namespace GALBERIX.ISQM.Tests
 
         public async Task<JToken> Post(string url, object body) => await Ada.SendJson(HttpMethod.Post, url, body);
 
-        public static async Task<ItemSeed> Create(IsqmFactory factory, int yearsAhead = 0)
+        public static async Task<ItemSeed> Create(IsqmFactory factory, int yearsAhead = 0, HttpClient ada = null)
         {
-            var s = new ItemSeed { Ada = await factory.SignIn("Ada") };
+            var s = new ItemSeed { Ada = ada ?? await factory.SignIn("Ada") };
             s.UserID = (string)(await s.Ada.GetJson("/GetCurrentUser"))["userID"];
             var owners = new[] { new { UserID = s.UserID, IsPrimary = true } };
             s.PeriodID = (string)(await s.Post("/api/EvaluationPeriod", new { Description = "FY", StartDate = DateTime.Today.AddYears(yearsAhead).AddDays(-30), EndDate = DateTime.Today.AddYears(yearsAhead).AddDays(300) }))["id"];
@@ -218,7 +218,8 @@ namespace GALBERIX.ISQM.Tests
         public async Task ObjectivesReportCountsASharedRiskForEachComponentAndGivesARisklessRiskItsObjectiveRow()
         {
             // A period of its own (a year on), where Risk 3 and Risk 4, each with a response, concern Obj One and Resources' Obj Three.
-            var s = await ItemSeed.Create(_factory, 1);
+            // Ada's session stays the seed's own: a second sign-in would send it to /ConcurrentLogin.
+            var s = await ItemSeed.Create(_factory, 1, (await _factory.Seeded()).Ada);
             var owners = new[] { new { s.UserID, IsPrimary = true } };
             var resources = (string)(await s.Post("/api/Component", new { EvaluationPeriodID = s.PeriodID, Number = 2, Name = "Resources", Owners = owners }))["id"];
             var three = (string)(await s.Post("/api/Objective", new { ComponentID = resources, EvaluationPeriodID = s.PeriodID, Name = "Obj Three", Identifier = "OB-3", Owners = owners, Standards = ItemSeed.None, Citations = ItemSeed.None }))["id"];

@@ -34,6 +34,9 @@ namespace GALBERIX.ISQM.Tests
             // /Home/License is the one page the licence gate leaves alone, so the check's redirect is not overwritten there.
             Assert.Equal("/ConcurrentLogin", (await first.GetAsync("/Home/License")).Headers.Location?.OriginalString);
             Assert.Equal(HttpStatusCode.OK, (await second.GetAsync("/Home/License")).StatusCode);
+            // The first client's requests go no further than that redirect.
+            await Assert.ThrowsAsync<HttpRequestException>(() => first.SendJson(HttpMethod.Post, "/api/Default/standard", new { Name = "From the first client" }));
+            Assert.DoesNotContain("From the first client", (await second.GetJson("/api/Default/standard")).Select(standard => (string)standard["name"]));
         }
 
         [Fact]
