@@ -117,7 +117,7 @@ namespace GALBERIX.ISQM.Logic
         private const string TEXT_INVALID_DATA_TYPE = "TEXT_INVALID_DATA_TYPE";
         private const string TEXT_IMPORT_ERRORS = "TEXT_IMPORT_ERRORS";
 
-        // The tab names of the import workbook (the switch in ff.bbk needs them as constants): the TEXT_NEW_* and shared
+        // The tab names of the import workbook (the switch in RowReader.ReadRow needs them as constants): the TEXT_NEW_* and shared
         // TEXT_* texts that ResolveObjectType matches, so a component activity is a process tab.
         private const string CASE_NEW_COMPONENTS = "New Components";
         private const string CASE_COMPONENT = "Component";
@@ -192,7 +192,7 @@ namespace GALBERIX.ISQM.Logic
 
         /// <summary>
         /// Imports the uploaded workbook into the evaluation period: every row of a known tab is read and validated
-        /// (ff.bbk), the rows without anomalies are created through the item services, the file is kept and the
+        /// (RowReader.ReadRow), the rows without anomalies are created through the item services, the file is kept and the
         /// anomalies are logged against its name.
         /// </summary>
         public async Task<ImportFile> UploadFile(Guid evaluationPeriodID, IFormFile uploadedFile, string fileDescription = null)
@@ -205,7 +205,7 @@ namespace GALBERIX.ISQM.Logic
             _foundRiskLevels = (await _defaultService.GetAllRiskLevels()).ToList();
             _foundPossibilityOfOccurrences = (await _defaultService.GetAllPossibilityOfOccurrences()).ToList();
             _foundSignificanceOfEffects = (await _defaultService.GetAllSignificanceOfEffects()).ToList();
-            ImportClosure importClosure = new ImportClosure { bba = this, hasComplexRisks = await _applicationSettingService.HasComplexRisks() };
+            ImportClosure importClosure = new ImportClosure { importFileService = this, hasComplexRisks = await _applicationSettingService.HasComplexRisks() };
 
             foreach (DataTable sheet in workbook.Tables)
             {
@@ -213,9 +213,9 @@ namespace GALBERIX.ISQM.Logic
                 if (ResolveObjectType(sheet).IsNull())
                     continue;
 
-                ff rowReader = new ff
+                RowReader rowReader = new RowReader
                 {
-                    bbi = new SheetClosure { sheet = sheet, bbb = importClosure },
+                    sheetClosure = new SheetClosure { sheet = sheet, importClosure = importClosure },
                     columns = sheet.Columns.Cast<DataColumn>().Select(column => column.ColumnName).ToList()
                 };
 
@@ -223,7 +223,7 @@ namespace GALBERIX.ISQM.Logic
                 {
                     // A row is imported only when reading it logged no anomaly.
                     int anomalyCount = _importValidationAnomalyLog.Count;
-                    object importItem = rowReader.bbk(rowReader.columns.ToDictionary(column => column, column => dataRow[column]));
+                    object importItem = rowReader.ReadRow(rowReader.columns.ToDictionary(column => column, column => dataRow[column]));
                     if (_importValidationAnomalyLog.Count == anomalyCount)
                         AddImportItem(importItem);
                 }
@@ -702,22 +702,22 @@ namespace GALBERIX.ISQM.Logic
 
         #region Row Reader Closures
 
-        // ff (ImportFileService.2.cs) reads one row; these hold what it reads per import, per tab and per row.
+        // RowReader (ImportFileService.RowReader.cs) reads one row; these hold what it reads per import, per tab and per row.
         private sealed class ImportClosure
         {
-            internal ImportFileService bba;
+            internal ImportFileService importFileService;
             internal bool hasComplexRisks;
         }
 
         private sealed class SheetClosure
         {
-            internal ImportClosure bbb;
+            internal ImportClosure importClosure;
             internal DataTable sheet;
         }
 
-        private sealed partial class ff
+        private sealed partial class RowReader
         {
-            internal SheetClosure bbi;
+            internal SheetClosure sheetClosure;
             internal List<string> columns;
             internal int rowIndex;
         }

@@ -11,7 +11,7 @@ namespace GALBERIX.ISQM.Logic
 {
     public partial class ImportFileService : IImportFileService
     {
-        private sealed partial class ff
+        private sealed partial class RowReader
         {
             /// <summary>
             /// Maps one spreadsheet row onto a new item of the type resolved for the current sheet,
@@ -19,7 +19,7 @@ namespace GALBERIX.ISQM.Logic
             /// were logged. The row dictionary is written back into for boolean columns, so callers
             /// see the converted value afterwards.
             /// </summary>
-            internal object bbk(Dictionary<string, object> row)
+            internal object ReadRow(Dictionary<string, object> row)
             {
                 // The counter is advanced before any column is read, so every message below uses
                 // the already incremented index plus one; on the first call with a counter of zero
@@ -29,7 +29,7 @@ namespace GALBERIX.ISQM.Logic
                 // When no type matches the sheet this is null and the properties list below is
                 // null too, so the first non-blank column would throw; rows are only usable on
                 // sheets the resolver knows.
-                object importItem = bbi.bbb.bba.ResolveObjectType(bbi.sheet);
+                object importItem = sheetClosure.importClosure.importFileService.ResolveObjectType(sheetClosure.sheet);
                 List<PropertyInfo> properties = importItem != null ? importItem.GetType().GetProperties().ToList() : null;
 
                 foreach (string columnName in columns)
@@ -53,7 +53,7 @@ namespace GALBERIX.ISQM.Logic
                     // rewritten value through Convert.ChangeType.
                     if (property?.PropertyType == typeof(bool))
                     {
-                        if (bbi.bbb.bba._approvedBooleanValues.Any(x => x.Equals(row[columnName].ToString(), StringComparison.InvariantCultureIgnoreCase)))
+                        if (sheetClosure.importClosure.importFileService._approvedBooleanValues.Any(x => x.Equals(row[columnName].ToString(), StringComparison.InvariantCultureIgnoreCase)))
                         {
                             // Only "1" and "yes" (case-insensitive) become true; any other
                             // approved spelling becomes false, so adding a new true-like word to
@@ -62,7 +62,7 @@ namespace GALBERIX.ISQM.Logic
                         }
                         else
                         {
-                            bbi.bbb.bba._importValidationAnomalyLog.Add((string)bbi.bbb.bba._localizer[TEXT_INVALID_VALUE, bbi.sheet.TableName, columnName, rowIndex + 1]);
+                            sheetClosure.importClosure.importFileService._importValidationAnomalyLog.Add((string)sheetClosure.importClosure.importFileService._localizer[TEXT_INVALID_VALUE, sheetClosure.sheet.TableName, columnName, rowIndex + 1]);
                         }
                     }
 
@@ -74,13 +74,13 @@ namespace GALBERIX.ISQM.Logic
                         // validation is skipped for it.
                         if (columnName.Contains("Identification date", StringComparison.OrdinalIgnoreCase) && !hasValue)
                         {
-                            bbi.bbb.bba._importValidationAnomalyLog.Add((string)bbi.bbb.bba._localizer[TEXT_INVALID_DATE, bbi.sheet.TableName, columnName, rowIndex + 1]);
+                            sheetClosure.importClosure.importFileService._importValidationAnomalyLog.Add((string)sheetClosure.importClosure.importFileService._localizer[TEXT_INVALID_DATE, sheetClosure.sheet.TableName, columnName, rowIndex + 1]);
                         }
                         else
                         {
                             // Validation runs before the empty check so that other required date
                             // columns are still reported when blank.
-                            bbi.bbb.bba.ValidateCellData(importItem, property, bbi.sheet, columnName, rowIndex);
+                            sheetClosure.importClosure.importFileService.ValidateCellData(importItem, property, sheetClosure.sheet, columnName, rowIndex);
                             if (!hasValue)
                             {
                                 continue;
@@ -96,15 +96,15 @@ namespace GALBERIX.ISQM.Logic
                             bool isDateInRange = GenericExtensions.IsWithinRange(parsedDate, minDate, maxDate);
                             if (!isValidDate || !isDateInRange)
                             {
-                                bbi.bbb.bba._importValidationAnomalyLog.Add((string)bbi.bbb.bba._localizer[TEXT_INVALID_DATE, bbi.sheet.TableName, columnName, rowIndex + 1]);
+                                sheetClosure.importClosure.importFileService._importValidationAnomalyLog.Add((string)sheetClosure.importClosure.importFileService._localizer[TEXT_INVALID_DATE, sheetClosure.sheet.TableName, columnName, rowIndex + 1]);
                             }
                             else if (columnName.Contains("Due Date", StringComparison.OrdinalIgnoreCase))
                             {
                                 // A due date later than the evaluation period end is logged as a
                                 // conflict. Due dates within the period are assigned to the
                                 // property.
-                                if (GenericExtensions.ToDateTime<string>(row[columnName].ToString()) > bbi.bbb.bba._evaluationPeriod.EndDate)
-                                    bbi.bbb.bba._importValidationAnomalyLog.Add((string)bbi.bbb.bba._localizer[TEXT_DUE_DATE_CONFLICT, bbi.sheet.TableName, columnName, rowIndex + 1, StringExtensions.ToSentence(row[columnName].ToString(), false), bbi.bbb.bba._evaluationPeriod.EndDate.ToShortDateString()]);
+                                if (GenericExtensions.ToDateTime<string>(row[columnName].ToString()) > sheetClosure.importClosure.importFileService._evaluationPeriod.EndDate)
+                                    sheetClosure.importClosure.importFileService._importValidationAnomalyLog.Add((string)sheetClosure.importClosure.importFileService._localizer[TEXT_DUE_DATE_CONFLICT, sheetClosure.sheet.TableName, columnName, rowIndex + 1, StringExtensions.ToSentence(row[columnName].ToString(), false), sheetClosure.importClosure.importFileService._evaluationPeriod.EndDate.ToShortDateString()]);
                                 else
                                     property.SetValue(importItem, parsedDate);
                             }
@@ -141,7 +141,7 @@ namespace GALBERIX.ISQM.Logic
                                 // Looks in the per-import cache of users already resolved, keyed
                                 // by email and compared case-insensitively, before asking for a
                                 // lookup.
-                                KeyValuePair<string, string> foundUserEntry = bbi.bbb.bba._foundUsers.FirstOrDefault(foundUser => foundUser.Key.Equals(importEmail.Trim(), StringComparison.OrdinalIgnoreCase));
+                                KeyValuePair<string, string> foundUserEntry = sheetClosure.importClosure.importFileService._foundUsers.FirstOrDefault(foundUser => foundUser.Key.Equals(importEmail.Trim(), StringComparison.OrdinalIgnoreCase));
                                 string foundEmail = foundUserEntry.Key;
                                 string foundUserID = foundUserEntry.Value;
                                 // A cached user that is already in the list is not added twice,
@@ -158,12 +158,12 @@ namespace GALBERIX.ISQM.Logic
                                 }
                                 else
                                 {
-                                    List<User> ownerUsers = bbi.bbb.bba.ValidateUserInFile(importEmail);
+                                    List<User> ownerUsers = sheetClosure.importClosure.importFileService.ValidateUserInFile(importEmail);
                                     // An address that cannot be resolved is logged with the
                                     // address itself so the user can correct the cell.
                                     if (GenericExtensions.IsZero<int>(ownerUsers.Count))
                                     {
-                                        bbi.bbb.bba._importValidationAnomalyLog.Add((string)bbi.bbb.bba._localizer[TEXT_USER_NOT_FOUND, importEmail, bbi.sheet.TableName, columnName, rowIndex + 1]);
+                                        sheetClosure.importClosure.importFileService._importValidationAnomalyLog.Add((string)sheetClosure.importClosure.importFileService._localizer[TEXT_USER_NOT_FOUND, importEmail, sheetClosure.sheet.TableName, columnName, rowIndex + 1]);
                                     }
                                     else
                                     {
@@ -175,8 +175,8 @@ namespace GALBERIX.ISQM.Logic
                                         });
                                         // The resolved user is cached so later rows and columns
                                         // skip the lookup for the same address.
-                                        if (!bbi.bbb.bba._foundUsers.ContainsKey(ownerUser.Email))
-                                            bbi.bbb.bba._foundUsers.Add(ownerUser.Email, ownerUser.UserID.ToString());
+                                        if (!sheetClosure.importClosure.importFileService._foundUsers.ContainsKey(ownerUser.Email))
+                                            sheetClosure.importClosure.importFileService._foundUsers.Add(ownerUser.Email, ownerUser.UserID.ToString());
                                     }
                                 }
                             }
@@ -184,13 +184,13 @@ namespace GALBERIX.ISQM.Logic
                             // Runs only for a non-empty cell and fires when no entry carried an
                             // asterisk, including when every address failed to resolve.
                             if (newOwners.All(owner => !owner.IsPrimary))
-                                bbi.bbb.bba._importValidationAnomalyLog.Add((string)bbi.bbb.bba._localizer[TEXT_NO_PRIMARY_OWNER, bbi.sheet.TableName, columnName, rowIndex + 1]);
+                                sheetClosure.importClosure.importFileService._importValidationAnomalyLog.Add((string)sheetClosure.importClosure.importFileService._localizer[TEXT_NO_PRIMARY_OWNER, sheetClosure.sheet.TableName, columnName, rowIndex + 1]);
                         }
 
                         // The list is assigned even when empty so that ValidateCellData can report
                         // a missing required owner.
                         property.SetValue(importItem, newOwners);
-                        bbi.bbb.bba.ValidateCellData(importItem, property, bbi.sheet, columnName, rowIndex);
+                        sheetClosure.importClosure.importFileService.ValidateCellData(importItem, property, sheetClosure.sheet, columnName, rowIndex);
                     }
                     else if (columnName.Equals("Tester Email(s)", StringComparison.OrdinalIgnoreCase) || columnName.Equals("Testers", StringComparison.OrdinalIgnoreCase))
                     {
@@ -207,14 +207,14 @@ namespace GALBERIX.ISQM.Logic
                                 bool isMarkedPrimary = !GenericExtensions.IsNullOrWhiteSpace<string>(email) && email.Trim()[0].Equals('*');
                                 if (isMarkedPrimary)
                                 {
-                                    bbi.bbb.bba._importValidationAnomalyLog.Add((string)bbi.bbb.bba._localizer[TEXT_NOT_PRIMARY, bbi.sheet.TableName, columnName, rowIndex + 1, email]);
+                                    sheetClosure.importClosure.importFileService._importValidationAnomalyLog.Add((string)sheetClosure.importClosure.importFileService._localizer[TEXT_NOT_PRIMARY, sheetClosure.sheet.TableName, columnName, rowIndex + 1, email]);
                                 }
                                 else
                                 {
                                     // Unlike owners, the address is trimmed only for the cache
                                     // lookup; the untrimmed entry is what gets passed to the
                                     // lookup and logged.
-                                    KeyValuePair<string, string> foundUserEntry = bbi.bbb.bba._foundUsers.FirstOrDefault(foundUser => foundUser.Key.Equals(email.Trim(), StringComparison.OrdinalIgnoreCase));
+                                    KeyValuePair<string, string> foundUserEntry = sheetClosure.importClosure.importFileService._foundUsers.FirstOrDefault(foundUser => foundUser.Key.Equals(email.Trim(), StringComparison.OrdinalIgnoreCase));
                                     string foundEmail = foundUserEntry.Key;
                                     string foundUserID = foundUserEntry.Value;
                                     if (!GenericExtensions.IsNullOrWhiteSpace<string>(foundEmail) && !newTesters.Any(tester => tester.UserID.Equals(GenericExtensions.ToGuid<string>(foundUserID))))
@@ -226,10 +226,10 @@ namespace GALBERIX.ISQM.Logic
                                     }
                                     else
                                     {
-                                        List<User> testerUsers = bbi.bbb.bba.ValidateUserInFile(email);
+                                        List<User> testerUsers = sheetClosure.importClosure.importFileService.ValidateUserInFile(email);
                                         if (GenericExtensions.IsZero<int>(testerUsers.Count))
                                         {
-                                            bbi.bbb.bba._importValidationAnomalyLog.Add((string)bbi.bbb.bba._localizer[TEXT_USER_NOT_FOUND, email, bbi.sheet.TableName, columnName, rowIndex + 1]);
+                                            sheetClosure.importClosure.importFileService._importValidationAnomalyLog.Add((string)sheetClosure.importClosure.importFileService._localizer[TEXT_USER_NOT_FOUND, email, sheetClosure.sheet.TableName, columnName, rowIndex + 1]);
                                         }
                                         else
                                         {
@@ -238,8 +238,8 @@ namespace GALBERIX.ISQM.Logic
                                             {
                                                 UserID = testerUser.UserID
                                             });
-                                            if (!bbi.bbb.bba._foundUsers.ContainsKey(testerUser.Email))
-                                                bbi.bbb.bba._foundUsers.Add(testerUser.Email, testerUser.UserID.ToString());
+                                            if (!sheetClosure.importClosure.importFileService._foundUsers.ContainsKey(testerUser.Email))
+                                                sheetClosure.importClosure.importFileService._foundUsers.Add(testerUser.Email, testerUser.UserID.ToString());
                                         }
                                     }
                                 }
@@ -249,7 +249,7 @@ namespace GALBERIX.ISQM.Logic
                         // Assigned even when empty so that validation can flag a missing required
                         // tester.
                         property.SetValue(importItem, newTesters);
-                        bbi.bbb.bba.ValidateCellData(importItem, property, bbi.sheet, columnName, rowIndex);
+                        sheetClosure.importClosure.importFileService.ValidateCellData(importItem, property, sheetClosure.sheet, columnName, rowIndex);
                     }
                     else if (columnName.Equals("Reviewer Email(s)", StringComparison.OrdinalIgnoreCase) || columnName.Equals("Reviewers", StringComparison.OrdinalIgnoreCase))
                     {
@@ -264,11 +264,11 @@ namespace GALBERIX.ISQM.Logic
                                 bool isMarkedPrimary = !GenericExtensions.IsNullOrWhiteSpace<string>(email) && email.Trim()[0].Equals('*');
                                 if (isMarkedPrimary)
                                 {
-                                    bbi.bbb.bba._importValidationAnomalyLog.Add((string)bbi.bbb.bba._localizer[TEXT_NOT_PRIMARY, bbi.sheet.TableName, columnName, rowIndex + 1, email]);
+                                    sheetClosure.importClosure.importFileService._importValidationAnomalyLog.Add((string)sheetClosure.importClosure.importFileService._localizer[TEXT_NOT_PRIMARY, sheetClosure.sheet.TableName, columnName, rowIndex + 1, email]);
                                 }
                                 else
                                 {
-                                    KeyValuePair<string, string> foundUserEntry = bbi.bbb.bba._foundUsers.FirstOrDefault(foundUser => foundUser.Key.Equals(email.Trim(), StringComparison.OrdinalIgnoreCase));
+                                    KeyValuePair<string, string> foundUserEntry = sheetClosure.importClosure.importFileService._foundUsers.FirstOrDefault(foundUser => foundUser.Key.Equals(email.Trim(), StringComparison.OrdinalIgnoreCase));
                                     string foundEmail = foundUserEntry.Key;
                                     string foundUserID = foundUserEntry.Value;
                                     if (!GenericExtensions.IsNullOrWhiteSpace<string>(foundEmail) && !newReviewers.Any(reviewer => reviewer.UserID.Equals(GenericExtensions.ToGuid<string>(foundUserID))))
@@ -280,10 +280,10 @@ namespace GALBERIX.ISQM.Logic
                                     }
                                     else
                                     {
-                                        List<User> reviewerUsers = bbi.bbb.bba.ValidateUserInFile(email);
+                                        List<User> reviewerUsers = sheetClosure.importClosure.importFileService.ValidateUserInFile(email);
                                         if (GenericExtensions.IsZero<int>(reviewerUsers.Count))
                                         {
-                                            bbi.bbb.bba._importValidationAnomalyLog.Add((string)bbi.bbb.bba._localizer[TEXT_USER_NOT_FOUND, email, bbi.sheet.TableName, columnName, rowIndex + 1]);
+                                            sheetClosure.importClosure.importFileService._importValidationAnomalyLog.Add((string)sheetClosure.importClosure.importFileService._localizer[TEXT_USER_NOT_FOUND, email, sheetClosure.sheet.TableName, columnName, rowIndex + 1]);
                                         }
                                         else
                                         {
@@ -292,8 +292,8 @@ namespace GALBERIX.ISQM.Logic
                                             {
                                                 UserID = reviewerUser.UserID
                                             });
-                                            if (!bbi.bbb.bba._foundUsers.ContainsKey(reviewerUser.Email))
-                                                bbi.bbb.bba._foundUsers.Add(reviewerUser.Email, reviewerUser.UserID.ToString());
+                                            if (!sheetClosure.importClosure.importFileService._foundUsers.ContainsKey(reviewerUser.Email))
+                                                sheetClosure.importClosure.importFileService._foundUsers.Add(reviewerUser.Email, reviewerUser.UserID.ToString());
                                         }
                                     }
                                 }
@@ -301,7 +301,7 @@ namespace GALBERIX.ISQM.Logic
                         }
                         else
                         {
-                            bbi.bbb.bba._importValidationAnomalyLog.Add((string)bbi.bbb.bba._localizer[TEXT_REQUIRED_VALUE_MISSING, bbi.sheet.TableName, columnName, rowIndex + 1]);
+                            sheetClosure.importClosure.importFileService._importValidationAnomalyLog.Add((string)sheetClosure.importClosure.importFileService._localizer[TEXT_REQUIRED_VALUE_MISSING, sheetClosure.sheet.TableName, columnName, rowIndex + 1]);
                         }
 
                         // The property is only looked up after the loop, so the property matched
@@ -326,10 +326,10 @@ namespace GALBERIX.ISQM.Logic
                             string citationName = citationParts.Last().Equals(citationParts.First()) ? string.Empty : citationParts.Last();
                             // The standard name must match exactly, including case and spacing,
                             // unlike most other lookups in this method.
-                            Standard standard = bbi.bbb.bba._foundStandards.FirstOrDefault(x => x.Name.Equals(parsedStandardName));
+                            Standard standard = sheetClosure.importClosure.importFileService._foundStandards.FirstOrDefault(x => x.Name.Equals(parsedStandardName));
                             if (GenericExtensions.IsNull<Standard>(standard))
                             {
-                                bbi.bbb.bba._importValidationAnomalyLog.Add((string)bbi.bbb.bba._localizer[TEXT_INVALID_STANDARD, bbi.sheet.TableName, columnName, rowIndex + 1, parsedStandardName]);
+                                sheetClosure.importClosure.importFileService._importValidationAnomalyLog.Add((string)sheetClosure.importClosure.importFileService._localizer[TEXT_INVALID_STANDARD, sheetClosure.sheet.TableName, columnName, rowIndex + 1, parsedStandardName]);
                                 // Returning from the lambda skips only this entry; the other
                                 // entries on the row are still processed.
                                 return;
@@ -373,7 +373,7 @@ namespace GALBERIX.ISQM.Logic
                         property?.SetValue(importItem, newStandardReferences);
                         // Validation runs against the standards property, so a missing required
                         // standard is reported here.
-                        bbi.bbb.bba.ValidateCellData(importItem, property, bbi.sheet, columnName, rowIndex);
+                        sheetClosure.importClosure.importFileService.ValidateCellData(importItem, property, sheetClosure.sheet, columnName, rowIndex);
                     }
                     else if (columnName.Equals("Type of Response", StringComparison.OrdinalIgnoreCase) || columnName.Equals("Response Type", StringComparison.OrdinalIgnoreCase))
                     {
@@ -382,7 +382,7 @@ namespace GALBERIX.ISQM.Logic
                         // Enum.TryParse also succeeds for numbers that match no defined member. A
                         // blank cell fails to parse and is logged.
                         if (!Enum.TryParse(typeof(ResponseTypeEnum), row[columnName].ToString(), true, out object responseType))
-                            bbi.bbb.bba._importValidationAnomalyLog.Add((string)bbi.bbb.bba._localizer[TEXT_INVALID_RESPONSE_TYPE, bbi.sheet.TableName, columnName, rowIndex + 1]);
+                            sheetClosure.importClosure.importFileService._importValidationAnomalyLog.Add((string)sheetClosure.importClosure.importFileService._localizer[TEXT_INVALID_RESPONSE_TYPE, sheetClosure.sheet.TableName, columnName, rowIndex + 1]);
                         else
                             property?.SetValue(importItem, (int)responseType);
                     }
@@ -393,7 +393,7 @@ namespace GALBERIX.ISQM.Logic
                             // Occurrence and effect are only read when the import has complex
                             // risks enabled; otherwise the column is skipped entirely, even if it
                             // holds a value.
-                            if (!hasValue || !bbi.bbb.hasComplexRisks)
+                            if (!hasValue || !sheetClosure.importClosure.hasComplexRisks)
                             {
                                 continue;
                             }
@@ -403,8 +403,8 @@ namespace GALBERIX.ISQM.Logic
                             // and match a non-deleted entry.
                             if (row[columnName].ToString().All(char.IsDigit))
                             {
-                                if (!GenericExtensions.IsWithinRange<int>(GenericExtensions.ToInt32<object>(row[columnName]), 0, 9) || GenericExtensions.IsNull<PossibilityOfOccurrence>(bbi.bbb.bba._foundPossibilityOfOccurrences.FirstOrDefault(occurrence => (int)occurrence.Type == GenericExtensions.ToInt32<object>(row[columnName]) && !occurrence.IsDeleted)))
-                                    bbi.bbb.bba._importValidationAnomalyLog.Add((string)bbi.bbb.bba._localizer[TEXT_INVALID_OCCURRENCE_TYPE, row[columnName], bbi.sheet.TableName, columnName, rowIndex + 1]);
+                                if (!GenericExtensions.IsWithinRange<int>(GenericExtensions.ToInt32<object>(row[columnName]), 0, 9) || GenericExtensions.IsNull<PossibilityOfOccurrence>(sheetClosure.importClosure.importFileService._foundPossibilityOfOccurrences.FirstOrDefault(occurrence => (int)occurrence.Type == GenericExtensions.ToInt32<object>(row[columnName]) && !occurrence.IsDeleted)))
+                                    sheetClosure.importClosure.importFileService._importValidationAnomalyLog.Add((string)sheetClosure.importClosure.importFileService._localizer[TEXT_INVALID_OCCURRENCE_TYPE, row[columnName], sheetClosure.sheet.TableName, columnName, rowIndex + 1]);
                                 // The number is stored even after an invalid code was logged, and
                                 // the matching ID property is not set on this path.
                                 property?.SetValue(importItem, Convert.ChangeType(GenericExtensions.ToInt32<object>(row[columnName]), property.PropertyType));
@@ -415,10 +415,10 @@ namespace GALBERIX.ISQM.Logic
                             // deleted, which differs from the numeric path.
                             if (row[columnName].ToString().Any(char.IsLetter))
                             {
-                                PossibilityOfOccurrence possibilityOfOccurrence = bbi.bbb.bba._foundPossibilityOfOccurrences.FirstOrDefault(occurrence => occurrence.Name.Equals(row[columnName].ToString(), StringComparison.OrdinalIgnoreCase));
+                                PossibilityOfOccurrence possibilityOfOccurrence = sheetClosure.importClosure.importFileService._foundPossibilityOfOccurrences.FirstOrDefault(occurrence => occurrence.Name.Equals(row[columnName].ToString(), StringComparison.OrdinalIgnoreCase));
                                 if (GenericExtensions.IsNull<PossibilityOfOccurrence>(possibilityOfOccurrence))
                                 {
-                                    bbi.bbb.bba._importValidationAnomalyLog.Add((string)bbi.bbb.bba._localizer[TEXT_INVALID_OCCURRENCE_TYPE, row[columnName], bbi.sheet.TableName, columnName, rowIndex + 1]);
+                                    sheetClosure.importClosure.importFileService._importValidationAnomalyLog.Add((string)sheetClosure.importClosure.importFileService._localizer[TEXT_INVALID_OCCURRENCE_TYPE, row[columnName], sheetClosure.sheet.TableName, columnName, rowIndex + 1]);
                                 }
                                 else
                                 {
@@ -438,7 +438,7 @@ namespace GALBERIX.ISQM.Logic
                         // Same rules as occurrence above, against the list of effects.
                         if (columnName.Equals("Significance of Effect", StringComparison.OrdinalIgnoreCase) || columnName.Equals("Significance Of Effect", StringComparison.OrdinalIgnoreCase))
                         {
-                            if (!hasValue || !bbi.bbb.hasComplexRisks)
+                            if (!hasValue || !sheetClosure.importClosure.hasComplexRisks)
                             {
                                 continue;
                             }
@@ -446,18 +446,18 @@ namespace GALBERIX.ISQM.Logic
                             property = properties.First(info => GenericExtensions.RemoveAllWhitespace<string>(info.Name).Equals("SignificanceOfEffect", StringComparison.OrdinalIgnoreCase));
                             if (row[columnName].ToString().All(char.IsDigit))
                             {
-                                if (!GenericExtensions.IsWithinRange<int>(GenericExtensions.ToInt32<object>(row[columnName]), 0, 9) || GenericExtensions.IsNull<SignificanceOfEffect>(bbi.bbb.bba._foundSignificanceOfEffects.FirstOrDefault(effect => (int)effect.Type == GenericExtensions.ToInt32<object>(row[columnName]) && !effect.IsDeleted)))
-                                    bbi.bbb.bba._importValidationAnomalyLog.Add((string)bbi.bbb.bba._localizer[TEXT_INVALID_EFFECT_TYPE, row[columnName], bbi.sheet.TableName, columnName, rowIndex + 1]);
+                                if (!GenericExtensions.IsWithinRange<int>(GenericExtensions.ToInt32<object>(row[columnName]), 0, 9) || GenericExtensions.IsNull<SignificanceOfEffect>(sheetClosure.importClosure.importFileService._foundSignificanceOfEffects.FirstOrDefault(effect => (int)effect.Type == GenericExtensions.ToInt32<object>(row[columnName]) && !effect.IsDeleted)))
+                                    sheetClosure.importClosure.importFileService._importValidationAnomalyLog.Add((string)sheetClosure.importClosure.importFileService._localizer[TEXT_INVALID_EFFECT_TYPE, row[columnName], sheetClosure.sheet.TableName, columnName, rowIndex + 1]);
                                 property?.SetValue(importItem, Convert.ChangeType(GenericExtensions.ToInt32<object>(row[columnName]), property.PropertyType));
                                 continue;
                             }
 
                             if (row[columnName].ToString().Any(char.IsLetter))
                             {
-                                SignificanceOfEffect significanceOfEffect = bbi.bbb.bba._foundSignificanceOfEffects.FirstOrDefault(effect => effect.Name.Equals(row[columnName].ToString(), StringComparison.OrdinalIgnoreCase));
+                                SignificanceOfEffect significanceOfEffect = sheetClosure.importClosure.importFileService._foundSignificanceOfEffects.FirstOrDefault(effect => effect.Name.Equals(row[columnName].ToString(), StringComparison.OrdinalIgnoreCase));
                                 if (GenericExtensions.IsNull<SignificanceOfEffect>(significanceOfEffect))
                                 {
-                                    bbi.bbb.bba._importValidationAnomalyLog.Add((string)bbi.bbb.bba._localizer[TEXT_INVALID_EFFECT_TYPE, row[columnName], bbi.sheet.TableName, columnName, rowIndex + 1]);
+                                    sheetClosure.importClosure.importFileService._importValidationAnomalyLog.Add((string)sheetClosure.importClosure.importFileService._localizer[TEXT_INVALID_EFFECT_TYPE, row[columnName], sheetClosure.sheet.TableName, columnName, rowIndex + 1]);
                                 }
                                 else
                                 {
@@ -474,9 +474,9 @@ namespace GALBERIX.ISQM.Logic
                         if (columnName.Equals("Risk Level", StringComparison.OrdinalIgnoreCase) || columnName.Equals("Risk level", StringComparison.OrdinalIgnoreCase))
                         {
                             property = properties.First(info => GenericExtensions.RemoveAllWhitespace<string>(info.Name).Equals("RiskLevelID", StringComparison.OrdinalIgnoreCase));
-                            RiskLevel riskLevel = bbi.bbb.bba._foundRiskLevels.FirstOrDefault(level => level.Name.Equals(row[columnName].ToString(), StringComparison.OrdinalIgnoreCase));
+                            RiskLevel riskLevel = sheetClosure.importClosure.importFileService._foundRiskLevels.FirstOrDefault(level => level.Name.Equals(row[columnName].ToString(), StringComparison.OrdinalIgnoreCase));
                             if (GenericExtensions.IsNull<RiskLevel>(riskLevel))
-                                bbi.bbb.bba._importValidationAnomalyLog.Add((string)bbi.bbb.bba._localizer[TEXT_INVALID_RISK_LEVEL, bbi.sheet.TableName, columnName, rowIndex + 1]);
+                                sheetClosure.importClosure.importFileService._importValidationAnomalyLog.Add((string)sheetClosure.importClosure.importFileService._localizer[TEXT_INVALID_RISK_LEVEL, sheetClosure.sheet.TableName, columnName, rowIndex + 1]);
                             else
                                 property?.SetValue(importItem, riskLevel?.ID);
                         }
@@ -488,9 +488,9 @@ namespace GALBERIX.ISQM.Logic
                             }
 
                             property = properties.First(info => GenericExtensions.RemoveAllWhitespace<string>(info.Name).Equals("ResidualRiskLevelID", StringComparison.OrdinalIgnoreCase));
-                            RiskLevel residualRiskLevel = bbi.bbb.bba._foundRiskLevels.FirstOrDefault(level => level.Name.Equals(row[columnName].ToString(), StringComparison.OrdinalIgnoreCase));
+                            RiskLevel residualRiskLevel = sheetClosure.importClosure.importFileService._foundRiskLevels.FirstOrDefault(level => level.Name.Equals(row[columnName].ToString(), StringComparison.OrdinalIgnoreCase));
                             if (GenericExtensions.IsNull<RiskLevel>(residualRiskLevel))
-                                bbi.bbb.bba._importValidationAnomalyLog.Add((string)bbi.bbb.bba._localizer[TEXT_INVALID_RESIDUAL_RISK_LEVEL, bbi.sheet.TableName, columnName, rowIndex + 1]);
+                                sheetClosure.importClosure.importFileService._importValidationAnomalyLog.Add((string)sheetClosure.importClosure.importFileService._localizer[TEXT_INVALID_RESIDUAL_RISK_LEVEL, sheetClosure.sheet.TableName, columnName, rowIndex + 1]);
                             else
                                 property?.SetValue(importItem, residualRiskLevel?.ID);
                         }
@@ -505,7 +505,7 @@ namespace GALBERIX.ISQM.Logic
                             // Whitespace and hyphens are removed so that a cell such as
                             // "Semi-Automated" can match an enum member written in one word.
                             if (!Enum.TryParse(typeof(AutomationTypeEnum), GenericExtensions.RemoveAllWhitespace<object>(row[columnName]).Replace("-", string.Empty), true, out object automationType))
-                                bbi.bbb.bba._importValidationAnomalyLog.Add((string)bbi.bbb.bba._localizer[TEXT_INVALID_AUTOMATION_TYPE, bbi.sheet.TableName, columnName, rowIndex + 1]);
+                                sheetClosure.importClosure.importFileService._importValidationAnomalyLog.Add((string)sheetClosure.importClosure.importFileService._localizer[TEXT_INVALID_AUTOMATION_TYPE, sheetClosure.sheet.TableName, columnName, rowIndex + 1]);
                             else
                                 property?.SetValue(importItem, (int)automationType);
                         }
@@ -518,7 +518,7 @@ namespace GALBERIX.ISQM.Logic
 
                             property = properties.First(info => GenericExtensions.RemoveAllWhitespace<string>(info.Name).Equals("PreventionType", StringComparison.OrdinalIgnoreCase));
                             if (!Enum.TryParse(typeof(PreventionTypeEnum), row[columnName].ToString(), true, out object preventionType))
-                                bbi.bbb.bba._importValidationAnomalyLog.Add((string)bbi.bbb.bba._localizer[TEXT_INVALID_PREVENTION_TYPE, bbi.sheet.TableName, columnName, rowIndex + 1]);
+                                sheetClosure.importClosure.importFileService._importValidationAnomalyLog.Add((string)sheetClosure.importClosure.importFileService._localizer[TEXT_INVALID_PREVENTION_TYPE, sheetClosure.sheet.TableName, columnName, rowIndex + 1]);
                             else
                                 property?.SetValue(importItem, (int)preventionType);
                         }
@@ -528,7 +528,7 @@ namespace GALBERIX.ISQM.Logic
                             // Any answer other than yes or no is logged as missing, and the
                             // property is then set to false.
                             if (!row[columnName].ToString().Equals("yes", StringComparison.OrdinalIgnoreCase) && !row[columnName].ToString().Equals("no", StringComparison.OrdinalIgnoreCase))
-                                bbi.bbb.bba._importValidationAnomalyLog.Add((string)bbi.bbb.bba._localizer[TEXT_REQUIRED_VALUE_MISSING, bbi.sheet.TableName, columnName, rowIndex + 1]);
+                                sheetClosure.importClosure.importFileService._importValidationAnomalyLog.Add((string)sheetClosure.importClosure.importFileService._localizer[TEXT_REQUIRED_VALUE_MISSING, sheetClosure.sheet.TableName, columnName, rowIndex + 1]);
                             bool isSpecificResponse = row[columnName].ToString().Equals("yes", StringComparison.OrdinalIgnoreCase);
                             property?.SetValue(importItem, isSpecificResponse);
                         }
@@ -552,10 +552,10 @@ namespace GALBERIX.ISQM.Logic
                                     // Names longer than 200 characters are logged but still
                                     // registered and assigned.
                                     if (itemName.Length > 200)
-                                        bbi.bbb.bba._importValidationAnomalyLog.Add((string)bbi.bbb.bba._localizer[TEXT_NAME_TOO_LONG, itemName, bbi.sheet.TableName, columnName, rowIndex + 1]);
+                                        sheetClosure.importClosure.importFileService._importValidationAnomalyLog.Add((string)sheetClosure.importClosure.importFileService._localizer[TEXT_NAME_TOO_LONG, itemName, sheetClosure.sheet.TableName, columnName, rowIndex + 1]);
 
                                     string importTypeName;
-                                    switch (bbi.sheet.TableName)
+                                    switch (sheetClosure.sheet.TableName)
                                     {
                                         case CASE_NEW_COMPONENTS:
                                         case CASE_COMPONENT:
@@ -590,10 +590,10 @@ namespace GALBERIX.ISQM.Logic
                                             return;
                                     }
 
-                                    if (bbi.bbb.bba._importItemNames.ContainsKey(importTypeName))
-                                        bbi.bbb.bba._importItemNames[importTypeName] = GenericExtensions.AddDistinct<string>(bbi.bbb.bba._importItemNames[importTypeName], itemName);
+                                    if (sheetClosure.importClosure.importFileService._importItemNames.ContainsKey(importTypeName))
+                                        sheetClosure.importClosure.importFileService._importItemNames[importTypeName] = GenericExtensions.AddDistinct<string>(sheetClosure.importClosure.importFileService._importItemNames[importTypeName], itemName);
                                     else
-                                        bbi.bbb.bba._importItemNames.Add(importTypeName, new List<string>
+                                        sheetClosure.importClosure.importFileService._importItemNames.Add(importTypeName, new List<string>
                                         {
                                             itemName
                                         });
@@ -602,7 +602,7 @@ namespace GALBERIX.ISQM.Logic
 
                             // Each sheet validates its own name column and those of every level above it.
                             int relationshipDepth;
-                            switch (bbi.sheet.TableName)
+                            switch (sheetClosure.sheet.TableName)
                             {
                                 case CASE_NEW_TESTS:
                                 case CASE_TEST:
@@ -651,8 +651,8 @@ namespace GALBERIX.ISQM.Logic
                                         // The indexers throw when no test names were registered or
                                         // loaded, so both dictionaries must already hold an entry
                                         // for the test type before a test sheet is read.
-                                        if (!bbi.bbb.bba._importItemNames[FullTypeName_ImportTest].Contains(itemName) && !bbi.bbb.bba._existingItems[FullTypeName_ImportTest].Any(x => x.Name.Equals(itemName)))
-                                            bbi.bbb.bba._importValidationAnomalyLog.Add((string)bbi.bbb.bba._localizer[TEXT_FAILED_RELATIONSHIP_MAPPING, bbi.sheet.TableName, columnName, rowIndex + 1]);
+                                        if (!sheetClosure.importClosure.importFileService._importItemNames[FullTypeName_ImportTest].Contains(itemName) && !sheetClosure.importClosure.importFileService._existingItems[FullTypeName_ImportTest].Any(x => x.Name.Equals(itemName)))
+                                            sheetClosure.importClosure.importFileService._importValidationAnomalyLog.Add((string)sheetClosure.importClosure.importFileService._localizer[TEXT_FAILED_RELATIONSHIP_MAPPING, sheetClosure.sheet.TableName, columnName, rowIndex + 1]);
                                     }
                                 }
 
@@ -666,13 +666,13 @@ namespace GALBERIX.ISQM.Logic
                             if (relationshipDepth >= 6)
                             {
                                 if (columnName.Contains("Response Name", StringComparison.OrdinalIgnoreCase) & hasValue)
-                                    bbi.bbb.bba.ValidateNameRelationship(row, columnName, FullTypeName_ImportResponse, bbi.sheet, rowIndex);
+                                    sheetClosure.importClosure.importFileService.ValidateNameRelationship(row, columnName, FullTypeName_ImportResponse, sheetClosure.sheet, rowIndex);
                                 // The singular name column allows one parent only; a semicolon
                                 // means several were given. The redirecting checks below use
                                 // Contains, so a "Related" header also reaches the relationship
                                 // check above.
                                 if (columnName.Equals("Response Name", StringComparison.OrdinalIgnoreCase) && row[columnName].ToString().Contains(';'))
-                                    bbi.bbb.bba._importValidationAnomalyLog.Add((string)bbi.bbb.bba._localizer[TEXT_ONLY_ONE_RELATIONSHIP_ALLOWED, bbi.sheet.TableName, columnName, rowIndex + 1]);
+                                    sheetClosure.importClosure.importFileService._importValidationAnomalyLog.Add((string)sheetClosure.importClosure.importFileService._localizer[TEXT_ONLY_ONE_RELATIONSHIP_ALLOWED, sheetClosure.sheet.TableName, columnName, rowIndex + 1]);
                                 if (columnName.Contains("Related Response Names", StringComparison.OrdinalIgnoreCase))
                                     property = properties.FirstOrDefault(info => GenericExtensions.RemoveAllWhitespace<string>(info.Name).Equals(GenericExtensions.RemoveAllWhitespace<string>("Response Name"), StringComparison.OrdinalIgnoreCase));
                             }
@@ -681,9 +681,9 @@ namespace GALBERIX.ISQM.Logic
                             {
                                 if (columnName.Contains("Risk Name", StringComparison.OrdinalIgnoreCase))
                                     if (hasValue)
-                                        bbi.bbb.bba.ValidateNameRelationship(row, columnName, FullTypeName_ImportRisk, bbi.sheet, rowIndex);
+                                        sheetClosure.importClosure.importFileService.ValidateNameRelationship(row, columnName, FullTypeName_ImportRisk, sheetClosure.sheet, rowIndex);
                                 if (columnName.Equals("Risk Name", StringComparison.OrdinalIgnoreCase) && row[columnName].ToString().Contains(';'))
-                                    bbi.bbb.bba._importValidationAnomalyLog.Add((string)bbi.bbb.bba._localizer[TEXT_ONLY_ONE_RELATIONSHIP_ALLOWED, bbi.sheet.TableName, columnName, rowIndex + 1]);
+                                    sheetClosure.importClosure.importFileService._importValidationAnomalyLog.Add((string)sheetClosure.importClosure.importFileService._localizer[TEXT_ONLY_ONE_RELATIONSHIP_ALLOWED, sheetClosure.sheet.TableName, columnName, rowIndex + 1]);
                                 if (columnName.Contains("Related Risk Names", StringComparison.OrdinalIgnoreCase))
                                     property = properties.FirstOrDefault(info => GenericExtensions.RemoveAllWhitespace<string>(info.Name).Equals(GenericExtensions.RemoveAllWhitespace<string>("Risk Name"), StringComparison.OrdinalIgnoreCase));
                             }
@@ -691,9 +691,9 @@ namespace GALBERIX.ISQM.Logic
                             if (relationshipDepth >= 4)
                             {
                                 if (columnName.Contains("Requirement Name", StringComparison.OrdinalIgnoreCase) & hasValue)
-                                    bbi.bbb.bba.ValidateNameRelationship(row, columnName, FullTypeName_ImportRequirement, bbi.sheet, rowIndex);
+                                    sheetClosure.importClosure.importFileService.ValidateNameRelationship(row, columnName, FullTypeName_ImportRequirement, sheetClosure.sheet, rowIndex);
                                 if (columnName.Equals("Requirement Name", StringComparison.OrdinalIgnoreCase) && row[columnName].ToString().Contains(';'))
-                                    bbi.bbb.bba._importValidationAnomalyLog.Add((string)bbi.bbb.bba._localizer[TEXT_ONLY_ONE_RELATIONSHIP_ALLOWED, bbi.sheet.TableName, columnName, rowIndex + 1]);
+                                    sheetClosure.importClosure.importFileService._importValidationAnomalyLog.Add((string)sheetClosure.importClosure.importFileService._localizer[TEXT_ONLY_ONE_RELATIONSHIP_ALLOWED, sheetClosure.sheet.TableName, columnName, rowIndex + 1]);
                                 if (columnName.Contains("Related Requirement Names", StringComparison.OrdinalIgnoreCase))
                                     property = properties.FirstOrDefault(info => GenericExtensions.RemoveAllWhitespace<string>(info.Name).Equals(GenericExtensions.RemoveAllWhitespace<string>("Requirement Name"), StringComparison.OrdinalIgnoreCase));
                             }
@@ -701,9 +701,9 @@ namespace GALBERIX.ISQM.Logic
                             if (relationshipDepth >= 3)
                             {
                                 if (columnName.Contains("Objective Name", StringComparison.OrdinalIgnoreCase) & hasValue)
-                                    bbi.bbb.bba.ValidateNameRelationship(row, columnName, FullTypeName_ImportObjective, bbi.sheet, rowIndex);
+                                    sheetClosure.importClosure.importFileService.ValidateNameRelationship(row, columnName, FullTypeName_ImportObjective, sheetClosure.sheet, rowIndex);
                                 if (columnName.Equals("Objective Name", StringComparison.OrdinalIgnoreCase) && row[columnName].ToString().Contains(';'))
-                                    bbi.bbb.bba._importValidationAnomalyLog.Add((string)bbi.bbb.bba._localizer[TEXT_ONLY_ONE_RELATIONSHIP_ALLOWED, bbi.sheet.TableName, columnName, rowIndex + 1]);
+                                    sheetClosure.importClosure.importFileService._importValidationAnomalyLog.Add((string)sheetClosure.importClosure.importFileService._localizer[TEXT_ONLY_ONE_RELATIONSHIP_ALLOWED, sheetClosure.sheet.TableName, columnName, rowIndex + 1]);
                                 if (columnName.Contains("Related Objective Names", StringComparison.OrdinalIgnoreCase))
                                     property = properties.FirstOrDefault(info => GenericExtensions.RemoveAllWhitespace<string>(info.Name).Equals(GenericExtensions.RemoveAllWhitespace<string>("Objective Name"), StringComparison.OrdinalIgnoreCase));
                             }
@@ -711,9 +711,9 @@ namespace GALBERIX.ISQM.Logic
                             if (relationshipDepth >= 2)
                             {
                                 if (columnName.Contains("Component Activity Name", StringComparison.OrdinalIgnoreCase) & hasValue)
-                                    bbi.bbb.bba.ValidateNameRelationship(row, columnName, FullTypeName_ImportProcess, bbi.sheet, rowIndex);
+                                    sheetClosure.importClosure.importFileService.ValidateNameRelationship(row, columnName, FullTypeName_ImportProcess, sheetClosure.sheet, rowIndex);
                                 if (columnName.Equals("Component Activity Name", StringComparison.OrdinalIgnoreCase) && row[columnName].ToString().Contains(';'))
-                                    bbi.bbb.bba._importValidationAnomalyLog.Add((string)bbi.bbb.bba._localizer[TEXT_ONLY_ONE_RELATIONSHIP_ALLOWED, bbi.sheet.TableName, columnName, rowIndex + 1]);
+                                    sheetClosure.importClosure.importFileService._importValidationAnomalyLog.Add((string)sheetClosure.importClosure.importFileService._localizer[TEXT_ONLY_ONE_RELATIONSHIP_ALLOWED, sheetClosure.sheet.TableName, columnName, rowIndex + 1]);
                                 // Component activities map onto the property named for processes,
                                 // matching the process type used to register their names.
                                 if (columnName.Contains("Related Component Activity Names", StringComparison.OrdinalIgnoreCase))
@@ -724,9 +724,9 @@ namespace GALBERIX.ISQM.Logic
                             {
                                 if (columnName.Contains("Component Name", StringComparison.OrdinalIgnoreCase))
                                     if (hasValue)
-                                        bbi.bbb.bba.ValidateNameRelationship(row, columnName, FullTypeName_ImportComponent, bbi.sheet, rowIndex);
+                                        sheetClosure.importClosure.importFileService.ValidateNameRelationship(row, columnName, FullTypeName_ImportComponent, sheetClosure.sheet, rowIndex);
                                 if (columnName.Equals("Component Name", StringComparison.OrdinalIgnoreCase) && row[columnName].ToString().Contains(';'))
-                                    bbi.bbb.bba._importValidationAnomalyLog.Add((string)bbi.bbb.bba._localizer[TEXT_ONLY_ONE_RELATIONSHIP_ALLOWED, bbi.sheet.TableName, columnName, rowIndex + 1]);
+                                    sheetClosure.importClosure.importFileService._importValidationAnomalyLog.Add((string)sheetClosure.importClosure.importFileService._localizer[TEXT_ONLY_ONE_RELATIONSHIP_ALLOWED, sheetClosure.sheet.TableName, columnName, rowIndex + 1]);
                                 if (columnName.Contains("Related Component Names", StringComparison.OrdinalIgnoreCase))
                                     property = properties.FirstOrDefault(info => GenericExtensions.RemoveAllWhitespace<string>(info.Name).Equals(GenericExtensions.RemoveAllWhitespace<string>("Component Name"), StringComparison.OrdinalIgnoreCase));
                             }
@@ -763,12 +763,12 @@ namespace GALBERIX.ISQM.Logic
                             catch (Exception ex)
                             {
                                 Trace.WriteLine(ex);
-                                bbi.bbb.bba._importValidationAnomalyLog.Add((string)bbi.bbb.bba._localizer[TEXT_INVALID_DATA_TYPE, bbi.sheet.TableName, columnName, rowIndex + 1]);
+                                sheetClosure.importClosure.importFileService._importValidationAnomalyLog.Add((string)sheetClosure.importClosure.importFileService._localizer[TEXT_INVALID_DATA_TYPE, sheetClosure.sheet.TableName, columnName, rowIndex + 1]);
                             }
 
                             // Validation still runs after a failed conversion, so one cell can
                             // produce two entries.
-                            bbi.bbb.bba.ValidateCellData(importItem, property, bbi.sheet, columnName, rowIndex);
+                            sheetClosure.importClosure.importFileService.ValidateCellData(importItem, property, sheetClosure.sheet, columnName, rowIndex);
                         }
                     }
                 }
