@@ -9,5 +9,5 @@ export ASPNETCORE_ENVIRONMENT=Local
 export ASPNETCORE_URLS=https://127.0.0.1:5001
 export Application__SSL__Cert="$(cat .run/cert/localhost.pfx.b64)"
 export ISQM_BLOB_ROOT="${ISQM_BLOB_ROOT:-$(pwd)/.run/blobs}"
-cd 005_GALBERIXISQMSite/src
+cd GALBERIX.ISQM.Site/src
 exec dotnet ../bin/Debug/net10.0/GALBERIX.ISQM.Site.dll

@@ -41,7 +41,7 @@ namespace GALBERIX.ISQM.Tests
         protected override void ConfigureWebHost(IWebHostBuilder builder)
         {
             builder.UseEnvironment("Local");
-            builder.UseContentRoot(Path.Combine(Repo, "005_GALBERIXISQMSite", "src"));
+            builder.UseContentRoot(Path.Combine(Repo, "GALBERIX.ISQM.Site", "src"));
             builder.ConfigureAppConfiguration(config => config.AddInMemoryCollection(new Dictionary<string, string>
             {
                 ["Application:SQL:ApplicationDatabase"] = Database,
