@@ -17,7 +17,7 @@ using static GALBERIX.ISQM.Tests.AdminApi;
 namespace GALBERIX.ISQM.Tests
 {
     /// <summary>
-    /// Jobs 4 (application permissions), 5 (settings and branding), 6 (risk-scale defaults) and 35 (audit log).
+    /// Application permissions, settings and branding, risk-scale defaults and the audit log.
     /// </summary>
     public class AdminTests : IClassFixture<IsqmFactory>
     {

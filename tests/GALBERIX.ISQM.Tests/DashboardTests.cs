@@ -8,7 +8,7 @@ using Xunit;
 namespace GALBERIX.ISQM.Tests
 {
     /// <summary>
-    /// Jobs 28 (status view), 33 (My Items) and 34 (admin content search), over the seeded period.
+    /// The status view, My Items and the admin content search, over the seeded period.
     /// </summary>
     public class DashboardTests : IClassFixture<SeededFactory>
     {

@@ -9,7 +9,7 @@ using static GALBERIX.ISQM.Tests.AdminApi;
 namespace GALBERIX.ISQM.Tests
 {
     /// <summary>
-    /// Jobs 7 (evaluation periods) and 17 (evaluations). Each test keeps to its own years, so no two overlap.
+    /// Evaluation periods and evaluations. Each test keeps to its own years, so no two overlap.
     /// </summary>
     public class EvaluationPeriodTests : IClassFixture<IsqmFactory>
     {

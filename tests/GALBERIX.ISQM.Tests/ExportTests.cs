@@ -9,7 +9,7 @@ using Xunit;
 namespace GALBERIX.ISQM.Tests
 {
     /// <summary>
-    /// The Excel variants of the reports (jobs 20–26), the period content export (job 29) and the gap exports (job 30).
+    /// The Excel variants of the reports, the period content export and the gap exports.
     /// </summary>
     public class ExportTests : IClassFixture<SeededFactory>
     {

@@ -15,7 +15,7 @@ using Xunit;
 namespace GALBERIX.ISQM.Tests
 {
     /// <summary>
-    /// Jobs 8–12: components, quality objectives, processes, requirements and citations, each in an evaluation period.
+    /// Components, quality objectives, processes, requirements and citations, each in an evaluation period.
     /// </summary>
     public class ItemTests : IClassFixture<IsqmFactory>
     {

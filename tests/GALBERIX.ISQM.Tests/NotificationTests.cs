@@ -16,7 +16,7 @@ using Xunit;
 namespace GALBERIX.ISQM.Tests
 {
     /// <summary>
-    /// Job 32: the two Hangfire jobs Startup schedules, NotificationEmailJob (one mail per user through the SMTP
+    /// The two Hangfire jobs Startup schedules, NotificationEmailJob (one mail per user through the SMTP
     /// stand-in) and NotificationPurgeJob (deletes notifications past the retention days).
     /// </summary>
     public class NotificationTests : IClassFixture<IsqmFactory>

@@ -97,7 +97,7 @@ namespace GALBERIX.ISQM.Tests
     }
 
     /// <summary>
-    /// Jobs 20–27: the report data endpoints and the reports landing.
+    /// The report data endpoints and the reports landing.
     /// </summary>
     public class ReportTests : IClassFixture<SeededFactory>
     {

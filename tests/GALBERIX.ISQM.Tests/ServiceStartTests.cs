@@ -11,7 +11,7 @@ using Xunit;
 namespace GALBERIX.ISQM.Tests
 {
     /// <summary>
-    /// The API starts of the five registered services (issue 15): findings, item import, notifications, hierarchy and
+    /// The API starts of the five registered services: findings, item import, notifications, hierarchy and
     /// licence activation.
     /// </summary>
     public class ServiceStartTests : IClassFixture<IsqmFactory>
