@@ -189,7 +189,6 @@ namespace GALBERIX.ISQM.Data
                 }
                 catch (Exception e)
                 {
-                    var message = e.Message;
                     Trace.WriteLine(e);
                     throw;
                 }

@@ -458,14 +458,14 @@ namespace GALBERIX.ISQM.Data
 
                 // First throws when an ObjectiveStandard points at a standard id that is absent
                 // from existingStandards.
-                Func<DTOModels.ObjectiveStandard, Standard> map1 = dtoStandard => _mapper.Map<Standard>(existingStandards.First(standard => standard.Id == dtoStandard.StandardId));
+                Func<DTOModels.ObjectiveStandard, Standard> mapStandard = dtoStandard => _mapper.Map<Standard>(existingStandards.First(standard => standard.Id == dtoStandard.StandardId));
                 var objectiveStandards = standards.Join((from objectiveStandard in dbContext.ObjectiveStandards
-                                                         select map1(objectiveStandard)
+                                                         select mapStandard(objectiveStandard)
                                                 ), m => m, n => n, (m, n) => new { m, n }).Distinct().Select(mn => mn.m);
 
-                Func<DTOModels.ObjectiveCitation, Citation> map2 = dtoCitation => _mapper.Map<Citation>(existingCitations.First(citation => citation.Id == dtoCitation.CitationId));
+                Func<DTOModels.ObjectiveCitation, Citation> mapCitation = dtoCitation => _mapper.Map<Citation>(existingCitations.First(citation => citation.Id == dtoCitation.CitationId));
                 var objectiveCitations = standards.Join((from objectiveCitation in dbContext.ObjectiveCitations
-                                                         select map2(objectiveCitation)
+                                                         select mapCitation(objectiveCitation)
                                                 ), m => m.ID, n => n.StandardID, (m, n) => new { m, n }).Distinct().Select(x => x.n);
 
                 // This walks the ObjectiveStandard rows linked to this period's standards. First
@@ -533,14 +533,14 @@ namespace GALBERIX.ISQM.Data
                 List<DTOModels.Citation> existingCitations = dbContext.Citations.Include(s => s.Standard).ToList();
                 List<DTOModels.Standard> existingStandards = dbContext.Standards.ToList();
 
-                Func<DTOModels.ObjectiveStandard, Standard> map1 = dtoStandard => _mapper.Map<Standard>(existingStandards.First(standard => standard.Id == dtoStandard.StandardId));
+                Func<DTOModels.ObjectiveStandard, Standard> mapStandard = dtoStandard => _mapper.Map<Standard>(existingStandards.First(standard => standard.Id == dtoStandard.StandardId));
                 var objectiveStandards = evaluationPeriodExport.Standards.Join((from objectiveStandard in dbContext.ObjectiveStandards
-                                                                                select map1(objectiveStandard)
+                                                                                select mapStandard(objectiveStandard)
                                                 ), m => m, n => n, (m, n) => new { m, n }).Distinct().Select(mn => mn.m);
 
-                Func<DTOModels.ObjectiveCitation, Citation> map2 = dtoCitation => _mapper.Map<Citation>(existingCitations.First(citation => citation.Id == dtoCitation.CitationId));
+                Func<DTOModels.ObjectiveCitation, Citation> mapCitation = dtoCitation => _mapper.Map<Citation>(existingCitations.First(citation => citation.Id == dtoCitation.CitationId));
                 var objectiveCitations = evaluationPeriodExport.Standards.Join((from objectiveCitation in dbContext.ObjectiveCitations
-                                                                                select map2(objectiveCitation)
+                                                                                select mapCitation(objectiveCitation)
                                                 ), m => m.ID, n => n.StandardID, (m, n) => new { m, n }).Distinct().Select(x => x.n);
 
                 // Only the first exported standard is applied to the target period, and an empty

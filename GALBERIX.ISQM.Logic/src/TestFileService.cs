@@ -57,7 +57,7 @@ namespace GALBERIX.ISQM.Logic
             var fileExtension = Path.GetExtension(fileToValidate.FileName)?.TrimStart('.');
             // Enum.TryParse also accepts numeric strings, so an extension of "0" or "1" parses as
             // a member of the enum.
-            bool validFileType = Enum.TryParse(fileExtension, true, out ApprovedMIMETypesEnum giveMeTheMIMEEnumFromFileExtension);
+            bool validFileType = Enum.TryParse(fileExtension, true, out ApprovedMIMETypesEnum _);
             // The extension and the content type are checked independently. A ".xls" name sent
             // with the xlsx MIME type still passes.
             bool validMimeType = _approvedMimeTypes.ContainsValue(fileToValidate.ContentType);

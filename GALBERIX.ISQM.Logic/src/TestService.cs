@@ -157,16 +157,16 @@ namespace GALBERIX.ISQM.Logic
             // error lists every blocking finding instead of only the first.
             if (updateTest.Status.Equals(TestStatusEnum.Closed))
             {
-                List<string> propertiesWithIssues = new List<string>();
+                List<string> unfinishedFindingIDs = new List<string>();
                 foreach (var relatedFinding in updateTest.RelatedFindings)
                 {
                     var finding = await _findingRepository.GetFinding(relatedFinding.ItemID);
                     if (finding.Status != FindingStatusEnum.Completed)
-                        propertiesWithIssues.Add(relatedFinding.ItemID.ToString());
+                        unfinishedFindingIDs.Add(relatedFinding.ItemID.ToString());
                 }
 
-                if (propertiesWithIssues.Count > 0)
-                    throw new UpdateConflictException(_localizer[TEXT_SAVE_CONFLICT, Core.Extensions.StringExtensions.ToSentence(nameof(updateTest.Status)), Enum.GetName(typeof(TestStatusEnum), updateTest.Status), string.Join(", ", propertiesWithIssues), "False"]);
+                if (unfinishedFindingIDs.Count > 0)
+                    throw new UpdateConflictException(_localizer[TEXT_SAVE_CONFLICT, Core.Extensions.StringExtensions.ToSentence(nameof(updateTest.Status)), Enum.GetName(typeof(TestStatusEnum), updateTest.Status), string.Join(", ", unfinishedFindingIDs), "False"]);
             }
         }
 
