@@ -590,12 +590,12 @@ namespace GALBERIX.ISQM.Data
 
                 evaluationPeriodExport.ExportItemRelationship.Select(_mapper.Map<DTOModels.ItemRelationship>).ToList().ForEach(action);
 
-                // Relationships whose source is an Objective are excluded here. The removals run
-                // before the adds so that incoming links replace existing ones with the same
-                // target instead of duplicating them.
-                evaluationPeriodExport.ExportItemRelationship.Where(x => x.SourceType != RelationshipTypeEnum.Objective.EnumToString()).Select(_mapper.Map<DTOModels.ItemRelationship>).ToList().ForEach(itemrelationshipToRemove);
+                // Only relationships whose source is an Objective, the ones the export writes, are
+                // taken. The removals run before the adds so that incoming links replace existing
+                // ones with the same target instead of duplicating them.
+                evaluationPeriodExport.ExportItemRelationship.Where(x => x.SourceType == RelationshipTypeEnum.Objective.EnumToString()).Select(_mapper.Map<DTOModels.ItemRelationship>).ToList().ForEach(itemrelationshipToRemove);
 
-                evaluationPeriodExport.ExportItemRelationship.Where(x => x.SourceType != RelationshipTypeEnum.Objective.EnumToString()).Select(_mapper.Map<DTOModels.ItemRelationship>).ToList().ForEach(itemrelationshipToAdd);
+                evaluationPeriodExport.ExportItemRelationship.Where(x => x.SourceType == RelationshipTypeEnum.Objective.EnumToString()).Select(_mapper.Map<DTOModels.ItemRelationship>).ToList().ForEach(itemrelationshipToAdd);
 
                 // A single SaveChanges commits the queued removals and additions together.
                 dbContext.SaveChanges();

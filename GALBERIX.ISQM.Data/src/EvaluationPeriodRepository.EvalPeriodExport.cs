@@ -432,6 +432,7 @@ namespace GALBERIX.ISQM.Data
 
 
             List<RelatedItem> relatedItems = exportFindings.Join(itemRelationships, finding => finding.ID, itemRelationship => itemRelationship.SourceId, (finding, itemRelationship) => new { finding, itemRelationship })
+                                                  .Where(output => output.itemRelationship.TargetId == filterToComponentId)
                                                   .Select(output => new RelatedItem() { Name = output.finding.Name }).ToList();
 
             return relatedItems;

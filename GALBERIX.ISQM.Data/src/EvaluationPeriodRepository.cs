@@ -50,6 +50,7 @@ namespace GALBERIX.ISQM.Data
         private const string TEXT_NO = "TEXT_NO";
         private const string TEXT_EVALUATION_PERIOD_FROZEN = "TEXT_EVALUATION_PERIOD_FROZEN";
         private const string TEXT_EVALUATION_PERIOD_FREEZE_CONDITIONS_NOT_MET = "TEXT_EVALUATION_PERIOD_FREEZE_CONDITIONS_NOT_MET";
+        private const string TEXT_EVALUATION_PERIOD_CURRENT = "TEXT_EVALUATION_PERIOD_CURRENT";
         private const string TEXT_TESTS_DERIVED_FROM_EVALUATION_PERIOD = "TEXT_TESTS_DERIVED_FROM_EVALUATION_PERIOD";
 
         /// <summary>
@@ -188,13 +189,12 @@ namespace GALBERIX.ISQM.Data
                         )
 
                      ";
-            // Blocks on the async call with .Result; the period row itself is removed only when a
-            // current period exists and it is not this one, otherwise only its child data is
-            // purged and the EvaluationPeriod row stays.
+            // Blocks on the async call with .Result; the current period is refused before anything
+            // is deleted, any other period goes with its child data.
             var currentID = this.GetCurrentEvaluationPeriodId().Result;
             //To prevent deleting an actually current evaluation period
-            if (!currentID.IsNull() && !currentID.Equals(id))
-                sqlRaw += " DELETE FROM EvaluationPeriod WHERE ID = @eval_period_id";
+            if (currentID.Equals(id)) throw new UpdateConflictException(_sharedLocalizer[TEXT_EVALUATION_PERIOD_CURRENT]);
+            sqlRaw += " DELETE FROM EvaluationPeriod WHERE ID = @eval_period_id";
             
             var parameters = new { eval_period_id = id };
 
@@ -571,8 +571,8 @@ namespace GALBERIX.ISQM.Data
             }
             else
             {
-                // The batch runs on its own connection: it removes every item of the period, and
-                // the period row too unless it is the current period.
+                // The batch runs on its own connection: it removes every item of the period and
+                // the period row, and refuses the current period.
                 await HardDeleteAllEvaluationPeriodRelatedData(id);
                 existing = null;
             }

@@ -480,7 +480,7 @@ namespace GALBERIX.ISQM.Data
             var existingUnmodified = _mapper.Map<DTOModels.Notification>(existing);
             if (existing.IsNull()) throw new NotFoundException();
 
-            var existingCurrentUserNotification = await context.UserNotifications.Where(notification => notification.UserId.Equals(currentUserID)).ToListAsync();
+            var existingCurrentUserNotification = await context.UserNotifications.Where(notification => notification.UserId.Equals(currentUserID) && notification.NotificationId == id).ToListAsync();
             if (existingCurrentUserNotification.Count.IsZero()) throw new NotFoundException();
             var existingUserNotifications = await context.UserNotifications.Where(x => x.NotificationId == id).ToListAsync();
             context.UserNotifications.RemoveRange(existingUserNotifications);

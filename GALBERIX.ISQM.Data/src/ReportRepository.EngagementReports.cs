@@ -1172,7 +1172,7 @@ namespace GALBERIX.ISQM.Data
                     // Top-level entries also append risks from spSelectRiskForObjectives to every
                     // process.
                     List<Risk> risks = await context.Risk
-                        .FromSqlRaw("EXEC [dbo].[spSelectRiskForObjectives] {0}", new object[] {  }).ToListAsync();
+                        .FromSqlRaw("EXEC [dbo].[spSelectRiskForObjectives] {0}", new object[] { keyValue.Key }).ToListAsync();
 
                     cep.Components.ForEach(component => component.Processes.ForEach(process => process.Risks.AddRange(
                                 risks.Select(risk => new RiskData
@@ -1191,10 +1191,10 @@ namespace GALBERIX.ISQM.Data
                 }
                 else
                 {
-                    // Non-top-level entries load every risk, then keep only those whose ID equals
-                    // the entry's key or parent.
+                    // Non-top-level entries load the risks for the entry's key, then keep only those
+                    // whose ID equals the entry's key or parent.
                     List<Risk> risks = await context.Risk
-                        .FromSqlRaw("EXEC [dbo].[spSelectRiskData] {0}", new object[] { }).ToListAsync();
+                        .FromSqlRaw("EXEC [dbo].[spSelectRiskData] {0}", new object[] { keyValue.Key }).ToListAsync();
 
                     // The filtered risks are appended to every process of every component, so the
                     // same risk can be added once per loop pass.

@@ -50,7 +50,7 @@ namespace GALBERIX.ISQM.Data
                                 List<RiskData> associatedRisks = GetComponentObjectiveRiskAjaxData(subProcess.ProcessKey, subProcess.ReferenceId, objectiveId, false);
                                 objective.Risks = processRisk(risks, associatedRisks);
                             }
-                            else if (entity.ParentType == RepositoryType.component)
+                            else if (entity.ParentType == RepositoryType.subprocess)
                             {
                                 var subProcessId = Guid.Parse(entity.ParentId);
                                 List<RiskData> associatedRisks = GetSubprocessObjectiveRiskAjaxData(subProcess.ProcessKey, subProcess.ReferenceId, objectiveId);
@@ -93,12 +93,13 @@ namespace GALBERIX.ISQM.Data
 
         /// <summary>
         /// Returns the process's risks with the linked ones first, in the order of associatedRisks,
-        /// followed by the unlinked ones in source order. The items are the same instances held in
-        /// sourceRisks, changed in place rather than copied.
+        /// followed by the unlinked ones in source order. The items are copies of those held in
+        /// sourceRisks, so each objective and requirement keeps its own statuses.
         /// </summary>
         private List<RiskData> processRisk(List<RiskData> sourceRisks, List<RiskData> associatedRisks)
         {
             var result = new List<RiskData>();
+            sourceRisks = JsonConvert.DeserializeObject<List<RiskData>>(JsonConvert.SerializeObject(sourceRisks));
 
             var ids = new Dictionary<Guid, bool>();
 

@@ -935,7 +935,8 @@ namespace GALBERIX.ISQM.Data
                                 ItemID = finding.ID,
                                 Name = finding.Name,
                                 Identifier = finding.Identifier,
-                                Type = ResolveUserFindingStatus(finding)
+                                Type = ResolveUserFindingStatus(finding),
+                                RemediateFinding = finding.RemediateFinding
                             };
 
                             userResponseFinding.TypeLabel = userResponseFinding.Type.EnumToString().ToSentence();
@@ -1101,7 +1102,8 @@ namespace GALBERIX.ISQM.Data
                                 ItemID = finding.ID,
                                 Name = finding.Name,
                                 Identifier = finding.Identifier,
-                                Type = ResolveUserFindingStatus(finding)
+                                Type = ResolveUserFindingStatus(finding),
+                                RemediateFinding = finding.RemediateFinding
                             };
 
                             userResponseFinding.TypeLabel = userResponseFinding.Type.EnumToString().ToSentence();
@@ -1287,7 +1289,7 @@ namespace GALBERIX.ISQM.Data
                             Label = userTestStatus.EnumToString().ToSentence(),
                             Value = userTestStatus.EnumToString(),
                             ObjectType = BarGraphSegmentObjectTypeEnum.TestStatus,
-                            ItemID = existingRelatedTestRelationship.Id
+                            ItemID = existingRelatedTestRelationship.TargetId
                         };
 
                         allFindingTestStatusBarGraphData.Add(testTypeSegment);

@@ -147,10 +147,16 @@ namespace GALBERIX.ISQM.Logic
 			if (updateFinding.Status.Equals(FindingStatusEnum.Completed) && updateFinding.Reviewers.Any(reviewer => !reviewer.Approved))
 				throw new UpdateConflictException(_localizer[TEXT_NOT_ALL_REVIEWERS_HAVE_APPROVED]);
 
-			// Only reviewers already stored on the finding are checked, and only when their
-			// approval flag changes. Reviewers added by this update, or left unchanged, are
-			// skipped. A change is allowed only when the reviewer is the current user, so nobody
-			// can approve or withdraw approval for someone else.
+			// Reviewers already stored on the finding are checked only when their approval flag
+			// changes; reviewers added by this update only when they come approved. A change is
+			// allowed only when the reviewer is the current user, so nobody can approve or
+			// withdraw approval for someone else.
+			updateFinding.Reviewers.Where(addedReviewer => addedReviewer.Approved && updatedFinding.Reviewers.All(existingReviewer => !existingReviewer.UserID.Equals(addedReviewer.UserId))).ToList()
+			.ForEach(addedReviewer =>
+			{
+				if (!addedReviewer.UserId.Equals(_userService.GetCurrentUser().Result.UserID)) throw new UpdateConflictException(_localizer[TEXT_NOT_AUTHORIZED_APPROVED, addedReviewer.DisplayName]);
+			});
+
 			updatedFinding.Reviewers.ToList()
 			.ForEach(existingReviewer =>
 			{

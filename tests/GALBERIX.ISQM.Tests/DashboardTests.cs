@@ -53,6 +53,18 @@ namespace GALBERIX.ISQM.Tests
         }
 
         [Fact]
+        public async Task MyFindingsCountATestOnceAndMyTestsShowItsFindingsRemediation()
+        {
+            var s = await ItemSeed.Create(_factory, 2, (await _factory.Seeded()).Ada);
+            foreach (var identifier in new[] { "FD-3", "FD-4" })
+                await s.Post("/api/Finding", new { EvaluationPeriodID = s.PeriodID, Identifier = identifier, Name = identifier, Status = "AssessmentInProgress", Evaluation = "Finding", Nature = "QualityResponse", RemediateFinding = true,
+                    Owners = new[] { new { s.UserID, IsPrimary = true } }, Reviewers = ItemSeed.None, RelatedTests = new[] { new { ItemID = s.ID["Test One"] } } });
+
+            Assert.Equal(new[] { s.ID["Test One"] }, Names((await MyItems(s.Ada, "Findings", s))["allFindingTestStatusBarGraphData"], "itemID"));
+            Assert.Equal(new[] { "Remediation", "Remediation" }, Names((await MyItems(s.Ada, "Tests", s))["tests"].Single()["findings"], "remediationStatus"));
+        }
+
+        [Fact]
         public async Task MyComponentsCountOnlyUndeletedItemsAndFollowTheSearch()
         {
             var s = await _factory.Seeded();

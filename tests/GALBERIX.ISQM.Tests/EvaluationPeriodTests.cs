@@ -46,6 +46,10 @@ namespace GALBERIX.ISQM.Tests
             var current = (await Send(ada, "GET", "/api/EvaluationPeriod/" + currentID)).Json;
             Assert.InRange(DateTime.Now, (DateTime)current["startDate"], (DateTime)current["endDate"]);
             Assert.Equal(currentID, (string)(await Send(ada, "GET", "/api/EvaluationPeriod/currentevaluationperiod")).Json);
+
+            var held = (string)(await Send(ada, "POST", "/api/Component", new { EvaluationPeriodID = currentID, Number = 1, Name = "Held", Owners = new object[0] })).Json["id"];
+            Assert.Equal(409, (await Send(ada, "DELETE", $"/api/EvaluationPeriod/{currentID}/false")).Status);
+            Assert.Equal(200, (await Send(ada, "GET", "/api/Component/" + held)).Status);
         }
 
         [Fact]

@@ -44,6 +44,9 @@ namespace GALBERIX.ISQM.Tests
                 ItemSetup.Owners, Reviewers = new object[0], RelatedComponents = new[] { new { ItemID = component } }
             }))["id"];
             var finding = (JObject)await c.GetJson($"/api/Finding/{id}");
+            finding["reviewers"] = JArray.FromObject(new[] { new { UserId = ItemSetup.Ben, Approved = true, DisplayName = "Okafor, Ben" } });
+            Assert.Equal(409, await c.Status(HttpMethod.Put, "/api/Finding", finding));
+            finding["reviewers"] = new JArray();
             finding["name"] = "Gap found";
             await c.Put("/api/Finding", finding);
             Assert.Equal(new[] { "Gap found" }, (await c.GetJson($"/api/Finding/getall?evaluationPeriodID={period}")).Values("name"));
@@ -92,10 +95,14 @@ namespace GALBERIX.ISQM.Tests
         [Fact]
         public async Task TheSignedInUsersNotificationsAreListedAndMarkedRead()
         {
-            var (c, _) = await ItemSetup.SignIn(_factory);
-            await ItemSetup.Period(c, "Notified"); // Ada owns its component and process, so she is notified
+            var (c, ben) = await ItemSetup.SignIn(_factory);
+            var (period, _, _, _) = await ItemSetup.Period(c, "Notified"); // Ada owns its component and process, so she is notified
             var id = (string)(await c.GetJson("/api/Notification?getBy=NotRead")).First["id"];
             Assert.Equal(id, (string)(await c.GetJson($"/api/Notification/{id}"))["id"]);
+            await c.Post("/api/Component", new { EvaluationPeriodID = period, Number = 2, Name = "Ben's", Owners = new[] { new { UserID = ItemSetup.Ben, IsPrimary = true } } });
+            var bens = (string)(await ben.GetJson("/api/Notification?getBy=NotRead")).First["id"];
+            Assert.Equal(418, await c.Status(HttpMethod.Delete, $"/api/Notification/{bens}"));
+            Assert.Contains(bens, (await ben.GetJson("/api/Notification?getBy=NotRead")).Values("id"));
 
             await c.Put($"/api/Notification/read/{id}");
             Assert.Contains(id, (await c.GetJson("/api/Notification?getBy=Read")).Values("id"));
