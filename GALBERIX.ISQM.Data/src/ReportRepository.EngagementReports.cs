@@ -494,9 +494,8 @@ namespace GALBERIX.ISQM.Data
                 // Response types are sorted by name in memory after loading.
                 findingDeficiencyReport.PrepareView.Responses = (await context.ResponseTypeView.Select(r => new ResponseData { ID = r.ID, Name = r.Name }).ToListAsync()).OrderBy(r => r.Name).ToList();
 
-                // This filter requires both EngagementId and ProcessId to equal the requested
-                // engagement ID.
-                var testsAndFindings = await context.ResponseTestsView.Where(t => t.EngagementId == findingDeficiencyReportRequest.EngagementID && t.ProcessId != null && t.ProcessId.Value == findingDeficiencyReportRequest.EngagementID).ToListAsync();
+                // This takes the engagement's tests that belong to a process.
+                var testsAndFindings = await context.ResponseTestsView.Where(t => t.EngagementId == findingDeficiencyReportRequest.EngagementID && t.ProcessId != null).ToListAsync();
                 // One test entry is added per view row, so a test with several findings appears
                 // once per finding.
                 findingDeficiencyReport.PrepareView.Tests.AddRange(testsAndFindings.Select(t => new TestData

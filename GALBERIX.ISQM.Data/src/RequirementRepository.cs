@@ -596,6 +596,11 @@ namespace GALBERIX.ISQM.Data
                         !updated.Owners.Any(updatedOwner =>
                             updatedOwner.UserID.Equals(existingOwner.UserId))).ToList();
 
+                    // This reads the owners to be removed, with their user and requirement, for
+                    // the audit entry below.
+                    var existingOwnerIds = usersToDelete.Select(x => x.UserId).ToList();
+                    IEnumerable<DTOModels.RequirementOwner> ownersWithMetaData = await context.RequirementOwners.Include(o => o.User).Include(o => o.Requirement).Where(requirement => requirement.RequirementId == updated.ID && existingOwnerIds.Contains(requirement.UserId)).ToListAsync(); //database read
+
                     //Remove existing Owners
                     context.RequirementOwners.RemoveRange(usersToDelete);
 
@@ -677,15 +682,9 @@ namespace GALBERIX.ISQM.Data
                     }
 
 
-                    // The removals and the new relationship are saved before the owner rows are
-                    // re-read below.
+                    // The removals and the new relationship are saved before the audit entries below.
                     await context.SaveChangesAsync(); //database write
 
-
-                    // This reads the owners that remain after the save, with their user and
-                    // requirement, for the audit entry that follows.
-                    var existingOwnerIds = context.RequirementOwners.Where(x => x.RequirementId == updated.ID).Select(x => x.UserId).ToList();
-                    IEnumerable<DTOModels.RequirementOwner> ownersWithMetaData = await context.RequirementOwners.Include(o => o.User).Include(o => o.Requirement).Where(requirement => existingOwnerIds.Contains(requirement.UserId)).ToListAsync(); //database read
                     //Log standards in cases where new standards are being added
                     await _auditControlChangeRepository.BatchLogChildEntityChanges(
                         standardsToAdd.Cast<object>().ToList(), AuditChangeTypeEnum.Create, true, true, existing,

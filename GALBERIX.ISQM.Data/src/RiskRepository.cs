@@ -335,7 +335,7 @@ namespace GALBERIX.ISQM.Data
                     await context.SaveChangesAsync();
 
                     var returnObj = _mapper.Map<Domain.Risk>(newDTO);
-                    returnObj.RelatedObjectives = newRisk.RelatedObjectives.Select(newRelatedItem => new Domain.RelatedItem
+                    returnObj.RelatedObjectives = newRisk.RelatedObjectives?.Select(newRelatedItem => new Domain.RelatedItem
                     {
                         ItemID = newRelatedItem.ItemID
                     });

@@ -167,6 +167,15 @@ namespace GALBERIX.ISQM.Tests
 
             await Update(c, "Requirement", r1, c1, "Monitoring");
             Assert.Equal("Monitoring", (string)(await c.GetJson($"/api/Requirement/{r1}"))["name"]);
+
+            // Only an owner that an update removes is logged as removed.
+            var item = await c.GetJson($"/api/Requirement/{r1}");
+            item["componentID"] = c1;
+            item["owners"] = JToken.FromObject(Owners(await BenID()));
+            await c.SendJson(HttpMethod.Put, "/api/Requirement", item);
+            var removedOwners = JToken.Parse(await (await c.GetAsync("/api/AuditControlChange/data?searchParameters=RequirementOwner&pageSize=500")).Content.ReadAsStringAsync())["changeLogs"]
+                .Select(log => JObject.Parse((string)log["previousValue"])).Where(owner => (string)owner["RequirementId"] == r1);
+            Assert.Equal(new[] { (_adaID, "Lindqvist, Ada") }, removedOwners.Select(owner => ((string)owner["UserId"], (string)owner["User"]["DisplayName"])));
             await DeleteAndRestore(c, "Requirement", r2, $"/api/Requirement/getall?evaluationPeriodID={period}", new[] { "Monitoring" }, new[] { "Monitoring", "REQ-2" });
         }
 
