@@ -598,8 +598,8 @@ namespace GALBERIX.ISQM.Data
 
                     // This reads the owners to be removed, with their user and requirement, for
                     // the audit entry below.
-                    var existingOwnerIds = usersToDelete.Select(x => x.UserId).ToList();
-                    IEnumerable<DTOModels.RequirementOwner> ownersWithMetaData = await context.RequirementOwners.Include(o => o.User).Include(o => o.Requirement).Where(requirement => requirement.RequirementId == updated.ID && existingOwnerIds.Contains(requirement.UserId)).ToListAsync(); //database read
+                    var removedOwnerIds = usersToDelete.Select(x => x.UserId).ToList();
+                    IEnumerable<DTOModels.RequirementOwner> ownersWithMetaData = await context.RequirementOwners.Include(o => o.User).Include(o => o.Requirement).Where(requirement => requirement.RequirementId == updated.ID && removedOwnerIds.Contains(requirement.UserId)).ToListAsync(); //database read
 
                     //Remove existing Owners
                     context.RequirementOwners.RemoveRange(usersToDelete);
